@@ -1,0 +1,15 @@
+namespace Tool.Enums.Runtime
+{
+	/// <summary>
+	/// How HTTP requests authenticate; values follow declaration order from 0.
+	/// </summary>
+	enum HttpAuthenticationType
+	{
+		WindowsTransparent,
+		WindowsNamed,
+		Basic,
+		Digest,
+		None,
+		Open
+	}
+}

@@ -1,0 +1,9 @@
+using Tool.Interfaces.Runtime;
+
+namespace solvelio.Interfaces
+{
+    public interface IWebServiceNamespaceResolverFactory
+    {
+        IWebServiceNamespaceResolver CreateInstance();
+    }
+}

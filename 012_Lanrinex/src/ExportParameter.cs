@@ -69,7 +69,7 @@ namespace Lanrinex
                 yield return it;
             // Both branches write the same properties. What is left out is decided by
             // FilterProperty, not here.
-            if ((Project.CurrentXmlMode == XmlMode.Dump) || !MustBeEntered)
+            if ((Project.CurrentXmlMode == Lanrinex.XmlMode.Dump) || !MustBeEntered)
             {
                 foreach (var it in writePublicPropertiesSax(_selfType))
                     yield return it;
@@ -103,7 +103,7 @@ namespace Lanrinex
         protected override bool FilterProperty(string propertyName)
         {
             // Never filter if dumping; this is the main dump
-            if (Project.CurrentXmlMode == XmlMode.Dump)
+            if (Project.CurrentXmlMode == Lanrinex.XmlMode.Dump)
                 return true;
 
             // A parameter that must be entered never saves its Value outside dump mode, so the

@@ -4,7 +4,7 @@ namespace Lanrinex {
   using System.Collections.Generic;
   using System.Xml.Serialization;
   using System.Reflection;
-  using Lanrinex.Attributes;
+  using global::Lanrinex.Attributes;
   
 	/// <summary>
 	/// HTTP web service holding operations, constants, global headers, functions, a URL parameter

@@ -7,7 +7,7 @@ namespace Lanrinex {
   using System.ComponentModel;
   using System.Reflection;
   using System.Linq;
-  using Lanrinex.Attributes;
+  using global::Lanrinex.Attributes;
 
   /// <summary>
   /// Base for every project item. Each item is registered in its project's GuidToObject map under

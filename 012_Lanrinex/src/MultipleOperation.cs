@@ -5,7 +5,7 @@ namespace Lanrinex {
   using System.Xml.Serialization;
   using System.ComponentModel;
   using System.Reflection;
-  using Lanrinex.Attributes;
+  using global::Lanrinex.Attributes;
   
   /// <summary>
   /// Operation with multi-step design plus input, output and error data. Its schemas and mappings

@@ -123,7 +123,7 @@ namespace Lanrinex.Helpers
             List<string> newNames = new List<string>();
 
             XmlNamespaceManager namespaceManager = new XmlNamespaceManager( xmlDoc.NameTable );
-            namespaceManager.AddNamespace( "lanrinex", "http://www.vendor.example/LANRINEX" );
+            namespaceManager.AddNamespace( "lanrinex", Lanrinex.NAMESPACE );
             XmlNodeList multipleOperations = xmlDoc.DocumentElement.SelectNodes( "lanrinex:MultipleOperation[@Name]", namespaceManager );
 
             newNames = GetNamesFromXmlList( multipleOperations );

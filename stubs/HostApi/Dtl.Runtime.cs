@@ -1,0 +1,233 @@
+// Stand-in for the host maker's DTL mapping engine (Dtl.Runtime.*). The real engine is a whole
+// mapping engine; this plain stand-in lets the tool's code run: it takes a Transformation, asks
+// for input 1 through InputContextRequired when the destination is written, and writes the input
+// document's content under the destination root (the destination schema's element marked dtl:root,
+// else its first global element). It keeps a property bag for the dynamic properties and hands out
+// the transformation's script text.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
+using Dtl.Runtime.Interfaces;
+using Dtl.Shared.DataObjects;
+using TIAPI.StrongTypes;
+
+namespace Dtl.Runtime.Interfaces
+{
+    /// <summary>Data handed to the engine for one input.</summary>
+    public interface IDtlContext
+    {
+    }
+
+    public interface IDtlDestination
+    {
+        object DataRoot { get; }
+    }
+
+    public interface IDtlConfigurableConsumerConfig
+    {
+        XmlSchemaSet InputSchemaSet { get; }
+    }
+
+    public interface IDtlConfigurableProducerConfig
+    {
+        XmlSchemaSet OutputSchemaSet { get; }
+    }
+}
+
+namespace Dtl.Runtime.Contexts
+{
+    /// <summary>An input given as an XML node.</summary>
+    public class DtlXmlContext : IDtlContext
+    {
+        public int InputVersion { get; set; }
+        public XmlNode Node { get; set; }
+    }
+}
+
+namespace Dtl.Runtime
+{
+    public delegate IDtlContext InputContextRequiredHandler(Input input);
+
+    public class PropertyNotFoundException : Exception
+    {
+        public PropertyNotFoundException() : base("The property is not supported.") { }
+    }
+
+    public class DtlEngine
+    {
+        private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
+        private Transformation _transformation;
+        private SourceElement _source;
+        private DestinationElement _destination;
+
+        public event InputContextRequiredHandler InputContextRequired;
+
+        public INamespaceResolver NamespaceResolver { get; set; }
+
+        public int OutputVersion { get; set; }
+
+        public IDatabaseConnectionsManager ConnectionsManager { get; private set; }
+
+        public void SetConnectionsManager(IDatabaseConnectionsManager connectionsManager)
+        {
+            ConnectionsManager = connectionsManager;
+        }
+
+        public void Initialise(Transformation transformation)
+        {
+            _transformation = transformation;
+            _source = new SourceElement(transformation.SourceElement.SchemaSet);
+            _destination = new DestinationElement(this, transformation.DestinationElement.SchemaSet);
+            _properties.Clear();
+        }
+
+        /// <summary>Drops the values of the last run; the transformation stays.</summary>
+        public void Reset()
+        {
+            _properties.Clear();
+        }
+
+        public IEnumerable<IDtlConfigurableProducerConfig> SourceElements
+        {
+            get { return _source == null ? Enumerable.Empty<IDtlConfigurableProducerConfig>() : new[] { _source }; }
+        }
+
+        public IEnumerable<IDtlDestination> DestinationElements
+        {
+            get { return _destination == null ? Enumerable.Empty<IDtlDestination>() : new[] { _destination }; }
+        }
+
+        public string VBScript
+        {
+            get { return _transformation == null ? string.Empty : _transformation.VBScript; }
+        }
+
+        public bool IsPropertySupported(string propertyName)
+        {
+            return _properties.ContainsKey(propertyName);
+        }
+
+        public object GetProperty(string propertyName)
+        {
+            object value;
+            if (!_properties.TryGetValue(propertyName, out value))
+            {
+                throw new PropertyNotFoundException();
+            }
+            return value;
+        }
+
+        public void SetProperty(string propertyName, object value)
+        {
+            _properties[propertyName] = value;
+        }
+
+        internal XmlNode GetInputNode()
+        {
+            InputContextRequiredHandler handler = InputContextRequired;
+            if (handler == null)
+            {
+                return null;
+            }
+            foreach (Input input in _transformation.Inputs)
+            {
+                var context = handler(input) as Contexts.DtlXmlContext;
+                if (context != null && context.Node != null)
+                {
+                    return context.Node;
+                }
+            }
+            return null;
+        }
+
+        private class SourceElement : IDtlConfigurableProducerConfig
+        {
+            public SourceElement(XmlSchemaSet schemaSet) { OutputSchemaSet = schemaSet; }
+            public XmlSchemaSet OutputSchemaSet { get; private set; }
+        }
+
+        private class DestinationElement : IDtlDestination, IDtlConfigurableConsumerConfig
+        {
+            public DestinationElement(DtlEngine engine, XmlSchemaSet schemaSet)
+            {
+                InputSchemaSet = schemaSet;
+                DataRoot = new DestinationRoot(engine, schemaSet);
+            }
+            public XmlSchemaSet InputSchemaSet { get; private set; }
+            public object DataRoot { get; private set; }
+        }
+
+        private class DestinationRoot : IXmlSerializable
+        {
+            private readonly DtlEngine _engine;
+            private readonly XmlSchemaSet _schemaSet;
+
+            public DestinationRoot(DtlEngine engine, XmlSchemaSet schemaSet)
+            {
+                _engine = engine;
+                _schemaSet = schemaSet;
+            }
+
+            public XmlSchema GetSchema() { return null; }
+
+            public void ReadXml(XmlReader reader) { throw new NotSupportedException(); }
+
+            public void WriteXml(XmlWriter writer)
+            {
+                XmlNode input = _engine.GetInputNode();
+                XmlElement inputRoot = input is XmlDocument ? ((XmlDocument)input).DocumentElement : input as XmlElement;
+                XmlQualifiedName rootName = findRootName();
+                if (rootName == null)
+                {
+                    if (inputRoot != null)
+                    {
+                        inputRoot.WriteTo(writer);
+                    }
+                    return;
+                }
+                writer.WriteStartElement(rootName.Name, rootName.Namespace);
+                if (inputRoot != null)
+                {
+                    foreach (XmlAttribute attribute in inputRoot.Attributes)
+                    {
+                        if (attribute.NamespaceURI != "http://www.w3.org/2000/xmlns/")
+                        {
+                            attribute.WriteTo(writer);
+                        }
+                    }
+                    inputRoot.WriteContentTo(writer);
+                }
+                writer.WriteEndElement();
+            }
+
+            private XmlQualifiedName findRootName()
+            {
+                XmlSchemaElement first = null;
+                foreach (XmlSchema schema in _schemaSet.Schemas())
+                {
+                    foreach (XmlSchemaObject item in schema.Items)
+                    {
+                        var element = item as XmlSchemaElement;
+                        if (element == null)
+                        {
+                            continue;
+                        }
+                        if (first == null)
+                        {
+                            first = element;
+                        }
+                        if (element.UnhandledAttributes != null &&
+                            element.UnhandledAttributes.Any(a => a.LocalName == "root" && a.NamespaceURI == Transformation.DtlNamespace))
+                        {
+                            return new XmlQualifiedName(element.Name, schema.TargetNamespace ?? string.Empty);
+                        }
+                    }
+                }
+                return first == null ? null : new XmlQualifiedName(first.Name, first.Parent is XmlSchema ? (((XmlSchema)first.Parent).TargetNamespace ?? string.Empty) : string.Empty);
+            }
+        }
+    }
+}

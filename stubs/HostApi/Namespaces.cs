@@ -1,0 +1,20 @@
+// Stand-in for the host maker's libraries: namespaces that the tool imports but uses no type of.
+namespace Iwd.Util { internal static class NamespacePlaceholder { } }
+namespace IWNTServerTypeDescription { internal static class NamespacePlaceholder { } }
+namespace IWCallResult { internal static class NamespacePlaceholder { } }
+namespace IWNetTypes { internal static class NamespacePlaceholder { } }
+namespace IWNetTypes.Mapper { internal static class NamespacePlaceholder { } }
+namespace IWNetTypes.Utility { internal static class NamespacePlaceholder { } }
+namespace Ice.Serialization { internal static class NamespacePlaceholder { } }
+namespace Iwsr { internal static class NamespacePlaceholder { } }
+namespace ScriptIsol.Tool.Shared.Services.Logging { internal static class NamespacePlaceholder { } }
+namespace iwdtl { internal static class NamespacePlaceholder { } }
+namespace iwntypen { internal static class NamespacePlaceholder { } }
+namespace iwntypen.Constants { internal static class NamespacePlaceholder { } }
+namespace iwtsmcon.Classes { internal static class NamespacePlaceholder { } }
+namespace iww.Interfaces { internal static class NamespacePlaceholder { } }
+namespace iww.TimeSeries { internal static class NamespacePlaceholder { } }
+namespace Dtl.Config.Ui.Infrastructure { internal static class NamespacePlaceholder { } }
+namespace Dtl.Config.Ui.ObjectEditors { internal static class NamespacePlaceholder { } }
+namespace Dtl.Shared.Diagnostics { internal static class NamespacePlaceholder { } }
+namespace Dtl.Shared.Interfaces { internal static class NamespacePlaceholder { } }

@@ -6,7 +6,8 @@ namespace Lanrinex {
     Other,
     ODATA,
     SDATA,
-    GDATA
+    GDATA,
+    Custom
   }
 
   public enum BasicDigestAuthenticationMode {
@@ -17,7 +18,14 @@ namespace Lanrinex {
 }
 
 /// <summary>
-/// Named in using directives of the model's files; the type of that name is Lanrinex.LanrinexObject.
+/// Imported by the core's SOAP wrapper, which uses no type of them.
 /// </summary>
-namespace LanrinexObject {
+namespace Lanrinex.SAP {
+  internal static class NamespacePlaceholder {
+  }
+}
+
+namespace Lanrinex.ErrorHandling {
+  internal static class NamespacePlaceholder {
+  }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Reflection;
-using LanrinexObject;
 using Lanrinex.Attributes;
 
 namespace Lanrinex

@@ -671,6 +671,8 @@ namespace Lanrinex
             /// The default resource path to augment a base URL with.
             /// </summary>
             public string ResourcePath { get; set; }
+
+            public bool DoNotResolveSingleBrackets { get; set; }
             
             /// <summary>
             /// Contains the Post data.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using LanrinexObject;
 using System.Reflection;
 using Lanrinex.Attributes;
 

@@ -3,7 +3,7 @@ using System.Net;
 
 namespace Tool.Parsers
 {
-    public class WSDLReader : IWSDLReader
+    public class WSDLReader : IWSDLReader, solvelio.Interfaces.Runtime.ICertificateSupport
     {
         #region Fields
 
@@ -88,6 +88,21 @@ namespace Tool.Parsers
         /// The credentials.
         /// </value>
         public ICredentials Credentials { get; private set; }
+
+        /// <summary>
+        /// This is read-only here and simply reports the parser's value.
+        /// </summary>
+        public bool RequiresClientCertificate
+        {
+            get { return (_parser.RequiresClientCertificate); }
+        }
+
+        public System.Net.Security.RemoteCertificateValidationCallback InvalidServerCertificateCallback
+        {
+            get { return (_parser.InvalidServerCertificateCallback); }
+                  
+            set { _parser.InvalidServerCertificateCallback = value; }
+        }
         #endregion
     }
 }

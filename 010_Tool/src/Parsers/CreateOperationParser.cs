@@ -50,7 +50,7 @@ namespace Tool.Parsers
 
             retVal.BatchUrl = GetBatchUrl(pluralName);
             retVal.Request.ResourcePath = path;
-            retVal.Request.Type = HttpOperation.HttpOperationType.Post;
+            retVal.Request.Type = HttpOperation.HttpOperationType.POST;
             
             /* Setup the request input http headers */
 

@@ -46,7 +46,7 @@ namespace Tool.Parsers
             // The result has the form path('{keyName}'), for example Orders('{key}'). The braces
             // mark a placeholder that is filled from the input parameter of the same name.
             retVal.Request.ResourcePath = string.Format("{0}('{1}')", path, "{" + keyName + "}");
-            retVal.Request.Type = HttpOperation.HttpOperationType.Delete;
+            retVal.Request.Type = HttpOperation.HttpOperationType.DELETE;
             retVal.BatchUrl = GetBatchUrl(pluralName);
 
             /* Setup the request input parameter */

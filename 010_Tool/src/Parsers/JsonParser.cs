@@ -3,6 +3,7 @@ namespace Tool.Parsers
 	using solvelio;
 	using solvelio.Interfaces.Parsers;
 	using Newtonsoft.Json;
+	using Newtonsoft.Json.Converters;
 	using Newtonsoft.Json.Linq;
 	using System;
 	using System.Collections.Generic;

@@ -160,7 +160,7 @@ namespace Tool.Parsers
 				if (credentialsData != null) {
 					switch (credentialsData.Mode)
 					{
-						case CredentialsMode.Transparent:
+						case CredentialsMode.Credentials:
 							request.Credentials = credentialsData.Credentials;
 							break;
 

@@ -55,7 +55,7 @@ namespace Tool.Parsers
             inputParameter.Name = keyName;
             retVal.Request.InputParameters.Add(inputParameter);
 
-            retVal.Request.Type = HttpOperation.HttpOperationType.Get;
+            retVal.Request.Type = HttpOperation.HttpOperationType.GET;
             retVal.Request.InputSchema = string.Empty;
 
             /* Setup the response body schema */

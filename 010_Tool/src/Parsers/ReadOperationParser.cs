@@ -61,7 +61,7 @@ namespace Tool.Parsers
             operation.Name = string.Format("Read{0}", pluralName);
             operation.Request.UseWebServiceUrl = true;
             operation.Request.ResourcePath = path;
-            operation.Request.Type = HttpOperation.HttpOperationType.ODataRead;
+            operation.Request.Type = HttpOperation.HttpOperationType.GET;
             operation.Request.InputSchema = string.Empty;
             // The batch URL is built from the plural name, not from the path attribute, so the two
             // can differ.

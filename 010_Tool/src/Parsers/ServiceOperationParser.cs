@@ -42,7 +42,7 @@ namespace Tool.Parsers
             operation.Name = serviceOperationElement.Name;
             operation.Request.UseWebServiceUrl = true;
             operation.Request.ResourcePath = path;
-            operation.Request.Type = HttpOperation.HttpOperationType.ODataWriteCreateUpdate;
+            operation.Request.Type = HttpOperation.HttpOperationType.POST;
 
             // Either child may be absent; the matching input or output schema is then left unset.
             XmlSchemaElement element = GetElement(serviceOperationElement, REQUEST);

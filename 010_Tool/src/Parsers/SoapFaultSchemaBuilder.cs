@@ -12,7 +12,7 @@ namespace Tool.Parsers
     /// </summary>
     public class SoapFaultSchemaBuilder
     {
-        private const string ALLADOR_NAMESPACE = "http://www.webservice-connector.example/WebSvcCon";
+        private const string ALLADOR_NAMESPACE = solvelio.CodeConstants.NSORBISWSTCFG;
 
         private WSDLParser _parser = null;
 

@@ -60,7 +60,7 @@ namespace Tool.Parsers
             // Produces a template such as "Accounts('{id}')", where the braces are filled from the
             // parameter of the same name.
             operation.Request.ResourcePath = string.Format("{0}('{1}')", path, "{" + keyName + "}");
-            operation.Request.Type = HttpOperation.HttpOperationType.ODataWriteCreateUpdate;
+            operation.Request.Type = HttpOperation.HttpOperationType.PUT;
             operation.BatchUrl = GetBatchUrl(pluralName);
             XmlSchema schema = builder.BuildSchemaForElement(resourceKindElement, schemaSet);
             operation.Request.InputSchemaSet.Add(WriteSchema(schema));

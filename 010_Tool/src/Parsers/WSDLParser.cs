@@ -50,6 +50,7 @@ namespace Tool.Parsers
         /// </summary>
         private string _wsdl;
         private List<string> _allWsdls;
+        private WSDLReader _wsdlReader;
         /// <summary>
         /// Combined schema set of all inline and imported schemas. CreateSchemaSet builds it on its
         /// first call and reuses it afterwards, so every later service description in the same run

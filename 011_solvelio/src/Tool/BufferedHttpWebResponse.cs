@@ -13,6 +13,7 @@ namespace Tool
     {
         private HttpWebResponse _response;
         private string _responseText;
+        private byte[] _responseBytes;
 
         public BufferedHttpWebResponse(HttpWebResponse response)
         {
@@ -27,7 +28,7 @@ namespace Tool
                 // cached string.
                 if (_responseText == null)
                 {
-                    using (Stream stream = _response.GetResponseStream())
+                    using (Stream stream = GetResponseBinaryStream())
                     {
                         // StreamReader detects the encoding from a byte order mark and otherwise
                         // reads UTF-8, so the Content-Type charset is not applied.
@@ -51,6 +52,24 @@ namespace Tool
 
             // Return a new MemoryStream object (type Stream).
             return new MemoryStream(byteArray);
+        }
+
+        /// <summary>
+        /// The body as received, read from the network on first use; each call returns a fresh
+        /// stream over the same bytes.
+        /// </summary>
+        public Stream GetResponseBinaryStream()
+        {
+            if (_responseBytes == null)
+            {
+                using (Stream stream = _response.GetResponseStream())
+                using (MemoryStream buffer = new MemoryStream())
+                {
+                    stream.CopyTo(buffer);
+                    _responseBytes = buffer.ToArray();
+                }
+            }
+            return new MemoryStream(_responseBytes);
         }
 
         public HttpStatusCode StatusCode

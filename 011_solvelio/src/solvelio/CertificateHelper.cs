@@ -1,21 +1,22 @@
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.Win32;
 using Tool;
 
 namespace solvelio
 {
 	public class CertificateHelper
 	{
-		private static string KEY = "<CERTIFICATE_ENCRYPTION_KEY_BASE64>";
+		private const string RegParamsPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Allador Software\TaskCentre\Providers\{F6836170-E8D0-4839-816A-85837B617352}\Parameters";
 		private static byte[] getDecodedKey()
 		{
-			return Convert.FromBase64String(KEY);
+			return Convert.FromBase64String((string)Registry.GetValue(RegParamsPath, "CertificateEncryptionKey", null));
 		}
 
 		public static string SerializeCertificate(X509Certificate2 certificate)
 		{
-			byte[] certificateRawBuffer = certificate.Export(X509ContentType.SerializedCert);
+			byte[] certificateRawBuffer = certificate.Export(X509ContentType.Pkcs12, string.Empty);
 			TripleDES tdes = TripleDES.Create();
 			tdes.Key = getDecodedKey();
 			tdes.IV = new byte[tdes.BlockSize / 8];

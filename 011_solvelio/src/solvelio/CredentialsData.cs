@@ -13,12 +13,12 @@ namespace solvelio
         public X509Certificate2 Certificate;
 
         /// <summary>
-        /// Only Default mode hands out a network credential, and it is taken from the wrapped
+        /// Only Credentials mode hands out a network credential, and it is taken from the wrapped
         /// Credentials. Every other mode returns null, so no network credential is sent.
         /// </summary>
         public NetworkCredential GetCredential(System.Uri uri, string authType)
         {
-            if (this.Mode == CredentialsMode.Default)
+            if (this.Mode == CredentialsMode.Credentials)
             {
                 return Credentials.GetCredential(uri, authType);
             }

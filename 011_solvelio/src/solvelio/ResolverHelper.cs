@@ -15,7 +15,7 @@ namespace solvelio
             var regValue = Registry.GetValue(
                 string.Concat(
                     "HKEY_LOCAL_MACHINE\\",
-                    RegParamsPath), "IsDTLResolverEnabled", 0);
+                    RegParamsPath), "IsDTLResolverEnabled", null);
 
             if (regValue == null)
             {

@@ -6,7 +6,7 @@ using Lanrinex.Exceptions;
 using Xunit;
 using Project = Lanrinex.Lanrinex;
 
-namespace Tool.Tests.Lanrinex
+namespace Tool.Tests.LanrinexModel
 {
     public class LanrinexModelTests
     {

@@ -378,7 +378,7 @@ namespace Tool.Classes.Runtime
             // The root carries the default namespace as a plain attribute. Fragments appended
             // later are parsed in this document's context.
             XmlAttribute xmlns = this._doc.CreateAttribute("xmlns");
-            xmlns.Value = "http://www.vendor.example/WebSvcCon";
+            xmlns.Value = solvelio.CodeConstants.NSORBISWSTCFG;
             root.Attributes.Append(xmlns);
         }
 

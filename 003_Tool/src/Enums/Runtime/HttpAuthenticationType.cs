@@ -10,6 +10,8 @@ namespace Tool.Enums.Runtime
 		Basic,
 		Digest,
 		None,
-		Open
+		Open,
+		Open2,
+		X509
 	}
 }

@@ -11,6 +11,7 @@ namespace Tool.Enums.Runtime
         Digest,
         None,
         X509,
-        HttpCookie
+        HttpCookie,
+        OAUTH2
     }
 }

@@ -20,7 +20,7 @@ namespace Tool.Parsers.ODATA
             string entitySet = XmlHelper.GetEntitySetName(entity, xmlDocument);
 
             httpOperation.Name = String.Format("Create{0}", entityName);
-            httpOperation.Request.Type = HttpOperation.HttpOperationType.Post;
+            httpOperation.Request.Type = HttpOperation.HttpOperationType.POST;
             httpOperation.Request.UseWebServiceUrl = true;
             // A create posts to the collection, not to a single keyed entry.
             httpOperation.Request.ResourcePath = "/" + entitySet;

@@ -22,7 +22,7 @@ namespace Tool.Parsers.ODATA
             string inputParameterName = entityName + keyProperty;
 
             httpOperation.Name = String.Format("Delete{0}", entityName);
-            httpOperation.Request.Type = HttpOperation.HttpOperationType.Delete;
+            httpOperation.Request.Type = HttpOperation.HttpOperationType.DELETE;
             httpOperation.Request.UseWebServiceUrl = true;
             // The key goes in unquoted, which fits numeric keys. LinkOperationParser quotes
             // non-integer keys.

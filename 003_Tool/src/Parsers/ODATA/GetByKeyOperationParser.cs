@@ -24,7 +24,7 @@ namespace Tool.Parsers.ODATA
             {
                 // Example: Customer with key ID gives the name GetCustomerByID.
                 httpOperation.Name = String.Format("Get{0}By{1}", entityName, keyProperty);
-                httpOperation.Request.Type = HttpOperation.HttpOperationType.Get;
+                httpOperation.Request.Type = HttpOperation.HttpOperationType.GET;
                 httpOperation.Request.UseWebServiceUrl = true;
                 httpOperation.Request.ResourcePath = "/" + entitySet + "({" + inputParameterName + "})";
                 httpOperation.Response.OutputSchema = XmlHelper.BuildSchemaForEntity(entity, xmlDocument);

@@ -18,7 +18,7 @@ namespace Tool.Parsers.ODATA
             if (entitySet != String.Empty)
             {
                 httpOperation.Name = String.Format("Get{0}", entitySet);
-                httpOperation.Request.Type = HttpOperation.HttpOperationType.Get;
+                httpOperation.Request.Type = HttpOperation.HttpOperationType.GET;
                 httpOperation.Request.UseWebServiceUrl = true;
                 httpOperation.Request.ResourcePath = "/" + entitySet;
                 // The list response is a feed of the entity rather than a single entry.

@@ -52,11 +52,11 @@ namespace Tool.Parsers.ODATA
             // navigation adds one with POST.
             if (multiplicity == "0..1")
             {
-                httpOperation.Request.Type = HttpOperation.HttpOperationType.Put;
+                httpOperation.Request.Type = HttpOperation.HttpOperationType.PUT;
             }
             else
             {
-                httpOperation.Request.Type = HttpOperation.HttpOperationType.Post;
+                httpOperation.Request.Type = HttpOperation.HttpOperationType.POST;
             }
 
             httpOperation.Request.WriteCustomMessageBody = true;

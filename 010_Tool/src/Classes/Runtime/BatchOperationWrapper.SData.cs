@@ -81,16 +81,16 @@ namespace Tool.Classes.Runtime
             string operation;
             switch (type)
             {
-                case HttpOperation.HttpOperationType.Delete:
+                case HttpOperation.HttpOperationType.DELETE:
                     operation = "DELETE";
                     break;
-                case HttpOperation.HttpOperationType.Get:
+                case HttpOperation.HttpOperationType.GET:
                     operation = "GET";
                     break;
-                case HttpOperation.HttpOperationType.Post:
+                case HttpOperation.HttpOperationType.POST:
                     operation = "POST";
                     break;
-                case HttpOperation.HttpOperationType.Put:
+                case HttpOperation.HttpOperationType.PUT:
                     operation = "PUT";
                     break;
                 default:

@@ -285,11 +285,11 @@ namespace Tool.Classes.Runtime
             // or OData gives NotBatchable.
             WebServiceType odType = ((od.Operation) as HttpOperation).ParentWebService.Type;
 
-            if (odType == WebServiceType.SData)
+            if (odType == WebServiceType.SDATA)
             {
                 type = BatchType.Sdata;
             }
-            else if (odType == WebServiceType.OData)
+            else if (odType == WebServiceType.ODATA)
             {
                 type = BatchType.Odata;
             }
@@ -607,12 +607,12 @@ namespace Tool.Classes.Runtime
         {
             switch (_thisWebService.AuthMode)
             {
-                case HttpWebService.HttpAuthModeEnum.Basic:
+                case HttpWebService.HttpAuthModeEnum.BasicDigestAuth:
                     _webClient.SetBasicDigestAuth(
                         _thisWebService.Authentication.Username.Value,
                         _thisWebService.Authentication.Password.Value);
                     break;
-                case HttpWebService.HttpAuthModeEnum.Windows:
+                case HttpWebService.HttpAuthModeEnum.WindowsAuth:
                     // Any one of username, password or domain that is not empty selects named
                     // credentials. When all three are empty, the current process identity is used.
                     if (_thisWebService.Authentication.Username.Value != string.Empty 
@@ -629,7 +629,7 @@ namespace Tool.Classes.Runtime
                         _webClient.SetTransparentWindowsAuth();
                     }
                     break;
-                case HttpWebService.HttpAuthModeEnum.OAuth:
+                case HttpWebService.HttpAuthModeEnum.OpenAuth:
                     _webClient.SetOpenAuth(
                         _thisWebService.Authentication.AccessToken.Value,
                         _thisWebService.Authentication.SharedSecret.Value,

@@ -115,7 +115,7 @@ namespace Tool.Classes.Runtime
 		{
 			try
 			{
-				if (_thisWebService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.OpenAuth2)
+				if (_thisWebService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.OAuth2)
 				{
 					var oauthManager = new OAUTH2TokenManager();
 					// Wait if the token is being refreshed by another runtime
@@ -133,7 +133,7 @@ namespace Tool.Classes.Runtime
 			{
 				// A 401 under OAuth2 triggers one token refresh and one resend. If the resend
 				// fails, its exception leaves this handler without any error XML being generated.
-				if (_webClient.ResponseStatusCode == 401 && _thisWebService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.OpenAuth2)
+				if (_webClient.ResponseStatusCode == 401 && _thisWebService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.OAuth2)
 				{
 					RefreshOAUTH2Token();
 
@@ -654,13 +654,13 @@ namespace Tool.Classes.Runtime
 			var webServiceType = _thisWebService.Type;
 			switch (webServiceType)
 			{
-				case Lanrinex.WebServiceType.OData:
+				case Lanrinex.WebServiceType.ODATA:
 					{
 						GenerateODataBatch(isInChangeset);
 						break;
 					}
 
-				case Lanrinex.WebServiceType.SData:
+				case Lanrinex.WebServiceType.SDATA:
 					{
 						GenerateSDataBatch();
 						break;
@@ -782,15 +782,15 @@ namespace Tool.Classes.Runtime
                 case WebServiceType.Custom:
                     xmlContentString = batchOutput;
                     break;
-                case WebServiceType.OData:
+                case WebServiceType.ODATA:
                     var odataHelper = new ODataMessageBuilderReader();
                     xmlContentString = odataHelper.AtomToOutputXml(_thisOperation.Request.Type.ToString(), _responseXml, null, _webClient.Url);
                     break;
-                case WebServiceType.SData:
+                case WebServiceType.SDATA:
                     var sdataHelper = new Tool.Classes.SDataMessageBuilderReader();
                     xmlContentString = sdataHelper.AtomToOutputXml(_thisOperation.Request.Type.ToString(), _responseXml, null, _webClient.Url);
                     break;
-                case WebServiceType.SOAP:
+                case WebServiceType.Other:
                 default:
 					if (_removeNamespaces)
 					{
@@ -851,7 +851,7 @@ namespace Tool.Classes.Runtime
 
 			if (_thisOperation.Response.IsDataExposed)
 			{
-				if (_thisOperation.Response.MakingDataAvailableMode == Lanrinex.HttpOperation.ResponseSettings.ExposingDataMode.AsXML)
+				if (_thisOperation.Response.MakingDataAvailableMode == Lanrinex.HttpOperation.ResponseSettings.ExposingDataMode.XML)
 				{
 					XmlNode _outputSchema = _thisOperationNode.AppendChild(_tmpXmlDoc.CreateElement("OutputSchema"));
 					var _responseXml = "";
@@ -902,7 +902,7 @@ namespace Tool.Classes.Runtime
 						{
 							_responseXml = AddTargetNamespace(_responseXml, _namespaceToApplyToResponseXml);
 						}
-						else if (_removeNamespaces && _thisWebService.Type == WebServiceType.SOAP)
+						else if (_removeNamespaces && _thisWebService.Type == WebServiceType.Other)
 						{
 							_responseXml = AddDefaultNamespaceIfNeeded(_responseXml);
 						}
@@ -1135,15 +1135,15 @@ namespace Tool.Classes.Runtime
 						// document.
 						_content = _webClient.ResponseBodyString;
 						break;
-					case WebServiceType.OData:
+					case WebServiceType.ODATA:
 						var odataHelper = new ODataMessageBuilderReader();
 						_content = odataHelper.AtomToOutputXml(_thisOperation.Request.Type.ToString(), responseXml, _webClient.ResponseHeaders, _webClient.Url);
 						break;
-					case WebServiceType.SData:
+					case WebServiceType.SDATA:
 						var sdataHelper = new Tool.Classes.SDataMessageBuilderReader();
 						_content = sdataHelper.AtomToOutputXml(_thisOperation.Request.Type.ToString(), responseXml, _webClient.ResponseHeaders, _webClient.Url);
 						break;
-					case WebServiceType.SOAP:
+					case WebServiceType.Other:
 					default:
 						if (_removeNamespaces)
 						{
@@ -1378,17 +1378,17 @@ namespace Tool.Classes.Runtime
 				GenerateCustomMessageBody();
 			}
 			// There is no body for GET or DELETE operations
-			else if (_thisOperation.Request.Type != HttpOperation.HttpOperationType.Get && _thisOperation.Request.Type != HttpOperation.HttpOperationType.Delete)
+			else if (_thisOperation.Request.Type != HttpOperation.HttpOperationType.GET && _thisOperation.Request.Type != HttpOperation.HttpOperationType.DELETE)
 			{
 				switch(this._thisOperation.Request.PostingMode)
                 {
-					case HttpOperation.RequestSettings.PostingModeEnum.None:
+					case HttpOperation.RequestSettings.PostingModeEnum.Unknown:
 						// Nothing to see here, move along.
 						return;
-					case HttpOperation.RequestSettings.PostingModeEnum.Xml:
+					case HttpOperation.RequestSettings.PostingModeEnum.XMLDocument:
 						GenerateXmlMessageBody();
 						break;
-					case HttpOperation.RequestSettings.PostingModeEnum.Document:
+					case HttpOperation.RequestSettings.PostingModeEnum.PostOutputFromAnotherTask:
 						GenerateDocumentMessageBody();
 						break;
 					case HttpOperation.RequestSettings.PostingModeEnum.HttpQuery:
@@ -1426,7 +1426,7 @@ namespace Tool.Classes.Runtime
 				{
 					case WebServiceType.Custom:
 						break;
-					case WebServiceType.OData:
+					case WebServiceType.ODATA:
 						{
 
 							var odataHelper = new ODataMessageBuilderReader();
@@ -1438,7 +1438,7 @@ namespace Tool.Classes.Runtime
 							break;
 						}
 
-					case WebServiceType.SData:
+					case WebServiceType.SDATA:
 						{
 							XmlSchemaSet resolvedOperationSchemaSet = CreateSchemaObjectFromString(_thisOperation.Request.InputSchemaSet);
 							if (resolvedOperationSchemaSet == null)
@@ -1458,7 +1458,7 @@ namespace Tool.Classes.Runtime
 
 							break;
 						}
-					case WebServiceType.SOAP:
+					case WebServiceType.Other:
 					default:
 						{
 							XmlSchemaSet resolvedOperationSchemaSet = CreateSchemaObjectFromString(_thisOperation.Request.InputSchemaSet);
@@ -1720,7 +1720,7 @@ namespace Tool.Classes.Runtime
 			{
 				// Default is no authentication.
 			}
-			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.Basic)
+			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.BasicDigestAuth)
 			{
 				this._webClient.SetBasicDigestAuth(this._thisWebService.Authentication.Username.Value, this._thisWebService.Authentication.Password.Value);
 			}
@@ -1728,11 +1728,11 @@ namespace Tool.Classes.Runtime
 			{
 				this._webClient.SetOpenAuth(this._thisWebService.Authentication.AccessToken.Value, this._thisWebService.Authentication.SharedSecret.Value, this._thisWebService.Authentication.ConsumerKey.Value, this._thisWebService.Authentication.TokenSecret.Value, this._thisWebService.Authentication.SignatureMethod.Value);
 			}
-			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.OpenAuth2)
+			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.OAuth2)
 			{
 				this._webClient.SetOpenAuth2(this._thisWebService.Authentication.AccessToken.Value, this._thisWebService.Authentication.SharedSecret.Value, this._thisWebService.Authentication.ConsumerKey.Value, this._thisWebService.Authentication.TokenSecret.Value, this._thisWebService.Authentication.SignatureMethod.Value);
 			}
-			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.Windows)
+			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.WindowsAuth)
 			{
 				// Any non-empty Windows credential selects named authentication. Only when all
 				// three are empty are the current process credentials used.
@@ -1751,7 +1751,7 @@ namespace Tool.Classes.Runtime
 					this._webClient.SetTransparentWindowsAuth();
 				}
 			}
-			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.Certificate)
+			else if (this._thisWebService.AuthMode == HttpWebService.HttpAuthModeEnum.X509Auth)
 			{
 				this._webClient.SetCertificateAuth(this._thisWebService.X509Certificate.Value);
 			}

@@ -5,8 +5,7 @@ using System.ServiceModel;
 namespace Tool.Classes.Runtime
 {
     /// <summary>
-    /// The captured string properties are never set here, so they stay null; the messages go only
-    /// to the tracer.
+    /// The messages go to the tracer; the last request and reply are also kept as text.
     /// </summary>
     internal class WCFTraceInspector : IClientMessageInspector
     {
@@ -33,12 +32,14 @@ namespace Tool.Classes.Runtime
         {
             // Message.ToString renders the message without consuming the body, so the reply can
             // still be read afterwards.
-            WebServiceRuntimeTracer.Tracer.SaveTraceData(string.Format("Reply SOAP message: {0}", reply.ToString()));
+            _responseString = reply.ToString();
+            WebServiceRuntimeTracer.Tracer.SaveTraceData(string.Format("Reply SOAP message: {0}", _responseString));
         }
 
         public object BeforeSendRequest(ref Message request, IClientChannel channel)
         {
-            WebServiceRuntimeTracer.Tracer.SaveTraceData(string.Format("Request SOAP message: {0}", request.ToString()));
+            _requestString = request.ToString();
+            WebServiceRuntimeTracer.Tracer.SaveTraceData(string.Format("Request SOAP message: {0}", _requestString));
             // No correlation state is needed since the reply is traced on its own.
             return null;
         }

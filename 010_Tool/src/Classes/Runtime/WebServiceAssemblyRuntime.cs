@@ -149,7 +149,7 @@ namespace Tool.Classes.Runtime
                     _propertyInfo.PropertyType,
                     _inputSchemaElement,
                     node,
-                     ref targetNode);
+                     out targetNode);
 
                 // An enum property whose merged schema type comes back as string is built as the
                 // enum type, so the value string is parsed into the enum rather than left as text.
@@ -177,7 +177,7 @@ namespace Tool.Classes.Runtime
                         _propertyInfo.PropertyType,
                         _inputSchemaElement,
                         node,
-                            ref targetNode);
+                            out targetNode);
 
                     if (_propertyInfo.PropertyType.IsEnum && mergedType.FullName == "System.String")
                     {
@@ -305,7 +305,7 @@ namespace Tool.Classes.Runtime
                         t,
                         schemaElement,
                         xChild,
-                        ref targetNode);
+                        out targetNode);
 
                     // This checks the Items property type rather than the item type t, so it only
                     // changes the result when the property itself is an enum.
@@ -370,7 +370,7 @@ namespace Tool.Classes.Runtime
                         t,
                         schemaElement,
                         child,
-                        ref targetNode);
+                        out targetNode);
 
                     if (_propertyInfo.PropertyType.IsEnum && mergedType.FullName == "System.String")
                     {
@@ -513,7 +513,7 @@ namespace Tool.Classes.Runtime
                     _propertyInfo.PropertyType,
                     _inputSchemaElement,
                     node,
-                     ref targetNode);
+                     out targetNode);
                 WebServiceAssemblyTypeInfoWrapper wrapper =
                     new WebServiceAssemblyTypeInfoWrapper(schemaType);
                 wrapper.InputSchemaElement = _inputSchemaElement;
@@ -812,7 +812,7 @@ namespace Tool.Classes.Runtime
         private bool IsCurrentOverride(MethodInfo m, XmlSchemaSet inputSchemaSet, XmlSchemaSet outputSchemaSet)
         {
             XmlSchemaElement inputSchemaElement = XmlUtilities.GetMethodInputSchemaElement(inputSchemaSet, m.Name);
-            IList<XmlSchemaElement> parameterSchemas = XmlUtilities.GetParameterSchemas(inputSchemaElement);
+            var parameterSchemas = XmlUtilities.GetParameterSchemas(inputSchemaElement);
             if (parameterSchemas.Count == GetInputParameters(m).Count)
             {
                 return true;

@@ -290,7 +290,7 @@ namespace Tool.Classes.Runtime
 
             XmlNode xmlRoot = null;
 
-            Type MergedType = XmlUtilities.MergeSchemaType(_thisWebServiceAssembly, thisClrType, thisSchemaElement, thisNode, ref xmlRoot);
+            Type MergedType = XmlUtilities.MergeSchemaType(_thisWebServiceAssembly, thisClrType, thisSchemaElement, thisNode, out xmlRoot);
 
             XmlNode workNode = xmlRoot;
 
@@ -2352,7 +2352,7 @@ namespace Tool.Classes.Runtime
 
             XmlNode xmlRoot = null;
 
-            Type retType = XmlUtilities.MergeSchemaType(_thisWebServiceAssembly, t, schemaElement, itemNode, ref xmlRoot);
+            Type retType = XmlUtilities.MergeSchemaType(_thisWebServiceAssembly, t, schemaElement, itemNode, out xmlRoot);
 
             // An enum property whose schema type resolves to string keeps its enum type, so the
             // enum path parses it.

@@ -56,7 +56,7 @@ namespace Tool.Classes.Runtime
         private Dictionary<string, string> _thisMultiServiceConstants;
         private Dictionary<string, string> _thisServiceConstants;
 
-        private Collection<System.ServiceModel.Channels.Binding> _bindings;
+        private System.Collections.ObjectModel.Collection<System.ServiceModel.Channels.Binding> _bindings;
         private ServiceEndpointCollection _endpoints;
 
         private IWebServiceAssemblyWrapper _thisWebServiceAssemblyWrapper = null;
@@ -245,7 +245,7 @@ namespace Tool.Classes.Runtime
                 // caller gets no override URL from here.
                 if (_thisWebService.OverrideWebServiceUrl)
                 {
-                    url = _webServiceNamespaceResolver.ExpandText(_thisWebService.OverriddenWebServiceUrl.Value, false);
+                    url = _webServiceNamespaceResolver.ExpandText(_thisWebService.OverriddenWebServiceUrl.Value);
                 }
                 ((_thisWebServiceAssemblyWrapper as WebServiceOldStyleAssemblyWrapper)).ConstructCaller(url, _soapVersion);
             }
@@ -269,7 +269,7 @@ namespace Tool.Classes.Runtime
                 }
                 else if (_thisWebService.OverrideWebServiceUrl)
                 {
-                    remoteAddress = new EndpointAddress(_webServiceNamespaceResolver.ExpandText(_thisWebService.OverriddenWebServiceUrl.Value, false));
+                    remoteAddress = new EndpointAddress(_webServiceNamespaceResolver.ExpandText(_thisWebService.OverriddenWebServiceUrl.Value));
                     if (!string.IsNullOrEmpty(_thisWebService.CustomSOAPHeaders))
                     {
                         remoteAddress = new EndpointAddress(remoteAddress.Uri, CreateAddressHeadersFromAnyXml(_thisWebService.CustomSOAPHeaders));
@@ -279,7 +279,7 @@ namespace Tool.Classes.Runtime
             }
             // OAuth 2.0 values are applied after the caller is constructed, since the caller they
             // are set on only exists from this point.
-            if (_thisWebService.AuthMode == WsdlWebService.WsdlAuthModeEnum.OAUTH2)
+            if (_thisWebService.AuthMode == WsdlWebService.WsdlAuthModeEnum.OAuth2)
             {
                 SetOAUTH2Auth();
             }
@@ -487,7 +487,7 @@ namespace Tool.Classes.Runtime
                                                                             _webServiceNamespaceResolver.ExpandText(_thisWebService.Authentication.Password.Value));
                     }
                         break;
-                case WsdlWebService.WsdlAuthModeEnum.OAUTH2:
+                case WsdlWebService.WsdlAuthModeEnum.OAuth2:
                     //set down at point of soap call for OAUTH2
                     if (!(_thisWebServiceAssemblyWrapper as IOAUTH2Authorization != null))
                     {
@@ -530,7 +530,7 @@ namespace Tool.Classes.Runtime
                         _thisWebServiceAssemblyWrapper.SetTransparentWindowsAuthentication();
                     }
                     break;
-                case WsdlWebService.WsdlAuthModeEnum.CertificateTransportSecurity:
+                case WsdlWebService.WsdlAuthModeEnum.X509Certificate:
                     _bindingHelper.SetupCertificateTransportSecurity();
 
                     X509Certificate2 certificate = null;
@@ -764,7 +764,7 @@ namespace Tool.Classes.Runtime
             }
                 var parameters = new CompilerParameters(new[]{"System.Web.Services.dll", "System.Xml.dll", "System.ServiceModel.dll"})
 						             	{
-						             		CompilerOptions = String.Format(" /lib:{0}", @"""C:\Program Files\Reference Assemblies\Microsoft\Framework\v3.0""")
+						             		CompilerOptions = String.Format(" /lib:\"{0}\"", System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory().TrimEnd('\\', '/'))
 						             	};
                 parameters.GenerateInMemory = true;
 

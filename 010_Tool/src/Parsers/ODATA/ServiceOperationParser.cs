@@ -29,8 +29,8 @@ namespace Tool.Parsers.ODATA
 
             // POST functions send a raw body, and their parameters go into the query-parameter
             // collection instead of the input parameters.
-            if (operation.Request.Type ==  HttpOperation.HttpOperationType.Post)
-            { operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.RAW; }
+            if (operation.Request.Type ==  HttpOperation.HttpOperationType.POST)
+            { operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.HttpQuery; }
 
             operation.Request.InputSchema = XmlHelper.BuildInputSchemaForFunction(entity);
             operation.Response.OutputSchema = XmlHelper.BuildOutputSchemaForFunction(entity);
@@ -46,7 +46,7 @@ namespace Tool.Parsers.ODATA
                 // Every function parameter is marked required, since the resource path always
                 // includes a placeholder for each.
                 param.Optional = false;
-                if (operation.Request.Type == HttpOperation.HttpOperationType.Post)
+                if (operation.Request.Type == HttpOperation.HttpOperationType.POST)
                 {
                     param.Parent = operation.Request.HttpQueryParameters.GUID;
                     operation.Request.HttpQueryParameters.Add(param);
@@ -95,13 +95,13 @@ namespace Tool.Parsers.ODATA
             switch (httpMethod)
             {
                 case "POST":
-                    return HttpOperation.HttpOperationType.Post;
+                    return HttpOperation.HttpOperationType.POST;
                 case "GET":
-                    return HttpOperation.HttpOperationType.Get;
+                    return HttpOperation.HttpOperationType.GET;
                 case "PUT":
-                    return HttpOperation.HttpOperationType.Put;
+                    return HttpOperation.HttpOperationType.PUT;
                 case "DELETE":
-                    return HttpOperation.HttpOperationType.Delete;
+                    return HttpOperation.HttpOperationType.DELETE;
                 default:
                     throw new NotSupportedException(httpMethod);
             }

@@ -54,7 +54,7 @@ namespace Tool.Parsers.ODATA
             // URL encoding is decided from the target key type alone; the navigation key's type
             // does not affect it.
             httpOperation.Request.EncodeParametersInUrl = IsPropertyParamUrlEncodingRequired(targetKeyPropertyType);
-            httpOperation.Request.Type = HttpOperation.HttpOperationType.Delete;
+            httpOperation.Request.Type = HttpOperation.HttpOperationType.DELETE;
 
             // Both key parameters start empty and must be supplied before the call, since the path
             // holds a placeholder for each.

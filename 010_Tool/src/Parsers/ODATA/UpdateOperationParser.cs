@@ -28,7 +28,7 @@ namespace Tool.Parsers.ODATA
             string paramEntityKey = entityName + keyProperty;
 
             httpOperation.Name = string.Format("Update{0}", entityName);
-            httpOperation.Request.Type = HttpOperation.HttpOperationType.Put;
+            httpOperation.Request.Type = HttpOperation.HttpOperationType.PUT;
 
             httpOperation.Request.UseWebServiceUrl = true;
             // The key placeholder is not quoted by type, unlike the unlink path, so string keys

@@ -16,7 +16,7 @@ namespace Tool.Classes.Runtime
         public static Operation LookupOperationFromId(Guid Id, Lanrinex.Lanrinex webServiceConfiguration)
         {
             Operation operation = null;
-            LanrinexObject thisObj = webServiceConfiguration.GetRefObject(Id);
+            Lanrinex.LanrinexObject thisObj = webServiceConfiguration.GetRefObject(Id);
             if (thisObj is Operation)
             {
                 operation = thisObj as Operation;

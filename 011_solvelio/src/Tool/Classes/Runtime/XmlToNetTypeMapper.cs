@@ -29,16 +29,16 @@ namespace Tool.Classes.Runtime
 
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("anyURI", _defaultNamespace), typeof(Uri));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("base64Binary", _defaultNamespace), typeof(Byte[]));
-			_xmlToNetTypeMapper.Add(new XmlQualifiedName("Boolean", _defaultNamespace), typeof(Boolean));
-			_xmlToNetTypeMapper.Add(new XmlQualifiedName("Byte", _defaultNamespace), typeof(SByte));
-			_xmlToNetTypeMapper.Add(new XmlQualifiedName("Date", _defaultNamespace), typeof(DateTime));
+			_xmlToNetTypeMapper.Add(new XmlQualifiedName("boolean", _defaultNamespace), typeof(Boolean));
+			_xmlToNetTypeMapper.Add(new XmlQualifiedName("byte", _defaultNamespace), typeof(SByte));
+			_xmlToNetTypeMapper.Add(new XmlQualifiedName("date", _defaultNamespace), typeof(DateTime));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("dateTime", _defaultNamespace), typeof(DateTime));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("decimal", _defaultNamespace), typeof(Decimal));
-			_xmlToNetTypeMapper.Add(new XmlQualifiedName("Double", _defaultNamespace), typeof(Double));
+			_xmlToNetTypeMapper.Add(new XmlQualifiedName("double", _defaultNamespace), typeof(Double));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("duration", _defaultNamespace), typeof(TimeSpan));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("ENTITIES", _defaultNamespace), typeof(String[]));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("ENTITY", _defaultNamespace), typeof(String));
-			_xmlToNetTypeMapper.Add(new XmlQualifiedName("Float", _defaultNamespace), typeof(Single));
+			_xmlToNetTypeMapper.Add(new XmlQualifiedName("float", _defaultNamespace), typeof(Single));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("gDay", _defaultNamespace), typeof(DateTime));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("gMonthDay", _defaultNamespace), typeof(DateTime));
 			_xmlToNetTypeMapper.Add(new XmlQualifiedName("gYear", _defaultNamespace), typeof(DateTime));

@@ -1,0 +1,156 @@
+// Stand-in for the host maker's DTL mapping editor control (Dtl.Config.Ui.Controls.DtlControl) and the
+// Dtl.Config.Interfaces.IDtlDeprecatedResolver it offers. The real control is a whole mapping designer; this plain
+// stand-in keeps the transformation it is given, shows the source and destination schema sets as trees under their
+// titles, and hands the transformation back with the schema sets it holds. Members are the ones the tool calls.
+using System.Windows.Forms;
+using System.Xml.Schema;
+using Dtl.Config.Interfaces;
+using Dtl.Shared.DataObjects;
+using TIAPI.StrongTypes;
+
+namespace Dtl.Config.Interfaces
+{
+    public interface IDtlDeprecatedResolver
+    {
+        bool Enabled { set; }
+    }
+}
+
+namespace Dtl.Config.Ui.Controls
+{
+    public class DtlControl : UserControl, IDtlDeprecatedResolver
+    {
+        private readonly Label _sourceTitle = new Label();
+        private readonly Label _destinationTitle = new Label();
+        private readonly TreeView _sourceTree = new TreeView();
+        private readonly TreeView _destinationTree = new TreeView();
+        private readonly Label _tip = new Label();
+        private Transformation _transformation = Transformation.CreateDefault();
+
+        public DtlControl()
+        {
+            var split = new SplitContainer { Dock = DockStyle.Fill };
+            _sourceTitle.Dock = DockStyle.Top;
+            _destinationTitle.Dock = DockStyle.Top;
+            _sourceTree.Dock = DockStyle.Fill;
+            _destinationTree.Dock = DockStyle.Fill;
+            split.Panel1.Controls.Add(_sourceTree);
+            split.Panel1.Controls.Add(_sourceTitle);
+            split.Panel2.Controls.Add(_destinationTree);
+            split.Panel2.Controls.Add(_destinationTitle);
+            _tip.Dock = DockStyle.Bottom;
+            Controls.Add(split);
+            Controls.Add(_tip);
+        }
+
+        public string SourcePaneTitle
+        {
+            get { return _sourceTitle.Text; }
+            set { _sourceTitle.Text = value; }
+        }
+
+        public string DestinationPaneTitle
+        {
+            get { return _destinationTitle.Text; }
+            set { _destinationTitle.Text = value; }
+        }
+
+        public string Tip { get; set; }
+
+        public string TipsText
+        {
+            get { return _tip.Text; }
+            set { _tip.Text = value; }
+        }
+
+        public IDatabaseConnectionsManager ConnectionsManager { get; private set; }
+
+        public XmlSchemaSet SourceSchemaSet
+        {
+            get { return _transformation.SourceElement.SchemaSet; }
+            set
+            {
+                _transformation.SourceElement.SchemaSet = value;
+                ShowSchemaSet(_sourceTree, _transformation.SourceElement.SchemaSet);
+            }
+        }
+
+        public XmlSchemaSet DestinationSchemaSet
+        {
+            get { return _transformation.DestinationElement.SchemaSet; }
+            set
+            {
+                _transformation.DestinationElement.SchemaSet = value;
+                ShowSchemaSet(_destinationTree, _transformation.DestinationElement.SchemaSet);
+            }
+        }
+
+        public void SetConnectionsManager(IDatabaseConnectionsManager connectionsManager)
+        {
+            ConnectionsManager = connectionsManager;
+        }
+
+        public void SetTransformation(Transformation transformation)
+        {
+            _transformation = transformation ?? Transformation.CreateDefault();
+            ShowSchemaSet(_sourceTree, _transformation.SourceElement.SchemaSet);
+            ShowSchemaSet(_destinationTree, _transformation.DestinationElement.SchemaSet);
+        }
+
+        public Transformation GetTransformation()
+        {
+            return _transformation;
+        }
+
+        private static void ShowSchemaSet(TreeView tree, XmlSchemaSet set)
+        {
+            tree.Nodes.Clear();
+            if (set == null)
+            {
+                return;
+            }
+            if (!set.IsCompiled)
+            {
+                try { set.Compile(); } catch (XmlSchemaException) { }
+            }
+            foreach (XmlSchemaElement element in set.GlobalElements.Values)
+            {
+                tree.Nodes.Add(CreateNode(element, 0));
+            }
+            tree.ExpandAll();
+        }
+
+        private static TreeNode CreateNode(XmlSchemaElement element, int depth)
+        {
+            var node = new TreeNode(element.QualifiedName.Name);
+            var complexType = element.ElementSchemaType as XmlSchemaComplexType;
+            if (complexType != null && depth < 32)
+            {
+                AddParticle(node, complexType.ContentTypeParticle, depth);
+            }
+            return node;
+        }
+
+        private static void AddParticle(TreeNode node, XmlSchemaParticle particle, int depth)
+        {
+            var element = particle as XmlSchemaElement;
+            if (element != null)
+            {
+                node.Nodes.Add(CreateNode(element, depth + 1));
+                return;
+            }
+            var group = particle as XmlSchemaGroupBase;
+            if (group != null)
+            {
+                foreach (XmlSchemaObject item in group.Items)
+                {
+                    var child = item as XmlSchemaParticle;
+                    if (child != null)
+                    {
+                        AddParticle(node, child, depth);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,229 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Lanrinex;
+using Newtonsoft.Json.Linq;
+using solvelio;
+using solvelio.Interfaces.Parsers;
+using Xunit;
+
+namespace Tool.Tests.Core
+{
+    /// <summary>
+    /// The web-service core (iwwp110.dll), loaded and called through VersionedCore as the tool does, on the
+    /// service descriptions in Core/Data.
+    /// </summary>
+    public class CoreParsersTests
+    {
+        // The folder that the solvelio classes were loaded from (CodeBase, not a shadow copy), where the
+        // build puts iwwp110.dll.
+        private static string ToolFolder
+        {
+            get { return Path.GetDirectoryName(new System.Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath); }
+        }
+
+        private static string DataPath(string name)
+        {
+            return Path.Combine(ToolFolder, "Core", "Data", name);
+        }
+
+        private static XmlDocument LoadSchema(string schema)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(schema);
+            return document;
+        }
+
+        /// <summary>Names of the elements declared under the schema's global element of the given name, in order.</summary>
+        private static string[] SchemaLeaves(string schema, string rootElement)
+        {
+            XmlDocument document = LoadSchema(schema);
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(document.NameTable);
+            nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+            return document.SelectNodes("/xs:schema/xs:element[@name='" + rootElement + "']//xs:element/@name", nsmgr)
+                .Cast<XmlNode>().Select(n => n.Value).ToArray();
+        }
+
+        private static VersionedCore Core()
+        {
+            return new VersionedCore(ToolFolder, "110");
+        }
+
+        private static Dictionary<string, HttpOperation> ParseOData(out HttpWebService webService)
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            webService = project.CreateHttpWebService(project.GUID);
+            IODATAParser parser = Core().CreateODATAParser(DataPath("odata") + Path.DirectorySeparatorChar, true, webService);
+            parser.Parse();
+            return parser.Operations.ToDictionary(o => o.Name);
+        }
+
+        [Fact]
+        public void Wsdl_is_parsed_into_operations_with_input_output_and_fault_schemas()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            IWSDLReader reader = Core().CreateWSDLReader(DataPath("orders.wsdl"), true, false, null);
+            IWSDLParser parser;
+
+            // As the configuration dialog runs them: behind the processing window.
+            Tool.Parsers.LongParsingWrapper.Run();
+            try
+            {
+                Tool.Parsers.LongParsingWrapper.InvokeReader(reader);
+                parser = VersionedCore.Current.CreateWSDLParser(reader, project);
+                Tool.Parsers.LongParsingWrapper.InvokeParse(parser);
+            }
+            finally
+            {
+                Tool.Parsers.LongParsingWrapper.Stop();
+            }
+
+            Assert.Null(parser.LastException);
+            Assert.Equal("http://127.0.0.1:8080/orders", parser.GetData().WebServiceUrls["OrdersSoap"]);
+            Dictionary<string, WsdlOperation> operations = parser.GetData().Operations.Values
+                .Where(list => list != null).SelectMany(list => list).ToDictionary(o => o.Name);
+            Assert.Equal(new[] { "GetOrder", "PlaceOrder" }, operations.Keys.OrderBy(n => n));
+
+            WsdlOperation placeOrder = operations["PlaceOrder"];
+            Assert.Equal("PlaceOrder", placeOrder.MethodName);
+            Assert.Equal(new[] { "Customer", "Quantity" }, SchemaLeaves(placeOrder.InputMessageSchema.Value, "PlaceOrder"));
+            Assert.Equal(new[] { "OrderId" }, SchemaLeaves(placeOrder.OutputMessageSchema.Value, "PlaceOrder"));
+            Assert.Equal(new[] { "OrderRejected", "Reason" }, SchemaLeaves(placeOrder.FaultMessageSchema.Value, "Detail"));
+            Assert.Equal(new[] { "OrderId" }, SchemaLeaves(operations["GetOrder"].InputMessageSchema.Value, "GetOrder"));
+            Assert.Equal(new[] { "Customer", "Total" }, SchemaLeaves(operations["GetOrder"].OutputMessageSchema.Value, "GetOrder"));
+            Assert.Empty(SchemaLeaves(operations["GetOrder"].FaultMessageSchema.Value, "Detail"));
+            // Input, output and fault XML are all in the tool's own namespace.
+            foreach (string schema in new[] { placeOrder.InputMessageSchema.Value, placeOrder.OutputMessageSchema.Value, placeOrder.FaultMessageSchema.Value })
+            {
+                Assert.Equal(CodeConstants.NSORBISWSTCFG, LoadSchema(schema).DocumentElement.GetAttribute("targetNamespace"));
+            }
+        }
+
+        [Fact]
+        public void OData_metadata_is_parsed_into_the_entity_set_operations()
+        {
+            HttpWebService webService;
+            Dictionary<string, HttpOperation> operations = ParseOData(out webService);
+
+            Assert.Equal(new[]
+            {
+                "CreateCustomer", "CreateOrder", "DeleteCustomer", "DeleteOrder",
+                "GetCustomerByCustomerID", "GetCustomers", "GetOrderByCode", "GetOrders",
+                "LinkCustomerToOrder", "LinkOrderToCustomer", "Recalculate", "TopCustomers",
+                "UnlinkCustomerFromOrder", "UnlinkOrderFromCustomer", "UpdateCustomer", "UpdateOrder"
+            }, operations.Keys.OrderBy(n => n));
+
+            HttpOperation getCustomers = operations["GetCustomers"];
+            Assert.Equal(HttpOperation.HttpOperationType.GET, getCustomers.Request.Type);
+            Assert.Equal("/Customers", getCustomers.Request.ResourcePath);
+            Assert.EndsWith("$batch", getCustomers.BatchUrl);
+            Assert.Equal("/Customers({CustomerCustomerID})", operations["GetCustomerByCustomerID"].Request.ResourcePath);
+            Assert.Equal(HttpOperation.HttpOperationType.POST, operations["CreateCustomer"].Request.Type);
+            Assert.Equal(HttpOperation.HttpOperationType.PUT, operations["UpdateOrder"].Request.Type);
+            Assert.Equal(HttpOperation.HttpOperationType.DELETE, operations["DeleteOrder"].Request.Type);
+            Assert.Equal("TopCustomers?count={count}", operations["TopCustomers"].Request.ResourcePath);
+        }
+
+        [Fact]
+        public void OData_schemas_describe_the_feed_and_entry_xml_with_type_names()
+        {
+            HttpWebService webService;
+            Dictionary<string, HttpOperation> operations = ParseOData(out webService);
+
+            XmlDocument feed = new XmlDocument();
+            feed.LoadXml(operations["GetCustomers"].Response.OutputSchema);
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(feed.NameTable);
+            nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+            XmlNode properties = feed.SelectSingleNode("/xs:schema/xs:element[@name='Customers']//xs:element[@name='Customer']//xs:element[@name='Properties']", nsmgr);
+            Assert.NotNull(properties);
+            // The entity type's and the complex property's type names are what the runtime writes back
+            // as the Atom category term and m:type.
+            Assert.Equal("Shop.Customer", properties.SelectSingleNode("xs:annotation/xs:documentation", nsmgr).InnerText);
+            Assert.Equal("Shop.Address", properties.SelectSingleNode(".//xs:element[@name='Address']/xs:annotation/xs:documentation", nsmgr).InnerText);
+            Assert.Equal("xs:int", properties.SelectSingleNode(".//xs:element[@name='CustomerID']/@type", nsmgr).Value);
+
+            // A create takes and returns one entry.
+            HttpOperation create = operations["CreateOrder"];
+            Assert.Equal(create.Request.InputSchema, create.Response.OutputSchema);
+            Assert.Contains("name=\"Order\"", create.Request.InputSchema);
+        }
+
+        [Fact]
+        public void OData_links_follow_the_target_multiplicity_and_key_type()
+        {
+            HttpWebService webService;
+            Dictionary<string, HttpOperation> operations = ParseOData(out webService);
+
+            // Customer -> Orders is many: a link is added with POST, the integer key goes in bare.
+            HttpOperation linkOrders = operations["LinkCustomerToOrder"];
+            Assert.Equal(HttpOperation.HttpOperationType.POST, linkOrders.Request.Type);
+            Assert.Equal("/Customers({CustomerCustomerID})/$links/Orders", linkOrders.Request.ResourcePath);
+            Assert.Contains("Orders('{OrderCode}')", linkOrders.Request.Body);
+
+            // Order -> Customer is 0..1: the link is replaced with PUT, the string key is quoted.
+            HttpOperation linkCustomer = operations["LinkOrderToCustomer"];
+            Assert.Equal(HttpOperation.HttpOperationType.PUT, linkCustomer.Request.Type);
+            Assert.Equal("/Orders('{OrderCode}')/$links/Customer", linkCustomer.Request.ResourcePath);
+
+            // An unlink quotes and URL-encodes a string key only.
+            HttpOperation unlinkFromCustomer = operations["UnlinkOrderFromCustomer"];
+            Assert.Equal(HttpOperation.HttpOperationType.DELETE, unlinkFromCustomer.Request.Type);
+            Assert.Equal("/Orders('{OrderCode}')/$links/Customer({CustomerCustomerID})", unlinkFromCustomer.Request.ResourcePath);
+            Assert.True(unlinkFromCustomer.Request.EncodeParametersInUrl);
+            Assert.False(operations["UnlinkCustomerFromOrder"].Request.EncodeParametersInUrl);
+        }
+
+        [Fact]
+        public void SData_schema_is_parsed_into_its_operations()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            HttpWebService webService = project.CreateHttpWebService(project.GUID);
+            ISDATAParser parser = Core().CreateSDATAParser(DataPath(Path.Combine("sdata", "$schema")), true, webService);
+
+            parser.Parse();
+
+            Dictionary<string, HttpOperation> operations = parser.Operations.ToDictionary(o => o.Name);
+            Assert.Contains("Readaccounts", operations.Keys);
+            Assert.Contains("computePrice", operations.Keys);
+            Assert.Equal(6, operations.Count);
+            Assert.Equal(HttpOperation.HttpOperationType.GET, operations["Readaccounts"].Request.Type);
+            Assert.Equal("accounts", operations["Readaccounts"].Request.ResourcePath);
+            Assert.Equal(HttpOperation.HttpOperationType.POST, operations["computePrice"].Request.Type);
+            Assert.Equal("$service/computePrice", operations["computePrice"].Request.ResourcePath);
+        }
+
+        [Fact]
+        public void Json_is_turned_into_xml_and_back()
+        {
+            IJsonParser parser = Core().CreateJSONParser();
+            const string json = "{\"order\":{\"first name\":\"Ann\",\"lines\":[\"a\",\"b\"]}}";
+
+            JsonParserData xml = parser.ToXml(new JsonParserData { Json = json });
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(xml.Xml);
+            // A name that XML does not allow is escaped on the way in and restored on the way out.
+            Assert.Equal("Ann", document.SelectSingleNode("/root/order/firstx20name").InnerText);
+
+            JsonParserData back = parser.ToJson(new JsonParserData { Xml = xml.Xml });
+            Assert.True(JToken.DeepEquals(JObject.Parse(json), JObject.Parse(back.Json)), back.Json);
+        }
+
+        [Fact]
+        public void Json_arrays_and_bad_json_are_reported_by_the_parser()
+        {
+            IJsonParser parser = Core().CreateJSONParser();
+
+            JsonParserDataExtended array = (JsonParserDataExtended)parser.ToXml(new JsonParserData { Json = "[{\"id\":1},{\"id\":2}]" });
+            Assert.True(array.IsPlainArray);
+            Assert.False(array.ErrorWhileParsing);
+            JsonParserData back = parser.ToJson(new JsonParserData { Xml = array.Xml, IsPlainArray = true });
+            Assert.True(JToken.DeepEquals(JArray.Parse("[{\"id\":\"1\"},{\"id\":\"2\"}]"), JArray.Parse(back.Json)), back.Json);
+
+            JsonParserDataExtended bad = (JsonParserDataExtended)parser.ToXml(new JsonParserData { Json = "{\"id\":" });
+            Assert.True(bad.ErrorWhileParsing);
+            Assert.False(string.IsNullOrEmpty(bad.ErrorMessage));
+            Assert.Equal("<root>{\"id\":</root>", bad.Xml);
+        }
+    }
+}

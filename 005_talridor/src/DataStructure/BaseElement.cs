@@ -7,6 +7,7 @@ using System.Drawing.Design;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using DynamicPropertyGrid;
+using PropertyAttributes = DynamicPropertyGrid.PropertyAttributes;
 using talridor.OperationDesigner;
 
 namespace talridor.DataStructure

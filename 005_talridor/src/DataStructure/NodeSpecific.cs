@@ -12,6 +12,7 @@ using Font = System.Drawing.Font;
 
 
 using DynamicPropertyGrid;
+using PropertyAttributes = DynamicPropertyGrid.PropertyAttributes;
 
 namespace talridor.DataStructure 
 {

@@ -2617,13 +2617,13 @@ namespace talridor.OperationDesigner
                 {
                     switch ((webService as HttpWebService).Type)
                     {
-                        case WebServiceType.GoogleApi:
+                        case WebServiceType.GDATA:
                             wsTypeToCreate = WebServiceTypeEnum.GDATA;
                             break;
-                        case WebServiceType.OData:
+                        case WebServiceType.ODATA:
                             wsTypeToCreate = WebServiceTypeEnum.ODATA;
                             break;
-                        case WebServiceType.SData:
+                        case WebServiceType.SDATA:
                             wsTypeToCreate = WebServiceTypeEnum.SDATA;
                             break;
                         case WebServiceType.Other:

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Lanrinex;
+using talridor.OperationDesigner;
+using Xunit;
+using DesignerOperation = talridor.OperationDesigner.Operation;
+using Project = Lanrinex.Lanrinex;
+
+namespace Tool.Tests.Talridor
+{
+    public class OperationDesignerTests
+    {
+        private static Project BuildProject(WebServiceType type)
+        {
+            var project = new Project { Name = "Shop" };
+            HttpWebService http = project.CreateHttpWebService(project.GUID);
+            http.Name = "Rest";
+            http.Type = type;
+            project.WebServices.Add(http);
+            foreach (string name in new[] { "ListCustomers", "AddOrder" })
+            {
+                HttpOperation operation = project.CreateHttpOperation(http, http.GUID);
+                operation.Name = name;
+                operation.BatchUrl = "http://127.0.0.1:8123/odata/$batch";
+                http.Operations.Add(operation);
+            }
+            return project;
+        }
+
+        /// <summary>Picks the operation in the tree and presses Enter, as the user adds one.</summary>
+        private static void AddFromTree(OperationDesigner designer, string name)
+        {
+            TreeNode node = designer.treeView.Nodes.Cast<TreeNode>().SelectMany(s => s.Nodes.Cast<TreeNode>()).Single(n => n.Text == name);
+            designer.treeView.SelectedNode = node;
+            designer.Controller.OnKeyUp(new KeyEventArgs(Keys.Return));
+        }
+
+        private static List<DesignerOperation> Steps(OperationDesigner designer)
+        {
+            return designer.Controller.OperationCollection.Where(o => !(o is DrawableDataPart)).OrderBy(o => o.Id).ToList();
+        }
+
+        [Fact]
+        public void AddsTwoOperationsConnectsThemAndLoadsTheDesignBack()
+        {
+            Project project = BuildProject(WebServiceType.Other);
+            MultipleOperationDesignRoot design;
+            using (var shown = new ShownControl<OperationDesigner>(new OperationDesigner { LANRINEX = project }))
+            using (new MessageBoxes(DialogResult.Yes))
+            {
+                OperationDesigner designer = shown.Control;
+                var added = new List<string>();
+                designer.OperationAdded += e => added.Add(e.Operation.Name);
+
+                AddFromTree(designer, "ListCustomers");
+                AddFromTree(designer, "AddOrder");
+
+                Assert.Equal(new[] { "ListCustomers", "AddOrder" }, added);
+                // Enter drops at the top of the surface, so the later operation comes first.
+                List<DesignerOperation> steps = Steps(designer);
+                Assert.Equal(new[] { "AddOrder", "ListCustomers" }, steps.Select(o => o.Name));
+                Connector between = designer.Controller.ConnectorCollection.Single(c => !(c is EndConnector) && steps.Contains(c.StartOperation));
+                Assert.Equal(steps[0].Rectangle.Bottom, between.StartPoint.Y);
+                Assert.Equal(steps[1].Rectangle.Top, between.EndPoint.Y);
+                Assert.All(designer.Controller.ConnectorCollection.OfType<EndConnector>(), c => Assert.Same(steps[1], c.StartOperation));
+
+                design = designer.MultipleOperationDesignRoot;
+            }
+
+            Assert.Equal(new[] { "AddOrder", "ListCustomers" }, design.Sequence.Cast<OperationDesign>().Select(d => d.Operation.Name));
+            using (var shown = new ShownControl<OperationDesigner>(new OperationDesigner { LANRINEX = project }))
+            {
+                OperationDesigner designer = shown.Control;
+                var loaded = new List<DesignerOperation>();
+                designer.DesignLoaded += e => loaded.AddRange(e.Operations);
+
+                designer.MultipleOperationDesignRoot = design;
+
+                List<DesignerOperation> steps = Steps(designer);
+                Assert.Equal(new[] { "AddOrder", "ListCustomers" }, steps.Select(o => o.Name));
+                Assert.Equal(steps, loaded.Where(o => !(o is DrawableDataPart)));
+                Assert.Same(project.WebServices.Cast<HttpWebService>().Single().Operations.Cast<global::Lanrinex.Operation>().Last(), steps[0].OperationDefinition);
+                Assert.Contains(designer.Controller.ConnectorCollection, c => c.StartOperation == steps[0] && c.EndPoint.Y == steps[1].Rectangle.Top);
+            }
+        }
+
+        [Fact]
+        public void BatchOfTheDesignIsLoadedAroundItsOperations()
+        {
+            Project project = BuildProject(WebServiceType.ODATA);
+            HttpWebService http = project.WebServices.Cast<HttpWebService>().Single();
+            MultipleOperationDesignRoot design = project.CreateMultipleOperationDesignRoot(project.GUID);
+            BatchDesign batchDesign = project.CreateBatchDesign(design.GUID);
+            foreach (HttpOperation operation in http.Operations)
+            {
+                OperationDesign operationDesign = project.CreateOperationDesign(batchDesign.GUID);
+                operationDesign.Operation = operation;
+                batchDesign.Sequence.Add(operationDesign);
+            }
+            design.Sequence.Add(batchDesign);
+
+            using (var shown = new ShownControl<OperationDesigner>(new OperationDesigner { LANRINEX = project }))
+            {
+                OperationDesigner designer = shown.Control;
+                designer.MultipleOperationDesignRoot = design;
+
+                Batch batch = designer.Controller.BatchCollection.Single();
+                List<DesignerOperation> steps = Steps(designer);
+                Assert.Equal(steps, batch.Operations);
+                Assert.Equal(WebServiceTypeEnum.ODATA, batch.WebServiceType);
+                Assert.All(steps, o => Assert.True(batch.Rectangle.Top < o.Rectangle.Top && o.Rectangle.Bottom < batch.Rectangle.Bottom));
+
+                BatchDesign saved = designer.MultipleOperationDesignRoot.Sequence.Cast<BatchDesign>().Single();
+                Assert.Equal(new[] { "ListCustomers", "AddOrder" }, saved.Sequence.Cast<OperationDesign>().Select(d => d.Operation.Name));
+            }
+        }
+    }
+}

@@ -1,0 +1,108 @@
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Schema;
+using talridor.SchemaEditor;
+using Xunit;
+
+namespace Tool.Tests.Talridor
+{
+    public class SchemaEditorTests
+    {
+        private const string Sample = "<Order><Id>7</Id><Item sku=\"a-1\">Pen</Item><Item sku=\"b-2\">Ink</Item></Order>";
+
+        private static ShownControl<SchemaEditor> ShowEditor(SchemaEditor.SchemaType type)
+        {
+            return new ShownControl<SchemaEditor>(new SchemaEditor { ControlSchemaType = type });
+        }
+
+        [Fact]
+        public void InfersSchemaFromSampleValidatesItAndPreviewsIt()
+        {
+            using (var shown = ShowEditor(SchemaEditor.SchemaType.Output))
+            using (var boxes = new MessageBoxes())
+            {
+                SchemaEditor editor = shown.Control;
+                editor.XmlSchema = Sample;
+                Assert.True(editor.inferSchema.Enabled);
+
+                editor.inferSchema.PerformClick();
+
+                // The inferred schema is shown; an output schema gets the tool's namespace.
+                XmlSchema shownSchema = editor.XmlSchemaSet.Schemas().Cast<XmlSchema>().Single();
+                Assert.Equal("http://www.vendor.example/WebSvcCon", shownSchema.TargetNamespace);
+                Assert.True(editor.ShownSchemaReadSuccessfully);
+                Assert.Contains("name=\"Order\"", editor.XmlSchema);
+
+                editor.validateSchema.PerformClick();
+                Assert.Contains(boxes.Shown, text => text.Contains("<Schema is valid>"));
+                Assert.True(editor.IsSchemaSetValid);
+
+                editor.schemaEditorTab.SelectedIndex = SchemaEditorController.OUTPUT_XML_INDEX;
+                Application.DoEvents();
+                TreeNode root = editor.resultSchema.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal("Order", root.Text);
+                Assert.Equal(new[] { "Id", "Item" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text).Take(2));
+                TreeNode item = root.Nodes.Cast<TreeNode>().First(n => n.Text == "Item");
+                Assert.Contains(item.Nodes.Cast<TreeNode>(), n => n.Text == "sku");
+            }
+        }
+
+        [Fact]
+        public void InputSchemaKeepsNoNamespaceAndEditedTextReplacesTheSchema()
+        {
+            using (var shown = ShowEditor(SchemaEditor.SchemaType.Input))
+            using (new MessageBoxes())
+            {
+                SchemaEditor editor = shown.Control;
+                editor.XmlSchema = Sample;
+                editor.inferSchema.PerformClick();
+                Assert.True(string.IsNullOrEmpty(editor.XmlSchemaSet.Schemas().Cast<XmlSchema>().Single().TargetNamespace));
+
+                editor.XmlSchema = editor.XmlSchema.Replace("name=\"Order\"", "name=\"Basket\"");
+
+                XmlSchema edited = editor.XmlSchemaSet.Schemas().Cast<XmlSchema>().Single();
+                Assert.Contains(edited.Items.OfType<XmlSchemaElement>(), e => e.Name == "Basket");
+                Assert.True(editor.IsSchemaSetValid);
+            }
+        }
+
+        [Fact]
+        public void TextThatIsNoSchemaIsInvalidAndBlocksThePreview()
+        {
+            using (var shown = ShowEditor(SchemaEditor.SchemaType.Output))
+            using (var boxes = new MessageBoxes())
+            {
+                SchemaEditor editor = shown.Control;
+                editor.XmlSchema = Sample;
+                editor.inferSchema.PerformClick();
+                editor.XmlSchema = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element";
+
+                Assert.False(editor.ShownSchemaReadSuccessfully);
+                Assert.False(editor.IsSchemaSetValid);
+                Assert.Contains(boxes.Shown, text => text.Contains("<Provided schema is not valid>"));
+
+                editor.schemaEditorTab.SelectedIndex = SchemaEditorController.OUTPUT_XML_INDEX;
+                Application.DoEvents();
+                Assert.Equal(SchemaEditorController.SCHEMA_INDEX, editor.schemaEditorTab.SelectedIndex);
+                Assert.Contains(boxes.Shown, text => text.Contains("<Please validate schema first>"));
+            }
+        }
+
+        [Fact]
+        public void SampleThatIsNeitherXmlNorJsonIsRefused()
+        {
+            using (var shown = ShowEditor(SchemaEditor.SchemaType.Output))
+            using (var boxes = new MessageBoxes())
+            {
+                SchemaEditor editor = shown.Control;
+                XmlSchemaSet before = editor.XmlSchemaSet;
+                editor.XmlSchema = "Order: 7, Pen";
+
+                editor.inferSchema.PerformClick();
+
+                Assert.Same(before, editor.XmlSchemaSet);
+                Assert.Contains(boxes.Shown, text => text.Contains("<Schema cannot be inferred"));
+            }
+        }
+    }
+}

@@ -7,12 +7,10 @@ namespace Lanrinex
     /// <summary>
     /// A named HTTP header with its value. AllowMapping lets the step map a value into it.
     /// </summary>
-    public class Header : LanrinexObject
+    public class Header : SimpleParameter
     {
         #region Properties
 
-        public string Name { get; set; }
-        public string Value { get; set; }
         public bool AllowMapping { get; set; }
 
         #endregion

@@ -154,3 +154,49 @@ namespace Dtl.Shared.Logging
         }
     }
 }
+
+namespace Dtl.Shared.Helpers
+{
+    /// <summary>The DTL library's progress window: a small window with a title, a caption and a message line.</summary>
+    public static class ProgressFormHelper
+    {
+        private static System.Windows.Forms.Form _form;
+        private static System.Windows.Forms.Label _message;
+
+        public static void CreateProgressForm(string title, string caption, string message, bool topMost, System.Windows.Forms.IWin32Window owner)
+        {
+            CloseProgressForm();
+            _form = new System.Windows.Forms.Form { Text = title, TopMost = topMost, Width = 360, Height = 120, ShowInTaskbar = false };
+            _message = new System.Windows.Forms.Label { Dock = System.Windows.Forms.DockStyle.Fill, Text = caption + System.Environment.NewLine + message };
+            _form.Controls.Add(_message);
+            _form.Show(owner);
+        }
+
+        public static void UpdateProgress(string message)
+        {
+            if (_message != null)
+            {
+                _message.Text = message;
+                _message.Refresh();
+            }
+        }
+
+        public static void HideProgressForm()
+        {
+            if (_form != null)
+            {
+                _form.Hide();
+            }
+        }
+
+        public static void CloseProgressForm()
+        {
+            if (_form != null)
+            {
+                _form.Close();
+                _form = null;
+                _message = null;
+            }
+        }
+    }
+}

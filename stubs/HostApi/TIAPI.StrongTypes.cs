@@ -99,6 +99,10 @@ namespace TIAPI.StrongTypes
         void SaveEntry();
         IStoreEntry FindFirstChildEntry(Guid entryType);
         IStoreEntry FindNextChildEntry();
+        /// <summary>Adds a child entry of the given type (the tool keeps its configurations in children of its global entry).</summary>
+        IStoreEntry CreateChildEntry(Guid entryType);
+        /// <summary>Removes this entry, with its children, from its parent.</summary>
+        void DeleteEntry();
     }
 
     public interface IStoreEntryCleanup
@@ -231,10 +235,6 @@ namespace TIAPI.StrongTypes
         object[] DispatchCall(string callName, object[] inParams);
     }
 
-    public interface IFriendlyParameterValidator
-    {
-        bool AreTheSame();
-    }
 
     // ---- interfaces the tool implements, called by the host ----
 

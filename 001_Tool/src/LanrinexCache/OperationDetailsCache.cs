@@ -69,10 +69,10 @@ namespace Tool.LanrinexCache
 			{
 				switch (httpOp.Request.Type)
 				{
-					case Lanrinex.HttpOperation.HttpOperationType.HttpGET:
-					case Lanrinex.HttpOperation.HttpOperationType.HttpPOST:
-					case Lanrinex.HttpOperation.HttpOperationType.HttpPUT:
-					case Lanrinex.HttpOperation.HttpOperationType.HttpDELETE:
+					case Lanrinex.HttpOperation.HttpOperationType.GET:
+					case Lanrinex.HttpOperation.HttpOperationType.POST:
+					case Lanrinex.HttpOperation.HttpOperationType.PUT:
+					case Lanrinex.HttpOperation.HttpOperationType.DELETE:
 						return httpOp.Response.IsDataExposed || httpOp.Response.AreResponseHttpHeadersAvailable;
 					default:
 						return false;
@@ -118,7 +118,7 @@ namespace Tool.LanrinexCache
       {
         return (operation as Lanrinex.HttpOperation).Request.Type;
       }
-      return Lanrinex.HttpOperation.HttpOperationType.HttpGET;
+      return Lanrinex.HttpOperation.HttpOperationType.GET;
     }
 
     private bool GetUsesOldStyleWrappers(Lanrinex.Operation operation)
@@ -382,10 +382,10 @@ namespace Tool.LanrinexCache
 			else if (operation is HttpOperation)
 			{
 				Lanrinex.HttpOperation httpOperation = operation as Lanrinex.HttpOperation;
-				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.HttpPOST
-					|| httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.HttpPUT)
+				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.POST
+					|| httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.PUT)
 				{
-					return httpOperation.Request.PostingMode == Lanrinex.HttpOperation.RequestSettings.PostingModeEnum.TextPostBody;
+					return httpOperation.Request.PostingMode == Lanrinex.HttpOperation.RequestSettings.PostingModeEnum.PostOutputFromAnotherTask;
 				}
 				else
 					return false;
@@ -408,15 +408,15 @@ namespace Tool.LanrinexCache
 			if (operation is HttpOperation)
 			{
 				Lanrinex.HttpOperation httpOperation = operation as Lanrinex.HttpOperation;
-				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.HttpPOST)
+				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.POST)
 				{
 					return httpOperation.Request.InputSchema;
 				}
-				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.HttpPUT)
+				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.PUT)
 				{
 					return httpOperation.Request.InputSchema;
 				}
-				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.HttpGET)
+				if (httpOperation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.GET)
 				{
 					return httpOperation.Request.InputSchema;
 				}
@@ -444,7 +444,7 @@ namespace Tool.LanrinexCache
 			if (operation is HttpOperation)
 			{
 				Lanrinex.HttpOperation httpOperation = operation as Lanrinex.HttpOperation;
-				if (httpOperation.Request.Type != Lanrinex.HttpOperation.HttpOperationType.HttpDELETE)
+				if (httpOperation.Request.Type != Lanrinex.HttpOperation.HttpOperationType.DELETE)
 				{
 					if (httpOperation.Request.InputSchemaSet.Count == 0 && !string.IsNullOrEmpty(httpOperation.Request.InputSchema))
 					{
@@ -613,7 +613,7 @@ namespace Tool.LanrinexCache
 			if (operation is HttpOperation)
 			{
 				Lanrinex.HttpOperation httpOp = operation as Lanrinex.HttpOperation;
-				if (httpOp.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.QueryString)
+				if (httpOp.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.HttpQuery)
 				{
 					foreach (Lanrinex.SimpleParameter param in httpOp.Request.HttpQueryParameters)
 					{

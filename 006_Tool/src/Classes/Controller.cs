@@ -679,8 +679,8 @@ namespace Tool.Classes
 
                 if (Operation != null)
                 {
-                    if (Operation.OperationType == OperationType.Operation ||
-                        Operation.OperationType == OperationType.AddUpdate)
+                    if (Operation.OperationType == OperationType.HTTP ||
+                        Operation.OperationType == OperationType.WSDL)
                     {
                         XmlSchemaElement operationElement = new XmlSchemaElement();
                         operationElement.Name = Operation.Name;
@@ -700,13 +700,13 @@ namespace Tool.Classes
                         outerType.Particle = outerSequence;
                         operationElement.SchemaType = outerType;
                     }
-                    else if (Operation.OperationType == OperationType.Multioperation)
+                    else if (Operation.OperationType == OperationType.MULTIOP)
                     {   // ... a bit ugly.
                         outerType.Particle = outerSequence;
                         topElement.SchemaType = outerType;
                     }
 
-                    if (Operation.OperationType == OperationType.Operation)
+                    if (Operation.OperationType == OperationType.HTTP)
                     {
                         // The parameters-and-headers schema must be compiled before use, because
                         // ElementSchemaType is only filled in by compilation.
@@ -784,7 +784,7 @@ namespace Tool.Classes
                         referenceDecorator.Decorate();
                     }
 
-                    if (Operation.OperationType != OperationType.Operation && 
+                    if (Operation.OperationType != OperationType.HTTP && 
                         this.InputSchemaSet != null && this.InputSchemaSet.Count > 0)
                     {   // only add the WSC namespace types
                         // Here only named types from schemas in the WebSvcCon namespace are
@@ -805,7 +805,7 @@ namespace Tool.Classes
                         }
                     }
 
-                    if (Operation.OperationType == OperationType.AddUpdate)
+                    if (Operation.OperationType == OperationType.WSDL)
                     {
                         if (this.InputSchemaSet != null && this.InputSchemaSet.Count > 0)
                         {
@@ -824,7 +824,7 @@ namespace Tool.Classes
                             }
                         }
                     }
-                    else if (Operation.OperationType == OperationType.Multioperation)
+                    else if (Operation.OperationType == OperationType.MULTIOP)
                     {
                         if (this.InputSchemaSet != null && this.InputSchemaSet.Count > 0)
                         {
@@ -882,7 +882,7 @@ namespace Tool.Classes
                 result.CompilationSettings.EnableUpaCheck = false;
                 result.Add(schema);
                 // incorporate all imported/included schemas in the output schemaset
-                if (Operation.OperationType != OperationType.Operation)
+                if (Operation.OperationType != OperationType.HTTP)
                 {
                     // Only the schemas not merged above are incorporated. For Operation, the whole
                     // input set is incorporated instead. Operation must be set here, since its
@@ -1821,11 +1821,11 @@ namespace Tool.Classes
                     // A parameter that is neither a header, a query parameter nor custom data is
                     // given an element that is attached to no sequence, so it does not appear in
                     // the schema.
-                    if (param.Type == ParameterType.Header)
+                    if (param.Type == ParameterType.HTTPHeader)
                     {
                         headerTypeSequence.Items.Add(singleParam);
                     }
-                    else if (param.Type == ParameterType.QueryParameter || param.Type == ParameterType.CustomData)
+                    else if (param.Type == ParameterType.HTTPQuery || param.Type == ParameterType.Input)
                     {
                         queryTypeSequence.Items.Add(singleParam);
                     }
@@ -1940,7 +1940,7 @@ namespace Tool.Classes
             AddMainElementAttribute(rootElement);
 
             XmlSchemaSet restSchemaSet = new XmlSchemaSet();
-            if (Operation.OperationType == OperationType.Multioperation)
+            if (Operation.OperationType == OperationType.MULTIOP)
             {
                 XmlSchemaSet tempSet = Operation.OutputSchemaSet;
                 int i = 0;
@@ -1997,8 +1997,8 @@ namespace Tool.Classes
                     rootSequence.Items.Insert(0, cookieElement);
                 }
             }
-            else if (Operation.OperationType == OperationType.Operation ||
-                Operation.OperationType == OperationType.AddUpdate)
+            else if (Operation.OperationType == OperationType.HTTP ||
+                Operation.OperationType == OperationType.WSDL)
             {
                 XmlSchemaElement operationElement = new XmlSchemaElement();
                 operationElement.Name = Operation.Name;
@@ -2101,7 +2101,7 @@ namespace Tool.Classes
 
         private void combineWithOperationSchema(XmlSchemaSequence outputSchemaSequence)
         {
-            if (Operation.OperationType == OperationType.AddUpdate)
+            if (Operation.OperationType == OperationType.WSDL)
             {
                 combineWithMultiOpSchema(outputSchemaSequence);
             }

@@ -11,7 +11,7 @@ namespace Tool.Classes
     /// Compares the query and header parameters now configured with those recorded in a saved
     /// schema set, by name only.
     /// </summary>
-    internal class FriendlyParameterValidator
+    internal class FriendlyParameterValidator : IFriendlyParameterValidator
     {
         private IList<NamedParameterWrapper> _newQueryAndHttpHeaderParameters;
         private IList<NamedParameterWrapper> _orginalQueryParameters;

@@ -14,6 +14,19 @@ namespace Dtl.Config.Interfaces
     {
         bool Enabled { set; }
     }
+
+    /// <summary>The mapping that a DTL editor holds: its schemas, its transformation and whether it is complete.</summary>
+    public interface IDtlConfiguration
+    {
+        bool AreConsumersSatisfied { get; }
+        bool IsConfigurationValid { get; }
+        XmlSchemaSet SourceSchemaSet { set; }
+        XmlSchemaSet DestinationSchemaSet { get; set; }
+        Transformation Transformation { get; set; }
+        System.Collections.Generic.List<ConnectionInfo> UsedConnectionsList { get; }
+        void Clear();
+        void SetConnectionsManager(IDatabaseConnectionsManager connectionsManager);
+    }
 }
 
 namespace Dtl.Config.Ui.Controls

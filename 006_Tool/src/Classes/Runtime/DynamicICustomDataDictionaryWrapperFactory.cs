@@ -8,6 +8,7 @@ using System.Reflection;
 using System.IO;
 using Microsoft.Win32;
 using Tool.Classes.Runtime;
+using TIAPI.StrongTypes;
 
 namespace Tool.Classes.Runtime
 {

@@ -249,15 +249,15 @@ namespace Tool.Classes
 			{
 				if (_operation.Details.OperationType == "HttpOperation")
 				{
-					return Enums.OperationType.HttpOperation;
+					return Enums.OperationType.HTTP;
 				}
 				if (_operation.Details.OperationType == "WsdlOperation")
 				{
-					return Enums.OperationType.WsdlOperation;
+					return Enums.OperationType.WSDL;
 				}
 				if (_operation.Details.OperationType == "MultipleOperation")
 				{
-					return Enums.OperationType.MultipleOperation;
+					return Enums.OperationType.MULTIOP;
 				}
 				throw new NotSupportedException();
 			}
@@ -374,9 +374,9 @@ namespace Tool.Classes
 				switch (_parameter.Type)
 				{
 					case "HTTPQuery":
-						return Tool.Enums.ParameterType.Query;
+						return Tool.Enums.ParameterType.HTTPQuery;
 					case "HTTPHeader":
-						return Tool.Enums.ParameterType.Header;
+						return Tool.Enums.ParameterType.HTTPHeader;
 					case "Input":
 						return Tool.Enums.ParameterType.Input;
 					default:

@@ -64,5 +64,7 @@ namespace Tool.Tests.Solvelio
         public void SaveEntry() { SaveCount++; }
         public IStoreEntry FindFirstChildEntry(Guid entryType) { return null; }
         public IStoreEntry FindNextChildEntry() { return null; }
+        public IStoreEntry CreateChildEntry(Guid entryType) { throw new NotSupportedException(); }
+        public void DeleteEntry() { throw new NotSupportedException(); }
     }
 }

@@ -114,15 +114,26 @@ namespace Lanrinex {
       : base(read(entry, fieldName, compressedFlagFieldName)) {
     }
 
+    /// <summary>
+    /// A field that was never written reads as empty, and a missing flag as not compressed.
+    /// </summary>
     private static string read(IEntryData entry, string fieldName, string compressedFlagFieldName) {
-      string text = Convert.ToString(entry.GetField(fieldName)) ?? "";
-      object flag = entry.GetField(compressedFlagFieldName);
+      string text = Convert.ToString(getField(entry, fieldName)) ?? "";
+      object flag = getField(entry, compressedFlagFieldName);
       if (flag == null || !Convert.ToBoolean(flag) || text.Length == 0) {
         return text;
       }
       using (var input = new GZipStream(new MemoryStream(Convert.FromBase64String(text)), CompressionMode.Decompress))
       using (var reader = new StreamReader(input, Encoding.UTF8)) {
         return reader.ReadToEnd();
+      }
+    }
+
+    private static object getField(IEntryData entry, string fieldName) {
+      try {
+        return entry.GetField(fieldName);
+      } catch (FieldNotFoundException) {
+        return null;
       }
     }
   }

@@ -153,6 +153,11 @@ namespace Dtl.Runtime
         {
             public DestinationElement(DtlEngine engine, XmlSchemaSet schemaSet)
             {
+                // The engine works on compiled schemas: their elements carry their types.
+                if (!schemaSet.IsCompiled)
+                {
+                    schemaSet.Compile();
+                }
                 InputSchemaSet = schemaSet;
                 DataRoot = new DestinationRoot(engine, schemaSet);
             }

@@ -28,9 +28,11 @@ namespace TIAPI.StrongTypes
 
     public enum ObjectType { TextFile, CustomObject, CustomMemoryObject, Recordset, RecordSource }
 
-    public enum StepFailOptions { FailOnError, StepContinueOnError, StopTaskIfFailed }
+    /// <summary>The step editor and the runtime name the stopping option each in their own words; they are one value.</summary>
+    public enum StepFailOptions { FailOnError, StepContinueOnError, StopTaskIfFailed = FailOnError }
 
-    public enum TaskFailOptions { FailTask, TaskContinueOnError, FailOnUserActionOf }
+    /// <summary>Likewise the option that fails the task.</summary>
+    public enum TaskFailOptions { FailOnUserActionOf, TaskContinueOnError, FailTask = FailOnUserActionOf }
 
     public enum StepStatus { SS_INPROGRESS, SS_COMPLETE, SS_ERROR }
 

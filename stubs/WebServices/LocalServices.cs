@@ -95,7 +95,7 @@ namespace WebServices
                 HttpListenerContext context;
                 try { context = _listener.GetContext(); }
                 catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                new Thread(() => Handle(context)) { IsBackground = true }.Start();
             }
         }
 
@@ -111,6 +111,7 @@ namespace WebServices
                 Run(call);
                 var response = context.Response;
                 response.StatusCode = call.Status;
+                response.KeepAlive = false;
                 foreach (var h in call.ResponseHeaders) response.AddHeader(h.Key, h.Value);
                 var bytes = Encoding.UTF8.GetBytes(call.ResponseBody ?? string.Empty);
                 if (call.ResponseBody != null) response.ContentType = call.ResponseType + (call.ResponseType.Contains("charset") ? "" : "; charset=utf-8");

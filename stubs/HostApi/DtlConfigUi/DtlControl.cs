@@ -1,7 +1,10 @@
 // Stand-in for the host maker's DTL mapping editor control (Dtl.Config.Ui.Controls.DtlControl) and the
-// Dtl.Config.Interfaces.IDtlDeprecatedResolver it offers. The real control is a whole mapping designer; this plain
-// stand-in keeps the transformation it is given, shows the source and destination schema sets as trees under their
-// titles, and hands the transformation back with the schema sets it holds. Members are the ones the tool calls.
+// Dtl.Config.Interfaces.IDtlDeprecatedResolver and IDtlConfiguration it offers. The real control is a whole mapping
+// designer; this plain stand-in keeps the transformation it is given, shows the source and destination schema sets as
+// trees under their titles, and hands the transformation back with the schema sets it holds. It draws no links: the
+// stand-in DTL engine copies the source into the destination, so the destination is fed once there is a source.
+// Members are the ones the tool calls.
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml.Schema;
 using Dtl.Config.Interfaces;
@@ -31,7 +34,7 @@ namespace Dtl.Config.Interfaces
 
 namespace Dtl.Config.Ui.Controls
 {
-    public class DtlControl : UserControl, IDtlDeprecatedResolver
+    public class DtlControl : UserControl, IDtlDeprecatedResolver, IDtlConfiguration
     {
         private readonly Label _sourceTitle = new Label();
         private readonly Label _destinationTitle = new Label();
@@ -39,6 +42,7 @@ namespace Dtl.Config.Ui.Controls
         private readonly TreeView _destinationTree = new TreeView();
         private readonly Label _tip = new Label();
         private Transformation _transformation = Transformation.CreateDefault();
+        private readonly List<ConnectionInfo> _usedConnections = new List<ConnectionInfo>();
 
         public DtlControl()
         {
@@ -113,6 +117,52 @@ namespace Dtl.Config.Ui.Controls
         public Transformation GetTransformation()
         {
             return _transformation;
+        }
+
+        public Transformation Transformation
+        {
+            get { return GetTransformation(); }
+            set { SetTransformation(value); }
+        }
+
+        /// <summary>A destination with elements needs a source to be fed from.</summary>
+        public bool AreConsumersSatisfied
+        {
+            get { return DestinationSchemaSet.Count == 0 || SourceSchemaSet.Count > 0; }
+        }
+
+        /// <summary>Both schema sets compile.</summary>
+        public bool IsConfigurationValid
+        {
+            get { return compiles(SourceSchemaSet) && compiles(DestinationSchemaSet); }
+        }
+
+        /// <summary>The stand-in makes no database lookups, so it uses no shared connection.</summary>
+        public List<ConnectionInfo> UsedConnectionsList
+        {
+            get { return _usedConnections; }
+        }
+
+        /// <summary>Drops the mapping (inputs, script); the schema sets of both sides stay.</summary>
+        public void Clear()
+        {
+            Transformation cleared = Transformation.CreateDefault();
+            cleared.SourceElement.SchemaSet = _transformation.SourceElement.SchemaSet;
+            cleared.DestinationElement.SchemaSet = _transformation.DestinationElement.SchemaSet;
+            SetTransformation(cleared);
+        }
+
+        private static bool compiles(XmlSchemaSet set)
+        {
+            try
+            {
+                set.Compile();
+                return true;
+            }
+            catch (XmlSchemaException)
+            {
+                return false;
+            }
         }
 
         private static void ShowSchemaSet(TreeView tree, XmlSchemaSet set)

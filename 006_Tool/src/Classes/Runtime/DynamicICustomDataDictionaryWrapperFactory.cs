@@ -87,7 +87,7 @@ namespace Tool.Classes.Runtime
 
             // The referenced assembly is found through the /lib paths set below.
             CompilerParameters options = new CompilerParameters(new string[] { "iwntypen.dll" });
-            options.CompilerOptions = String.Format(" /lib:{0},\"{1}\"", @"""C:\Program Files\Reference Assemblies\Microsoft\Framework\v3.0""",
+            options.CompilerOptions = String.Format(" /lib:\"{0}\",\"{1}\"", System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory().TrimEnd('\\', '/'),
                 DynamicICustomDataDictionaryWrapperFactory.GetCompilerPathForIwntypen());
             options.GenerateInMemory = true;
 
@@ -95,7 +95,7 @@ namespace Tool.Classes.Runtime
 
             // Compile errors are gathered into one exception with the class name and each error
             // text.
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 StringBuilder errorMessage = new StringBuilder();
                 errorMessage.AppendLine(string.Format("Compiler errors generating  {0}", className));

@@ -642,7 +642,7 @@ namespace Tool.Classes.Runtime
                 errorInformation.AppendChild(result.CreateElement("Language")).InnerText = exception.Reason.GetMatchingTranslation().XmlLang;
             }
             MessageFault uncereializedDetailMessageFault = exception.CreateMessageFault();
-            if (uncereializedDetailMessageFault.Actor.Length > 0)
+            if (!string.IsNullOrEmpty(uncereializedDetailMessageFault.Actor))
             {
                 errorInformation.AppendChild(result.CreateElement("Source")).InnerText = uncereializedDetailMessageFault.Actor;
             }

@@ -722,7 +722,11 @@ namespace Tool.Classes.Runtime
 
             // The serializer and data contract importer options must be in importer state before
             // contracts are imported, so the generated types go into the same compile unit.
-            AddStateXmlSerializerImportOptions(compiler, importer, importedCodeCompileUnit);
+            // Mono's XmlSerializerImportOptions has none of these options, so there they are not set.
+            if (!RunsOnMono)
+            {
+                AddStateXmlSerializerImportOptions(compiler, importer, importedCodeCompileUnit);
+            }
             AddStateXsdDataContractImporter(compiler, importer, importedCodeCompileUnit);
 
             var serviceContractGenerator = new ServiceContractGenerator(importedCodeCompileUnit);
@@ -762,7 +766,7 @@ namespace Tool.Classes.Runtime
                 }
                 throw new Exception(errorStrBuilder.ToString());
             }
-                var parameters = new CompilerParameters(new[]{"System.Web.Services.dll", "System.Xml.dll", "System.ServiceModel.dll"})
+                var parameters = new CompilerParameters(new[]{"System.dll", "System.Runtime.Serialization.dll", "System.Web.Services.dll", "System.Xml.dll", "System.ServiceModel.dll"})
 						             	{
 						             		CompilerOptions = String.Format(" /lib:\"{0}\"", System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory().TrimEnd('\\', '/'))
 						             	};
@@ -787,6 +791,21 @@ namespace Tool.Classes.Runtime
             // A first importer supplies its default policy and WSDL extensions, so the second can
             // be built with the same extensions and the maximum metadata quotas.
             var importer = new WsdlImporter(metadata);
+            // Mono's WCF has no metadata quotas: there the first importer is used as it is.
+            if (RunsOnMono)
+            {
+                return importer;
+            }
+            return CreateWsdlImporterWithMaxQuotas(metadata, importer);
+        }
+
+        private static bool RunsOnMono
+        {
+            get { return Type.GetType("Mono.Runtime") != null; }
+        }
+
+        private static WsdlImporter CreateWsdlImporterWithMaxQuotas(MetadataSet metadata, WsdlImporter importer)
+        {
             return new WsdlImporter(metadata,
                                     importer.PolicyImportExtensions,
                                     importer.WsdlImportExtensions,

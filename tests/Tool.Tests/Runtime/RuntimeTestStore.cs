@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Schema;
+using Dtl.Config.Interfaces;
+using Dtl.Shared.DataObjects;
+using Host;
+using Lanrinex;
+using solvelio;
+using solvelio.Interfaces.Parsers;
+using TIAPI.StrongTypes;
+using Tool.Classes;
+using WebServices;
+
+namespace Tool.Tests.Runtime
+{
+    /// <summary>
+    /// A host store in a temp folder with the local services running: configurations are made as the
+    /// wizard makes them and saved through the configuration collection, steps as the step editor's
+    /// controller saves them, and steps run through Host.exe's runner.
+    /// </summary>
+    internal sealed class RuntimeTestStore : IDisposable
+    {
+        internal readonly LocalServices Services = LocalServices.StartOnFreePort();
+        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "tool-store-" + Guid.NewGuid().ToString("N"));
+
+        internal RuntimeTestStore()
+        {
+            Directory.CreateDirectory(Folder);
+        }
+
+        /// <summary>A configuration read from the local SOAP service's WSDL, through VersionedCore as the wizard does.</summary>
+        internal WsdlWebService AddSoapConfiguration(string name)
+        {
+            var project = new global::Lanrinex.Lanrinex { Name = name };
+            string folder = Path.GetDirectoryName(new Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath);
+            IWSDLReader reader = new VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateWSDLReader(Services.Soap.Url + "?wsdl", false, false, null);
+            IWSDLParser parser;
+            Tool.Parsers.LongParsingWrapper.Run();
+            try
+            {
+                Tool.Parsers.LongParsingWrapper.InvokeReader(reader);
+                parser = VersionedCore.Current.CreateWSDLParser(reader, project);
+                Tool.Parsers.LongParsingWrapper.InvokeParse(parser);
+            }
+            finally
+            {
+                Tool.Parsers.LongParsingWrapper.Stop();
+            }
+            IWSDLParserOutputData data = parser.GetData();
+            WsdlWebService service = project.CreateWsdlWebService(project.GUID);
+            service.Name = name;
+            service.EmbeddedWsdls.AddRange(data.WSDLs);
+            service.ImportedSchemas.AddRange(data.XmlSchemas);
+            service.UseOldStyleWrappers = data.IsOldStyleWrapper;
+            foreach (var pair in data.WebServiceUrls)
+            {
+                ExportParameter url = project.CreateExportParameter(service.ServiceUrls.GUID);
+                url.Name = pair.Key;
+                url.Value = pair.Value;
+                service.ServiceUrls.Add(url);
+            }
+            string port = data.Operations.Keys.First();
+            service.SelectedEndPoint = port;
+            service.AvailableEndPoints.Add(port);
+            foreach (WsdlOperation parsed in data.Operations[port])
+            {
+                WsdlOperation operation = project.CreateWsdlOperation(service, service.GUID);
+                operation.Name = parsed.Name;
+                operation.MethodName = parsed.MethodName;
+                operation.InputMessageSchema = parsed.InputMessageSchema;
+                operation.OutputMessageSchema = parsed.OutputMessageSchema;
+                operation.FaultMessageSchema = parsed.FaultMessageSchema;
+                service.Operations.Add(operation);
+            }
+            project.WebServices.Add(service);
+            Save(project);
+            return service;
+        }
+
+        internal void Save(global::Lanrinex.Lanrinex project)
+        {
+            StoreEntry global = Runner.OpenGlobal(Folder);
+            new ConfigurationCollection(global).LoadConfigFromStore();
+            Assert(ConfigurationCollection.SaveLanrinexToStoreOrErrorMessage(project));
+            global.SaveEntry();
+        }
+
+        /// <summary>
+        /// A step on the operation, made with the step editor's controller: the input is the XML data
+        /// described by the schema file of the given name, the mapping passes the input's records through.
+        /// </summary>
+        internal void AddStep(string step, string configuration, Operation operation, string inputName, string inputSchema,
+            StepFailOptions stepFail, TaskFailOptions taskFail)
+        {
+            File.WriteAllText(Path.Combine(Folder, inputName + ".xsd"), inputSchema);
+            StoreEntry entry = Runner.OpenStep(Folder, step);
+            var language = new Allador.Utils.LanguageProvider("iwwct");
+            var controller = new Controller(new StepConfigurationData { DtlConfiguration = new MappingConfiguration() }, language, null);
+            List<IMappableObject> inputs = MappableObject.FromFolder(Folder);
+            controller.Load(new StepConfiguration(entry, language), new GlobalConfiguration(Runner.OpenGlobal(Folder)), new MappableObjects(inputs));
+            controller.ConfigurationName = configuration;
+            controller.SetInputData(inputs.First(i => i.ParameterName == inputName), true);
+            controller.SetOperationID(operation.GUID, true);
+            controller.StepFailOption = stepFail;
+            controller.TaskFailOption = taskFail;
+            controller.Save();
+            entry.SaveEntry();
+        }
+
+        internal string Input(string name, string xml)
+        {
+            string file = Path.Combine(Folder, name + ".xml");
+            File.WriteAllText(file, xml);
+            return file;
+        }
+
+        /// <summary>Runs the step as "Host.exe run" does; returns its exit code and what it printed.</summary>
+        internal int Run(string step, string inputFile, out string printed)
+        {
+            var output = new StringWriter();
+            int exitCode = Runner.RunStep(Folder, step, inputFile, output);
+            printed = output.ToString();
+            return exitCode;
+        }
+
+        private static void Assert(bool saved)
+        {
+            if (!saved) throw new InvalidOperationException("the configuration was not saved");
+        }
+
+        public void Dispose()
+        {
+            Services.Dispose();
+            Directory.Delete(Folder, true);
+        }
+
+        /// <summary>The mapping of a step: the transformation with the schemas the controller gives it.</summary>
+        private class MappingConfiguration : IDtlConfiguration
+        {
+            public bool AreConsumersSatisfied { get { return true; } }
+            public bool IsConfigurationValid { get { return true; } }
+            public XmlSchemaSet SourceSchemaSet { set { Transformation.SourceElement.SchemaSet = value; } }
+            public XmlSchemaSet DestinationSchemaSet
+            {
+                get { return Transformation.DestinationElement.SchemaSet; }
+                set { Transformation.DestinationElement.SchemaSet = value; }
+            }
+            public Transformation Transformation { get; set; } = Transformation.CreateDefault();
+            public List<ConnectionInfo> UsedConnectionsList { get { return new List<ConnectionInfo>(); } }
+            public void Clear() { Transformation = Transformation.CreateDefault(); }
+            public void SetConnectionsManager(IDatabaseConnectionsManager connectionsManager) { }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Lanrinex;
+using TIAPI.StrongTypes;
+using Xunit;
+
+namespace Tool.Tests.Runtime
+{
+    /// <summary>
+    /// Steps run as "Host.exe run" runs them: the host's runner calls ToolRuntime, which calls the local services.
+    /// </summary>
+    public class ToolRuntimeTests
+    {
+        private const string Ns = "http://www.allador-software.com/WebSvcCon";
+
+        private static string Customers(params string[] names)
+        {
+            return "<Customers xmlns=\"" + Ns + "\">"
+                + string.Concat(names.Select(n => "<AddCustomer><name>" + n + "</name><city>Oslo</city></AddCustomer>"))
+                + "</Customers>";
+        }
+
+        private static WsdlOperation SoapStep(RuntimeTestStore store, StepFailOptions stepFail, TaskFailOptions taskFail)
+        {
+            WsdlWebService service = store.AddSoapConfiguration("Customers");
+            WsdlOperation add = service.Operations.Single(o => o.Name == "AddCustomer");
+            store.AddStep("add", "Customers", add, "customers", add.InputMessageSchema.Value, stepFail, taskFail);
+            return add;
+        }
+
+        [Fact]
+        public void SoapStepMakesOneCallPerRecord()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                string printed;
+                int exitCode = store.Run("add", store.Input("three", Customers("Ann", "Bob", "Cy")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(3 == Regex.Matches(printed, "<AddCustomerResult>\\d+</AddCustomerResult>").Count, printed);
+                Assert.Contains("SuccessCount: 3", printed);
+                Assert.Equal(new[] { "Ann", "Bob", "Cy" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+            }
+        }
+
+        [Fact]
+        public void RejectedRecordGoesToErrorXmlAndTheOthersStillRun()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                string printed;
+                int exitCode = store.Run("add", store.Input("bad", Customers("Ann", "", "Cy")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("SuccessCount: 2", printed);
+                Assert.Contains("FailCount: 1", printed);
+                string errorXml = printed.Substring(printed.IndexOf("ErrorXML:"));
+                Assert.Contains("name", errorXml.Substring(0, errorXml.IndexOf("Constants:")));
+                Assert.Equal(2, store.Services.Store.Customers().Count);
+            }
+        }
+
+        [Fact]
+        public void RejectedRecordStopsAStepSetToStopTheTask()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                SoapStep(store, StepFailOptions.StopTaskIfFailed, TaskFailOptions.FailTask);
+                string printed;
+                int exitCode = store.Run("add", store.Input("bad", Customers("Ann", "", "Cy")), out printed);
+
+                Assert.True(exitCode == 1, printed);
+                Assert.True(printed.Contains("SS_ERROR"), printed);
+                Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+            }
+        }
+    }
+}

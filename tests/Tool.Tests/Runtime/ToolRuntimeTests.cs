@@ -76,5 +76,25 @@ namespace Tool.Tests.Runtime
                 Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
             }
         }
+
+        [Fact]
+        public void StepExposesTheConfigurationsConstants()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlOperation add = SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                WsdlWebService service = add.ParentWebService;
+                ExportParameter region = service.Project.CreateExportParameter(service.GUID);
+                region.Name = "Region";
+                region.Value = "north";
+                service.Constants.Add(region);
+                store.Save(service.Project);
+                string printed;
+                int exitCode = store.Run("add", store.Input("one", Customers("Ann")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("Customers_Region = north", printed);
+            }
+        }
     }
 }

@@ -492,7 +492,7 @@ namespace Tool
             {
                 // A schema in this namespace whose WebService element is flagged as root wins at
                 // once; otherwise the last schema in this namespace is kept as the fallback.
-                if (schema.TargetNamespace == "http://www.webconnector.example/WebSvcCon")
+                if (schema.TargetNamespace == solvelio.CodeConstants.NSORBISWSTCFG)
                 {
                     if (IsRootSchema(schema))
                     {
@@ -521,7 +521,7 @@ namespace Tool
                         {
                             foreach (XmlAttribute attribute in e.UnhandledAttributes)
                             {
-                                if (attribute.LocalName == "root" && attribute.NamespaceURI == "http://webconnector.example/Schemas/DTL")
+                                if (attribute.LocalName == "root" && attribute.NamespaceURI == solvelio.CodeConstants.DTL_SCHEMA_URI)
                                 {
                                     // The flag value is compared case-insensitively, so "True" and
                                     // "TRUE" also count.

@@ -30,7 +30,7 @@ namespace talridor.SchemaEditor
 		public const int SCHEMA_INDEX = 0;
 		public const int OUTPUT_XML_INDEX = 1;
 
-		private const string DEFAULT_NAMESPACE = "http://www.vendor.example/WebSvcCon";
+		private const string DEFAULT_NAMESPACE = solvelio.CodeConstants.NSORBISWSTCFG;
 
 		#endregion
 

@@ -29,7 +29,7 @@ namespace Tool.Tests.Talridor
 
                 // The inferred schema is shown; an output schema gets the tool's namespace.
                 XmlSchema shownSchema = editor.XmlSchemaSet.Schemas().Cast<XmlSchema>().Single();
-                Assert.Equal("http://www.vendor.example/WebSvcCon", shownSchema.TargetNamespace);
+                Assert.Equal(solvelio.CodeConstants.NSORBISWSTCFG, shownSchema.TargetNamespace);
                 Assert.True(editor.ShownSchemaReadSuccessfully);
                 Assert.Contains("name=\"Order\"", editor.XmlSchema);
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml;
 using System.Xml.Schema;
 using Dtl.Config.Interfaces;
 using Dtl.Shared.DataObjects;
@@ -9,8 +11,10 @@ using Host;
 using Lanrinex;
 using solvelio;
 using solvelio.Interfaces.Parsers;
+using talridor.SchemaEditor;
 using TIAPI.StrongTypes;
 using Tool.Classes;
+using Tool.Tests.Talridor;
 using WebServices;
 
 namespace Tool.Tests.Runtime
@@ -79,6 +83,104 @@ namespace Tool.Tests.Runtime
             return service;
         }
 
+        /// <summary>
+        /// An HTTP configuration on the local resources, set up as the HTTP configuration editor sets it: the
+        /// service's URL, and per operation its method (the new-operation dialog), resource path, URL parameters,
+        /// posting mode and the schemas its schema editors infer from the samples given (XML or JSON).
+        /// </summary>
+        internal HttpWebService AddHttpConfiguration(string name, params HttpOperationSettings[] operations)
+        {
+            var project = new global::Lanrinex.Lanrinex { Name = name };
+            HttpWebService service = project.CreateHttpWebService(project.GUID);
+            service.Name = name;
+            service.UseTLS12 = true;
+            service.Url.Value = Services.BaseUrl + "rest/";
+            foreach (HttpOperationSettings settings in operations)
+            {
+                HttpOperation operation = project.CreateHttpOperation(service, service.GUID);
+                operation.Name = settings.Name;
+                operation.Request.Type = settings.Method;
+                operation.Request.UseWebServiceUrl = true;
+                operation.Request.ResourcePath = settings.ResourcePath;
+                foreach (string parameterName in settings.UrlParameters)
+                {
+                    Parameter parameter = project.CreateParameter(Guid.Empty);
+                    parameter.Name = parameterName;
+                    operation.Request.InputParameters.Add(parameter);
+                }
+                if (settings.InputSample != null)
+                {
+                    operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.XMLDocument;
+                    SetSchemas(operation.Request.InputSchemaSet, InferSchema(SchemaEditor.SchemaType.Input, settings.InputSample, operation.Request.OperationSchemaInfo));
+                }
+                operation.Response.IsDataExposed = true;
+                operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.XML;
+                operation.Response.OutputSchema = string.Empty;
+                SetSchemas(operation.Response.OutputSchemaSet, InferSchema(SchemaEditor.SchemaType.Output, settings.OutputSample, operation.Response.OperationSchemaInfo));
+                operation.Available = true;
+                service.Operations.Add(operation);
+            }
+            project.WebServices.Add(service);
+            Save(project);
+            return service;
+        }
+
+        /// <summary>What the HTTP operation editor is given for one operation.</summary>
+        internal class HttpOperationSettings
+        {
+            public string Name;
+            public HttpOperation.HttpOperationType Method;
+            public string ResourcePath;
+            public string[] UrlParameters = new string[0];
+            /// <summary>A sample of the XML document posted; null for no input document.</summary>
+            public string InputSample;
+            public string OutputSample;
+        }
+
+        /// <summary>The schema editor's inference from a sample pasted into it, with its JSON flags.</summary>
+        private static XmlSchemaSet InferSchema(SchemaEditor.SchemaType type, string sample, OperationSchemaInfo info)
+        {
+            var editor = new SchemaEditor { ControlSchemaType = type, CoreVersion = global::Lanrinex.Lanrinex.CurrentCoreVersion };
+            using (new ShownControl<SchemaEditor>(editor))
+            using (var boxes = new MessageBoxes())
+            {
+                editor.XmlSchema = sample;
+                editor.inferSchema.PerformClick();
+                if (editor.XmlSchemaSet == null || editor.XmlSchemaSet.Count == 0)
+                {
+                    throw new InvalidOperationException("no schema inferred: " + string.Join(" ", boxes.Shown));
+                }
+                info.IsJson = editor.SchemaInfo.IsJson;
+                info.IsPlainArray = editor.SchemaInfo.IsPlainArray;
+                return editor.XmlSchemaSet;
+            }
+        }
+
+        /// <summary>Stores a schema set as the HTTP operation editor's binding object does: one string per schema.</summary>
+        private static void SetSchemas(global::Lanrinex.Collection<string> strings, XmlSchemaSet set)
+        {
+            if (!set.IsCompiled)
+            {
+                set.Compile();
+            }
+            strings.Clear();
+            foreach (XmlSchema schema in set.Schemas())
+            {
+                var text = new StringBuilder();
+                schema.Write(new StringWriter(text));
+                strings.Add(text.ToString());
+            }
+        }
+
+        /// <summary>The schema of an input file, inferred from it.</summary>
+        internal static string SchemaOf(string xml)
+        {
+            XmlSchemaSet set = new XmlSchemaInference().InferSchema(XmlReader.Create(new StringReader(xml)));
+            var text = new StringBuilder();
+            set.Schemas().Cast<XmlSchema>().First().Write(new StringWriter(text));
+            return text.ToString();
+        }
+
         internal void Save(global::Lanrinex.Lanrinex project)
         {
             StoreEntry global = Runner.OpenGlobal(Folder);
@@ -123,6 +225,12 @@ namespace Tool.Tests.Runtime
             int exitCode = Runner.RunStep(Folder, step, inputFile, output);
             printed = output.ToString();
             return exitCode;
+        }
+
+        /// <summary>The schemas the step exposes for its OutputXML, as the step editor stored them.</summary>
+        internal XmlSchemaSet OutputSchemaSet(string step)
+        {
+            return new StepConfiguration(Runner.OpenStep(Folder, step), new Allador.Utils.LanguageProvider("iwwct")).OutputSchemaSet;
         }
 
         private static void Assert(bool saved)

@@ -1,0 +1,93 @@
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Schema;
+using Lanrinex;
+using TIAPI.StrongTypes;
+using Xunit;
+
+namespace Tool.Tests.Runtime
+{
+    /// <summary>
+    /// HTTP steps run as "Host.exe run" runs them, against the local HTTP resources.
+    /// </summary>
+    public class HttpRuntimeTests
+    {
+        private const string Ns = "http://www.allador-software.com/WebSvcCon";
+
+        private static string Calls(string operation, string content)
+        {
+            return "<Calls xmlns=\"" + Ns + "\"><" + operation + ">" + content + "</" + operation + "></Calls>";
+        }
+
+        private static void Step(RuntimeTestStore store, RuntimeTestStore.HttpOperationSettings settings, string input)
+        {
+            HttpWebService service = store.AddHttpConfiguration("Rest", settings);
+            store.AddStep("step", "Rest", service.Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
+                StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+        }
+
+        /// <summary>The OutputXML printed, checked against the schemas the step exposes for it.</summary>
+        private static string ValidOutput(RuntimeTestStore store, string printed)
+        {
+            int start = printed.IndexOf("OutputXML:") + "OutputXML:".Length;
+            string output = printed.Substring(start, printed.IndexOf("ErrorXML:") - start).Trim();
+            XDocument.Parse(output).Validate(store.OutputSchemaSet("step"), (sender, e) => Assert.Fail(e.Message + "\n" + output));
+            return output;
+        }
+
+        [Fact]
+        public void GetAnsweredInJsonComesOutAsXml()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                store.Services.Store.AddCustomer("Bob", "Bergen");
+                store.Services.Store.AddCustomer("Cy", "Oslo");
+                string input = Calls("GetCustomers", "<Parameters><city>Oslo</city></Parameters>");
+                Step(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json?city={city}",
+                    UrlParameters = new[] { "city" },
+                    OutputSample = "{\"Customers\":[{\"Id\":1,\"Name\":\"Ann\",\"City\":\"Oslo\"},{\"Id\":2,\"Name\":\"Bob\",\"City\":\"Bergen\"}]}"
+                }, input);
+
+                string printed;
+                int exitCode = store.Run("step", store.Input("calls", input), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+                string output = ValidOutput(store, printed);
+                Assert.Contains("<Name>Ann</Name>", output);
+                Assert.Contains("<Name>Cy</Name>", output);
+                Assert.DoesNotContain("Bob", output);
+            }
+        }
+
+        [Fact]
+        public void PostSendsTheRecordAsXmlAndOutputsTheAnswer()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                string input = Calls("AddCustomer", "<InputSchema><Customer xmlns=\"\"><Name>Dan</Name><City>Bergen</City></Customer></InputSchema>");
+                Step(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "AddCustomer",
+                    Method = HttpOperation.HttpOperationType.POST,
+                    ResourcePath = "customers",
+                    InputSample = "<Customer><Name>Ann</Name><City>Oslo</City></Customer>",
+                    OutputSample = "<Customer><Id>1</Id><Name>Ann</Name><City>Oslo</City></Customer>"
+                }, input);
+
+                string printed;
+                int exitCode = store.Run("step", store.Input("calls", input), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Equal("Dan Bergen", string.Join("|", store.Services.Store.Customers().Select(c => c.Name + " " + c.City)));
+                int id = store.Services.Store.Customers().Single().Id;
+                Assert.Contains("<Id>" + id + "</Id><Name>Dan</Name>", ValidOutput(store, printed));
+            }
+        }
+    }
+}

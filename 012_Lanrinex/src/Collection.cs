@@ -12,7 +12,7 @@ namespace Lanrinex {
   /// element named after its type; a plain value goes in that element's Value attribute. On reading,
   /// an item is made by the constructor registered for its type and then reads itself.
   /// </summary>
-  public class Collection<T> : LanrinexObject, IList<T> {
+  public class Collection<T> : LanrinexObject, IList<T>, IList {
     private const string VALUE = "Value";
     private List<T> _items = new List<T>();
     private List<Type> _allowedTypes = new List<Type>();
@@ -98,6 +98,19 @@ namespace Lanrinex {
     public int IndexOf(T item) {
       return _items.IndexOf(item);
     }
+
+    // Non-generic IList, so that WinForms can bind a list control or grid to the collection.
+    object IList.this[int index] { get { return this[index]; } set { this[index] = (T)value; } }
+    bool IList.IsFixedSize { get { return false; } }
+    bool IList.IsReadOnly { get { return false; } }
+    int IList.Add(object value) { Add((T)value); return Count - 1; }
+    bool IList.Contains(object value) { return value is T && Contains((T)value); }
+    int IList.IndexOf(object value) { return value is T ? IndexOf((T)value) : -1; }
+    void IList.Insert(int index, object value) { Insert(index, (T)value); }
+    void IList.Remove(object value) { if (value is T) Remove((T)value); }
+    void ICollection.CopyTo(Array array, int index) { ((ICollection)_items).CopyTo(array, index); }
+    bool ICollection.IsSynchronized { get { return false; } }
+    object ICollection.SyncRoot { get { return ((ICollection)_items).SyncRoot; } }
 
     public void CopyTo(T[] array, int arrayIndex) {
       _items.CopyTo(array, arrayIndex);

@@ -50,14 +50,14 @@ namespace Tool.Controls
         }
 
         /// <summary>
-        /// Name, Issuer and ValidFrom require a certificate and are only meaningful while
-        /// CertificateDetailsVisible is true.
+        /// Name, Issuer and ValidFrom are only meaningful while CertificateDetailsVisible is true;
+        /// without a certificate they are empty, as the labels are bound even while hidden.
         /// </summary>
         public string Name
         {
             get
             {
-                return Certificate.Subject;
+                return Certificate == null ? string.Empty : Certificate.Subject;
             }
         }
 
@@ -65,7 +65,7 @@ namespace Tool.Controls
         {
             get
             {
-                return Certificate.Issuer;
+                return Certificate == null ? string.Empty : Certificate.Issuer;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Tool.Controls
         {
             get
             {
-                return Language.Text(LanguageConstants.CERTIFICATE_EXPIRY_DATE, Certificate.NotBefore.ToShortDateString(),
+                return Certificate == null ? string.Empty : Language.Text(LanguageConstants.CERTIFICATE_EXPIRY_DATE, Certificate.NotBefore.ToShortDateString(),
                                                                                 Certificate.NotAfter.ToShortDateString());
             }
         }
@@ -102,6 +102,7 @@ namespace Tool.Controls
         {
             get
             {
+                if (Certificate == null) return string.Empty;
                 int expiresInDays = ExpiresInDays;
 
                 if (expiresInDays > 30)

@@ -47,7 +47,7 @@ namespace Tool.Credentials {
   /// </summary>
   internal void OnChoiceChanged () {
    if (!_form.useCertificateRadio.Checked) {
-    _bo.Mode = CredentialsMode.None;
+    _bo.Mode = CredentialsMode.Credentials;
    } else {
     _bo.Mode = CredentialsMode.Certificate;
    }

@@ -99,7 +99,7 @@ namespace Tool.DefineMultipleOperation
             }
         }
 
-        public MultipleMessageErrorData ErrorData
+        public Lanrinex.MultipleMessageErrorData ErrorData
         {
             get
             {

@@ -249,12 +249,12 @@ namespace Tool.DefineMultipleOperation
 
 			// Subtraction is fine for ordering as long as Ids stay small; large values of opposite
 			// sign would overflow.
-			followingOperations.Sort(delegate(Operation a, Operation b)
+			followingOperations.Sort(delegate(talridor.OperationDesigner.Operation a, talridor.OperationDesigner.Operation b)
 			{
 				return a.Id - b.Id;
 			});
 
-			Operation previousOperation = e.PreviousOperation;
+			talridor.OperationDesigner.Operation previousOperation = e.PreviousOperation;
 			foreach (talridor.OperationDesigner.Operation operation in followingOperations)
 			{
 				// Either mark each following step undefined, or keep its mapping and only rebuild
@@ -282,7 +282,7 @@ namespace Tool.DefineMultipleOperation
 		/// <param name="operation">Current operation</param>
 		/// <param name="operationDesign">Valid OperationDesign of the current operation</param>
 		private Transformation refreshSourceSchemaSet(
-			Operation previousOperation, Operation operation,
+			talridor.OperationDesigner.Operation previousOperation, talridor.OperationDesigner.Operation operation,
 			Lanrinex.OperationDesign operationDesign)
 		{
 			MessageMappingBindingObject bo;
@@ -313,7 +313,7 @@ namespace Tool.DefineMultipleOperation
 		}
 
 		private bool prepareBindingObject(
-			Operation previousOperation, Operation operation,
+			talridor.OperationDesigner.Operation previousOperation, talridor.OperationDesigner.Operation operation,
 			Lanrinex.OperationDesign operationDesign,
 			out MessageMappingBindingObject bo, out DefineMultipleOperationBindingObject boParent)
 		{
@@ -378,7 +378,7 @@ namespace Tool.DefineMultipleOperation
 			}
 		}
 
-		private XmlSchemaSet GetPreviousSchemaSet(Operation previousOperation)
+		private XmlSchemaSet GetPreviousSchemaSet(talridor.OperationDesigner.Operation previousOperation)
 		{
 			XmlSchemaSet set = null;
 
@@ -393,7 +393,7 @@ namespace Tool.DefineMultipleOperation
 		/// <summary>
 		/// Steps without a mapping get a default transformation, so callers always receive one.
 		/// </summary>
-		private Transformation SetupDTL(Operation operation)
+		private Transformation SetupDTL(talridor.OperationDesigner.Operation operation)
 		{
 			if (operation.MappingXml.Empty)
 				return Transformation.CreateDefault();

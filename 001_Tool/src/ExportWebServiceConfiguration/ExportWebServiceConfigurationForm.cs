@@ -252,7 +252,7 @@ namespace Tool.ExportWebServiceConfiguration {
       // 
       // exportParameterBindingSource
       // 
-      this.exportParameterBindingSource.DataSource = typeof(Lanrinex.ExportParameter);
+      this.exportParameterBindingSource.DataSource = typeof(global::Lanrinex.ExportParameter);
       // 
       // selectedParametersGrid
       // 
@@ -308,7 +308,7 @@ namespace Tool.ExportWebServiceConfiguration {
       // 
       // selectedExportParameterBindingSource
       // 
-      this.selectedExportParameterBindingSource.DataSource = typeof(Lanrinex.ExportParameter);
+      this.selectedExportParameterBindingSource.DataSource = typeof(global::Lanrinex.ExportParameter);
       // 
       // panel1
       // 

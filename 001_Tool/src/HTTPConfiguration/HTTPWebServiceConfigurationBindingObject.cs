@@ -25,7 +25,7 @@ namespace Tool.HTTPConfiguration
             WsdlParserData = null;
             _webService = webService;
             _coreVersion = coreVersion;
-            if (_webService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.Windows)
+            if (_webService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.WindowsAuth)
             {
                 // Windows mode starts with "specify logon credentials" on only when a username,
                 // password or domain is already stored, so a service saved with none of them opens
@@ -65,7 +65,7 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode != HttpWebService.HttpAuthModeEnum.None;
+                return _webService.AuthMode != HttpWebService.HttpAuthModeEnum.NoAuth;
             }
             // The setter does nothing on purpose to keep the binding two-way; authentication is
             // switched on or off only through the individual mode properties.
@@ -84,14 +84,14 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.Windows;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.WindowsAuth;
             }
             // Each mode property acts as one radio button: setting it to any value, even false,
             // selects that mode, and the getter compares against the current mode, so only one
             // reads true at a time.
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.Windows;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.WindowsAuth;
             }
         }
 
@@ -99,11 +99,11 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.Open;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.OpenAuth;
             }
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.Open;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.OpenAuth;
             }
         }
 
@@ -111,11 +111,11 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.BasicDigest;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.BasicDigestAuth;
             }
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.BasicDigest;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.BasicDigestAuth;
             }
         }
 
@@ -123,11 +123,11 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.None;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.NoAuth;
             }
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.None;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.NoAuth;
             }
         }
 
@@ -402,11 +402,11 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.X509Certificate;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.X509Auth;
             }
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.X509Certificate;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.X509Auth;
             }
         }
 
@@ -461,11 +461,11 @@ namespace Tool.HTTPConfiguration
         {
             get
             {
-                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.Oauth2Key;
+                return _webService.AuthMode == HttpWebService.HttpAuthModeEnum.OAuth2;
             }
             set
             {
-                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.Oauth2Key;
+                _webService.AuthMode = HttpWebService.HttpAuthModeEnum.OAuth2;
             }
         }
 
@@ -543,21 +543,21 @@ namespace Tool.HTTPConfiguration
 
             switch (_webService.AuthMode)
             {
-                case HttpWebService.HttpAuthModeEnum.BasicDigest:
+                case HttpWebService.HttpAuthModeEnum.BasicDigestAuth:
                     if (string.IsNullOrEmpty(Username))
                     {
                         return new ValidationResult(Language.Text(LanguageConstants.BASIC_AUTHENTICATION_REQUIRES_USERNAME));
                     }
 
                     break;
-                case HttpWebService.HttpAuthModeEnum.Open:
+                case HttpWebService.HttpAuthModeEnum.OpenAuth:
                     if (string.IsNullOrEmpty(SharedSecret) || string.IsNullOrEmpty(ConsumerKey) || string.IsNullOrEmpty(SignatureMethod))
                     {
                         return new ValidationResult(Language.Text(LanguageConstants.OPEN_AUTHENTICATION_REQUIRES_CONSUMERKEY_SHAREDSECRET_SIGNATUREMETHOD));
                     }
 
                     break;
-				case HttpWebService.HttpAuthModeEnum.Oauth2Key:
+				case HttpWebService.HttpAuthModeEnum.OAuth2:
                     // OAuth2 needs a consumer key, username, redirection URL and exchange endpoint
                     // URL. An authorization URL is needed only when the grant type is not exactly
                     // "Client Credentials".
@@ -568,7 +568,7 @@ namespace Tool.HTTPConfiguration
                     }
 
                     break;
-                case HttpWebService.HttpAuthModeEnum.Windows:
+                case HttpWebService.HttpAuthModeEnum.WindowsAuth:
                     // The username is required only when logon credentials are specified; password
                     // and domain may stay empty.
                     if (_specifyLogonCredentails)
@@ -585,7 +585,7 @@ namespace Tool.HTTPConfiguration
                         Domain = null;
                     }
                     break;
-                case HttpWebService.HttpAuthModeEnum.None:
+                case HttpWebService.HttpAuthModeEnum.NoAuth:
                 // No authentication and any unlisted mode need no further checks.
                 default:
                     break;

@@ -708,11 +708,11 @@ namespace Tool.HTTPConfiguration
                 // Credential modes other than these two change nothing on the service here.
                 switch (credentials.Mode)
                 {
-                    case CredentialsMode.NetworkCredentials:
+                    case CredentialsMode.Credentials:
                         setODataCredentials(odataParser);
                         break;
 
-                    case CredentialsMode.CertificateCredentials:
+                    case CredentialsMode.Certificate:
                         setCertificateCredentials(credentials);
                         break;
                 }
@@ -735,11 +735,11 @@ namespace Tool.HTTPConfiguration
             {
                 switch (credentials.Mode)
                 {
-                    case CredentialsMode.NetworkCredentials:
+                    case CredentialsMode.Credentials:
                         setSDataCredentials(sdataParser);
                         break;
 
-                    case CredentialsMode.CertificateCredentials:
+                    case CredentialsMode.Certificate:
                         setCertificateCredentials(credentials);
                         break;
                 }
@@ -768,11 +768,11 @@ namespace Tool.HTTPConfiguration
             // choose Windows.
             if (!string.IsNullOrEmpty(_bo.WebService.Authentication.Domain.Value))
             {
-                _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.Windows;
+                _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.WindowsAuth;
             }
             else
             {
-                _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.Basic;
+                _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.BasicDigestAuth;
             }
         }
 
@@ -783,11 +783,11 @@ namespace Tool.HTTPConfiguration
             {
                 switch (credentials.Mode)
                 {
-                    case CredentialsMode.NetworkCredentials:
+                    case CredentialsMode.Credentials:
                         setWSDLCredentials(wsdlParser);
                         break;
 
-                    case CredentialsMode.CertificateCredentials:
+                    case CredentialsMode.Certificate:
                         setCertificateCredentials(credentials);
                         break;
                 }
@@ -803,7 +803,7 @@ namespace Tool.HTTPConfiguration
             _bo.WebService.Authentication.Username.Value = GetNetworkCredential(wsdlParser.Credentials).UserName;
             _bo.WebService.Authentication.Password.Value = GetNetworkCredential(wsdlParser.Credentials).Password;
             _bo.WebService.Authentication.Domain.Value = GetNetworkCredential(wsdlParser.Credentials).Domain;
-            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.Windows;
+            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.WindowsAuth;
         }
 
         private void setCertificateCredentials(CredentialsData data)
@@ -814,7 +814,7 @@ namespace Tool.HTTPConfiguration
                 // that case the stored certificate value is kept.
                 _bo.WebService.X509Certificate.Value = CertificateHelper.SerializeCertificate(data.Certificate);
             }
-            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.X509;
+            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.X509Auth;
         }
 
         private void setODataCredentials(IODATAParser odataParser)
@@ -822,7 +822,7 @@ namespace Tool.HTTPConfiguration
             _bo.WebService.Authentication.Username.Value = GetNetworkCredential(odataParser.Credentials).UserName;
             _bo.WebService.Authentication.Password.Value = GetNetworkCredential(odataParser.Credentials).Password;
             _bo.WebService.Authentication.Domain.Value = GetNetworkCredential(odataParser.Credentials).Domain;
-            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.Windows;
+            _bo.WebService.AuthMode = HttpWebService.HttpAuthModeEnum.WindowsAuth;
         }
 
         private NetworkCredential GetNetworkCredential(ICredentials credentials)

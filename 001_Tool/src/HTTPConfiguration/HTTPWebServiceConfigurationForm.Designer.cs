@@ -135,7 +135,7 @@ namespace Tool.HTTPConfiguration
             // 
             this.ckEnableLogging.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
             this.ckEnableLogging.AutoSize = true;
-            this.ckEnableLogging.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.BindingObject, "ExtendedLoggingEnabled", true));
+            this.ckEnableLogging.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.BindingObject, "ExtendedLoggingEnabled", true));
             this.ckEnableLogging.Location = new System.Drawing.Point(8, 663);
             this.ckEnableLogging.Name = "ckEnableLogging";
             this.ckEnableLogging.Size = new System.Drawing.Size(108, 17);
@@ -735,7 +735,7 @@ namespace Tool.HTTPConfiguration
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Buttons = Tool.Controls.BaseForm.ButtonsMode.OkCancelApply;
+            this.Buttons = Tool.BaseForm.ButtonsMode.OkCancelApply;
             this.ClientSize = new System.Drawing.Size(701, 774);
             this.Controls.Add(this.tabs);
             this.MinimumSize = new System.Drawing.Size(400, 300);

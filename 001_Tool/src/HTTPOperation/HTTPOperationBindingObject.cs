@@ -214,45 +214,45 @@ namespace Tool.HTTPOperation
         /// </summary>
         public bool IsXmlDocument
         {
-            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.Body; }
+            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.XMLDocument; }
             set { 
                 if(value)
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.Body;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.XMLDocument;
                 }
                 else
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.HTTPGETERequest;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.Unknown;
                 }
             }
         }
 
         public bool IsHttpQuery
         {
-            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.Query; }
+            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.HttpQuery; }
             set { 
                 if(value)
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.Query;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.HttpQuery;
                 }
                 else
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.HTTPGETERequest;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.Unknown;
                 }
             }
         }
 
         public bool IsAnotherTask
         {
-            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.AnotherTask; }
+            get { return _operation.Request.PostingMode == HttpOperation.RequestSettings.PostingModeEnum.PostOutputFromAnotherTask; }
             set {
                 if(value)
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.AnotherTask;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.PostOutputFromAnotherTask;
                 }
                 else
                 {
-                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.HTTPGETERequest;
+                    _operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.Unknown;
                 }
             }
         }
@@ -277,19 +277,19 @@ namespace Tool.HTTPOperation
                 }
                 else
                 {
-                    _operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.XmlOrJSON;
+                    _operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.XML;
                 }
             }
         }
 
         public bool OutputXmlOrJson
         {
-            get { return _operation.Response.MakingDataAvailableMode == HttpOperation.ResponseSettings.ExposingDataMode.XmlOrJSON; }
+            get { return _operation.Response.MakingDataAvailableMode == HttpOperation.ResponseSettings.ExposingDataMode.XML; }
             set
             {
                 if (value)
                 {
-                    _operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.XmlOrJSON;
+                    _operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.XML;
                 }
                 else
                 {

@@ -24,8 +24,8 @@ namespace Tool.HTTPOperation
         {
             get
             {
-                return (_bo.Operation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.Get
-                    || _bo.Operation.Request.Type == Lanrinex.HttpOperation.HttpOperationType.Delete || !_bo.IsXmlDocument
+                return (_bo.Operation.Request.Type == global::Lanrinex.HttpOperation.HttpOperationType.GET
+                    || _bo.Operation.Request.Type == global::Lanrinex.HttpOperation.HttpOperationType.DELETE || !_bo.IsXmlDocument
                     || _form.inputSchemaEditor.IsSchemaSetValid);
             }
         }
@@ -99,7 +99,7 @@ namespace Tool.HTTPOperation
         {
             switch (_bo.Operation.Request.Type)
             {
-                case Lanrinex.HttpOperation.HttpOperationType.Get:
+                case global::Lanrinex.HttpOperation.HttpOperationType.GET:
                     switch (_form.tabs.SelectedTab.Name)
                     {
                         case "generalTab":
@@ -119,7 +119,7 @@ namespace Tool.HTTPOperation
                     }
 
                     break;
-                case Lanrinex.HttpOperation.HttpOperationType.Post:
+                case global::Lanrinex.HttpOperation.HttpOperationType.POST:
                     switch (_form.tabs.SelectedTab.Name)
                     {
                         case "generalTab":
@@ -142,7 +142,7 @@ namespace Tool.HTTPOperation
                     }
 
                     break;
-                case Lanrinex.HttpOperation.HttpOperationType.Put:
+                case global::Lanrinex.HttpOperation.HttpOperationType.PUT:
                     switch (_form.tabs.SelectedTab.Name)
                     {
                         case "generalTab":
@@ -165,7 +165,7 @@ namespace Tool.HTTPOperation
                     }
 
                     break;
-                case Lanrinex.HttpOperation.HttpOperationType.Delete:
+                case global::Lanrinex.HttpOperation.HttpOperationType.DELETE:
                     switch (_form.tabs.SelectedTab.Name)
                     {
                         case "generalTab":

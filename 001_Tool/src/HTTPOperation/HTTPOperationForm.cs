@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Lanrinex;
-using Lanrinex.HttpOperation;
+using static Lanrinex.HttpOperation;
 
 namespace Tool.HTTPOperation
 {
@@ -123,19 +123,19 @@ namespace Tool.HTTPOperation
             // twice for the same type has no further effect.
             switch (_bo.Operation.Request.Type)
             {
-                case HttpOperationType.None:
+                case HttpOperationType.DELETE:
                     {
                         tabs.TabPages.Remove(inputDocumentTab);
 
                     }
                     break;
-                case HttpOperationType.ReceiveOnly:
+                case HttpOperationType.GET:
                     {
                         tabs.TabPages.Remove(inputDocumentTab);
                     }
                     break;
-                case HttpOperationType.Regular:
-                case HttpOperationType.SendonlyResponse:
+                case HttpOperationType.POST:
+                case HttpOperationType.PUT:
                     {
 
                     }

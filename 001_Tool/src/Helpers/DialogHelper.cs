@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using Tool.BindingObject;
+using static Tool.BindingObject;
 using Tool.HTTPConfiguration;
 using Tool.ImportWebServiceConfiguration;
 using Tool.MultipleWebServiceConfiguration;

@@ -83,7 +83,7 @@ namespace Tool.Helpers
                         else {
                             wsdlWebService = bindingObject.Lanrinex.CreateWsdlWebService(bindingObject.Lanrinex.GUID);
                             wsdlWebService.Name = wsdlName != null ? wsdlName : bindingObject.Name;
-                            wsdlWebService.Url.Value = wsdlUrl != null ? wsdlUrl : bindingObject.WsdlUrl;
+                            wsdlWebService.Url.Value = wsdlUrl != null ? wsdlUrl : (bindingObject.IsLocalWsdl ? bindingObject.WsdlFilePath : bindingObject.WsdlUrl);
                             wsdlWebService.UseTLS12 = true;
 
                             var wsdlData = bindingObject.WsdlParserData;
@@ -288,9 +288,9 @@ namespace Tool.Helpers
             bool remove = false;
             HttpWebService httpWebService = webService as HttpWebService;
             // An operation not yet saved is attached for the duration of the raw test.
-            if (httpWebService != null && httpWebService.Operations.Contains(opearation) == false)
+            if (httpWebService != null && httpWebService.Operations.Contains((HttpOperation)opearation) == false)
             {
-                httpWebService.Operations.Add(opearation);
+                httpWebService.Operations.Add((HttpOperation)opearation);
                 remove = true;
             }
             bool remove2 = false;
@@ -310,7 +310,7 @@ namespace Tool.Helpers
 
             if (remove)
             {
-                httpWebService.Operations.Remove(opearation);
+                httpWebService.Operations.Remove((HttpOperation)opearation);
             }
 
 

@@ -26,11 +26,11 @@ namespace Tool.Helpers
 						sharedParam.Name = remover.Remove (sharedParam.Name);
 					}
 					switch (httpWs.AuthMode) {
-						case HttpWebService.HttpAuthModeEnum.Basic:
+						case HttpWebService.HttpAuthModeEnum.BasicDigestAuth:
 							auth.Username.Name = remover.Remove (auth.Username.Name);
 							auth.Password.Name = remover.Remove (auth.Password.Name);
 							break;
-						case HttpWebService.HttpAuthModeEnum.Ntlm:
+						case HttpWebService.HttpAuthModeEnum.WindowsAuth:
 							// NTLM names are prefixed only when a username value exists, so they
 							// are stripped only under the same condition.
 							if (auth.Username != null && !string.IsNullOrEmpty (auth.Username.Value)) {
@@ -39,7 +39,7 @@ namespace Tool.Helpers
 								auth.Domain.Name = remover.Remove (auth.Domain.Name);
 							}
 							break;
-						case HttpWebService.HttpAuthModeEnum.Oauth:
+						case HttpWebService.HttpAuthModeEnum.OpenAuth:
 							auth.SignatureMethod.Name = remover.Remove (auth.SignatureMethod.Name);
 							auth.AccessToken.Name = remover.Remove (auth.AccessToken.Name);
 							auth.ConsumerKey.Name = remover.Remove (auth.ConsumerKey.Name);
@@ -54,11 +54,11 @@ namespace Tool.Helpers
 					}
 					var auth = wsdlWs.Authentication;
 					switch (wsdlWs.AuthMode) {
-						case WsdlWebService.WsdlAuthModeEnum.Basic:
+						case WsdlWebService.WsdlAuthModeEnum.BasicDigest:
 							auth.Username.Name = remover.Remove (auth.Username.Name);
 							auth.Password.Name = remover.Remove (auth.Password.Name);
 							break;
-						case WsdlWebService.WsdlAuthModeEnum.Ntlm:
+						case WsdlWebService.WsdlAuthModeEnum.Windows:
 							if (auth.Username != null && !string.IsNullOrEmpty (auth.Username.Value)) {
 								auth.Username.Name = remover.Remove (auth.Username.Name);
 								auth.Password.Name = remover.Remove (auth.Password.Name);
@@ -101,7 +101,7 @@ namespace Tool.Helpers
 						addParameter (parameters, sharedParam);
 					}
 					switch (httpWs.AuthMode) {
-						case HttpWebService.HttpAuthModeEnum.Basic:
+						case HttpWebService.HttpAuthModeEnum.BasicDigestAuth:
 							if (mode == WorkMode.Export) {
 								auth.Username.Name = webService.Name + "_" + auth.Username.Name;
 								auth.Password.Name = webService.Name + "_" + auth.Password.Name;
@@ -109,7 +109,7 @@ namespace Tool.Helpers
 							addParameter (parameters, auth.Username);
 							addParameter (parameters, auth.Password);
 							break;
-						case HttpWebService.HttpAuthModeEnum.Ntlm:
+						case HttpWebService.HttpAuthModeEnum.WindowsAuth:
 							if (auth.Username != null && !string.IsNullOrEmpty (auth.Username.Value) && mode == WorkMode.Export) {
 								auth.Username.Name = webService.Name + "_" + auth.Username.Name;
 								auth.Password.Name = webService.Name + "_" + auth.Password.Name;
@@ -119,7 +119,7 @@ namespace Tool.Helpers
 							addParameter (parameters, auth.Password);
 							addParameter (parameters, auth.Domain);
 							break;
-						case HttpWebService.HttpAuthModeEnum.Oauth:
+						case HttpWebService.HttpAuthModeEnum.OpenAuth:
 							if (mode == WorkMode.Export) {
 								auth.SignatureMethod.Name = webService.Name + "_" + auth.SignatureMethod.Name;
 								auth.AccessToken.Name = webService.Name + "_" + auth.AccessToken.Name;
@@ -165,7 +165,7 @@ namespace Tool.Helpers
 					}
 					var auth = wsdlWs.Authentication;
 					switch (wsdlWs.AuthMode) {
-						case WsdlWebService.WsdlAuthModeEnum.Basic:
+						case WsdlWebService.WsdlAuthModeEnum.BasicDigest:
 							// Unlike the HTTP case, WSDL Basic auth names are prefixed in every
 							// mode, not only in Export.
 							auth.Username.Name = wsdlWs.Name + "_" + auth.Username.Name;
@@ -173,7 +173,7 @@ namespace Tool.Helpers
 							addParameter (parameters, auth.Username);
 							addParameter (parameters, auth.Password);
 							break;
-						case WsdlWebService.WsdlAuthModeEnum.Ntlm:
+						case WsdlWebService.WsdlAuthModeEnum.Windows:
 							// The NTLM names are prefixed whenever a username value exists, in
 							// every mode.
 							if (auth.Username != null && !string.IsNullOrEmpty (auth.Username.Value)) {

@@ -161,7 +161,7 @@ namespace Tool.Helpers
             if (bo is WSDLConfiguration.WSDLWebServiceConfigurationBindingObject)
             {
                 WSDLWebServiceConfigurationBindingObject wsdlBo = bo as WSDLWebServiceConfigurationBindingObject;
-                return wsdlBo.X509Certificate != null && wsdlBo.AuthMode != WsdlWebService.WsdlAuthModeEnum.X509;
+                return wsdlBo.X509Certificate != null && wsdlBo.AuthMode != WsdlWebService.WsdlAuthModeEnum.X509Certificate;
             }
             else if (bo is HTTPConfiguration.HTTPWebServiceConfigurationBindingObject)
             {

@@ -192,7 +192,7 @@ namespace Tool.MessageMapping
                 // Only HTTP operations that expose their response as an XML document list can feed
                 // a later message, so every other mode hides the documents tab.
                 if ((operation as HttpOperation).Response.MakingDataAvailableMode !=
-                    HttpOperation.ResponseSettings.ExposingDataMode.As300OutXmlDocumentsListAndNextCode)
+                    HttpOperation.ResponseSettings.ExposingDataMode.Document)
                 {
                     _form.tabControl.TabPages.Remove(_form.documentsTab);
                     return;

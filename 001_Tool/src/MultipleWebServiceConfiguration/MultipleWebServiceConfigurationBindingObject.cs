@@ -5,10 +5,10 @@ using iww.TimeSeries;
 using Tool.Controls;
 using Tool.Helpers;
 using Resources = Tool.Resources.Constants;
-using Language = Tool.Resources.Constants._Strings;
 
 namespace Tool.MultipleWebServiceConfiguration
 {
+    using Language = Tool.Resources.Constants._Strings;
     /// <summary>
     /// Provides data binding to the LANRINEX object
     /// </summary>

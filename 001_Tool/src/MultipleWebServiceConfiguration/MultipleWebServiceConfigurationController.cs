@@ -5,7 +5,6 @@ using Tool.Helpers;
 using Tool.HTTPConfiguration;
 using Tool.WSDLConfiguration;
 using HelpMapping = Tool.Resources.HelpMapping;
-using Language = Tool.Resources.Constants._Strings;
 using System.Windows.Forms;
 using System.Web;
 using Resources = Tool.Resources.Constants;
@@ -14,6 +13,7 @@ using Resources = Tool.Resources.Constants;
 
 namespace Tool.MultipleWebServiceConfiguration
 {
+    using Language = Tool.Resources.Constants._Strings;
     /// <summary>
     /// Controller for the dialog that edits a multiple web-service Lanrinex; unlike other dialogs it
     /// saves the Lanrinex to the store itself on OK, Apply or a confirmed Cancel.
@@ -91,7 +91,7 @@ namespace Tool.MultipleWebServiceConfiguration
 
             // Passed by ref because the sequence may replace the Lanrinex instance, which is why the
             // UI is refreshed afterwards.
-            DialogSequences.NewWebServiceConfiguration(false, ref lanrinex, out ws, this._stepEntryAccessor);
+            DialogSequences.NewWebServiceConfiguration(false, ref lanrinex, out ws, this._stepEntryAccessor, null);
 
             _form.RefreshUI();
             SelectedWebServiceChanged();
@@ -142,7 +142,7 @@ namespace Tool.MultipleWebServiceConfiguration
                         var lanrinex = _bo.Lanrinex;
                         WebService ws2;
 
-                        DialogSequences.NewWebServiceConfiguration(false, ref lanrinex, out ws2, bo.URL, bo.Name, bo.WsdlParserData, this._stepEntryAccessor);
+                        DialogSequences.NewWebServiceConfiguration(false, ref lanrinex, out ws2, bo.URL, bo.Name, bo.WsdlParserData, this._stepEntryAccessor, null);
 
                         if (ws2 != null)
                         {

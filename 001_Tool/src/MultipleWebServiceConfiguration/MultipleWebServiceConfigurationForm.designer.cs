@@ -293,7 +293,7 @@ namespace Tool.MultipleWebServiceConfiguration
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Buttons = talridor.OperationDesigner.BaseForm.ButtonsMode.OkCancelApply;
+            this.Buttons = Tool.BaseForm.ButtonsMode.OkCancelApply;
             this.ClientSize = new System.Drawing.Size(684, 462);
             this.Controls.Add(this.tabs);
             this.Name = "MultipleWebServiceConfigurationForm";

@@ -11,10 +11,10 @@ using Tool.MultipleWebServiceConfiguration;
 using Tool.NewConfiguration;
 using Resources = Tool.Resources.Constants;
 using HelpMapping = Tool.Resources.HelpMapping;
-using Language = Tool.Resources.Constants._Strings;
 
 namespace Tool.NewConfiguration
 {
+    using Language = Tool.Resources.Constants._Strings;
     /// <summary>
     /// Dialog for creating a new web-service configuration; the four radio buttons pick the
     /// definition source and the controller reacts to whichever becomes checked.

@@ -180,13 +180,13 @@ namespace Tool.TestWebServiceConfiguration
 				
 				switch (httpOperation.Request.PostingMode)
 				{
-					case HttpOperation.RequestSettings.PostingModeEnum.GetMethod:
+					case HttpOperation.RequestSettings.PostingModeEnum.HttpQuery:
 						foreach (var parameter in httpOperation.Request.HttpQueryParameters)
 						{
 							parameters.Add(new TestParameter(parameter));
 						}
 						break;
-					case HttpOperation.RequestSettings.PostingModeEnum.PostMethod:
+					case HttpOperation.RequestSettings.PostingModeEnum.XMLDocument:
 						// A non-empty schema set takes precedence over the single InputSchema
 						// string.
 						if (httpOperation.Request.InputSchemaSet.Count > 0)

@@ -82,7 +82,7 @@ namespace Tool.WSDLConfiguration
                                 dataModel.AuthMode = WsdlWebService.WsdlAuthModeEnum.X509Certificate;
                             }
                             break;
-                        case CredentialsMode.BasicDigest:
+                        case CredentialsMode.Credentials:
                             // If the credentials are not a NetworkCredential, the cast gives null
                             // and copyNetworkCredentials fails on its first line.
                             var credentials = data.Credentials as NetworkCredential;

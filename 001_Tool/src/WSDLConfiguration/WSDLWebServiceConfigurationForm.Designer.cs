@@ -186,7 +186,7 @@ namespace Tool.WSDLConfiguration
 			// ckEnableLogging
 			// 
 			this.ckEnableLogging.AutoSize = true;
-			this.ckEnableLogging.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.BindingObject, "ExtendedLoggingEnabled", true));
+			this.ckEnableLogging.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.BindingObject, "ExtendedLoggingEnabled", true));
 			this.ckEnableLogging.Location = new System.Drawing.Point(29, 557);
 			this.ckEnableLogging.Name = "ckEnableLogging";
 			this.ckEnableLogging.Size = new System.Drawing.Size(112, 17);
@@ -450,7 +450,7 @@ namespace Tool.WSDLConfiguration
 			// cbAllowCookieMapping
 			// 
 			this.cbAllowCookieMapping.AutoSize = true;
-			this.cbAllowCookieMapping.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.BindingObject, "AllowCookieMapping", true));
+			this.cbAllowCookieMapping.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.BindingObject, "AllowCookieMapping", true));
 			this.cbAllowCookieMapping.Location = new System.Drawing.Point(6, 19);
 			this.cbAllowCookieMapping.Name = "cbAllowCookieMapping";
 			this.cbAllowCookieMapping.Size = new System.Drawing.Size(141, 17);

@@ -153,7 +153,7 @@ namespace Tool.WSDLConfiguration
 			operations.WebService = (BindingObject.DataSource as WSDLWebServiceConfigurationBindingObject).DataModel;
 			
 			//Authentication options
-			if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.BASIC_DIGEST)
+			if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.BasicDigest)
 			{
 				basicDigestAuthenticationDetails.Username = ((SimpleParameter)_bo.AuthenticationParameters.Username).Value;
 				basicDigestAuthenticationDetails.Password = ((SimpleParameter)_bo.AuthenticationParameters.Password).Value;
@@ -163,7 +163,7 @@ namespace Tool.WSDLConfiguration
 				// controller sees them.
 				basicAuthenticationBox.Checked = true;
 			}
-			else if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.NTLM)
+			else if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.Windows)
 			{
 				windowsAuthenticationDetails.Username = ((SimpleParameter)_bo.AuthenticationParameters.Username).Value;
 				windowsAuthenticationDetails.Password = ((SimpleParameter)_bo.AuthenticationParameters.Password).Value;
@@ -184,7 +184,7 @@ namespace Tool.WSDLConfiguration
 
 				windowsAuthenticationBox.Checked = true;
 			}
-			else if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.X509_CERTIFICATE)
+			else if (_bo.AuthMode == WsdlWebService.WsdlAuthModeEnum.X509Certificate)
 			{
 				x509AuthenticationBox.Checked = true;
 				// The certificate is assigned after Checked so it is in place once the certificate

@@ -199,7 +199,7 @@ namespace Tool.Tests.Runtime
             File.WriteAllText(Path.Combine(Folder, inputName + ".xsd"), inputSchema);
             StoreEntry entry = Runner.OpenStep(Folder, step);
             var language = new Allador.Utils.LanguageProvider("iwwct");
-            var controller = new Controller(new StepConfigurationData { DtlConfiguration = new MappingConfiguration() }, language, null);
+            var controller = new Tool.Classes.Controller(new StepConfigurationData { DtlConfiguration = new MappingConfiguration() }, language, null);
             List<IMappableObject> inputs = MappableObject.FromFolder(Folder);
             controller.Load(new StepConfiguration(entry, language), new GlobalConfiguration(Runner.OpenGlobal(Folder)), new MappableObjects(inputs));
             controller.ConfigurationName = configuration;

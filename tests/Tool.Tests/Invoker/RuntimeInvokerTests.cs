@@ -1,0 +1,230 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Lanrinex;
+using Tool.Helpers;
+using Tool.TestAuthentication;
+using Tool.TestWebServiceConfiguration;
+using Tool.Tests.Dialogs;
+using Tool.Tests.Runtime;
+using Xunit;
+
+namespace Tool.Tests.Invoker
+{
+    /// <summary>
+    /// The test dialogs, opened as the configuration editors open them (DialogSequences), calling the
+    /// local services through the runtime invoker and the versioned core's operation wrappers.
+    /// </summary>
+    public class RuntimeInvokerTests
+    {
+        private static readonly string CustomerSample = "<Customer><Id>1</Id><Name>Ann</Name><City>Oslo</City></Customer>";
+
+        private static HttpWebService Rest(RuntimeTestStore store, RuntimeTestStore.HttpOperationSettings settings)
+        {
+            settings.OutputSample = settings.OutputSample ?? CustomerSample;
+            return store.AddHttpConfiguration("Rest", settings);
+        }
+
+        /// <summary>
+        /// Opens the operation test dialog on the operation, enters the values given by row name, clicks
+        /// Test (and answers a message box when one is expected) and returns what the dialog kept. The raw
+        /// test is the one the HTTP operation editor opens.
+        /// </summary>
+        private static RuntimeInvokeResult TestDialog(WebService service, Operation operation, Dictionary<string, string> values, bool expectMessageBox, out string shown, bool raw = false)
+        {
+            string box = null;
+            var script = new UserScript().On<TestWebServiceConfigurationForm>(f =>
+            {
+                var rows = (List<TestParameter>)f.parameterBindingSource.DataSource;
+                foreach (var pair in values)
+                {
+                    rows.Single(r => r.Name == pair.Key).Value = pair.Value;
+                }
+                FormDriver.Click(f, "test");
+                if (!expectMessageBox)
+                {
+                    box = f.resultsBox.Text;
+                    f.Close();
+                }
+            });
+            if (expectMessageBox)
+            {
+                script.OnMessageBox(DialogResult.OK).On<TestWebServiceConfigurationForm>(f =>
+                {
+                    box = f.resultsBox.Text;
+                    f.Close();
+                });
+            }
+            using (script)
+            {
+                RuntimeInvokeResult result = raw ? DialogSequences.OnTestRaw(service, operation) : DialogSequences.OnTest(service, operation);
+                Assert.Null(script.Failure);
+                Assert.True(script.Done, string.Join(", ", script.Seen));
+                shown = box;
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The authentication test calls the chosen operation with the service's credentials and shows the
+        /// answer; with a wrong password it shows the service's refusal instead.
+        /// </summary>
+        [Fact]
+        public void AuthenticationTestShowsTheAnswerOnlyWithTheRightCredentials()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                HttpWebService service = Rest(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.xml"
+                });
+                service.Url.Value = store.Services.BaseUrl + "secure/rest/";
+                service.AuthMode = HttpWebService.HttpAuthModeEnum.BasicDigestAuth;
+                service.Authentication.Username.Value = store.Services.Auth.UserName;
+
+                var shown = new List<string>();
+                foreach (string password in new[] { store.Services.Auth.Password, "wrong" })
+                {
+                    service.Authentication.Password.Value = password;
+                    using (var script = new UserScript().On<TestAuthenticationForm>(f =>
+                    {
+                        FormDriver.Click(f, "testButton");
+                        shown.Add(f.resultsBox.Text);
+                        f.Close();
+                    }))
+                    {
+                        DialogSequences.OnTestAuthentication(service, service.Operations.Single());
+                        Assert.Null(script.Failure);
+                        Assert.True(script.Done, string.Join(", ", script.Seen));
+                    }
+                }
+
+                Assert.Contains("<Name>Ann</Name>", shown[0]);
+                Assert.DoesNotContain("Ann", shown[1]);
+                Assert.Contains("401", shown[1]);
+            }
+        }
+
+        /// <summary>
+        /// An HTTP GET with a URL parameter: the value entered in the grid goes into the URL, and the dialog
+        /// shows and keeps the answer with its content type.
+        /// </summary>
+        [Fact]
+        public void HttpGetSendsTheEnteredParameterAndKeepsTheAnswer()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                int id = store.Services.Store.AddCustomer("Bob", "Bergen").Id;
+                HttpWebService service = Rest(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomer",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers/{id}.xml",
+                    UrlParameters = new[] { "id" }
+                });
+
+                string shown;
+                RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(), new Dictionary<string, string> { { "id", id.ToString() } }, false, out shown);
+
+                Assert.Contains("<Name>Bob</Name>", result.Content);
+                Assert.DoesNotContain("Ann", result.Content);
+                Assert.Contains(result.Content, shown);
+                Assert.Contains("xml", result.ContentType);
+            }
+        }
+
+        /// <summary>The raw test shows the response body as it came, with no output document built.</summary>
+        [Fact]
+        public void RawTestShowsTheResponseBodyAsItCame()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                HttpWebService service = Rest(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json"
+                });
+
+                string shown;
+                RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(), new Dictionary<string, string>(), false, out shown, true);
+
+                Assert.Contains("\"Name\":\"Ann\"", result.RawContent.Replace(" ", ""));
+                Assert.Equal("", result.Content);
+                Assert.Equal(result.RawContent, shown);
+            }
+        }
+
+        /// <summary>A required parameter left empty is named in a message box and no call is made.</summary>
+        [Fact]
+        public void RequiredParameterWithoutValueRefusesTheCall()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                HttpWebService service = Rest(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomer",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers/{id}.xml",
+                    UrlParameters = new[] { "id" }
+                });
+
+                string shown;
+                RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(), new Dictionary<string, string>(), true, out shown);
+
+                Assert.Equal("", result.Content);
+                Assert.Null(result.RawContent);
+                Assert.Equal("", shown);
+            }
+        }
+
+        /// <summary>
+        /// An HTTP POST of an XML document: the grid's rows are the input schema's values, and the document
+        /// built from them is what the service receives.
+        /// </summary>
+        [Fact]
+        public void HttpPostSendsTheDocumentBuiltFromTheSchemaRows()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                HttpWebService service = Rest(store, new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "AddCustomer",
+                    Method = HttpOperation.HttpOperationType.POST,
+                    ResourcePath = "customers",
+                    InputSample = "<Customer><Name>Ann</Name><City>Oslo</City></Customer>"
+                });
+
+                string shown;
+                RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(),
+                    new Dictionary<string, string> { { "Customer/Name", "Dan" }, { "Customer/City", "Bergen" } }, false, out shown);
+
+                Assert.Equal("Dan Bergen", string.Join("|", store.Services.Store.Customers().Select(c => c.Name + " " + c.City)));
+                Assert.Contains("<Name>Dan</Name>", result.Content);
+            }
+        }
+
+        /// <summary>A SOAP operation: the grid lists the operation's parameters and the answer is its output.</summary>
+        [Fact]
+        public void SoapOperationIsCalledWithTheEnteredParameters()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                int id = store.Services.Store.AddCustomer("Ann", "Oslo").Id;
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+
+                string shown;
+                RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(o => o.Name == "GetCustomer"),
+                    new Dictionary<string, string> { { "id", id.ToString() } }, false, out shown);
+
+                Assert.Contains("Ann", result.Content);
+                Assert.Contains("Oslo", result.Content);
+            }
+        }
+    }
+}

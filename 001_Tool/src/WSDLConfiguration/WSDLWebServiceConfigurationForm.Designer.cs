@@ -362,7 +362,6 @@ namespace Tool.WSDLConfiguration
 			// 
 			this.selectedEndpoint.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.selectedEndpoint.DataBindings.Add(new System.Windows.Forms.Binding("SelectedValue", this.BindingObject, "SelectedEndPoint", true));
 			this.selectedEndpoint.DataBindings.Add(new System.Windows.Forms.Binding("DataSource", this.BindingObject, "AvailableEndPoints", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
 			this.selectedEndpoint.DataBindings.Add(new System.Windows.Forms.Binding("SelectedItem", this.BindingObject, "SelectedEndPoint", true));
 			this.selectedEndpoint.DataBindings.Add(new System.Windows.Forms.Binding("Enabled", this.BindingObject, "HasMultipleEndPoints", true, System.Windows.Forms.DataSourceUpdateMode.Never));

@@ -10,10 +10,13 @@ namespace Tool.Tests.Dialogs
     /// A store entry kept in memory, with child entries, as the host's global store is. A missing
     /// field throws as the host's does.
     /// </summary>
-    internal class TreeStoreEntry : IStoreEntry
+    internal class TreeStoreEntry : IStoreEntry, IStoreEntryCleanup, IDisposable
     {
         private readonly Dictionary<string, object> _fields = new Dictionary<string, object>();
         private readonly List<KeyValuePair<Guid, TreeStoreEntry>> _children = new List<KeyValuePair<Guid, TreeStoreEntry>>();
+
+        public void Cleanup() { }
+        public void Dispose() { }
         private TreeStoreEntry _parent;
         private Guid _searchType;
         private int _searchIndex;
@@ -125,9 +128,9 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>When a window of type T is on top, act on it.</summary>
-        internal UserScript On<T>(Action<T> act) where T : Form
+        internal UserScript On<T>(Action<T> act, Func<T, bool> when = null) where T : Form
         {
-            _steps.Enqueue(new Step { Name = typeof(T).Name, Matches = f => f is T, Act = f => act((T)f) });
+            _steps.Enqueue(new Step { Name = typeof(T).Name, Matches = f => f is T && (when == null || when((T)f)), Act = f => act((T)f) });
             return this;
         }
 

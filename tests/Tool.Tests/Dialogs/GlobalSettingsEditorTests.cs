@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Tool.NewConfiguration;
+using Tool.WebServiceConfigurations;
+using Tool.WSDLConfiguration;
+using WebServices;
+using Xunit;
+
+namespace Tool.Tests.Dialogs
+{
+    /// <summary>
+    /// The global settings editor, driven as the designer opens it (ToolGlobal.ShowGlobalSettingsEditor)
+    /// and as the user clicks through it.
+    /// </summary>
+    public class GlobalSettingsEditorTests
+    {
+        /// <summary>
+        /// New with the local SOAP service's WSDL URL goes through the wizard and the WSDL form; OK
+        /// saves. Opened again, the editor lists the configuration; Remove is refused while a step
+        /// uses it and removes it otherwise.
+        /// </summary>
+        [Fact]
+        public void NewFromWsdlUrlIsSavedListedAndRemovedOnlyWhenNoStepUsesIt()
+        {
+            var store = new TreeStoreEntry();
+            var steps = new StepAccessor();
+            using (LocalServices services = LocalServices.StartOnFreePort())
+            {
+                int listed = -1;
+                bool saved;
+                using (var script = new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "wsdlRemote").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Customers");
+                        FormDriver.Type(f, "wsdlUrlPath", services.Soap.Url + "?wsdl");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        listed = FormDriver.Find<ListBox>(f, "configurations").Items.Count;
+                        FormDriver.Click(f, "ok");
+                    }, f => FormDriver.Find<ListBox>(f, "configurations").Items.Count > 0))
+                {
+                    saved = new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(store), steps).Process();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
+                Assert.True(saved);
+                Assert.Equal(1, listed);
+
+                var bo = new WebServiceConfigurationsBindingObject(store);
+                Assert.Equal(new[] { "Customers" }, bo.Configurations.Current.Select(c => c.Name).ToArray());
+                Assert.IsType<Lanrinex.WsdlWebService>(bo.Configurations.Current[0].Project.WebServices[0]);
+                Assert.NotEmpty(((Lanrinex.WsdlWebService)bo.Configurations.Current[0].Project.WebServices[0]).Operations);
+                steps.AddStep("Task using it", bo.Configurations.Current[0].GUID, Guid.NewGuid());
+
+                int afterRefusal = -1;
+                int afterRemove = -1;
+                using (var script = new UserScript()
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                        FormDriver.Click(f, "removeButton");
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        afterRefusal = FormDriver.Find<ListBox>(f, "configurations").Items.Count;
+                        steps.Steps.Clear();
+                        FormDriver.Click(f, "removeButton");
+                        afterRemove = FormDriver.Find<ListBox>(f, "configurations").Items.Count;
+                        FormDriver.Click(f, "ok");
+                    }))
+                {
+                    saved = new WebServiceConfigurationsController(bo, steps).Process();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
+                Assert.True(saved);
+                Assert.Equal(1, afterRefusal);
+                Assert.Equal(0, afterRemove);
+                Assert.Empty(new WebServiceConfigurationsBindingObject(store).Configurations.Current);
+            }
+        }
+    }
+}

@@ -25,6 +25,8 @@ namespace Tool
         // Set when a button has already had the controller's leave to close, so that closing the
         // form does not ask the controller a second time.
         private bool _cancelAnswered;
+        // Set while the controller is asked; a result that it sets may close the form at once.
+        private bool _asking;
 
         /// <summary>
         /// The binding source of the form's controls; its DataSource is the binding object.
@@ -52,10 +54,10 @@ namespace Tool
             // Captions come from the language resources where they have an id, else they are the
             // button's name.
             ok = newButton("ok", Language.Text(LanguageConstants.BUTTON_OK), DialogResult.None, delegate { OnOkButton(); });
-            cancel = newButton("cancel", Language.Text(LanguageConstants.BUTTON_CANCEL), DialogResult.Cancel, delegate { onCancelClick(); });
+            cancel = newButton("cancel", Language.Text(LanguageConstants.BUTTON_CANCEL), DialogResult.None, delegate { onCancelClick(); });
             apply = newButton("apply", "apply", DialogResult.None, delegate { OnApplyButton(); });
             advanced = newButton("advanced", Language.Text(LanguageConstants.ADVANCED), DialogResult.None, delegate { OnAdvanced(); });
-            close = newButton("close", Language.Text(LanguageConstants.CloseButton), DialogResult.Cancel, delegate { OnCloseButton(); });
+            close = newButton("close", Language.Text(LanguageConstants.CloseButton), DialogResult.None, delegate { OnCloseButton(); });
             help = newButton("help", "help", DialogResult.None, delegate { OnHelpButton(); });
 
             buttonsPanel = new FlowLayoutPanel();
@@ -68,6 +70,8 @@ namespace Tool
 
             AcceptButton = ok;
             CancelButton = cancel;
+            // The controller decides whether Cancel closes the form; the button closes nothing itself.
+            cancel.DialogResult = DialogResult.None;
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
             Buttons = ButtonsMode.OkCancel;
@@ -107,6 +111,7 @@ namespace Tool
                 {
                     AcceptButton = close;
                     CancelButton = close;
+                    close.DialogResult = DialogResult.None;
                 }
             }
         }
@@ -172,17 +177,25 @@ namespace Tool
         /// </summary>
         private void askController()
         {
-            if (Controller == null || Controller.OnCancel())
+            _asking = true;
+            try
             {
-                _cancelAnswered = true;
-                if (DialogResult == DialogResult.None)
+                if (Controller == null || Controller.OnCancel())
                 {
-                    DialogResult = DialogResult.Cancel;
+                    _cancelAnswered = true;
+                    if (DialogResult == DialogResult.None)
+                    {
+                        DialogResult = DialogResult.Cancel;
+                    }
+                }
+                else
+                {
+                    DialogResult = DialogResult.None;
                 }
             }
-            else
+            finally
             {
-                DialogResult = DialogResult.None;
+                _asking = false;
             }
         }
 
@@ -197,7 +210,7 @@ namespace Tool
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (!_cancelAnswered && DialogResult != DialogResult.OK && Controller != null && !Controller.OnCancel())
+            if (!_asking && !_cancelAnswered && DialogResult != DialogResult.OK && Controller != null && !Controller.OnCancel())
             {
                 e.Cancel = true;
             }

@@ -7,8 +7,8 @@ using TIAPI.StrongTypes;
 namespace Tool.Tests.Dialogs
 {
     /// <summary>
-    /// A store entry kept in memory, with child entries, as the host's global store is. A missing
-    /// field throws as the host's does.
+    /// A store entry kept in memory: fields, the object map and child entries, as the host's store
+    /// entries are. A missing field throws as the host's does.
     /// </summary>
     internal class TreeStoreEntry : IStoreEntry, IStoreEntryCleanup, IDisposable
     {
@@ -17,6 +17,7 @@ namespace Tool.Tests.Dialogs
 
         public void Cleanup() { }
         public void Dispose() { }
+        private IObjectMap _objectMap = new Host.ObjectMap();
         private TreeStoreEntry _parent;
         private Guid _searchType;
         private int _searchIndex;
@@ -35,8 +36,9 @@ namespace Tool.Tests.Dialogs
         }
 
         public void SetField(string fieldName, object value) { _fields[fieldName] = value; }
-        public IObjectMap GetObjectMapField() { throw new NotSupportedException(); }
-        public void SetObjectMapField(IObjectMap objectMap) { throw new NotSupportedException(); }
+        public bool HasField(string fieldName) { return _fields.ContainsKey(fieldName); }
+        public IObjectMap GetObjectMapField() { return _objectMap; }
+        public void SetObjectMapField(IObjectMap objectMap) { _objectMap = objectMap; }
         public void SaveEntry() { SaveCount++; }
 
         public IStoreEntry FindFirstChildEntry(Guid entryType)

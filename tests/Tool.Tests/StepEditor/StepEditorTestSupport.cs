@@ -6,81 +6,6 @@ using TIAPI.StrongTypes;
 
 namespace Tool.Tests.StepEditor
 {
-    /// <summary>
-    /// A store entry kept in memory: fields, the object map and child entries, as the host's store
-    /// entries are. A missing field throws as the host's does; the tool disposes the child entries it
-    /// opens.
-    /// </summary>
-    internal class MemoryEntry : IStoreEntry, IDisposable
-    {
-        private readonly Dictionary<string, object> _fields = new Dictionary<string, object>();
-        private readonly List<KeyValuePair<Guid, MemoryEntry>> _children = new List<KeyValuePair<Guid, MemoryEntry>>();
-        private IObjectMap _objectMap = new ObjectMap();
-        private MemoryEntry _parent;
-        private Guid _searchType;
-        private int _searchIndex;
-
-        public string Name { get; set; }
-
-        public object GetField(string fieldName)
-        {
-            object value;
-            if (!_fields.TryGetValue(fieldName, out value))
-            {
-                throw new FieldNotFoundException(fieldName);
-            }
-            return value;
-        }
-
-        public void SetField(string fieldName, object value) { _fields[fieldName] = value; }
-        public bool HasField(string fieldName) { return _fields.ContainsKey(fieldName); }
-        public IObjectMap GetObjectMapField() { return _objectMap; }
-        public void SetObjectMapField(IObjectMap objectMap) { _objectMap = objectMap; }
-        public void SaveEntry() { }
-        public void Dispose() { }
-
-        public IStoreEntry FindFirstChildEntry(Guid entryType)
-        {
-            _searchType = entryType;
-            _searchIndex = 0;
-            return FindNextChildEntry();
-        }
-
-        public IStoreEntry FindNextChildEntry()
-        {
-            while (_searchIndex < _children.Count)
-            {
-                var child = _children[_searchIndex++];
-                if (child.Key == _searchType)
-                {
-                    return child.Value;
-                }
-            }
-            return null;
-        }
-
-        public IStoreEntry CreateChildEntry(Guid entryType)
-        {
-            var child = new MemoryEntry { _parent = this };
-            _children.Add(new KeyValuePair<Guid, MemoryEntry>(entryType, child));
-            return child;
-        }
-
-        public void DeleteEntry()
-        {
-            _parent._children.RemoveAll(c => ReferenceEquals(c.Value, this));
-        }
-    }
-
-    internal class ObjectMap : IObjectMap
-    {
-        private readonly Dictionary<string, IMappableObject> _items = new Dictionary<string, IMappableObject>();
-
-        public IMappableObject Item(string name) { return _items[name]; }
-        public void Add(string name, IMappableObject mappableObject) { _items[name] = mappableObject; }
-        public void Clear() { _items.Clear(); }
-    }
-
     /// <summary>A recordset of an earlier step, with its columns.</summary>
     internal class RecordsetInput : IMappableObject, IRecordsetInformation
     {
@@ -125,21 +50,10 @@ namespace Tool.Tests.StepEditor
 
     internal static class EditorDriver
     {
-        /// <summary>The control of that name anywhere on the form.</summary>
-        internal static T Find<T>(Control parent, string name) where T : Control
-        {
-            Control[] found = parent.Controls.Find(name, true);
-            if (found.Length == 0)
-            {
-                throw new InvalidOperationException(name + " not found on " + parent.Name);
-            }
-            return (T)found[0];
-        }
-
         /// <summary>Picks the item shown with that text, as the user does.</summary>
         internal static void Choose(Control parent, string comboName, string itemText)
         {
-            ComboBox combo = Find<ComboBox>(parent, comboName);
+            ComboBox combo = Dialogs.FormDriver.Find<ComboBox>(parent, comboName);
             object item = combo.Items.Cast<object>().FirstOrDefault(i => i.ToString() == itemText);
             if (item == null)
             {
@@ -167,7 +81,7 @@ namespace Tool.Tests.StepEditor
                     }
                 };
                 timer.Start();
-                Find<Button>(parent, buttonName).PerformClick();
+                Dialogs.FormDriver.Find<Button>(parent, buttonName).PerformClick();
             }
             return seen;
         }

@@ -23,8 +23,8 @@ namespace Tool.Tests.StepEditor
             "<xs:element name='Order' type='xs:string' maxOccurs='unbounded'/>" +
             "</xs:sequence></xs:complexType></xs:element></xs:schema>";
 
-        private readonly MemoryEntry _global = new MemoryEntry();
-        private readonly MemoryEntry _step = new MemoryEntry();
+        private readonly Dialogs.TreeStoreEntry _global = new Dialogs.TreeStoreEntry();
+        private readonly Dialogs.TreeStoreEntry _step = new Dialogs.TreeStoreEntry();
         private readonly Project _project;
         private readonly HttpOperation _listOrders;
         private readonly RecordsetInput _customers = new RecordsetInput("Customers",
@@ -78,7 +78,7 @@ namespace Tool.Tests.StepEditor
             Form form = ShowEditor(config, true);
             try
             {
-                EditorDriver.Find<TextBox>(form, "stepName").Text = "Orders per customer";
+                Dialogs.FormDriver.Find<TextBox>(form, "stepName").Text = "Orders per customer";
                 EditorDriver.Choose(form, "configuration", "Shop");
                 EditorDriver.Choose(form, "operation", "ListOrders");
                 EditorDriver.Choose(form, "stepInput", "Customers");
@@ -120,7 +120,7 @@ namespace Tool.Tests.StepEditor
             Form form = ShowEditor(config, true);
             try
             {
-                EditorDriver.Find<TextBox>(form, "stepName").Text = "Orders per customer";
+                Dialogs.FormDriver.Find<TextBox>(form, "stepName").Text = "Orders per customer";
                 EditorDriver.Choose(form, "configuration", "Shop");
 
                 // No operation chosen: refused, and the editor stays open.

@@ -64,20 +64,7 @@ namespace Tool.Tests.Core
         {
             Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
             IWSDLReader reader = Core().CreateWSDLReader(DataPath("orders.wsdl"), true, false, null);
-            IWSDLParser parser;
-
-            // As the configuration dialog runs them: behind the processing window.
-            Tool.Parsers.LongParsingWrapper.Run();
-            try
-            {
-                Tool.Parsers.LongParsingWrapper.InvokeReader(reader);
-                parser = VersionedCore.Current.CreateWSDLParser(reader, project);
-                Tool.Parsers.LongParsingWrapper.InvokeParse(parser);
-            }
-            finally
-            {
-                Tool.Parsers.LongParsingWrapper.Stop();
-            }
+            IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
 
             Assert.Null(parser.LastException);
             Assert.Equal("http://127.0.0.1:8080/orders", parser.GetData().WebServiceUrls["OrdersSoap"]);

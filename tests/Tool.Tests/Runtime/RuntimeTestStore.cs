@@ -40,19 +40,7 @@ namespace Tool.Tests.Runtime
             var project = new global::Lanrinex.Lanrinex { Name = name };
             string folder = Path.GetDirectoryName(new Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath);
             IWSDLReader reader = new VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateWSDLReader(Services.Soap.Url + "?wsdl", false, false, null);
-            IWSDLParser parser;
-            Tool.Parsers.LongParsingWrapper.Run();
-            try
-            {
-                Tool.Parsers.LongParsingWrapper.InvokeReader(reader);
-                parser = VersionedCore.Current.CreateWSDLParser(reader, project);
-                Tool.Parsers.LongParsingWrapper.InvokeParse(parser);
-            }
-            finally
-            {
-                Tool.Parsers.LongParsingWrapper.Stop();
-            }
-            IWSDLParserOutputData data = parser.GetData();
+            IWSDLParserOutputData data = ParseWsdl(reader, project).GetData();
             WsdlWebService service = project.CreateWsdlWebService(project.GUID);
             service.Name = name;
             service.EmbeddedWsdls.AddRange(data.WSDLs);
@@ -179,6 +167,23 @@ namespace Tool.Tests.Runtime
             var text = new StringBuilder();
             set.Schemas().Cast<XmlSchema>().First().Write(new StringWriter(text));
             return text.ToString();
+        }
+
+        /// <summary>Reads and parses a WSDL as the configuration dialogs do: behind the processing window.</summary>
+        internal static IWSDLParser ParseWsdl(IWSDLReader reader, global::Lanrinex.Lanrinex project)
+        {
+            Tool.Parsers.LongParsingWrapper.Run();
+            try
+            {
+                Tool.Parsers.LongParsingWrapper.InvokeReader(reader);
+                IWSDLParser parser = VersionedCore.Current.CreateWSDLParser(reader, project);
+                Tool.Parsers.LongParsingWrapper.InvokeParse(parser);
+                return parser;
+            }
+            finally
+            {
+                Tool.Parsers.LongParsingWrapper.Stop();
+            }
         }
 
         internal void Save(global::Lanrinex.Lanrinex project)

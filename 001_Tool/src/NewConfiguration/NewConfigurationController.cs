@@ -110,7 +110,7 @@ namespace Tool.NewConfiguration
             }
             catch (Exception x)
             {
-                MessageBox.Show(_form, Language.Text(LanguageConstants.IDS_WST_NC_CANNOT_GET_WSDL) + Environment.NewLine + x.Message,
+                MessageBox.Show(_form, Language.Text(LanguageConstants.IDS_WST_NC_CANNOT_GET_WSDL, x.Message),
                     _form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }

@@ -40,9 +40,9 @@ namespace Tool.NewHTTPOperation
             }
             if (string.IsNullOrEmpty(Name))
             {
-                return new ValidationResult(Language.Text(LanguageConstants.ErrorMessageInvalidOperationName));
+                return new ValidationResult(Language.Text(LanguageConstants.ErrorMessageInvalidOperationName, Name));
             }
-            return ValidationHelper.ValidateOperationOrParameterName(Name, Language.Text(LanguageConstants.ErrorMessageInvalidOperationName));
+            return ValidationHelper.ValidateOperationOrParameterName(Name, Language.Text(LanguageConstants.ErrorMessageInvalidOperationName, Name));
         }
     }
 }

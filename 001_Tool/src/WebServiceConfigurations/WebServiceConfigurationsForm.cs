@@ -46,7 +46,7 @@ namespace Tool.WebServiceConfigurations
             setButton(newButton, "newButton", Language.Text(LanguageConstants.BUTTON_ADD), 12, delegate { _controller.OnNew(); });
             setButton(editButton, "editButton", Language.Text(LanguageConstants.BUTTON_EDIT), 41, delegate { _controller.OnEdit(); });
             setButton(removeButton, "removeButton", Language.Text(LanguageConstants.BUTTON_REMOVE), 70, delegate { _controller.OnRemove(); });
-            setButton(exportButton, "exportButton", "exportButton", 99, delegate { _controller.OnExport(); });
+            setButton(exportButton, "exportButton", Language.Text(LanguageConstants.BUTTON_EXPORT), 99, delegate { _controller.OnExport(); });
 
             ClientSize = new System.Drawing.Size(480, 290);
             MinimumSize = new System.Drawing.Size(400, 250);

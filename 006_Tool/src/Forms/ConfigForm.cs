@@ -33,30 +33,30 @@ namespace Tool.Forms
             InitializeComponent();
 
             Text = _lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_TOOLNAME, "<Web Service Connector>");
-            generalTab.Text = text(CodeConstants.WSSCFG_TABGENERAL);
-            stepNameLabel.Text = text(CodeConstants.WSSCFG_STEPNAME);
-            stepDescriptionLabel.Text = text(CodeConstants.WSSCFG_STEPDESC);
-            stepInputLabel.Text = text(CodeConstants.WSSCFG_STEPINPUT);
-            webServiceTab.Text = text(CodeConstants.WSSCFG_TABWEBSERVICE);
-            webServiceGroup.Text = text(CodeConstants.WSSCFG_WEBSERVICEGP);
-            configurationLabel.Text = text(CodeConstants.WSSCFG_WEBSERVICE);
-            configurationTip.Text = text(CodeConstants.WSSCFG_WEBSERVICETIP);
-            operationGroup.Text = text(CodeConstants.WSSCFG_OPERATIONGGP);
-            operationLabel.Text = text(CodeConstants.WSSCFG_OPERATION);
-            refreshOperation.Text = text(CodeConstants.WSSCFG_STEPREFRESH);
-            toolTip.SetToolTip(refreshOperation, text(CodeConstants.WSSCFG_REFRESHTIP));
-            fileDocumentGroup.Text = text(CodeConstants.WSSCFG_FILEINPDOCSGR);
-            fileDocumentPathLabel.Text = text(CodeConstants.WSSCFG_INPFILEPATH);
-            fileDocumentContentTypeLabel.Text = text(CodeConstants.WSSCFG_CONTENT);
-            fileDocumentTip.Text = text(CodeConstants.WSSCFG_INPTIP);
-            callFrequencyGroup.Text = text(CodeConstants.WSSCFG_CALLFREQGP);
-            callSingle.Text = text(CodeConstants.WSSCFG_CALLFREQSINGLE);
-            callPerHighestObjLevel.Text = text(CodeConstants.WSSCFG_CALLFREQPERHIGHEST);
-            mappingTab.Text = text(CodeConstants.WSSCFG_TABMAPPING);
-            dtlControl.SourcePaneTitle = text(CodeConstants.WSSCFG_DataInput);
-            dtlControl.DestinationPaneTitle = text(CodeConstants.WSSCFG_ToolInput);
-            dtlControl.Tip = text(CodeConstants.WSSCFG_DTL_MAPPINGTIP);
-            optionsTab.Text = text(CodeConstants.WSSCFG_TABOPTIONS);
+            generalTab.Text = text(CodeConstants.WSSCFG_TABGENERAL, "<General>");
+            stepNameLabel.Text = text(CodeConstants.WSSCFG_STEPNAME, "<Name:>");
+            stepDescriptionLabel.Text = text(CodeConstants.WSSCFG_STEPDESC, "<Description:>");
+            stepInputLabel.Text = text(CodeConstants.WSSCFG_STEPINPUT, "<Input data:>");
+            webServiceTab.Text = text(CodeConstants.WSSCFG_TABWEBSERVICE, "<Web Service>");
+            webServiceGroup.Text = text(CodeConstants.WSSCFG_WEBSERVICEGP, "<Web Service Configuration>");
+            configurationLabel.Text = text(CodeConstants.WSSCFG_WEBSERVICE, "<Configuration:>");
+            configurationTip.Text = text(CodeConstants.WSSCFG_WEBSERVICETIP, "<Select the web service configuration that this step calls.>");
+            operationGroup.Text = text(CodeConstants.WSSCFG_OPERATIONGGP, "<Operation>");
+            operationLabel.Text = text(CodeConstants.WSSCFG_OPERATION, "<Operation:>");
+            refreshOperation.Text = text(CodeConstants.WSSCFG_STEPREFRESH, "<Refresh>");
+            toolTip.SetToolTip(refreshOperation, text(CodeConstants.WSSCFG_REFRESHTIP, "<Read the operations of the configuration again>"));
+            fileDocumentGroup.Text = text(CodeConstants.WSSCFG_FILEINPDOCSGR, "<Input Document from a File>");
+            fileDocumentPathLabel.Text = text(CodeConstants.WSSCFG_INPFILEPATH, "<File path:>");
+            fileDocumentContentTypeLabel.Text = text(CodeConstants.WSSCFG_CONTENT, "<Content type:>");
+            fileDocumentTip.Text = text(CodeConstants.WSSCFG_INPTIP, "<The operation consumes a document: the file given here is sent as that document.>");
+            callFrequencyGroup.Text = text(CodeConstants.WSSCFG_CALLFREQGP, "<Call Frequency>");
+            callSingle.Text = text(CodeConstants.WSSCFG_CALLFREQSINGLE, "<Call the web service once for the whole input data>");
+            callPerHighestObjLevel.Text = text(CodeConstants.WSSCFG_CALLFREQPERHIGHEST, "<Call the web service once for each record of the highest level>");
+            mappingTab.Text = text(CodeConstants.WSSCFG_TABMAPPING, "<Mapping>");
+            dtlControl.SourcePaneTitle = text(CodeConstants.WSSCFG_DataInput, "<Step Input Data>");
+            dtlControl.DestinationPaneTitle = text(CodeConstants.WSSCFG_ToolInput, "<Web Service Input>");
+            dtlControl.Tip = text(CodeConstants.WSSCFG_DTL_MAPPINGTIP, "<Map the step input data to the input of the web service operation.>");
+            optionsTab.Text = text(CodeConstants.WSSCFG_TABOPTIONS, "<Options>");
             ok.Text = Language.Text(LanguageConstants.BUTTON_OK);
             cancel.Text = Language.Text(LanguageConstants.BUTTON_CANCEL);
 
@@ -84,9 +84,9 @@ namespace Tool.Forms
         /// </summary>
         public bool NewStep { get; set; }
 
-        private string text(int stringId)
+        private string text(int stringId, string defaultText)
         {
-            return _lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, stringId, null);
+            return _lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, stringId, defaultText);
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Tool.Forms
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                dialog.Title = Language.Text(LanguageConstants.OpenFileDialogCaption);
+                dialog.Title = Language.Text(LanguageConstants.OpenFileDialogCaption, fileDocumentGroup.Text);
                 dialog.FileName = fileDocumentPath.Text;
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {

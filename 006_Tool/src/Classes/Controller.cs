@@ -1831,9 +1831,7 @@ namespace Tool.Classes
                     }
                     
                     singleParam.Name = String.IsNullOrEmpty(param.FriendlyName) ? param.Name : param.FriendlyName;
-                    // An xs:ID value must be an NCName, and an NCName may not start with a digit.
-                    // The "X" prefix keeps a numeric id valid, for example 12 becomes "X12".
-                    singleParam.Id = "X" + param.ParameterID;
+                    // No xs:id: the element is shown (and its type inlined) in more than one place, and an id must be unique.
                     // Optional parameters can be passed as void
                     singleParam.IsNillable = param.Optional;
                     singleParam.MinOccurs = param.Optional ? 0 : 1;
@@ -1851,7 +1849,6 @@ namespace Tool.Classes
                     globalHeaderTypeSequence.Items.Add(singleParam);
                     
                     singleParam.Name = String.IsNullOrEmpty(param.FriendlyName) ? param.Name : param.FriendlyName;
-                    singleParam.Id = "X" + param.ParameterID;
                     // Optional parameters can be passed as void
                     singleParam.IsNillable = param.Optional;
                     singleParam.MinOccurs = param.Optional ? 0 : 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Allador.Utils;
 using TIAPI.StrongTypes;
@@ -60,15 +61,15 @@ namespace Tool.Forms
             ok.Text = Language.Text(LanguageConstants.BUTTON_OK);
             cancel.Text = Language.Text(LanguageConstants.BUTTON_CANCEL);
 
-            // Only the values the step accepts are offered.
-            foreach (StepFailOptions option in Enum.GetValues(typeof(StepFailOptions)))
+            // Only the values the step accepts are offered, each once (the host's enums give one value two names).
+            foreach (StepFailOptions option in Enum.GetValues(typeof(StepFailOptions)).Cast<StepFailOptions>().Distinct())
             {
                 if (Classes.Validations.IsStepFailOptionValid(option))
                 {
                     stepFailOption.Items.Add(option);
                 }
             }
-            foreach (TaskFailOptions option in Enum.GetValues(typeof(TaskFailOptions)))
+            foreach (TaskFailOptions option in Enum.GetValues(typeof(TaskFailOptions)).Cast<TaskFailOptions>().Distinct())
             {
                 if (Classes.Validations.IsTaskFailOptionValid(option))
                 {

@@ -40,7 +40,10 @@ namespace Tool.Tests.StepEditor
             _project.WebServices.Add(http);
             _listOrders = _project.CreateHttpOperation(http, http.GUID);
             _listOrders.Name = "ListOrders";
-            _listOrders.Request.ResourcePath = "/orders";
+            _listOrders.Request.ResourcePath = "/orders?customer={customer}";
+            Parameter customer = _project.CreateParameter(Guid.Empty);
+            customer.Name = "customer";
+            _listOrders.Request.InputParameters.Add(customer);
             _listOrders.Request.Type = HttpOperation.HttpOperationType.GET;
             _listOrders.Response.IsDataExposed = true;
             _listOrders.Response.OutputSchemaSet.Add(OrdersSchema);
@@ -82,6 +85,9 @@ namespace Tool.Tests.StepEditor
                 EditorDriver.Choose(form, "configuration", "Shop");
                 EditorDriver.Choose(form, "operation", "ListOrders");
                 EditorDriver.Choose(form, "stepInput", "Customers");
+                // Each fail option is offered once.
+                Assert.Equal(2, Dialogs.FormDriver.Find<ComboBox>(form, "stepFailOption").Items.Count);
+                Assert.Equal(2, Dialogs.FormDriver.Find<ComboBox>(form, "taskFailOption").Items.Count);
                 EditorDriver.Choose(form, "stepFailOption", StepFailOptions.StepContinueOnError.ToString());
                 EditorDriver.Choose(form, "taskFailOption", TaskFailOptions.TaskContinueOnError.ToString());
 
@@ -109,6 +115,9 @@ namespace Tool.Tests.StepEditor
             string dtl = saved.DtlConfig.Value;
             Assert.Contains("name=\"RecordSource\"", dtl);
             Assert.Contains("name=\"WebService\"", dtl);
+            // The editor's mapping control compiled the destination set to show it; the saved mapping
+            // reads back as the runtime reads it (each parameter's id once).
+            Assert.NotEmpty(Tool.Helpers.DtlHelper.ReadTransformation(saved.DtlConfig).DestinationElement.SchemaSet.Schemas());
             Assert.Contains(saved.OutputSchemaSet.Schemas().Cast<System.Xml.Schema.XmlSchema>(), s => s.TargetNamespace == "urn:shop");
             Assert.NotEqual(0, saved.ErrorSchemaSet.Count);
         }

@@ -89,5 +89,40 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("<Id>" + id + "</Id><Name>Dan</Name>", ValidOutput(store, printed));
             }
         }
+
+        /// <summary>An OAuth 2.0 call answered 401 whose token refresh is refused gives the record's error output.</summary>
+        [Fact]
+        public void RefusedOAuth2RefreshGivesTheRecordsErrorOutput()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                string input = Calls("GetCustomers", "");
+                HttpWebService service = store.AddHttpConfiguration("Rest", new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json",
+                    OutputSample = "{\"Customers\":[{\"Id\":1,\"Name\":\"Ann\",\"City\":\"Oslo\"}]}"
+                });
+                service.Url.Value = store.Services.BaseUrl + "bearer/rest/";
+                service.AuthMode = HttpWebService.HttpAuthModeEnum.OAuth2;
+                service.Authentication.AccessToken.Value = "AccessToken";
+                service.Authentication.TokenSecret.Value = "RefreshToken";
+                service.Authentication.ExchangeEndpointURL.Value = store.Services.Auth.TokenUrl;
+                store.Save(service.Project);
+                Host.StoreEntry global = Host.Runner.OpenGlobal(store.Folder);
+                global.SetField("AccessToken", "expired");
+                global.SetField("RefreshToken", "unknown");
+                global.SaveEntry();
+                store.AddStep("step", "Rest", service.Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+
+                string printed;
+                store.Run("step", store.Input("calls", input), out printed);
+
+                Assert.Contains("FailCount: 1", printed);
+                Assert.Contains("401", printed.Substring(printed.IndexOf("ErrorXML:")));
+            }
+        }
     }
 }

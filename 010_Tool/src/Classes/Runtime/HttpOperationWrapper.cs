@@ -131,30 +131,36 @@ namespace Tool.Classes.Runtime
 			}
 			catch (WebServiceCallFailedException ex)
 			{
-				// A 401 under OAuth2 triggers one token refresh and one resend. If the resend
-				// fails, its exception leaves this handler without any error XML being generated.
+				// A 401 under OAuth2 triggers one token refresh and one resend. A refused refresh or
+				// a failed resend gives the error XML below, as any other failed call does.
+				Exception failure = ex;
 				if (_webClient.ResponseStatusCode == 401 && _thisWebService.AuthMode == Lanrinex.HttpWebService.HttpAuthModeEnum.OAuth2)
 				{
-					RefreshOAUTH2Token();
+					try
+					{
+						RefreshOAUTH2Token();
 
-					this._webClient.SendMessage();
+						this._webClient.SendMessage();
 
-					GenerateOutput();
+						GenerateOutput();
+						return;
+					}
+					catch (Exception retryFailure)
+					{
+						failure = retryFailure;
+					}
+				}
+				// A status code of 0 means no HTTP response was received, so the error is
+				// reported as "CommunicationError" rather than as an HTTP code.
+				if (_webClient.ResponseStatusCode == 0)
+				{
+					GenerateNonHTTPErrorOutput(failure.Message);
 				}
 				else
 				{
-					// A status code of 0 means no HTTP response was received, so the error is
-					// reported as "CommunicationError" rather than as an HTTP code.
-					if (_webClient.ResponseStatusCode == 0)
-					{
-						GenerateNonHTTPErrorOutput(ex.Message);
-					}
-					else
-					{
-						GenerateHTTPErrorOutput(_webClient.ResponseStatusCode, _webClient.ResponseStatusDescription);
-					}
-					throw ex;
+					GenerateHTTPErrorOutput(_webClient.ResponseStatusCode, _webClient.ResponseStatusDescription);
 				}
+				throw failure;
 			}
 			finally
 			{

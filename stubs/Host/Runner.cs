@@ -6,11 +6,18 @@
 //   Host.exe global <store>                 the global settings editor (the tool saves the store itself)
 //   Host.exe step <store> <step>            the step editor; the step is saved when the editor closes with OK;
 //                                           then the outputs the step exposes are listed
-//   Host.exe run <store> <step> [input]     runs the step in active mode (input: .xml or .csv) and prints
-//                                           OutputXML, ErrorXML, the constants and the call counts
+//   Host.exe run <store> <step> [input] [Name=value ...]
+//                                           runs the step in active mode (input: .xml or .csv) and prints
+//                                           OutputXML, ErrorXML, the constants and the call counts;
+//                                           DynamicURL=<url> sets the step's dynamic URL before the run, any
+//                                           other name is set as a dynamic property and read back after it
+// On load (global, step) it prints what the designer registers: category, positions, licence text, key type
+// code, and the icons it loaded at each size. Every tool object gets a connections manager (ConnectionsManager.cs).
 // Exit code 0 on success, 1 when the tool throws or the step reports an error status, 2 on wrong arguments.
 using System;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -25,13 +32,16 @@ namespace Host
         public const string ToolGlobalGuid = "88E5885C-6928-4BD7-8EB3-C3C1D76B5A1A";
         public const string ToolConfigGuid = "F6836170-E8D0-4839-816A-85837B617352";
 
+        /// <summary>The designer's one manager of shared database connections, handed to every tool object.</summary>
+        public static readonly ConnectionsManager Connections = new ConnectionsManager();
+
         [STAThread]
         public static int Main(string[] args)
         {
             if (args.Length == 2 && args[0] == "global") return RunGlobalEditor(args[1], Console.Out);
             if (args.Length == 3 && args[0] == "step") return RunStepEditor(args[1], args[2], Console.Out);
-            if ((args.Length == 3 || args.Length == 4) && args[0] == "run") return RunStep(args[1], args[2], args.Length == 4 ? args[3] : null, Console.Out);
-            Console.Error.WriteLine("usage: Host.exe global <store> | step <store> <step> | run <store> <step> [input.xml|input.csv]");
+            if (args.Length >= 3 && args[0] == "run") return RunStep(args[1], args[2], args.Skip(3).FirstOrDefault(a => !a.Contains("=")), Console.Out, args.Skip(3).Where(a => a.Contains("=")).ToArray());
+            Console.Error.WriteLine("usage: Host.exe global <store> | step <store> <step> | run <store> <step> [input.xml|input.csv] [Name=value ...]");
             return 2;
         }
 
@@ -91,6 +101,7 @@ namespace Host
                 Directory.CreateDirectory(storeFolder);
                 StoreEntry global = OpenGlobal(storeFolder);
                 object tool = CreateToolObject(ToolGlobalGuid);
+                Register(tool, null, output);
                 ((IToolGlobalStepAccess)tool).SetStepEntryAccessor(new StepEntryAccessor(storeFolder));
                 ((IToolGlobal)tool).ShowGlobalSettingsEditor(global, new ToolUtilities());
                 return 0;
@@ -116,6 +127,7 @@ namespace Host
                 StoreEntry global = OpenGlobal(storeFolder);
                 StoreEntry stepEntry = OpenStep(storeFolder, step);
                 var config = (IToolConfig)CreateToolObject(ToolConfigGuid);
+                Register(CreateToolObject(ToolGlobalGuid), config, output);
                 var memory = new ToolMemoryConfig();
                 config.SetStoreEntries(stepEntry, global);
                 config.InitMemory(memory);
@@ -160,6 +172,11 @@ namespace Host
             config.GetOutputs(objects, new ExposedPropertiesList(output, "property: "));
             foreach (var exposed in objects.Objects)
             {
+                if (exposed.Key == ObjectType.TextFile)
+                {
+                    var document = (IDocumentInformation)tool;
+                    output.WriteLine("  " + exposed.Value + ": content type " + document.ContentType + ", format " + document.Format);
+                }
                 if (exposed.Key == ObjectType.CustomMemoryObject)
                 {
                     ((ICustomObjectInformationMulti)tool).GetCustomObjectPropertiesList(exposed.Value, new ExposedPropertiesList(output, "  " + exposed.Value + "."));
@@ -178,7 +195,7 @@ namespace Host
         }
 
         /// <summary>Host.exe run: runs the step in active mode and prints what the designer reads.</summary>
-        public static int RunStep(string storeFolder, string step, string inputFile, TextWriter output)
+        public static int RunStep(string storeFolder, string step, string inputFile, TextWriter output, params string[] properties)
         {
             var status = new StatusUpdater(output);
             object runtime = null;
@@ -192,12 +209,24 @@ namespace Host
                 var run = (IRuntimeInitialise)runtime;
                 run.Initialise(stepEntry, global, status, new Logger(output), new IterationCounter(), new ToolDebugger());
                 run.PostInitialise(new NamespaceResolver(), new ToolMemoryRuntime());
+                ((ISharedDatabaseConnections)runtime).SetConnectionsManager(Connections);
+                foreach (string property in properties.Where(p => p.StartsWith("DynamicURL=")))
+                {
+                    SetProperty(runtime, "DynamicURL", property.Substring("DynamicURL=".Length));
+                }
                 SetProperty(runtime, "ActiveMode", true);
                 if (inputFile != null)
                 {
                     SetProperty(runtime, "InputData", ReadInput(inputFile));
                 }
                 run.Run();
+                // The tool takes dynamic properties once its mapping has run (as a script after the step sets them).
+                var dynamic = (IResolveDynamicProperty)runtime;
+                foreach (string[] property in properties.Where(p => !p.StartsWith("DynamicURL=")).Select(p => p.Split(new[] { '=' }, 2)))
+                {
+                    if (dynamic.IsPropertySupported(property[0])) dynamic.SetProperty(property[0], property[1]);
+                    output.WriteLine("property " + property[0] + " = " + (dynamic.IsPropertySupported(property[0]) ? dynamic.GetProperty(property[0]) : "(not supported)"));
+                }
             }
             catch (Exception exception)
             {
@@ -228,6 +257,35 @@ namespace Host
                 output.WriteLine("FailCount: " + GetProperty(runtime, "FailCount"));
             }
             return failed || status.ErrorReported ? 1 : 0;
+        }
+
+        /// <summary>
+        /// What the designer reads when it loads the tool (job 1): category, positions, licence text and key type
+        /// code, and the icons at each size (global, category, and the step's when a step editor is loaded). No
+        /// licence key is made or handed over. The tool objects get the connections manager here.
+        /// </summary>
+        public static void Register(object global, IToolConfig config, TextWriter output)
+        {
+            string category = null;
+            int categoryPosition = 0;
+            ((IToolGlobal)global).GetToolCategoryInfo(ref category, ref categoryPosition);
+            output.WriteLine("category: " + category + " (position " + categoryPosition + "), tool position " + ((IToolGlobal)global).GetToolPosition());
+            output.WriteLine("licence: " + ((ILicenseInformation)global).GetLicenseDetails(false, null) + ", key type code " + ((ILicenseInformation)global).GetLicenseKeyTypeCode());
+            foreach (IconType size in Enum.GetValues(typeof(IconType)))
+            {
+                Icon globalIcon = null, categoryIcon = null, stepIcon = null;
+                ((IToolGlobal)global).GetIcon(size, ref globalIcon);
+                ((IToolGlobal)global).GetToolCategoryIcon(size, ref categoryIcon);
+                if (config != null) config.GetIcon(size, ref stepIcon);
+                output.WriteLine("icons " + size + ": global " + IconSize(globalIcon) + ", category " + IconSize(categoryIcon) + (config != null ? ", step " + IconSize(stepIcon) : ""));
+            }
+            ((ISharedDatabaseConnections)global).SetConnectionsManager(Connections);
+            if (config != null) ((ISharedDatabaseConnections)config).SetConnectionsManager(Connections);
+        }
+
+        private static string IconSize(Icon icon)
+        {
+            return icon == null ? "none" : icon.Width + "x" + icon.Height;
         }
 
         /// <summary>The exception's type and message; a late-bound call's wrapper is left out, so the tool's own exception shows.</summary>

@@ -105,9 +105,10 @@ namespace Dtl.Runtime
             get { return _transformation == null ? string.Empty : _transformation.VBScript; }
         }
 
+        /// <summary>The stand-in's transformation declares no properties: once it has one, its bag takes any name.</summary>
         public bool IsPropertySupported(string propertyName)
         {
-            return _properties.ContainsKey(propertyName);
+            return _transformation != null;
         }
 
         public object GetProperty(string propertyName)

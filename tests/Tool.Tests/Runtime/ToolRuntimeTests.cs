@@ -96,5 +96,27 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("Customers_Region = north", printed);
             }
         }
+
+        /// <summary>A task's DynamicURL and dynamic properties, given as "Host.exe run" takes them (jobs 25, 26).</summary>
+        [Fact]
+        public void DynamicUrlIsCalledAndADynamicPropertyIsReadBack()
+        {
+            const string parameters = @"SOFTWARE\Allador Software\TaskCentre\Providers\{F6836170-E8D0-4839-816A-85837B617352}\Parameters";
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(parameters)) key.SetValue("DynamicURL", 1);
+            using (var store = new RuntimeTestStore())
+            using (var other = WebServices.LocalServices.StartOnFreePort())
+            {
+                SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                var printed = new System.IO.StringWriter();
+                Host.Runner.RunStep(store.Folder, "add", store.Input("one", Customers("Ann")), printed,
+                    "DynamicURL=" + other.Soap.Url, "Region=north");
+
+                Assert.True(printed.ToString().Contains("SuccessCount: 1"), printed.ToString());
+                Assert.Equal("Ann", other.Store.Customers().Single().Name);
+                Assert.Empty(store.Services.Store.Customers());
+                Assert.Contains("property Region = north", printed.ToString());
+            }
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(parameters)) key.DeleteValue("DynamicURL");
+        }
     }
 }

@@ -248,7 +248,7 @@ namespace Tool
             {
                 if (_controller.OutputContentType.Contains("/"))
                 {
-                    return _controller.OutputContentType.Substring(_controller.FileDocumentContentType.IndexOf('/')); //result is: "/html"
+                    return _controller.OutputContentType.Substring(_controller.OutputContentType.IndexOf('/') + 1); // "text/html" gives "html"
                 }
                 else
                 {

@@ -124,5 +124,33 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("401", printed.Substring(printed.IndexOf("ErrorXML:")));
             }
         }
+
+        /// <summary>An operation whose answer is a document: the step exposes it with its content type and format.</summary>
+        [Fact]
+        public void DocumentOutputShowsItsContentTypeAndFormat()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                string input = Calls("GetCustomers", "");
+                HttpWebService service = store.AddHttpConfiguration("Rest", new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json",
+                    OutputSample = "{\"Customers\":[{\"Id\":1,\"Name\":\"Ann\",\"City\":\"Oslo\"}]}"
+                });
+                var operation = (HttpOperation)service.Operations.Single();
+                operation.Response.MakingDataAvailableMode = HttpOperation.ResponseSettings.ExposingDataMode.Document;
+                operation.Response.ContentType = "application/json";
+                store.Save(service.Project);
+                store.AddStep("step", "Rest", operation, "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+
+                var printed = new System.IO.StringWriter();
+                Host.Runner.ListOutputs(store.Folder, "step", printed);
+
+                Assert.Contains("DocumentOutput: content type application/json, format json", printed.ToString());
+            }
+        }
     }
 }

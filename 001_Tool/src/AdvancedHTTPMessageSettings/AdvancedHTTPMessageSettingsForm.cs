@@ -169,6 +169,7 @@ namespace Tool.AdvancedHTTPMessageSettings
       : base(controller)
     {
       InitializeComponent();
+      Tool.Controls.MonoGridRows.Attach(dataGridView1);
       UpdateCaptions();
     }
 

@@ -32,6 +32,7 @@ namespace Tool.HTTPConfiguration
             : base(controller)
         {
             InitializeComponent();
+            Tool.Controls.MonoGridRows.Attach(headerGrid);
 
             // Runs right after InitializeComponent so the translated texts replace the designer's
             // placeholder texts before the form is shown.

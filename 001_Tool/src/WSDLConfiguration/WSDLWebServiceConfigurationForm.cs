@@ -17,6 +17,7 @@ namespace Tool.WSDLConfiguration
             // Required for Windows Form Designer support
             //
             InitializeComponent();
+            MonoGridRows.Attach(headerGrid);
 			_controller=controller;
 			_bo=bo;
 

@@ -28,6 +28,7 @@ namespace Tool.WSDLOperationConfiguration
             _controller = controller;
             _bo = bo;
             InitializeComponent();
+            Tool.Controls.MonoGridRows.Attach(requestHTTPHeaders);
             ApplyTranslations();
         }
 

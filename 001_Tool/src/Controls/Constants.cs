@@ -25,6 +25,8 @@ namespace Tool.Controls
 
         public Constants()
         {
+            // The children are placed for this size; anchored, they then follow any size the form gives.
+            Size = new System.Drawing.Size(490, 206);
             bindingSource = new BindingSource();
             grid = new DataGridView
             {

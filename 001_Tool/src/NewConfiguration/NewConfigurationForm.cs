@@ -46,6 +46,8 @@ namespace Tool.NewConfiguration
             browseLanrinex.Text = Language.NewConfigurationForm_Browse;
             browseWsdl.Text = Language.NewConfigurationForm_Browse;
             lanrinexLocalFilePathLabel.Text = Language.NewConfigurationForm_WsdlLocalFilePath;
+            // A label longer than its place would lie over its text box; the boxes stay on top.
+            foreach (Control box in new Control[] { configurationName, wsdlLocalFilePath, wsdlUrlPath, lanrinexLocalFilePath }) box.BringToFront();
         }
 
         public void DisableConfigNameEdit()

@@ -20,6 +20,10 @@ namespace Tool.AdvancedHTTPMessage
 			: base(controller)
 		{
 			InitializeComponent();
+			Tool.Controls.MonoGridRows.Attach(inputHeaderGrid);
+			Tool.Controls.MonoGridRows.Attach(outputHeadersGrid);
+			// Mono passes a value that one binding writes on to no other binding, so the batch URL's is read again.
+			supportBatchCheck.CheckedChanged+=delegate { batchUrl.DataBindings["ReadOnly"].ReadValue(); };
 
 			_controller=controller;
 			_bo=bo;

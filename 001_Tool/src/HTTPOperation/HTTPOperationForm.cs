@@ -24,6 +24,10 @@ namespace Tool.HTTPOperation
         public HTTPOperationForm(HTTPOperationController controller, HTTPOperationBindingObject bo) : base(controller)
         {
             InitializeComponent();
+            Tool.Controls.MonoGridRows.Attach(inputParameters);
+            Tool.Controls.MonoGridRows.Attach(parameters);
+            // Mono passes a value that one binding writes on to no other binding, so the output area's is read again.
+            outputRequired.CheckedChanged += delegate { documentGroup.DataBindings["Enabled"].ReadValue(); };
 
             _bo = bo;
             _controller = controller;
@@ -279,8 +283,8 @@ namespace Tool.HTTPOperation
                 if(hit.RowIndex >= 0)
                 {
                     // The new-row placeholder has no bound item, so a null here is skipped rather
-                    // than dragged.
-                    var cell = inputParameters.Rows[hit.RowIndex].DataBoundItem;
+                    // than dragged. Under Mono the grid is unbound and each row's Tag holds its item.
+                    var cell = inputParameters.Rows[hit.RowIndex].DataBoundItem ?? inputParameters.Rows[hit.RowIndex].Tag;
 
                     if (cell != null)
                     {

@@ -169,6 +169,11 @@ namespace Tool.AdvancedHTTPMessageSettings
       : base(controller)
     {
       InitializeComponent();
+      if (Type.GetType("Mono.Runtime") != null)
+      {
+        customParametersBindingSource1.DataSource = null;
+        httpMessageTypesBindingSource1.DataSource = null;
+      }
       Tool.Controls.MonoGridRows.Attach(dataGridView1);
       UpdateCaptions();
     }
@@ -187,6 +192,25 @@ namespace Tool.AdvancedHTTPMessageSettings
       customParametersLabel.Text = Language.Text(LanguageConstants.AHTTPMCustomParametersLabel);
       nameDataGridViewTextBoxColumn.HeaderText = Language.Text(LanguageConstants.AHTTPMNameColumn);
       valueDataGridViewTextBoxColumn.HeaderText = Language.Text(LanguageConstants.AHTTPMValueColumn);
+    }
+
+    /// <summary>
+    /// Mono drops the designer's DataMembers while the binding sources initialise: the combo lists the
+    /// binding object itself, and its SelectedValue binding throws when the object is set. There the two
+    /// lists are left unbound until the object is set, then bound to the object itself and the
+    /// selection read again.
+    /// </summary>
+    protected override void OnLoad(EventArgs e)
+    {
+      if (Type.GetType("Mono.Runtime") != null)
+      {
+        customParametersBindingSource1.DataSource = BindingObject.DataSource;
+        customParametersBindingSource1.DataMember = "CustomParameters";
+        httpMessageTypesBindingSource1.DataSource = BindingObject.DataSource;
+        httpMessageTypesBindingSource1.DataMember = "HttpMessageTypes";
+        httpMessageTypeCombo.DataBindings["SelectedValue"].ReadValue();
+      }
+      base.OnLoad(e);
     }
 
     protected override void OnOkButton()

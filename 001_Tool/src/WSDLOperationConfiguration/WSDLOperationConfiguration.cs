@@ -62,6 +62,8 @@ namespace Tool.WSDLOperationConfiguration
             // Binding to the instance here replaces the designer's type-only binding, which
             // triggers DataBindingComplete and sets the value cells' ReadOnly state.
             inputHeadersBindingSource.DataSource = _bo;
+            // Mono drops the designer's DataMember while the binding sources initialise; set again, it holds.
+            inputHeadersBindingSource.DataMember = "InputHeaders";
         }
 
         private void inputHeadersBindingSource_AddingNew(object sender, AddingNewEventArgs e)

@@ -99,7 +99,11 @@ namespace Tool.Helpers
 
                             returnWebService = wsdlWebService;
                         }
-                        bindingObject.Lanrinex.Project.Name = bindingObject.Name;
+                        // A service added to an existing configuration leaves its name alone.
+                        if (returnLanrinex == null)
+                        {
+                            bindingObject.Lanrinex.Project.Name = bindingObject.Name;
+                        }
                         bindingObject.Lanrinex.WebServices.Add(returnWebService);
 
                         var result = controller.Process();

@@ -211,6 +211,13 @@ namespace Tool.ImportWebServiceConfiguration
                     }
                 }
 
+                // A single service carries the name chosen here, which its editor gives the
+                // configuration on OK.
+                if (!_bo.SkipSavingLanrinexToStore && !_bo.Lanrinex.IsMultiple && _bo.Lanrinex.WebServices.Count == 1)
+                {
+                    _bo.Lanrinex.WebServices[0].Name = _bo.Name;
+                }
+
                 // When saving to the store is skipped, OK always succeeds; otherwise a failed save
                 // keeps the dialog open.
                 return _bo.SkipSavingLanrinexToStore || ConfigurationCollection.SaveLanrinexToStoreOrErrorMessage(_bo.Lanrinex);

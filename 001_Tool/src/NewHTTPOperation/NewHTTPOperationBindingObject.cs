@@ -16,10 +16,14 @@ namespace Tool.NewHTTPOperation
 
         public HttpOperation Operation { get; private set; }
 
+        // The name typed so far: the model refuses a name in use, so it is given to the operation
+        // only on OK (NewHTTPOperationController.OnOkJob).
+        private string _name;
+
         public string Name
         {
-            get { return Operation.Name; }
-            set { Operation.Name = value; }
+            get { return _name ?? Operation.Name; }
+            set { _name = value; }
         }
 
         public HttpOperation.HttpOperationType Method

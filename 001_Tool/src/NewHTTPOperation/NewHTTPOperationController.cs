@@ -1,3 +1,5 @@
+using System.Windows.Forms;
+
 namespace Tool.NewHTTPOperation
 {
     /// <summary>
@@ -18,6 +20,23 @@ namespace Tool.NewHTTPOperation
         {
             _form = new NewHTTPOperationForm(this);
             return Process(_form, _bo);
+        }
+
+        /// <summary>
+        /// A name in use is refused with its message, as the HTTP configuration's controller does.
+        /// </summary>
+        public override bool OnOkJob()
+        {
+            try
+            {
+                _bo.Operation.Name = _bo.Name;
+            }
+            catch (Lanrinex.Exceptions.OperationNameInUse ex)
+            {
+                MessageBox.Show(ex.Message, Language.Text(LanguageConstants.NameInUseErrorTitle), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+            return base.OnOkJob();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Lanrinex;
+using Tool.Helpers;
 
 namespace Tool.VBFunction
 {
@@ -13,6 +14,19 @@ namespace Tool.VBFunction
         }
 
         public Function Function { get; private set; }
+
+        /// <summary>
+        /// The function's name is required, and is a name of letters and digits, as the script
+        /// calls it.
+        /// </summary>
+        public override ValidationResult Validate()
+        {
+            if (string.IsNullOrEmpty(Function.Name))
+            {
+                return new ValidationResult(Language.Text(LanguageConstants.NAME_CANNOT_BE_EMPTY));
+            }
+            return ValidationHelper.ValidateOperationOrParameterName(Function.Name, Language.Text(LanguageConstants.THE_NAME_OF_PARAMETER_OR_CONSTANT_NAME_IS_INVALID, Function.Name));
+        }
 
         /// <summary>
         /// A copy in a copy of the project, so that the edit can be thrown away.

@@ -4,7 +4,8 @@ using Lanrinex;
 namespace Tool.VBFunction
 {
     /// <summary>
-    /// The VB function dialog: OK takes the function's name and body from the script editor.
+    /// The VB function dialog: OK takes the function's name and body from the script editor, then
+    /// validates them.
     /// </summary>
     public class VBFunctionController : Controller
     {
@@ -29,11 +30,11 @@ namespace Tool.VBFunction
             return Process(_form, _bo);
         }
 
-        public override bool OnOkJob()
+        public override void OnOk()
         {
             _bo.Function.Name = _form.vbScriptEditor.InternalFunctionName;
             _bo.Function.Body = _form.vbScriptEditor.VbScript;
-            return base.OnOkJob();
+            base.OnOk();
         }
     }
 }

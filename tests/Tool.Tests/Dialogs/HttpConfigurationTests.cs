@@ -1,0 +1,225 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Host;
+using Lanrinex;
+using Tool.HTTPConfiguration;
+using Tool.ImportWebServiceConfiguration;
+using Tool.MultipleWebServiceConfiguration;
+using Tool.NewConfiguration;
+using Tool.NewHTTPOperation;
+using Tool.Tests.Runtime;
+using Tool.VBFunction;
+using Tool.WebServiceConfigurations;
+using Xunit;
+
+namespace Tool.Tests.Dialogs
+{
+    /// <summary>
+    /// The HTTP configuration editor and the flows around it, driven from the global settings editor
+    /// as the user clicks through them.
+    /// </summary>
+    public class HttpConfigurationTests
+    {
+        /// <summary>Types into a bound box one key at a time, as the user does.</summary>
+        private static void TypeKeys(Control form, string name, string text)
+        {
+            TextBox box = FormDriver.Find<TextBox>(form, name);
+            for (int i = 1; i <= text.Length; i++)
+            {
+                box.Text = text.Substring(0, i);
+            }
+        }
+
+        /// <summary>Clicks a button on a tab of the HTTP form, after showing the tab as the user does.</summary>
+        private static void ClickOnTab(Form form, string tab, string button)
+        {
+            TabControl tabs = FormDriver.Find<TabControl>(form, "tabs");
+            tabs.SelectedTab = FormDriver.Find<TabPage>(form, tab);
+            FormDriver.Click(form, button);
+        }
+
+        /// <summary>The global settings editor on the store's global entry, which is saved on OK as ToolGlobal does.</summary>
+        private static WebServiceConfigurationsBindingObject Edit(RuntimeTestStore test, UserScript script)
+        {
+            StoreEntry global = Runner.OpenGlobal(test.Folder);
+            using (script)
+            {
+                if (new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(global), new StepAccessor()).Process())
+                {
+                    global.SaveEntry();
+                }
+                Assert.Null(script.Failure);
+                Assert.True(script.Done, string.Join(", ", script.Seen));
+            }
+            return new WebServiceConfigurationsBindingObject(Runner.OpenGlobal(test.Folder));
+        }
+
+        private static UserScript EditFirst(UserScript script)
+        {
+            return script.On<WebServiceConfigurationsForm>(f =>
+            {
+                FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                FormDriver.Click(f, "editButton");
+            });
+        }
+
+        private static string[] Names(WebServiceConfigurationsBindingObject stored)
+        {
+            return stored.Configurations.Current.Select(c => c.Name).OrderBy(n => n).ToArray();
+        }
+
+        private static RuntimeTestStore.HttpOperationSettings GetCustomers()
+        {
+            return new RuntimeTestStore.HttpOperationSettings
+            {
+                Name = "GetCustomers",
+                Method = HttpOperation.HttpOperationType.GET,
+                ResourcePath = "customers",
+                OutputSample = "<Customers><Customer><Id>1</Id></Customer></Customers>"
+            };
+        }
+
+        /// <summary>
+        /// Operations → Add with a name in use: the new-operation dialog refuses it with the model's
+        /// message, and no operation is added under a shortened name.
+        /// </summary>
+        [Fact]
+        public void NewOperationWithANameInUseIsRefused()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.AddHttpConfiguration("Rest", GetCustomers());
+                var stored = Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
+                    .On<NewHTTPOperationForm>(f =>
+                    {
+                        TypeKeys(f, "operationName", "GetCustomers");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<Form>(f => { f.DialogResult = DialogResult.OK; f.Close(); }, f => f.Text == Language.Text(LanguageConstants.NameInUseErrorTitle))
+                    .On<NewHTTPOperationForm>(f => FormDriver.Click(f, "cancel"))
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                var project = stored.Configurations.Current.Single().Project;
+                Assert.Equal(new[] { "GetCustomers" }, ((HttpWebService)project.WebServices[0]).Operations.Select(o => o.Name).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Advanced → Add function: an empty name is refused; two named functions are saved with the
+        /// configuration.
+        /// </summary>
+        [Fact]
+        public void FunctionsWithoutANameAreRefusedAndNamedOnesSaved()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.AddHttpConfiguration("Rest", GetCustomers());
+                bool refused = false;
+                var stored = Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "advancedTab", "addFunction"))
+                    .On<VBFunctionForm>(f =>
+                    {
+                        f.vbScriptEditor.InternalFunctionName = "";
+                        FormDriver.Click(f, "ok");
+                        refused = f.DialogResult != DialogResult.OK;
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<VBFunctionForm>(f =>
+                    {
+                        f.vbScriptEditor.InternalFunctionName = "Region";
+                        f.vbScriptEditor.VbScript = "Function Region()\nRegion = \"North\"\nEnd Function";
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "advancedTab", "addFunction"))
+                    .On<VBFunctionForm>(f =>
+                    {
+                        f.vbScriptEditor.InternalFunctionName = "Twice";
+                        f.vbScriptEditor.VbScript = "Function Twice(x)\nTwice = x & x\nEnd Function";
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.True(refused);
+                var project = stored.Configurations.Current.Single().Project;
+                Assert.Equal(new[] { "Region", "Twice" }, ((HttpWebService)project.WebServices[0]).Functions.Select(f => f.Name).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// New → ".lanrinex file" under a new name, then OK in the HTTP editor: the configuration keeps
+        /// the name chosen on import, beside the one it was exported from.
+        /// </summary>
+        [Fact]
+        public void ImportedConfigurationKeepsTheNameChosen()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                HttpWebService exported = test.AddHttpConfiguration("Rest", GetCustomers());
+                string file = Path.Combine(test.Folder, "rest.lanrinex");
+                exported.Project.Save(file);
+                var stored = Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "lanrinex").Checked = true;
+                        FormDriver.Find<TextBox>(f, "configurationName").Text = "imported1";
+                        FormDriver.Find<TextBox>(f, "lanrinexLocalFilePath").Text = file;
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<ImportWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Type(f, "descriptionValue", "imported");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.Equal(new[] { "imported1", "Rest" }, Names(stored));
+            }
+        }
+
+        /// <summary>
+        /// A service added to a multi-service configuration leaves the configuration's name alone.
+        /// </summary>
+        [Fact]
+        public void MultiServiceConfigurationKeepsItsNameWhenAServiceIsAdded()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                HttpWebService rest = test.AddHttpConfiguration("Rest", GetCustomers());
+                string file = Path.Combine(test.Folder, "rest.lanrinex");
+                rest.Project.Save(file);
+                var multi = new Lanrinex.Lanrinex();
+                multi.Load(file, true);
+                multi.Name = "Multi";
+                multi.IsMultiple = true;
+                test.Save(multi);
+                var stored = Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        ListBox list = FormDriver.Find<ListBox>(f, "configurations");
+                        list.SelectedIndex = list.Items.Cast<object>().Select(list.GetItemText).ToList().IndexOf("Multi");
+                        FormDriver.Click(f, "editButton");
+                    })
+                    .On<MultipleWebServiceConfigurationForm>(f => ClickOnTab(f, "webServices", "add"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Orders");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        FormDriver.Type(f, "urlValue", test.Services.BaseUrl + "rest/");
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<MultipleWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.Equal(new[] { "Multi", "Rest" }, Names(stored));
+            }
+        }
+    }
+}

@@ -11,11 +11,13 @@ namespace Tool.DefineMultipleOperation
     {
         DefineMultipleOperationBindingObject _dataModel;
         DefineMultipleOperationForm _form;
+        private string _orginalLanrinexMd5;
 
         public DefineMultipleOperationController(DefineMultipleOperationBindingObject dataModel)
             : base(dataModel)
         {
             _dataModel = dataModel;
+            _orginalLanrinexMd5 = DataHelper.Md5Hash(dataModel.Model.XMLDumpStream);
         }
 
         private List<Parameter> GetParameters(string operationName)
@@ -53,9 +55,9 @@ namespace Tool.DefineMultipleOperation
         }
         public override bool OnCancel()
         {
-            // Validates the model and, on success, completes through the OK path. On failure it
-            // shows the errors and returns false.
-            return DialogHelper.SetCancelResult(_form, () =>
+            // Asks only after a change. Keeping the changes validates the model and, on success,
+            // completes through the OK path. On failure it shows the errors and returns false.
+            return DialogHelper.HandleCancel(_dataModel.Model, _orginalLanrinexMd5, _form, () =>
             {
                 var result = _dataModel.Validate();
 

@@ -52,12 +52,15 @@ namespace Tool.DefineMultipleOperation
 		}
 
 		/// <summary>
-		/// The designer surface is initialised before the operations tree that is shown on it.
+		/// The designer surface is initialised before the operations tree that is shown on it. The
+		/// bound design is then read again, as the binding may have set it before the surface was
+		/// initialised.
 		/// </summary>
 		private void operationDesigner_Load(object sender, EventArgs e)
 		{
 			operationDesigner.Controller.InitializeDesignerSurface();
 			operationDesigner.Controller.InitializeOperationsTree();
+			operationDesigner.DataBindings["MultipleOperationDesignRoot"].ReadValue();
 		}
 
 		private void operationDesigner_ErrorDataClicked(OperationEventArgs e)
@@ -73,6 +76,9 @@ namespace Tool.DefineMultipleOperation
 				return;
 			}
 
+			// The surface's design goes into the bound object before it is cloned, so that the clone
+			// holds copies of its operation designs, not the bound project's own objects.
+			(BindingObject.DataSource as DefineMultipleOperationBindingObject).RootDesign = operationDesigner.Controller.MultipleOperationDesignRoot;
 			// Work on a clone so a cancelled error mapping dialog leaves the bound object
 			// untouched; changes are copied back only when Process returns true.
 			DefineMultipleOperationBindingObject boPrev = (DefineMultipleOperationBindingObject)(BindingObject.DataSource
@@ -87,8 +93,6 @@ namespace Tool.DefineMultipleOperation
 
 			MultipleMessageErrorDataController mappingController =
 				new MultipleMessageErrorData.MultipleMessageErrorDataController(bo);
-
-			boPrev.RootDesign = operationDesigner.Controller.MultipleOperationDesignRoot;
 
 			bo.CurrentOperation = boPrev.MultipleOperation;			
 			bo.DesignRoot = boPrev.RootDesign;
@@ -414,6 +418,8 @@ namespace Tool.DefineMultipleOperation
 				return;
 			}
 
+			// As for error data, the surface's design goes into the bound object before the clone.
+			(this.BindingObject.DataSource as DefineMultipleOperationBindingObject).RootDesign = operationDesigner.Controller.MultipleOperationDesignRoot;
 			// Cloned so that cancelling the output mapping dialog leaves the bound data unchanged.
 			DefineMultipleOperationBindingObject boParent = (DefineMultipleOperationBindingObject)(this.BindingObject.DataSource
 				as DefineMultipleOperationBindingObject).Clone();
@@ -428,8 +434,6 @@ namespace Tool.DefineMultipleOperation
 			//Input request structure on response mapping form will thus disappear. But name in the window is displayed after cloning.
 			//Here workaround is such that, the inputdata is set right before the mapping form is opened.
 			boParent.InputData.DataStructureXML = (this.BindingObject.DataSource as DefineMultipleOperationBindingObject).InputData.DataStructureXML;
-
-			boParent.RootDesign = operationDesigner.Controller.MultipleOperationDesignRoot;
 
 			bo.CurrentOperation = boParent.MultipleOperation;
 

@@ -360,7 +360,8 @@ namespace talridor.OperationDesigner
                 {
                     DesignLoadedEventArgs eventArgs = new DesignLoadedEventArgs();
 
-                    foreach (Operation o in this.OperationCollection)
+                    // The data parts have no operation design, so only the steps are handed over.
+                    foreach (Operation o in this.OperationCollection.Where(o => !(o is DrawableDataPart)))
                     {
                         eventArgs.Operations.Add(o);
                     }

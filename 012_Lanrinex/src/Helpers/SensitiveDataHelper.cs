@@ -8,12 +8,22 @@ namespace Lanrinex {
   /// They are protected for the current user of this machine.
   /// </summary>
   public static class SensitiveDataHelper {
+    // Protection is salted, so each value is protected once a run: an unchanged project then dumps
+    // the same text, which the dialogs compare to tell whether anything changed.
+    private static readonly System.Collections.Generic.Dictionary<string, string> _protected = new System.Collections.Generic.Dictionary<string, string>();
+
     public static string Encrypt(string value) {
       if (String.IsNullOrEmpty(value)) {
         return value;
       }
-      byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser);
-      return Convert.ToBase64String(data);
+      lock (_protected) {
+        string text;
+        if (!_protected.TryGetValue(value, out text)) {
+          text = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
+          _protected[value] = text;
+        }
+        return text;
+      }
     }
 
     /// <summary>

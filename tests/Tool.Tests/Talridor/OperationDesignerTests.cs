@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Lanrinex;
 using talridor.OperationDesigner;
+using talridor.DataStructure;
+using Tool.DefineMultipleOperation;
+using Tool.MessageMapping;
+using Tool.Tests.Dialogs;
+using Tool.Tests.Runtime;
 using Xunit;
 using DesignerOperation = talridor.OperationDesigner.Operation;
 using Project = Lanrinex.Lanrinex;
@@ -113,6 +119,85 @@ namespace Tool.Tests.Talridor
 
                 BatchDesign saved = designer.MultipleOperationDesignRoot.Sequence.Cast<BatchDesign>().Single();
                 Assert.Equal(new[] { "ListCustomers", "AddOrder" }, saved.Sequence.Cast<OperationDesign>().Select(d => d.Operation.Name));
+            }
+        }
+
+        /// <summary>Double-clicks the item on the surface, as the user opens its dialog.</summary>
+        private static void DoubleClick(OperationDesigner designer, DesignerOperation operation)
+        {
+            Point centre = new Point(operation.Rectangle.X + operation.Rectangle.Width / 2, operation.Rectangle.Y + operation.Rectangle.Height / 2);
+            designer.Controller.OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, centre.X, centre.Y, 0));
+        }
+
+        /// <summary>Opens the operations tab, where the designer loads.</summary>
+        private static OperationDesigner ShowOperations(Form form)
+        {
+            FormDriver.Find<TabControl>(form, "MultiOptab").SelectedIndex = 1;
+            Application.DoEvents();
+            return FormDriver.Find<OperationDesigner>(form, "operationDesigner");
+        }
+
+        [Fact]
+        public void SavesAMultipleOperationThroughItsDialogAndLoadsItBack()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                Project project = store.AddSoapConfiguration("Customers").Project;
+                MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
+                project.MultipleOperations.Add(multiple);
+                OperationDesigner designer = null;
+                using (new MessageBoxes(DialogResult.Yes))
+                using (var script = new UserScript()
+                    .On<DefineMultipleOperationForm>(f =>
+                    {
+                        FormDriver.Type(f, "nametextBox", "AddThenGet");
+                        designer = ShowOperations(f);
+                        DoubleClick(designer, designer.Controller.InputData);
+                    })
+                    .On<Tool.MultipleMessageInputDataForm.MultipleMessageInputDataForm>(f =>
+                    {
+                        DataStructure view = FormDriver.Find<DataStructure>(f, "dataStructure");
+                        foreach (string name in new[] { "name", "city" })
+                        {
+                            view.schemaTreeView.SelectedNode = view.schemaTreeView.Nodes[0];
+                            view.addElementButton.PerformClick();
+                            ((Element)view.schemaTreeView.SelectedNode).Name = name;
+                        }
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<DefineMultipleOperationForm>(f =>
+                    {
+                        AddFromTree(designer, "GetCustomer");
+                        AddFromTree(designer, "AddCustomer");
+                    })
+                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[0]))
+                    .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
+                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[1]))
+                    .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
+                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.OutputData))
+                    .On<Tool.MultipleMessageOutputDataForm.MultipleMessageOutputDataForm>(f => FormDriver.Click(f, "ok"))
+                    .On<DefineMultipleOperationForm>(f => FormDriver.Click(f, "ok")))
+                {
+                    Assert.True(new DefineMultipleOperationController(new DefineMultipleOperationBindingObject(multiple)).Process(), string.Join(", ", script.Seen));
+                    Assert.Null(script.Failure);
+                }
+
+                // Reopened as the operations list does it, on a copy; Cancel with no change asks nothing.
+                var names = new List<string>();
+                using (var boxes = new MessageBoxes(DialogResult.No))
+                using (var script = new UserScript()
+                    .On<DefineMultipleOperationForm>(f =>
+                    {
+                        names.AddRange(Steps(ShowOperations(f)).Select(o => o.Name));
+                        FormDriver.Click(f, "cancel");
+                    }))
+                {
+                    var copy = (DefineMultipleOperationBindingObject)new DefineMultipleOperationBindingObject(multiple).Clone();
+                    Assert.False(new DefineMultipleOperationController(copy).Process());
+                    Assert.Null(script.Failure);
+                    Assert.Empty(boxes.Shown);
+                }
+                Assert.Equal(new[] { "AddCustomer", "GetCustomer" }, names);
             }
         }
     }

@@ -75,7 +75,12 @@ namespace Tool.WebServiceConfigurations
             WebService webService;
             int count = _bo.Configurations.Current.Count;
             DialogSequences.NewWebServiceConfiguration(true, ref lanrinex, out webService, _stepEntryAccessor, _bo.Configurations);
-            _changed |= _bo.Configurations.Current.Count != count;
+            if (_bo.Configurations.Current.Count != count)
+            {
+                // The new configuration is the last one listed: it is selected.
+                _changed = true;
+                _bo.SelectedConfigurationIndex = count;
+            }
             refresh();
         }
 

@@ -17,7 +17,7 @@ namespace Tool.Tests.Dialogs
     {
         /// <summary>
         /// New with the local SOAP service's WSDL URL goes through the wizard and the WSDL form; OK
-        /// saves. Opened again, the editor lists the configuration; Remove is refused while a step
+        /// saves, and the new configuration is listed and selected. Opened again, the editor lists the configuration; Remove is refused while a step
         /// uses it and removes it otherwise.
         /// </summary>
         [Fact]
@@ -28,6 +28,8 @@ namespace Tool.Tests.Dialogs
             using (LocalServices services = LocalServices.StartOnFreePort())
             {
                 int listed = -1;
+                int selected = -1;
+                bool canEdit = false;
                 bool saved;
                 using (var script = new UserScript()
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
@@ -42,6 +44,8 @@ namespace Tool.Tests.Dialogs
                     .On<WebServiceConfigurationsForm>(f =>
                     {
                         listed = FormDriver.Find<ListBox>(f, "configurations").Items.Count;
+                        selected = FormDriver.Find<ListBox>(f, "configurations").SelectedIndex;
+                        canEdit = FormDriver.Find<Button>(f, "editButton").Enabled;
                         FormDriver.Click(f, "ok");
                     }, f => FormDriver.Find<ListBox>(f, "configurations").Items.Count > 0))
                 {
@@ -51,6 +55,8 @@ namespace Tool.Tests.Dialogs
                 }
                 Assert.True(saved);
                 Assert.Equal(1, listed);
+                Assert.Equal(0, selected);
+                Assert.True(canEdit);
 
                 var bo = new WebServiceConfigurationsBindingObject(store);
                 Assert.Equal(new[] { "Customers" }, bo.Configurations.Current.Select(c => c.Name).ToArray());

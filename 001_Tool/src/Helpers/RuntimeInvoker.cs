@@ -87,10 +87,11 @@ namespace Tool.Helpers
             }
             catch (Exception ex)
             {
-                // The core's error document, when it made one, is the answer shown; the message tells
-                // what failed.
+                // The core's error document, when it made one, is the answer shown, else the message
+                // that tells what failed.
                 Exception cause = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                result.Content = wrapper != null ? wrapper.ErrorXml ?? "" : "";
+                string errorXml = wrapper != null ? wrapper.ErrorXml : null;
+                result.Content = string.IsNullOrEmpty(errorXml) ? cause.Message : errorXml;
                 result.RawContent = cause.Message;
             }
             finally

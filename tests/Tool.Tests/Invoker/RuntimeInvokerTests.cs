@@ -108,6 +108,98 @@ namespace Tool.Tests.Invoker
             }
         }
 
+        /// <summary>Opens the authentication test on the service, tests the operation as many times as asked and returns what was shown.</summary>
+        private static List<string> AuthenticationTest(WebService service, Operation operation, int times = 1)
+        {
+            var shown = new List<string>();
+            using (var script = new UserScript().On<TestAuthenticationForm>(f =>
+            {
+                ComboBox operations = FormDriver.Find<ComboBox>(f, "operationList");
+                operations.SelectedIndex = operations.Items.IndexOf(operation.Name);
+                for (int i = 0; i < times; i++)
+                {
+                    FormDriver.Click(f, "testButton");
+                    shown.Add(f.resultsBox.Text);
+                }
+                f.Close();
+            }))
+            {
+                DialogSequences.OnTestAuthentication(service, operation);
+                Assert.Null(script.Failure);
+                Assert.True(script.Done, string.Join(", ", script.Seen));
+            }
+            return shown;
+        }
+
+        /// <summary>
+        /// The authentication test of a SOAP configuration answers with no authentication, and behind basic
+        /// authentication (the endpoint URL overridden to the secured one) with the right password; a wrong
+        /// password shows the service's refusal.
+        /// </summary>
+        [Fact]
+        public void SoapAuthenticationTestAnswersBehindBasicAuthenticationOnlyWithTheRightPassword()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                WsdlOperation list = service.Operations.Single(o => o.Name == "ListCustomers");
+                var shown = AuthenticationTest(service, list);
+                service.OverrideWebServiceUrl = true;
+                service.OverriddenWebServiceUrl.Value = store.Services.BaseUrl + "secure/soap/customers";
+                service.AuthMode = WsdlWebService.WsdlAuthModeEnum.BasicDigest;
+                service.BasicDigestAuthMode = BasicDigestAuthenticationMode.Basic;
+                service.Authentication.Username.Value = store.Services.Auth.UserName;
+                foreach (string password in new[] { store.Services.Auth.Password, "wrong" })
+                {
+                    service.Authentication.Password.Value = password;
+                    shown.AddRange(AuthenticationTest(service, list));
+                }
+
+                Assert.Contains("<Name>Ann</Name>", shown[0]);
+                Assert.Contains("<Name>Ann</Name>", shown[1]);
+                Assert.DoesNotContain("Ann", shown[2]);
+                Assert.Contains("401", shown[2]);
+            }
+        }
+
+        /// <summary>
+        /// Test after test, a SOAP call from the dialog gets its answer: under Mono the call used to wait, now
+        /// and then, for an answer that had come, while the window's thread waited for it.
+        /// </summary>
+        [Fact]
+        public void SoapAuthenticationTestAnswersEveryTime()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                service.ExtendedLoggingEnabled = true;
+                service.CustomSOAPHeaders = "<Session xmlns=\"urn:local-tests\"><Token>abc</Token></Session>";
+
+                List<string> shown = AuthenticationTest(service, service.Operations.Single(o => o.Name == "ListCustomers"), 6);
+
+                Assert.All(shown, text => Assert.Contains("<Name>Ann</Name>", text));
+            }
+        }
+
+        /// <summary>A test call that fails before anything is sent shows why: here X.509 authentication with no certificate imported.</summary>
+        [Fact]
+        public void AuthenticationTestThatFailsBeforeTheCallShowsWhy()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                service.OverrideWebServiceUrl = true;
+                service.OverriddenWebServiceUrl.Value = "https://127.0.0.1:" + store.Services.Port + "/soap/customers";
+                service.AuthMode = WsdlWebService.WsdlAuthModeEnum.X509Certificate;
+
+                List<string> shown = AuthenticationTest(service, service.Operations[0]);
+
+                Assert.Equal(Language.Text(LanguageConstants.IDS_WST_SHARED_NO_CLIENT_CERTIFICATE_IMPORTED), shown.Single());
+            }
+        }
+
         /// <summary>
         /// An HTTP GET with a URL parameter: the value entered in the grid goes into the URL, and the dialog
         /// shows and keeps the answer with its content type.

@@ -481,7 +481,19 @@ namespace Tool.Classes.Runtime
                     WebServiceRuntimeTracer.Tracer.DebugTrace("Calling Web Service", "invoking web service method call");
 
                     WebServiceRuntimeTracer.Tracer.SaveTraceData("Request headers", System.ServiceModel.Web.WebOperationContext.Current.OutgoingRequest);
-                    result = type.InvokeMember(_methodName, BindingFlags.InvokeMethod, null, _caller, _callArgs);
+                    // Mono's HTTP channel can continue on the caller's synchronization context, which
+                    // waits here for the answer: a window's thread would wait for ever. The call is
+                    // made without it.
+                    var context = System.Threading.SynchronizationContext.Current;
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                    try
+                    {
+                        result = type.InvokeMember(_methodName, BindingFlags.InvokeMethod, null, _caller, _callArgs);
+                    }
+                    finally
+                    {
+                        System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                    }
 
                     WebServiceRuntimeTracer.Tracer.InfoTrace("Web service method call Invoke Returned");
                     WebServiceRuntimeTracer.Tracer.SaveTraceData("Response headers", System.ServiceModel.Web.WebOperationContext.Current.IncomingResponse);

@@ -35,6 +35,8 @@ namespace WebServices
         public AuthServices Auth { get; }
         public ODataService OData { get; }
         public SDataService SData { get; }
+        /// <summary>Raised for each call served, once it is answered (Server.exe prints its request headers).</summary>
+        public event Action<Call> Served;
 
         /// <summary>Starts the services on a free loopback port (for tests); Dispose stops them.</summary>
         public static LocalServices StartOnFreePort()
@@ -81,7 +83,7 @@ namespace WebServices
         {
             yield return "SOAP 1.1   " + Soap.Url + "   (WSDL: " + Soap.Url + "?wsdl)";
             yield return "HTTP       " + BaseUrl + "rest/customers[.json|.xml], rest/customers/{id}, rest/orders, rest/orders/{id}";
-            yield return "basic auth " + BaseUrl + "secure/<any path above>   (" + Auth.UserName + " / " + Auth.Password + ")";
+            yield return "basic auth " + BaseUrl + "secure/<any path above>, e.g. secure/soap/customers   (" + Auth.UserName + " / " + Auth.Password + ")";
             yield return "OAuth 2.0  " + BaseUrl + "oauth2/authorize, oauth2/token; bearer-protected: " + BaseUrl + "bearer/<any path>   (client " + Auth.ClientId + " / " + Auth.ClientSecret + ")";
             yield return "OAuth 1.0  " + BaseUrl + "oauth1/request_token, oauth1/authorize, oauth1/access_token; signed: " + BaseUrl + "oauth1/signed/<any path>   (consumer " + Auth.ConsumerKey + " / " + Auth.ConsumerSecret + ")";
             yield return "OData v2   " + OData.Root + "  ($metadata, Customers, Orders, $links, $batch)";
@@ -137,6 +139,7 @@ namespace WebServices
             {
                 call.Text(500, ex.Message);
             }
+            Served?.Invoke(call);
         }
 
         /// <summary>Routes a request by its path; the auth prefixes check the caller, then route the rest of the path.</summary>

@@ -137,6 +137,52 @@ namespace Tool.Tests.Talridor
             return FormDriver.Find<OperationDesigner>(form, "operationDesigner");
         }
 
+        /// <summary>
+        /// Makes the multiple operation in its dialog, as the user does: input data with the given elements, the two
+        /// operations (the first on top), the mapping of each message, output data, error data, then OK.
+        /// </summary>
+        internal static void Design(MultipleOperation multiple, string first, string second, params string[] inputElements)
+        {
+            OperationDesigner designer = null;
+            using (new MessageBoxes(DialogResult.Yes))
+            using (var script = new UserScript()
+                .On<DefineMultipleOperationForm>(f =>
+                {
+                    FormDriver.Type(f, "nametextBox", first + "Then" + second);
+                    designer = ShowOperations(f);
+                    DoubleClick(designer, designer.Controller.InputData);
+                })
+                .On<Tool.MultipleMessageInputDataForm.MultipleMessageInputDataForm>(f =>
+                {
+                    DataStructure view = FormDriver.Find<DataStructure>(f, "dataStructure");
+                    foreach (string name in inputElements)
+                    {
+                        view.schemaTreeView.SelectedNode = view.schemaTreeView.Nodes[0];
+                        view.addElementButton.PerformClick();
+                        ((Element)view.schemaTreeView.SelectedNode).Name = name;
+                    }
+                    FormDriver.Click(f, "ok");
+                })
+                .On<DefineMultipleOperationForm>(f =>
+                {
+                    AddFromTree(designer, second);
+                    AddFromTree(designer, first);
+                })
+                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[0]))
+                .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
+                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[1]))
+                .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
+                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.OutputData))
+                .On<Tool.MultipleMessageOutputDataForm.MultipleMessageOutputDataForm>(f => FormDriver.Click(f, "ok"))
+                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.ErrorData))
+                .On<Tool.MultipleMessageErrorData.MultipleMessageErrorDataForm>(f => FormDriver.Click(f, "ok"))
+                .On<DefineMultipleOperationForm>(f => FormDriver.Click(f, "ok")))
+            {
+                Assert.True(new DefineMultipleOperationController(new DefineMultipleOperationBindingObject(multiple)).Process(), string.Join(", ", script.Seen));
+                Assert.Null(script.Failure);
+            }
+        }
+
         [Fact]
         public void SavesAMultipleOperationThroughItsDialogAndLoadsItBack()
         {
@@ -145,42 +191,7 @@ namespace Tool.Tests.Talridor
                 Project project = store.AddSoapConfiguration("Customers").Project;
                 MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
                 project.MultipleOperations.Add(multiple);
-                OperationDesigner designer = null;
-                using (new MessageBoxes(DialogResult.Yes))
-                using (var script = new UserScript()
-                    .On<DefineMultipleOperationForm>(f =>
-                    {
-                        FormDriver.Type(f, "nametextBox", "AddThenGet");
-                        designer = ShowOperations(f);
-                        DoubleClick(designer, designer.Controller.InputData);
-                    })
-                    .On<Tool.MultipleMessageInputDataForm.MultipleMessageInputDataForm>(f =>
-                    {
-                        DataStructure view = FormDriver.Find<DataStructure>(f, "dataStructure");
-                        foreach (string name in new[] { "name", "city" })
-                        {
-                            view.schemaTreeView.SelectedNode = view.schemaTreeView.Nodes[0];
-                            view.addElementButton.PerformClick();
-                            ((Element)view.schemaTreeView.SelectedNode).Name = name;
-                        }
-                        FormDriver.Click(f, "ok");
-                    })
-                    .On<DefineMultipleOperationForm>(f =>
-                    {
-                        AddFromTree(designer, "GetCustomer");
-                        AddFromTree(designer, "AddCustomer");
-                    })
-                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[0]))
-                    .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
-                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[1]))
-                    .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
-                    .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.OutputData))
-                    .On<Tool.MultipleMessageOutputDataForm.MultipleMessageOutputDataForm>(f => FormDriver.Click(f, "ok"))
-                    .On<DefineMultipleOperationForm>(f => FormDriver.Click(f, "ok")))
-                {
-                    Assert.True(new DefineMultipleOperationController(new DefineMultipleOperationBindingObject(multiple)).Process(), string.Join(", ", script.Seen));
-                    Assert.Null(script.Failure);
-                }
+                Design(multiple, "AddCustomer", "GetCustomer", "name", "city");
 
                 // Reopened as the operations list does it, on a copy; Cancel with no change asks nothing.
                 var names = new List<string>();

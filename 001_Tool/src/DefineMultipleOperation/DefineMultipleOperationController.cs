@@ -17,7 +17,6 @@ namespace Tool.DefineMultipleOperation
             : base(dataModel)
         {
             _dataModel = dataModel;
-            _orginalLanrinexMd5 = DataHelper.Md5Hash(dataModel.Model.XMLDumpStream);
         }
 
         private List<Parameter> GetParameters(string operationName)
@@ -49,6 +48,8 @@ namespace Tool.DefineMultipleOperation
         /// </summary>
         public override bool Process()
         {
+            // Taken here: a new operation joins the project after its controller is made.
+            _orginalLanrinexMd5 = DataHelper.Md5Hash(_dataModel.Model.XMLDumpStream);
             _form = new DefineMultipleOperationForm(_dataModel, this);
 
             return this.Process(_form, _dataModel);

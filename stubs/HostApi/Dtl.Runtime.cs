@@ -2,8 +2,10 @@
 // mapping engine; this plain stand-in lets the tool's code run: it takes a Transformation, asks
 // for input 1 through InputContextRequired when the destination is written, and writes the input
 // document's content under the destination root (the destination schema's element marked dtl:root,
-// else its first global element). It keeps a property bag for the dynamic properties and hands out
-// the transformation's script text.
+// else its first global element) as the mapping's output is: each element in the namespace the
+// destination schema declares for its name, and under a declared element only the children it
+// declares. It keeps a property bag for the dynamic properties and hands out the transformation's
+// script text.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -204,7 +206,17 @@ namespace Dtl.Runtime
                             attribute.WriteTo(writer);
                         }
                     }
-                    inputRoot.WriteContentTo(writer);
+                    var names = new Dictionary<string, XmlSchemaElement>();
+                    foreach (XmlSchemaElement element in _schemaSet.GlobalElements.Values)
+                    {
+                        collectNames(element, names);
+                    }
+                    // The root is written already: an input element of its name is not it.
+                    names.Remove(rootName.Name);
+                    foreach (XmlNode child in inputRoot.ChildNodes)
+                    {
+                        writeNode(writer, child, names, null);
+                    }
                 }
                 writer.WriteEndElement();
             }
@@ -233,6 +245,73 @@ namespace Dtl.Runtime
                     }
                 }
                 return first == null ? null : new XmlQualifiedName(first.Name, first.Parent is XmlSchema ? (((XmlSchema)first.Parent).TargetNamespace ?? string.Empty) : string.Empty);
+            }
+
+            /// <summary>The elements a particle declares at its own level.</summary>
+            private static IEnumerable<XmlSchemaElement> declared(XmlSchemaObject particle)
+            {
+                var group = particle as XmlSchemaGroupBase;
+                if (group != null)
+                {
+                    return group.Items.Cast<XmlSchemaObject>().SelectMany(declared);
+                }
+                return particle is XmlSchemaElement ? new[] { (XmlSchemaElement)particle } : Enumerable.Empty<XmlSchemaElement>();
+            }
+
+            private static XmlSchemaParticle content(XmlSchemaElement element)
+            {
+                var type = element == null ? null : element.ElementSchemaType as XmlSchemaComplexType;
+                return type == null ? null : type.ContentTypeParticle;
+            }
+
+            /// <summary>Each element the destination schema declares, by its name.</summary>
+            private static void collectNames(XmlSchemaElement element, Dictionary<string, XmlSchemaElement> names)
+            {
+                if (names.ContainsKey(element.QualifiedName.Name))
+                {
+                    return;
+                }
+                names[element.QualifiedName.Name] = element;
+                foreach (XmlSchemaElement child in declared(content(element)))
+                {
+                    collectNames(child, names);
+                }
+            }
+
+            /// <summary>
+            /// Writes an input node as the mapping writes it: each element in the namespace the
+            /// destination declares for it, and under a declared element only the children it declares.
+            /// </summary>
+            private static void writeNode(XmlWriter writer, XmlNode node, Dictionary<string, XmlSchemaElement> names, XmlSchemaElement parent)
+            {
+                var element = node as XmlElement;
+                if (element == null)
+                {
+                    node.WriteTo(writer);
+                    return;
+                }
+                XmlSchemaElement declaration = declared(content(parent)).FirstOrDefault(e => e.QualifiedName.Name == element.LocalName);
+                if (declaration == null && content(parent) is XmlSchemaGroupBase)
+                {
+                    return;
+                }
+                if (declaration == null)
+                {
+                    names.TryGetValue(element.LocalName, out declaration);
+                }
+                writer.WriteStartElement(element.LocalName, declaration != null ? declaration.QualifiedName.Namespace : element.NamespaceURI);
+                foreach (XmlAttribute attribute in element.Attributes)
+                {
+                    if (attribute.NamespaceURI != "http://www.w3.org/2000/xmlns/")
+                    {
+                        attribute.WriteTo(writer);
+                    }
+                }
+                foreach (XmlNode child in element.ChildNodes)
+                {
+                    writeNode(writer, child, names, declaration);
+                }
+                writer.WriteEndElement();
             }
         }
     }

@@ -40,5 +40,75 @@ namespace Tool.Tests.Runtime
                 Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
             }
         }
+
+        /// <summary>The mapping of one message as the mapping dialog saves it: the message's input schema as destination.</summary>
+        private static OperationDesign Message(global::Lanrinex.Lanrinex project, HttpOperation operation)
+        {
+            OperationDesign design = project.CreateOperationDesign(project.GUID);
+            design.Operation = operation;
+            Dtl.Shared.DataObjects.Transformation mapping = Dtl.Shared.DataObjects.Transformation.CreateDefault();
+            mapping.DestinationElement.SchemaSet = MessageMappingHelper.BuildMessageInput(operation);
+            Tool.Helpers.DtlHelper.WriteTransformation(mapping, design.MappingXML);
+            return design;
+        }
+
+        [Fact]
+        public void ODataChangesetRunsInABatchForEachRecordAndKeepsNothingOfAFailedOne()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
+                HttpWebService service = project.CreateHttpWebService(project.GUID);
+                service.Name = "Shop";
+                service.Url.Value = store.Services.BaseUrl + "odata/";
+                string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
+                var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateODATAParser(service.Url.Value, false, service);
+                parser.Parse();
+                service.Type = WebServiceType.ODATA;
+                service.Operations.AddRange(parser.Operations);
+                project.WebServices.Add(service);
+
+                // A batch holding a changeset that creates a customer and an order, as the designer saves it.
+                MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
+                multiple.Name = "CustomerAndOrder";
+                BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
+                ChangeSetDesign changeset = project.CreateChangeSetDesign(batch.GUID);
+                changeset.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateCustomer")));
+                changeset.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateOrder")));
+                batch.Sequence.Add(changeset);
+                multiple.DesignRoot.Sequence.Add(batch);
+                string record = "<InputData><InputSchema><Customer><Properties><Name>{0}</Name><City>{1}</City></Properties></Customer>"
+                    + "<Order><Properties><Product>{2}</Product><Quantity>2</Quantity></Properties></Order></InputSchema></InputData>";
+                string input = RuntimeTestStore.SchemaOf(string.Format(record, "Ann", "Oslo", "Pen"));
+                multiple.InputSchema.Value = input;
+                multiple.InputData.DataStructureXML = input;
+                foreach (var pair in new[] { System.Tuple.Create(multiple.OutputSchema, multiple.OutputMappingXML, "OutputData"), System.Tuple.Create(multiple.ErrorSchema, multiple.ErrorMappingXML, "ErrorData") })
+                {
+                    pair.Item1.Value = RuntimeTestStore.SchemaOf("<" + pair.Item3 + "><Data/></" + pair.Item3 + ">");
+                    Dtl.Shared.DataObjects.Transformation mapping = Dtl.Shared.DataObjects.Transformation.CreateDefault();
+                    var set = new System.Xml.Schema.XmlSchemaSet();
+                    set.Add(System.Xml.Schema.XmlSchema.Read(new System.IO.StringReader(pair.Item1.Value), null));
+                    mapping.DestinationElement.SchemaSet = set;
+                    Tool.Helpers.DtlHelper.WriteTransformation(mapping, pair.Item2);
+                }
+                project.MultipleOperations.Add(multiple);
+                store.Save(project);
+                store.AddStep("multi", "Shop", multiple, "customers", input, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+
+                string printed;
+                int exitCode = store.Run("multi", store.Input("two", "<Customers>" + string.Format(record, "Ann", "Oslo", "Pen")
+                    + string.Format(record, "Bob", "Bergen", "") + "</Customers>"), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(printed.Contains("SuccessCount: 1"), printed);
+                Assert.Contains("FailCount: 1", printed);
+                string outputXml = printed.Substring(printed.IndexOf("OutputXML:"), printed.IndexOf("ErrorXML:") - printed.IndexOf("OutputXML:"));
+                Assert.Contains("<Properties><Id>1</Id><Name>Ann</Name><City>Oslo</City></Properties>", outputXml);
+                Assert.Contains("<Properties><Id>1</Id><Product>Pen</Product><Quantity>2</Quantity>", outputXml);
+                Assert.Contains("An order needs a product.", printed.Substring(printed.IndexOf("ErrorXML:")));
+                Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+                Assert.Equal(new[] { "Pen" }, store.Services.Store.Orders().Select(o => o.Product).ToArray());
+            }
+        }
     }
 }

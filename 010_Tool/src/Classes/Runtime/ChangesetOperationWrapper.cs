@@ -253,10 +253,15 @@ namespace Tool.Classes.Runtime
                                                 
             string boundary = HttpUtilities.GetBoundaryFromMultipartMixedContentTypeHeader(GetContentType(responseArr[0]));
 
-            // Without a boundary the parts cannot be split, so parsing stops with an exception.
+            // A failed changeset is answered with the failed request's part alone, without a
+            // boundary, and nothing of it is kept: that part is the changeset's error, and it has
+            // no output.
             if (string.IsNullOrEmpty(boundary))
             {
-                throw new MultipleOperationException("No boundary defined.");
+                _batchParts[0].Wrapper.BatchResponse = changesetMessage;
+                _outputXml = string.Empty;
+                _outputErrorXml += XmlUtilities.ChangeNodeName(((IWebServiceOperationCall)_batchParts[0].Wrapper).ErrorXml, _batchParts[0].NodeName) + "</changeset>";
+                return;
             }
             var boundaryString = new string[] { "--" + boundary };
 
@@ -265,6 +270,21 @@ namespace Tool.Classes.Runtime
             // The text before the first delimiter and after the last one (the "--" tail) holds no
             // part, so both are dropped.
             responseParts = StripFirstAndLast(responseParts);
+
+            // Each part answers the request of the same place, as a batch's parts do.
+            for (int i = 0; i < responseParts.Length; i++)
+            {
+                IWebServiceOperationCall block = (IWebServiceOperationCall)_batchParts[i].Wrapper;
+                _batchParts[i].Wrapper.BatchResponse = responseParts[i];
+                if (!string.IsNullOrEmpty(block.OutputXml))
+                {
+                    _outputXml += XmlUtilities.ChangeNodeName(block.OutputXml, _batchParts[i].NodeName);
+                }
+                else if (!string.IsNullOrEmpty(block.ErrorXml))
+                {
+                    _outputErrorXml += XmlUtilities.ChangeNodeName(block.ErrorXml, _batchParts[i].NodeName);
+                }
+            }
 
             _outputXml += "</changeset>";
             _outputErrorXml += "</changeset>";

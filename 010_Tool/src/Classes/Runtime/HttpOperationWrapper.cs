@@ -591,9 +591,9 @@ namespace Tool.Classes.Runtime
 				string httpDescription = string.Empty;
 				var httpCode = GetHttpCodeFromBatchResponse(_batchResponse, ref httpDescription);
 
-				// Only a status of exactly 200 counts as success here; every other code, including
-				// 201 and 204, is turned into error XML built from the part's body.
-				if ((200 <= httpCode) && (httpCode <= 200))
+				// A 2xx status counts as success, as for a call of its own (a create answers 201);
+				// every other code is turned into error XML built from the part's body.
+				if ((200 <= httpCode) && (httpCode <= 299))
 				{
 					GenerateBatchOutput(body, headers);
 					return;

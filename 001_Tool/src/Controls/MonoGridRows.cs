@@ -41,8 +41,7 @@ namespace Tool.Controls
             grid.DataSource = null;
             fill();
             source.ListChanged += (sender, e) => { if (e.ListChangedType == ListChangedType.Reset) fill(); };
-            // The new row's cells read empty until the grid has added the next new row, so the value
-            // is written once this event is over.
+            // The new row's cells read empty while it is the new row, so the edited value is taken.
             grid.CellValueChanged += (sender, e) =>
             {
                 if (filling || e.RowIndex < 0)
@@ -50,18 +49,15 @@ namespace Tool.Controls
                     return;
                 }
                 DataGridViewRow row = grid.Rows[e.RowIndex];
-                grid.BeginInvoke((MethodInvoker)delegate
+                if (row.Tag == null)
                 {
-                    if (row.Tag == null)
-                    {
-                        row.Tag = source.AddNew();
-                        source.EndEdit();
-                    }
-                    if (property(row, e.ColumnIndex) != null)
-                    {
-                        property(row, e.ColumnIndex).SetValue(row.Tag, row.Cells[e.ColumnIndex].Value);
-                    }
-                });
+                    row.Tag = source.AddNew();
+                    source.EndEdit();
+                }
+                if (property(row, e.ColumnIndex) != null)
+                {
+                    property(row, e.ColumnIndex).SetValue(row.Tag, row.Cells[e.ColumnIndex].EditedFormattedValue);
+                }
             };
             // Mono deletes a row with the Delete key without raising UserDeletingRow.
             grid.RowsRemoved += (sender, e) =>

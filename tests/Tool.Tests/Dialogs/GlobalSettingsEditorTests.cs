@@ -16,9 +16,9 @@ namespace Tool.Tests.Dialogs
     public class GlobalSettingsEditorTests
     {
         /// <summary>
-        /// New with the local SOAP service's WSDL URL goes through the wizard and the WSDL form; OK
-        /// saves. Opened again, the editor lists the configuration; Remove is refused while a step
-        /// uses it and removes it otherwise.
+        /// New with the local SOAP service's WSDL URL goes through the wizard and the WSDL form, where
+        /// a request header is typed into the grid's new row; OK saves them. Opened again, the editor
+        /// lists the configuration; Remove is refused while a step uses it and removes it otherwise.
         /// </summary>
         [Fact]
         public void NewFromWsdlUrlIsSavedListedAndRemovedOnlyWhenNoStepUsesIt()
@@ -38,6 +38,19 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Type(f, "wsdlUrlPath", services.Soap.Url + "?wsdl");
                         FormDriver.Click(f, "ok");
                     })
+                    .On<WSDLWebServiceConfigurationForm>(f =>
+                    {
+                        // A request header typed into the grid's new row, as the user adds one.
+                        DataGridView headers = FormDriver.Find<DataGridView>(f, "headerGrid");
+                        for (Control c = headers.Parent; c != null; c = c.Parent)
+                        {
+                            if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
+                        }
+                        headers.CurrentCell = headers.Rows[headers.NewRowIndex].Cells[0];
+                        headers.BeginEdit(true);
+                        headers.EditingControl.Text = "X-Region";
+                        headers.EndEdit();
+                    })
                     .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
                     .On<WebServiceConfigurationsForm>(f =>
                     {
@@ -56,6 +69,7 @@ namespace Tool.Tests.Dialogs
                 Assert.Equal(new[] { "Customers" }, bo.Configurations.Current.Select(c => c.Name).ToArray());
                 Assert.IsType<Lanrinex.WsdlWebService>(bo.Configurations.Current[0].Project.WebServices[0]);
                 Assert.NotEmpty(((Lanrinex.WsdlWebService)bo.Configurations.Current[0].Project.WebServices[0]).Operations);
+                Assert.Equal(new[] { "X-Region" }, ((Lanrinex.WsdlWebService)bo.Configurations.Current[0].Project.WebServices[0]).GlobalHttpHeaders.Select(h => h.Name).ToArray());
                 steps.AddStep("Task using it", bo.Configurations.Current[0].GUID, Guid.NewGuid());
 
                 int afterRefusal = -1;

@@ -13,7 +13,10 @@ namespace Tool.Controls.OAuth2
         public string RedirectionMethod { get; set; }
         public string RedirectionUrl { get; set; }
         public string ExtractUrl { get; set; }
-        public int PortNumber { get; set; }
+        /// <summary>
+        /// The localhost port, 80 until a stored port is read, as the panel's port box starts.
+        /// </summary>
+        public int PortNumber { get; set; } = 80;
         public string GrantType { get; set; }
         public string RequiredScope { get; set; }
         public string AccessTokenVariable { get; set; }

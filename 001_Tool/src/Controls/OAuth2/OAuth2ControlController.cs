@@ -141,8 +141,9 @@ namespace Tool.Controls.OAuth2
                     }
                     else if(resp.AccessToken != null)
                     {
-                        // This path stores the token on the model only and never writes the global
-                        // variables or a refresh token.
+                        // A token without a code (client credentials, implicit grant) comes with no
+                        // refresh token; it is saved as a global, where the runtime reads it.
+                        SaveTokens(resp.AccessToken, null);
                         Model.AccessToken = resp.AccessToken;
                     } 
 

@@ -49,6 +49,11 @@ namespace Tool.Controls.OAuth2.Authentication
         /// <returns></returns>
         private static bool SetOption(int settingCode, int? option)
         {
+            // Mono has no wininet.dll (nor the Internet Explorer engine it sets): nothing is set.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                return false;
+            }
             IntPtr optionPtr = IntPtr.Zero;
             int optionBufferLength = 0;
 

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Host;
+using Lanrinex;
+using TIAPI.StrongTypes;
+using Tool.Tests.Runtime;
+using Tool.WebServiceConfigurations;
+using Tool.WSDLConfiguration;
+using Tool.WSDLOperationConfiguration;
+using OperationForm = Tool.WSDLOperationConfiguration.WSDLOperationConfiguration;
+using Xunit;
+
+namespace Tool.Tests.Dialogs
+{
+    /// <summary>A WSDL configuration edited from the global settings editor, as the user does it.</summary>
+    public class WsdlConfigurationTests
+    {
+        /// <summary>
+        /// Adds a header to the operation the form edits, through its binding object, as the grid's new row
+        /// does (typing in the new row fails under Mono: a grid fault of its own).
+        /// </summary>
+        private static void AddHeader(OperationForm form, string name, string value)
+        {
+            var headers = (BindingSource)FormDriver.Find<DataGridView>(form, "requestHTTPHeaders").DataSource;
+            var bo = (WSDLOperationBindingObject)headers.DataSource;
+            Header header = bo.Operation.Project.CreateHeader(Guid.Empty);
+            header.Name = name;
+            header.Value = value;
+            bo.InputHeaders.Add(header);
+            headers.ResetBindings(false);
+        }
+
+        /// <summary>
+        /// A WSDL operation's request HTTP headers: a header without a name is refused on OK; two headers
+        /// are saved with the configuration and sent with each call of a step.
+        /// </summary>
+        [Fact]
+        public void OperationHttpHeadersAreSavedAndSentAtRunTime()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                WsdlOperation add = service.Operations.Single(o => o.Name == "AddCustomer");
+                store.AddStep("add", "Customers", add, "customers", add.InputMessageSchema.Value,
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                StoreEntry global = Runner.OpenGlobal(store.Folder);
+                using (var script = new UserScript()
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                        FormDriver.Click(f, "editButton");
+                    })
+                    .On<WSDLWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 2;
+                        DataGridView operations = FormDriver.Find<DataGridView>(f, "singleOperations");
+                        operations.CurrentCell = operations.Rows[service.Operations.IndexOf(add)].Cells[0];
+                        FormDriver.Click(f, "editSingle");
+                    })
+                    .On<OperationForm>(f =>
+                    {
+                        AddHeader(f, "", "nameless");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<OperationForm>(f =>
+                    {
+                        var bo = (WSDLOperationBindingObject)((BindingSource)FormDriver.Find<DataGridView>(f, "requestHTTPHeaders").DataSource).DataSource;
+                        bo.InputHeaders[0].Name = "X-Trace";
+                        AddHeader(f, "X-Client", "tests");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")))
+                {
+                    // On OK the host saves the global entry; the step below reads the configuration from it.
+                    Assert.True(new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(global), new StepAccessor()).Process());
+                    global.SaveEntry();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
+
+                var received = new List<string>();
+                store.Services.Served += call => received.Add(call.Header("X-Trace") + " " + call.Header("X-Client"));
+                string printed;
+                int exitCode = store.Run("add", store.Input("one",
+                    "<Customers xmlns=\"http://www.allador-software.com/WebSvcCon\"><AddCustomer><name>Ann</name><city>Oslo</city></AddCustomer></Customers>"), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Equal(new[] { "nameless tests" }, received.ToArray());
+            }
+        }
+    }
+}

@@ -11,6 +11,7 @@ using Tool.NewHTTPOperation;
 using Tool.Tests.Runtime;
 using Tool.VBFunction;
 using Tool.WebServiceConfigurations;
+using TIAPI.StrongTypes;
 using Xunit;
 
 namespace Tool.Tests.Dialogs
@@ -144,6 +145,14 @@ namespace Tool.Tests.Dialogs
                 Assert.True(refused);
                 var project = stored.Configurations.Current.Single().Project;
                 Assert.Equal(new[] { "Region", "Twice" }, ((HttpWebService)project.WebServices[0]).Functions.Select(f => f.Name).ToArray());
+
+                // At run time the functions are given to the script engine before the call.
+                const string input = "<Calls xmlns=\"http://www.allador-software.com/WebSvcCon\"><GetCustomers><Parameters /></GetCustomers></Calls>";
+                test.AddStep("step", "Rest", ((HttpWebService)project.WebServices[0]).Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                string printed;
+                Assert.True(test.Run("step", test.Input("calls", input), out printed) == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
             }
         }
 

@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using Host;
 using Lanrinex;
 using Tool.HTTPConfiguration;
+using Tool.HTTPOperation;
+using Tool.TestWebServiceConfiguration;
+using talridor.SchemaEditor;
 using Tool.ImportWebServiceConfiguration;
 using Tool.MultipleWebServiceConfiguration;
 using Tool.NewConfiguration;
@@ -153,6 +156,45 @@ namespace Tool.Tests.Dialogs
                 string printed;
                 Assert.True(test.Run("step", test.Input("calls", input), out printed) == 0, printed);
                 Assert.Contains("SuccessCount: 1", printed);
+            }
+        }
+
+        /// <summary>
+        /// The HTTP operation's output schema editor: "send test message" calls the local REST service
+        /// through the raw test dialog, and the answer becomes the editor's sample.
+        /// </summary>
+        [Fact]
+        public void SendTestMessageCapturesASampleFromTheService()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.Services.Store.AddCustomer("Ann", "Oslo");
+                RuntimeTestStore.HttpOperationSettings settings = GetCustomers();
+                settings.ResourcePath = "customers.xml";
+                HttpOperation operation = test.AddHttpConfiguration("Rest", settings).Operations.Single();
+                string sample = null;
+                using (var script = new UserScript()
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "outputDataTab");
+                        FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").sendTestMessage.PerformClick();
+                    })
+                    .On<TestWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Click(f, "test");
+                        f.Close();
+                    })
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        sample = FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").XmlSchema;
+                        FormDriver.Click(f, "cancel");
+                    }, f => !FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").XmlSchema.Contains("xs:schema")))
+                {
+                    new HTTPOperationController(new HTTPOperationBindingObject(operation), global::Lanrinex.Lanrinex.CurrentCoreVersion).Process();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
+                Assert.Contains("<Name>Ann</Name>", sample);
             }
         }
 

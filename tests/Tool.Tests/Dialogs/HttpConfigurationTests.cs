@@ -85,6 +85,59 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// New → no definition: the HTTP form refuses an empty name; its description, root URL, logging
+        /// and TLS 1.2 choice are saved on OK and shown again when the configuration is opened.
+        /// </summary>
+        [Fact]
+        public void HttpConfigurationIsSavedAndShownAgain()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                string url = test.Services.BaseUrl + "rest/";
+                Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Orders");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Type(f, "nameValue", "");
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "ok");
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Type(f, "nameValue", "Orders");
+                        FormDriver.Type(f, "descriptionValue", "Orders service");
+                        FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked = true;
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        FormDriver.Type(f, "urlValue", url);
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+
+                string shown = null;
+                Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        shown = FormDriver.Find<TextBox>(f, "nameValue").Text + "|" + FormDriver.Find<TextBox>(f, "descriptionValue").Text + "|"
+                            + FormDriver.Find<TextBox>(f, "urlValue").Text + "|" + FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked
+                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked;
+                        FormDriver.Click(f, "cancel");
+                    })
+                    .OnMessageBox(DialogResult.No)
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
+                Assert.Equal("Orders|Orders service|" + url + "|True|True", shown);
+            }
+        }
+
+        /// <summary>
         /// Operations → Add with a name in use: the new-operation dialog refuses it with the model's
         /// message, and no operation is added under a shortened name.
         /// </summary>

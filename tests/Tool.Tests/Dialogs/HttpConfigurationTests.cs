@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using Host;
 using Lanrinex;
 using Tool.HTTPConfiguration;
+using Tool.HTTPOperation;
+using Tool.TestWebServiceConfiguration;
+using talridor.SchemaEditor;
 using Tool.ImportWebServiceConfiguration;
 using Tool.MultipleWebServiceConfiguration;
 using Tool.NewConfiguration;
@@ -11,6 +14,7 @@ using Tool.NewHTTPOperation;
 using Tool.Tests.Runtime;
 using Tool.VBFunction;
 using Tool.WebServiceConfigurations;
+using TIAPI.StrongTypes;
 using Xunit;
 
 namespace Tool.Tests.Dialogs
@@ -81,6 +85,59 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// New → no definition: the HTTP form refuses an empty name; its description, root URL, logging
+        /// and TLS 1.2 choice are saved on OK and shown again when the configuration is opened.
+        /// </summary>
+        [Fact]
+        public void HttpConfigurationIsSavedAndShownAgain()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                string url = test.Services.BaseUrl + "rest/";
+                Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Orders");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Type(f, "nameValue", "");
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "ok");
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Type(f, "nameValue", "Orders");
+                        FormDriver.Type(f, "descriptionValue", "Orders service");
+                        FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked = true;
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        FormDriver.Type(f, "urlValue", url);
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+
+                string shown = null;
+                Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        shown = FormDriver.Find<TextBox>(f, "nameValue").Text + "|" + FormDriver.Find<TextBox>(f, "descriptionValue").Text + "|"
+                            + FormDriver.Find<TextBox>(f, "urlValue").Text + "|" + FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked
+                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked;
+                        FormDriver.Click(f, "cancel");
+                    })
+                    .OnMessageBox(DialogResult.No)
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
+                Assert.Equal("Orders|Orders service|" + url + "|True|True", shown);
+            }
+        }
+
+        /// <summary>
         /// Operations → Add with a name in use: the new-operation dialog refuses it with the model's
         /// message, and no operation is added under a shortened name.
         /// </summary>
@@ -144,6 +201,53 @@ namespace Tool.Tests.Dialogs
                 Assert.True(refused);
                 var project = stored.Configurations.Current.Single().Project;
                 Assert.Equal(new[] { "Region", "Twice" }, ((HttpWebService)project.WebServices[0]).Functions.Select(f => f.Name).ToArray());
+
+                // At run time the functions are given to the script engine before the call.
+                const string input = "<Calls xmlns=\"http://www.allador-software.com/WebSvcCon\"><GetCustomers><Parameters /></GetCustomers></Calls>";
+                test.AddStep("step", "Rest", ((HttpWebService)project.WebServices[0]).Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                string printed;
+                Assert.True(test.Run("step", test.Input("calls", input), out printed) == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+            }
+        }
+
+        /// <summary>
+        /// The HTTP operation's output schema editor: "send test message" calls the local REST service
+        /// through the raw test dialog, and the answer becomes the editor's sample.
+        /// </summary>
+        [Fact]
+        public void SendTestMessageCapturesASampleFromTheService()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.Services.Store.AddCustomer("Ann", "Oslo");
+                RuntimeTestStore.HttpOperationSettings settings = GetCustomers();
+                settings.ResourcePath = "customers.xml";
+                HttpOperation operation = test.AddHttpConfiguration("Rest", settings).Operations.Single();
+                string sample = null;
+                using (var script = new UserScript()
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "outputDataTab");
+                        FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").sendTestMessage.PerformClick();
+                    })
+                    .On<TestWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Click(f, "test");
+                        f.Close();
+                    })
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        sample = FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").XmlSchema;
+                        FormDriver.Click(f, "cancel");
+                    }, f => !FormDriver.Find<SchemaEditor>(f, "OutputSchemaEditor").XmlSchema.Contains("xs:schema")))
+                {
+                    new HTTPOperationController(new HTTPOperationBindingObject(operation), global::Lanrinex.Lanrinex.CurrentCoreVersion).Process();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
+                Assert.Contains("<Name>Ann</Name>", sample);
             }
         }
 

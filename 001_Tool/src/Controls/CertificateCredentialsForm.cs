@@ -44,10 +44,11 @@ namespace Tool.Controls
                 string captn = Language.Text(LanguageConstants.CERTIFICATE_PASSWORD_INVALID_CAPTN);
 
                 MessageBox.Show(msg, captn, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // okButton has DialogResult.OK, so resetting the result to None keeps the dialog
-                // open for another try after a wrong password.
-                this.DialogResult = DialogResult.None;    
+                // The dialog stays open for another try after a wrong password; it closes with OK
+                // only on a valid one (Mono closes a dialog as soon as its result is set to OK).
+                return;
             }
+            this.DialogResult = DialogResult.OK;
         }
 
         private void setupTexts()

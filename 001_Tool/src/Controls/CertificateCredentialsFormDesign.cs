@@ -92,7 +92,6 @@ namespace Tool.Controls
             // okButton
             // 
             this.okButton.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
-            this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.okButton.Location = new System.Drawing.Point(187, 70);
             this.okButton.Name = "okButton";
             this.okButton.Size = new System.Drawing.Size(88, 23);

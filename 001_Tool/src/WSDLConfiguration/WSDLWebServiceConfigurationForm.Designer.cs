@@ -705,7 +705,7 @@ namespace Tool.WSDLConfiguration
 			this.certificateImportControl.Certificate = null;
 			this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Certificate", this.BindingObject, "X509Certificate", true));
 			this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Enabled", this.BindingObject, "CanConfigureCertificate", true, System.Windows.Forms.DataSourceUpdateMode.Never));
-			this.certificateImportControl.HorizontalButtonsVisible = false;
+			this.certificateImportControl.HorizontalButtonsVisible = true;
 			this.certificateImportControl.Location = new System.Drawing.Point(16, 19);
 			this.certificateImportControl.Name = "certificateImportControl";
 			this.certificateImportControl.Size = new System.Drawing.Size(679, 200);

@@ -27,6 +27,25 @@ namespace Tool.WSDLConfiguration
 			// handler is attached, so it is called here once to hide every details panel and bring
 			// the controller in line with the starting mode.
 			noAuthenticationBox_CheckedChanged(null, null);
+			certificateImportControl.PropertyChanged += certificateImportControl_PropertyChanged;
+		}
+
+		/// <summary>
+		/// An imported or removed certificate is kept in the configuration at once (Mono's binding never
+		/// reads it back from the control). When it cannot be kept, e.g. without the encryption key
+		/// setting, the user is told and the control is cleared.
+		/// </summary>
+		private void certificateImportControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			try
+			{
+				_bo.X509Certificate = certificateImportControl.Certificate;
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(Language.Text(LanguageConstants.eCERTIFICATE_WARNING_INVALID2, ex.Message), Language.Text(LanguageConstants.eTHIS_PRODUCT4), MessageBoxButtons.OK, MessageBoxIcon.Error);
+				certificateImportControl.Certificate = null;
+			}
 		}
 
 		private void HeaderBindingSource_AddingNew(object sender, AddingNewEventArgs e)

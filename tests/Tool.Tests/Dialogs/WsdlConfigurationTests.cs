@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Linq;
 using System.Windows.Forms;
 using Host;
 using Lanrinex;
+using solvelio;
 using TIAPI.StrongTypes;
+using Tool.Controls;
 using Tool.Tests.Runtime;
+using Tool.Tests.Solvelio;
 using Tool.WebServiceConfigurations;
 using Tool.WSDLConfiguration;
 using Tool.WSDLOperationConfiguration;
@@ -90,6 +95,83 @@ namespace Tool.Tests.Dialogs
 
                 Assert.True(exitCode == 0, printed);
                 Assert.Equal(new[] { "nameless tests" }, received.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Edits the configuration from the global settings editor: imports the PFX on the authentication tab
+        /// with the passwords given, each but the last refused with a message, then a message when storing is
+        /// refused, and OK.
+        /// </summary>
+        private static void ImportCertificate(string folder, string pfx, bool refused, params string[] passwords)
+        {
+            StoreEntry global = Runner.OpenGlobal(folder);
+            var script = new UserScript()
+                .On<WebServiceConfigurationsForm>(f =>
+                {
+                    FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                    FormDriver.Click(f, "editButton");
+                })
+                .On<WSDLWebServiceConfigurationForm>(f =>
+                {
+                    FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 5;
+                    RadioButton x509 = FormDriver.Find<RadioButton>(f, "x509AuthenticationBox");
+                    Assert.True(x509.Enabled);
+                    x509.Checked = true;
+                    FormDriver.Click(f, "btnImportCertificate");
+                })
+                .On<CertificateLocationForm>(f =>
+                {
+                    FormDriver.Type(f, "certificateFile", pfx);
+                    FormDriver.Click(f, "okButton");
+                });
+            foreach (string password in passwords)
+            {
+                script.On<CertificateCredentialsForm>(f =>
+                {
+                    FormDriver.Type(f, "passwordTextBox", password);
+                    FormDriver.Click(f, "okButton");
+                });
+                if (password != passwords.Last() || refused)
+                {
+                    script.OnMessageBox(DialogResult.OK);
+                }
+            }
+            using (script.On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")))
+            {
+                Assert.True(new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(global), new StepAccessor()).Process());
+                global.SaveEntry();
+                Assert.Null(script.Failure);
+                Assert.True(script.Done, string.Join(", ", script.Seen));
+            }
+        }
+
+        /// <summary>
+        /// A client certificate for an https address: a PFX is imported through the location and password
+        /// forms, a wrong password refused with a message. Without the CertificateEncryptionKey setting it
+        /// is refused with a message and not kept; with it, it is kept encrypted in the configuration.
+        /// </summary>
+        [Fact]
+        public void ClientCertificateIsKeptEncryptedOnlyWithTheKeySetting()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                service.OverrideWebServiceUrl = true;
+                service.OverriddenWebServiceUrl.Value = "https://127.0.0.1:" + store.Services.Port + "/soap/customers";
+                store.Save(service.Project);
+                string pfx = Path.Combine(Path.GetDirectoryName(new Uri(typeof(WsdlConfigurationTests).Assembly.CodeBase).LocalPath), "Solvelio", "Data", "valid.pfx");
+
+                TestRegistry.SetParameter("CertificateEncryptionKey", null);
+                ImportCertificate(store.Folder, pfx, true, "wrong", "test");
+                Func<WsdlWebService> kept = () => (WsdlWebService)new WebServiceConfigurationsBindingObject(Runner.OpenGlobal(store.Folder)).Configurations.Current.Single().Project.WebServices.Single();
+                Assert.True(string.IsNullOrEmpty(kept().X509Certificate.Value));
+
+                TestRegistry.SetParameter("CertificateEncryptionKey", Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24 }));
+                ImportCertificate(store.Folder, pfx, false, "test");
+                Assert.Equal(WsdlWebService.WsdlAuthModeEnum.X509Certificate, kept().AuthMode);
+                Assert.Equal(new X509Certificate2(pfx, "test").Thumbprint, CertificateHelper.DeserializeCertificate(kept().X509Certificate.Value).Thumbprint);
             }
         }
     }

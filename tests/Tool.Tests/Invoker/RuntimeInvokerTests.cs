@@ -301,21 +301,27 @@ namespace Tool.Tests.Invoker
             }
         }
 
-        /// <summary>A SOAP operation: the grid lists the operation's parameters and the answer is its output.</summary>
+        /// <summary>
+        /// SOAP operations tested one after the other: AddCustomer with two values gives the id the service
+        /// made, and GetCustomer with that id gives back the customer.
+        /// </summary>
         [Fact]
         public void SoapOperationIsCalledWithTheEnteredParameters()
         {
             using (var store = new RuntimeTestStore())
             {
-                int id = store.Services.Store.AddCustomer("Ann", "Oslo").Id;
                 WsdlWebService service = store.AddSoapConfiguration("Customers");
 
                 string shown;
+                RuntimeInvokeResult added = TestDialog(service, service.Operations.Single(o => o.Name == "AddCustomer"),
+                    new Dictionary<string, string> { { "name", "Ann" }, { "city", "Oslo" } }, false, out shown);
+                string id = System.Xml.Linq.XElement.Parse(added.Content).Descendants("AddCustomerResult").Single().Value;
                 RuntimeInvokeResult result = TestDialog(service, service.Operations.Single(o => o.Name == "GetCustomer"),
-                    new Dictionary<string, string> { { "id", id.ToString() } }, false, out shown);
+                    new Dictionary<string, string> { { "id", id } }, false, out shown);
 
-                Assert.Contains("Ann", result.Content);
-                Assert.Contains("Oslo", result.Content);
+                Assert.Equal(store.Services.Store.Customers().Single().Id.ToString(), id);
+                Assert.Contains("<Name>Ann</Name>", result.Content);
+                Assert.Contains("<City>Oslo</City>", shown);
             }
         }
     }

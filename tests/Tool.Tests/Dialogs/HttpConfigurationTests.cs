@@ -131,7 +131,6 @@ namespace Tool.Tests.Dialogs
                             + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked;
                         FormDriver.Click(f, "cancel");
                     })
-                    .OnMessageBox(DialogResult.No)
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
                 Assert.Equal("Orders|Orders service|" + url + "|True|True", shown);
             }

@@ -22,19 +22,22 @@ namespace Tool.Tests.Dialogs
     /// <summary>A WSDL configuration edited from the global settings editor, as the user does it.</summary>
     public class WsdlConfigurationTests
     {
-        /// <summary>
-        /// Adds a header to the operation the form edits, through its binding object, as the grid's new row
-        /// does (typing in the new row fails under Mono: a grid fault of its own).
-        /// </summary>
-        private static void AddHeader(OperationForm form, string name, string value)
+        /// <summary>Types a header's name and value into a row of the operation's grid (-1: the new row), as the user does.</summary>
+        private static void TypeHeader(OperationForm form, int row, string name, string value)
         {
-            var headers = (BindingSource)FormDriver.Find<DataGridView>(form, "requestHTTPHeaders").DataSource;
-            var bo = (WSDLOperationBindingObject)headers.DataSource;
-            Header header = bo.Operation.Project.CreateHeader(Guid.Empty);
-            header.Name = name;
-            header.Value = value;
-            bo.InputHeaders.Add(header);
-            headers.ResetBindings(false);
+            DataGridView grid = FormDriver.Find<DataGridView>(form, "requestHTTPHeaders");
+            for (Control c = grid.Parent; c != null; c = c.Parent)
+            {
+                if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
+            }
+            int index = row < 0 ? grid.NewRowIndex : row;
+            foreach (var cell in new[] { Tuple.Create(0, name), Tuple.Create(2, value) }.Where(c => c.Item2 != null))
+            {
+                grid.CurrentCell = grid.Rows[index].Cells[cell.Item1];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = cell.Item2;
+                grid.EndEdit();
+            }
         }
 
         /// <summary>
@@ -66,15 +69,14 @@ namespace Tool.Tests.Dialogs
                     })
                     .On<OperationForm>(f =>
                     {
-                        AddHeader(f, "", "nameless");
+                        TypeHeader(f, -1, null, "nameless");
                         FormDriver.Click(f, "ok");
                     })
                     .OnMessageBox(DialogResult.OK)
                     .On<OperationForm>(f =>
                     {
-                        var bo = (WSDLOperationBindingObject)((BindingSource)FormDriver.Find<DataGridView>(f, "requestHTTPHeaders").DataSource).DataSource;
-                        bo.InputHeaders[0].Name = "X-Trace";
-                        AddHeader(f, "X-Client", "tests");
+                        TypeHeader(f, 0, "X-Trace", null);
+                        TypeHeader(f, -1, "X-Client", "tests");
                         FormDriver.Click(f, "ok");
                     })
                     .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))

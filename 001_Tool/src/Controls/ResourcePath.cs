@@ -78,6 +78,8 @@ namespace Tool.Controls
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        // Mono's Binding listens only to <Property>Changed events.
+        public event EventHandler ResourcePathTextChanged;
 
 
         /// <summary>
@@ -93,6 +95,7 @@ namespace Tool.Controls
             {
                 PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("ResourcePathText"));
             }
+            if (ResourcePathTextChanged != null) ResourcePathTextChanged(this, EventArgs.Empty);
         }
 
         /// <summary>

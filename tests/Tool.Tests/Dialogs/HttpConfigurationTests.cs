@@ -163,6 +163,50 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// Operations → Add: a GET with the resource path customers/{id} and the URL parameter id, typed
+        /// into the HTTP operation form, is saved with the configuration and a step on it runs for an id.
+        /// </summary>
+        [Fact]
+        public void GetOperationWithAUrlParameterIsSavedAndRuns()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.Services.Store.AddCustomer("Ann", "Oslo");
+                test.AddHttpConfiguration("Rest", GetCustomers());
+                var stored = Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
+                    .On<NewHTTPOperationForm>(f =>
+                    {
+                        TypeKeys(f, "operationName", "GetCustomer");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "urlTab");
+                        DataGridView grid = FormDriver.Find<DataGridView>(f, "inputParameters");
+                        grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells[0];
+                        grid.BeginEdit(true);
+                        grid.EditingControl.Text = "id";
+                        grid.EndEdit();
+                        FormDriver.Find<CheckBox>(f, "useConnectionUrlCheck").Checked = true;
+                        FormDriver.Find<RichTextBox>(f, "urlText").Text += "customers/{id}";
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"),
+                        f => ((HTTPWebServiceConfigurationBindingObject)f.BindingObject.DataSource).WebService.Operations.Count == 2)
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                HttpOperation operation = ((HttpWebService)stored.Configurations.Current.Single().Project.WebServices[0]).Operations.Single(o => o.Name == "GetCustomer");
+                Assert.Equal("customers/{id}|id", operation.Request.ResourcePath + "|" + string.Join(",", operation.Request.InputParameters.Select(p => p.Name)));
+
+                const string input = "<Calls xmlns=\"http://www.allador-software.com/WebSvcCon\"><GetCustomer><Parameters><id>1</id></Parameters></GetCustomer></Calls>";
+                test.AddStep("step", "Rest", operation, "calls", RuntimeTestStore.SchemaOf(input), StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                string printed;
+                Assert.True(test.Run("step", test.Input("calls", input), out printed) == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+            }
+        }
+
+        /// <summary>
         /// Advanced → Add function: an empty name is refused; two named functions are saved with the
         /// configuration.
         /// </summary>

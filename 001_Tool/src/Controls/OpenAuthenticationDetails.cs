@@ -290,12 +290,7 @@ namespace Tool.Controls {
             if (PropertyChanged != null) { 
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
-            // Mono's Binding listens only to <Property>Changed events, not to PropertyChanged.
-            if (Type.GetType("Mono.Runtime") != null) {
-                foreach (Binding binding in DataBindings) {
-                    if (binding.PropertyName == propertyName && binding.DataSourceUpdateMode == DataSourceUpdateMode.OnPropertyChanged) binding.WriteValue();
-                }
-            }
+            MonoBindings.Write(this, propertyName);
         }
 
         #endregion

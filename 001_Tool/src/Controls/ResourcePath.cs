@@ -78,8 +78,6 @@ namespace Tool.Controls
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-        // Mono's Binding listens only to <Property>Changed events.
-        public event EventHandler ResourcePathTextChanged;
 
 
         /// <summary>
@@ -95,7 +93,7 @@ namespace Tool.Controls
             {
                 PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("ResourcePathText"));
             }
-            if (ResourcePathTextChanged != null) ResourcePathTextChanged(this, EventArgs.Empty);
+            MonoBindings.Write(this, "ResourcePathText");
         }
 
         /// <summary>

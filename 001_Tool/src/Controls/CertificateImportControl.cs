@@ -73,13 +73,13 @@ namespace Tool.Controls
         }
 
         /// <summary>
-        /// Setting this does not refresh the bindings or raise PropertyChanged. Only the import and
+        /// Setting this refreshes the bindings but does not raise PropertyChanged. Only the import and
         /// remove handlers do.
         /// </summary>
         public X509Certificate2 Certificate
         {
             get { return _bo.Certificate; }
-            set { _bo.Certificate = value; }
+            set { _bo.Certificate = value; controlBindingSource.ResetBindings(false); }
         }
 
         #endregion

@@ -703,7 +703,8 @@ namespace Tool.WSDLConfiguration
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.certificateImportControl.Certificate = null;
-			this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Certificate", this.BindingObject, "X509Certificate", true));
+			// A removed certificate is kept as null: Mono's Binding would otherwise write DBNull and refuse to leave the control (.NET takes null for a class).
+			this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Certificate", this.BindingObject, "X509Certificate", true) { DataSourceNullValue = null });
 			this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Enabled", this.BindingObject, "CanConfigureCertificate", true, System.Windows.Forms.DataSourceUpdateMode.Never));
 			this.certificateImportControl.HorizontalButtonsVisible = true;
 			this.certificateImportControl.Location = new System.Drawing.Point(16, 19);

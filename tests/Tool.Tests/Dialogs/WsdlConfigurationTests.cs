@@ -103,7 +103,7 @@ namespace Tool.Tests.Dialogs
         /// <summary>
         /// Edits the configuration from the global settings editor: imports the PFX on the authentication tab
         /// with the passwords given, each but the last refused with a message, then a message when storing is
-        /// refused, and OK.
+        /// refused; the control shows whether the certificate is kept and can be left (validated), and OK.
         /// </summary>
         private static void ImportCertificate(string folder, string pfx, bool refused, params string[] passwords)
         {
@@ -139,7 +139,14 @@ namespace Tool.Tests.Dialogs
                     script.OnMessageBox(DialogResult.OK);
                 }
             }
-            using (script.On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+            string shown = null;
+            bool left = false;
+            using (script.On<WSDLWebServiceConfigurationForm>(f =>
+                {
+                    shown = FormDriver.Find<Label>(f, "lblCertificateDetails").Text;
+                    left = f.ValidateChildren(ValidationConstraints.None);
+                    FormDriver.Click(f, "ok");
+                })
                 .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")))
             {
                 Assert.True(new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(global), new StepAccessor()).Process());
@@ -147,6 +154,8 @@ namespace Tool.Tests.Dialogs
                 Assert.Null(script.Failure);
                 Assert.True(script.Done, string.Join(", ", script.Seen));
             }
+            Assert.Equal(Language.Text(refused ? LanguageConstants.NO_CERTIFICATE_IMPORTED : LanguageConstants.CERTIFICATE_IMPORTED), shown);
+            Assert.True(left);
         }
 
         /// <summary>

@@ -32,8 +32,8 @@ namespace Tool.WSDLConfiguration
 		}
 
 		/// <summary>
-		/// An imported or removed certificate is kept in the configuration at once (Mono's binding never
-		/// reads it back from the control). When it cannot be kept, e.g. without the encryption key
+		/// An imported or removed certificate is kept in the configuration at once (Mono's binding reads it
+		/// back from the control only when the control is left). When it cannot be kept, e.g. without the encryption key
 		/// setting, the user is told and the control is cleared.
 		/// </summary>
 		private void certificateImportControl_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -57,16 +57,8 @@ namespace Tool.Tests.Runtime
         {
             using (var store = new RuntimeTestStore())
             {
-                var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
-                HttpWebService service = project.CreateHttpWebService(project.GUID);
-                service.Name = "Shop";
-                service.Url.Value = store.Services.BaseUrl + "odata/";
-                string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
-                var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateODATAParser(service.Url.Value, false, service);
-                parser.Parse();
-                service.Type = WebServiceType.ODATA;
-                service.Operations.AddRange(parser.Operations);
-                project.WebServices.Add(service);
+                HttpWebService service;
+                global::Lanrinex.Lanrinex project = ODataShop(store, out service);
 
                 // A batch holding a changeset that creates a customer and an order, as the designer saves it.
                 MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
@@ -80,20 +72,7 @@ namespace Tool.Tests.Runtime
                 string record = "<InputData><InputSchema><Customer><Properties><Name>{0}</Name><City>{1}</City></Properties></Customer>"
                     + "<Order><Properties><Product>{2}</Product><Quantity>2</Quantity></Properties></Order></InputSchema></InputData>";
                 string input = RuntimeTestStore.SchemaOf(string.Format(record, "Ann", "Oslo", "Pen"));
-                multiple.InputSchema.Value = input;
-                multiple.InputData.DataStructureXML = input;
-                foreach (var pair in new[] { System.Tuple.Create(multiple.OutputSchema, multiple.OutputMappingXML, "OutputData"), System.Tuple.Create(multiple.ErrorSchema, multiple.ErrorMappingXML, "ErrorData") })
-                {
-                    pair.Item1.Value = RuntimeTestStore.SchemaOf("<" + pair.Item3 + "><Data/></" + pair.Item3 + ">");
-                    Dtl.Shared.DataObjects.Transformation mapping = Dtl.Shared.DataObjects.Transformation.CreateDefault();
-                    var set = new System.Xml.Schema.XmlSchemaSet();
-                    set.Add(System.Xml.Schema.XmlSchema.Read(new System.IO.StringReader(pair.Item1.Value), null));
-                    mapping.DestinationElement.SchemaSet = set;
-                    Tool.Helpers.DtlHelper.WriteTransformation(mapping, pair.Item2);
-                }
-                project.MultipleOperations.Add(multiple);
-                store.Save(project);
-                store.AddStep("multi", "Shop", multiple, "customers", input, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                AddStep(store, project, multiple, input);
 
                 string printed;
                 int exitCode = store.Run("multi", store.Input("two", "<Customers>" + string.Format(record, "Ann", "Oslo", "Pen")
@@ -108,6 +87,68 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("An order needs a product.", printed.Substring(printed.IndexOf("ErrorXML:")));
                 Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
                 Assert.Equal(new[] { "Pen" }, store.Services.Store.Orders().Select(o => o.Product).ToArray());
+            }
+        }
+
+        /// <summary>A configuration of the local OData service, read from its metadata as the wizard does.</summary>
+        private static global::Lanrinex.Lanrinex ODataShop(RuntimeTestStore store, out HttpWebService service)
+        {
+            var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
+            service = project.CreateHttpWebService(project.GUID);
+            service.Name = "Shop";
+            service.Url.Value = store.Services.BaseUrl + "odata/";
+            string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
+            var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateODATAParser(service.Url.Value, false, service);
+            parser.Parse();
+            service.Type = WebServiceType.ODATA;
+            service.Operations.AddRange(parser.Operations);
+            project.WebServices.Add(service);
+            return project;
+        }
+
+        /// <summary>Input, output and error data of the multiple operation as its dialogs save them, and a step on it.</summary>
+        private static void AddStep(RuntimeTestStore store, global::Lanrinex.Lanrinex project, MultipleOperation multiple, string input)
+        {
+            multiple.InputSchema.Value = input;
+            multiple.InputData.DataStructureXML = input;
+            foreach (var pair in new[] { System.Tuple.Create(multiple.OutputSchema, multiple.OutputMappingXML, "OutputData"), System.Tuple.Create(multiple.ErrorSchema, multiple.ErrorMappingXML, "ErrorData") })
+            {
+                pair.Item1.Value = RuntimeTestStore.SchemaOf("<" + pair.Item3 + "><Data/></" + pair.Item3 + ">");
+                Dtl.Shared.DataObjects.Transformation mapping = Dtl.Shared.DataObjects.Transformation.CreateDefault();
+                var set = new System.Xml.Schema.XmlSchemaSet();
+                set.Add(System.Xml.Schema.XmlSchema.Read(new System.IO.StringReader(pair.Item1.Value), null));
+                mapping.DestinationElement.SchemaSet = set;
+                Tool.Helpers.DtlHelper.WriteTransformation(mapping, pair.Item2);
+            }
+            project.MultipleOperations.Add(multiple);
+            store.Save(project);
+            store.AddStep("multi", "Shop", multiple, "customers", input, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+        }
+
+        [Fact]
+        public void ODataBatchDeletesTheCustomerOfEachRecordAnsweredWithNoBody()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                store.Services.Store.AddCustomer("Bob", "Bergen");
+                HttpWebService service;
+                global::Lanrinex.Lanrinex project = ODataShop(store, out service);
+                MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
+                multiple.Name = "DeleteCustomers";
+                BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
+                batch.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "DeleteCustomer")));
+                multiple.DesignRoot.Sequence.Add(batch);
+                string record = "<InputData><Parameters><CustomerId>{0}</CustomerId></Parameters></InputData>";
+                AddStep(store, project, multiple, RuntimeTestStore.SchemaOf(string.Format(record, 1)));
+
+                string printed;
+                int exitCode = store.Run("multi", store.Input("two", "<Customers>" + string.Format(record, 1) + string.Format(record, 9) + "</Customers>"), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(printed.Contains("SuccessCount: 1"), printed);
+                Assert.Contains("FailCount: 1", printed);
+                Assert.Equal(new[] { "Bob" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
             }
         }
     }

@@ -624,10 +624,10 @@ namespace Tool.Classes.Runtime
 		{
 			Dictionary<string, string> headerValueRemovedRawHeaders = new Dictionary<string, string>();
 
-			// Everything before the first XML declaration is treated as the header block. A part
-			// without "<?xml" makes IndexOf return -1, and Substring then throws.
+			// Everything before the first XML declaration is treated as the header block; a part
+			// without "<?xml" (a 204 has no body) is headers alone.
 			var endOfHeadersPoint = _batchResponse.IndexOf("<?xml");
-			var headersInCompleteResponse = _batchResponse.Substring(0, endOfHeadersPoint);
+			var headersInCompleteResponse = endOfHeadersPoint < 0 ? _batchResponse : _batchResponse.Substring(0, endOfHeadersPoint);
 
 			var headerSplitListSingleRow = headersInCompleteResponse.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -648,9 +648,9 @@ namespace Tool.Classes.Runtime
 
 		private string GetDataFromBatchResponse(string _batchResponse)
 		{
-			// Return whole body Payload
+			// Return whole body Payload; a part without one (a 204) has an empty body
 			var startBody = _batchResponse.IndexOf("<?xml");
-			var output = _batchResponse.Substring(startBody);
+			var output = startBody < 0 ? string.Empty : _batchResponse.Substring(startBody);
 
 			return output;
 		}
@@ -780,6 +780,8 @@ namespace Tool.Classes.Runtime
             // Get the content, it seems the body is already formatted nicely for both types
             var _responseXml = batchOutput;
             var _outputNode = _docRoot.AppendChild(_tmpXmlDoc.CreateElement("OutputSchema"));
+            // A part with no body (an update's or a delete's 204) leaves OutputSchema empty, as a call of its own does.
+            if (batchOutput.Length == 0) { _outputXml = _tmpXmlDoc.OuterXml; return; }
 
             string xmlContentString = "";
 

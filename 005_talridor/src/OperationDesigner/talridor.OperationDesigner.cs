@@ -302,8 +302,6 @@ namespace talridor.OperationDesigner
                     {
                         Batch batch = Batch.FromBatchDesign(childItem as BatchDesign, _translatedBatchName);
 
-                        PositionToObjectMapper.Add(batch);
-
                         foreach (LanrinexObject batchChild in (childItem as BatchDesign).Sequence)
                         {
                             if (batchChild is OperationDesign)
@@ -329,7 +327,6 @@ namespace talridor.OperationDesigner
 
                                 changeSet.Parent = batch;
                                 batch.ChangeSets.Add(changeSet);
-                                PositionToObjectMapper.Add(changeSet);
 
                                 foreach (LanrinexObject changeSetChild in (batchChild as ChangeSetDesign).Sequence)
                                 {
@@ -348,8 +345,12 @@ namespace talridor.OperationDesigner
 
                                     operationId++;
                                 }
+                                PositionToObjectMapper.Add(changeSet);
                             }
                         }
+                        // Frames go on the surface once they hold all their operations: a resize while
+                        // operations are added (AddItem) aligns what is on the surface and fixes its rectangle.
+                        PositionToObjectMapper.Add(batch);
                     }
                 }
 

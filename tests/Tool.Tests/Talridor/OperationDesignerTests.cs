@@ -109,6 +109,9 @@ namespace Tool.Tests.Talridor
             using (var shown = new ShownControl<OperationDesigner>(new OperationDesigner { LANRINEX = project }))
             {
                 OperationDesigner designer = shown.Control;
+                // A taller dialog, as the multiple operation's is: the surface is resized while the design loads.
+                designer.FindForm().Height = 1000;
+                Application.DoEvents();
                 designer.MultipleOperationDesignRoot = design;
 
                 Batch batch = designer.Controller.BatchCollection.Single();

@@ -22,6 +22,9 @@ namespace talridor.OperationDesigner
 
         public List<ChangeSet> ChangeSets { get; set; }
 
+        /// <summary>The design the batch was read from or first written to; it is written again in place.</summary>
+        private BatchDesign _design;
+
         protected override int Margin
         {
             get { return 12; }
@@ -41,7 +44,7 @@ namespace talridor.OperationDesigner
 
         public static Batch FromBatchDesign(BatchDesign batchDesign, string name)
         {
-            return new Batch(name);
+            return new Batch(name) { _design = batchDesign };
         }
 
         /// <summary>
@@ -50,7 +53,8 @@ namespace talridor.OperationDesigner
         /// </summary>
         public BatchDesign ToBatchDesign(global::Lanrinex.Lanrinex lanrinex)
         {
-            BatchDesign batchDesign = lanrinex.CreateBatchDesign(lanrinex.GUID);
+            BatchDesign batchDesign = _design ?? (_design = lanrinex.CreateBatchDesign(lanrinex.GUID));
+            batchDesign.Sequence.Clear();
             List<Operation> operations = new List<Operation>(Operations);
             operations.Sort(new OperationDesignerController.OperationComparer());
             List<ChangeSet> written = new List<ChangeSet>();
@@ -86,6 +90,8 @@ namespace talridor.OperationDesigner
         {
         }
 
+        private ChangeSetDesign _design;
+
         protected override int Margin
         {
             get { return 6; }
@@ -98,12 +104,13 @@ namespace talridor.OperationDesigner
 
         public static ChangeSet FromChangeSetDesign(ChangeSetDesign changeSetDesign, string name)
         {
-            return new ChangeSet(name);
+            return new ChangeSet(name) { _design = changeSetDesign };
         }
 
         public ChangeSetDesign ToChangeSetDesign(global::Lanrinex.Lanrinex lanrinex)
         {
-            ChangeSetDesign changeSetDesign = lanrinex.CreateChangeSetDesign(lanrinex.GUID);
+            ChangeSetDesign changeSetDesign = _design ?? (_design = lanrinex.CreateChangeSetDesign(lanrinex.GUID));
+            changeSetDesign.Sequence.Clear();
             List<Operation> operations = new List<Operation>(Operations);
             operations.Sort(new OperationDesignerController.OperationComparer());
 

@@ -120,7 +120,9 @@ namespace Tool.Tests.Talridor
                 Assert.Equal(WebServiceTypeEnum.ODATA, batch.WebServiceType);
                 Assert.All(steps, o => Assert.True(batch.Rectangle.Top < o.Rectangle.Top && o.Rectangle.Bottom < batch.Rectangle.Bottom));
 
+                // The loaded design is written back in place, so an unchanged design dumps the same (Cancel asks nothing).
                 BatchDesign saved = designer.MultipleOperationDesignRoot.Sequence.Cast<BatchDesign>().Single();
+                Assert.Same(batchDesign, saved);
                 Assert.Equal(new[] { "ListCustomers", "AddOrder" }, saved.Sequence.Cast<OperationDesign>().Select(d => d.Operation.Name));
             }
         }

@@ -103,6 +103,8 @@ namespace Tool.DefineMultipleOperation
 
 			if (mappingController.Process())
 			{
+				// Mapped again: no longer drawn as out of date.
+				e.Operation.IsDefined = true;
 				DefineMultipleOperationBindingObject bo2 = (this.BindingObject.DataSource as DefineMultipleOperationBindingObject);
 				boPrev.MultipleOperation.ErrorMappingXML = bo.MessageMappingXml;
 				// Copy the model first, then overwrite the error fields, so the copy does not
@@ -377,6 +379,7 @@ namespace Tool.DefineMultipleOperation
 
 			if (mappingController.Process())
 			{
+				e.Operation.IsDefined = true;
 				bo.DesignRoot = operationDesigner.Controller.MultipleOperationDesignRoot;
 				boParent.RootDesign = operationDesigner.Controller.MultipleOperationDesignRoot;
 			}
@@ -447,6 +450,7 @@ namespace Tool.DefineMultipleOperation
 			mappingController.OperationGuid = boParent.MultipleOperation.OutputData.GUID;
 			if (mappingController.Process())
 			{
+				e.Operation.IsDefined = true;
 				boParent.MultipleOperation.OutputMappingXML = bo.MessageMappingXml;
 				boParent.MultipleOperation.OutputData.DataStructureXML = bo.OutputSchema.Value;
 				(this.BindingObject.DataSource as DefineMultipleOperationBindingObject)

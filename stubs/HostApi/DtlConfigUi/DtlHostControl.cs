@@ -101,7 +101,7 @@ namespace Dtl.Config.Ui.Controls
 {
     /// <summary>
     /// The first pane fills the host; each later pane is docked below it, behind a splitter, at a
-    /// third of the host's height. The tip panel sits on the right.
+    /// third of the host's height. The tip panel sits on the right, beside the host.
     /// </summary>
     public class DtlHostControl : UserControl
     {
@@ -115,7 +115,6 @@ namespace Dtl.Config.Ui.Controls
         {
             hostPanel = new Panel();
             popoutPane = new Panel();
-            hostPanel.Dock = DockStyle.Fill;
             hostPanel.Name = "hostPanel";
             popoutPane.Dock = DockStyle.Right;
             popoutPane.Width = 26;
@@ -128,6 +127,16 @@ namespace Dtl.Config.Ui.Controls
             Controls.Add(hostPanel);
             Controls.Add(popoutPane);
             _paneInfos = new PaneInfoCollection(this);
+        }
+
+        /// <summary>
+        /// The host panel fills what the tip panel leaves, whatever order a derived control gives its
+        /// children (docked, the panel placed last would lie under the tip panel with its scroll bar).
+        /// </summary>
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            hostPanel.Bounds = new Rectangle(0, 0, Math.Max(ClientSize.Width - popoutPane.Width, 0), ClientSize.Height);
         }
 
         public PaneInfoCollection PaneInfos

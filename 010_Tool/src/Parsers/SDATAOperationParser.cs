@@ -39,7 +39,8 @@ namespace Tool.Parsers
 
         protected string GetUrl(string originalUrl)
         {
-            string url = string.Empty;
+            // The root URL as typed, or the schema's URL less "$schema".
+            string url = originalUrl;
 
             if (originalUrl.ToLower().EndsWith(SDATA_SCHEMA))
             {

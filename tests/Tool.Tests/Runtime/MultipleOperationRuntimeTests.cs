@@ -126,6 +126,21 @@ namespace Tool.Tests.Runtime
         }
 
         [Fact]
+        public void SDataOperationsInterrogatedFromTheRootUrlAreBatchedAtTheServicesBatchUrl()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                var project = new global::Lanrinex.Lanrinex();
+                HttpWebService service = project.CreateHttpWebService(project.GUID);
+                string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
+                var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateSDATAParser(store.Services.BaseUrl + "sdata/", false, service);
+                parser.Parse();
+
+                Assert.Equal(store.Services.BaseUrl + "sdata/customers/$batch", parser.Operations.Single(o => o.Name == "Createcustomer").BatchUrl);
+            }
+        }
+
+        [Fact]
         public void ODataBatchDeletesTheCustomerOfEachRecordAnsweredWithNoBody()
         {
             using (var store = new RuntimeTestStore())

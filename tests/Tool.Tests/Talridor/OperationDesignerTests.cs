@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -149,14 +150,19 @@ namespace Tool.Tests.Talridor
         internal static void Design(MultipleOperation multiple, string first, string second, params string[] inputElements)
         {
             OperationDesigner designer = null;
+            // Each action on the dialog starts once the one before it has returned: the script's timer also
+            // ticks inside the message boxes and dialogs that an action opens.
+            int returned = 0;
+            Func<Action<DefineMultipleOperationForm>, Action<DefineMultipleOperationForm>> counted = act => f => { act(f); returned++; };
+            Func<int, Func<DefineMultipleOperationForm, bool>> after = n => f => returned == n;
             using (new MessageBoxes(DialogResult.Yes))
             using (var script = new UserScript()
-                .On<DefineMultipleOperationForm>(f =>
+                .On<DefineMultipleOperationForm>(counted(f =>
                 {
                     FormDriver.Type(f, "nametextBox", first + "Then" + second);
                     designer = ShowOperations(f);
                     DoubleClick(designer, designer.Controller.InputData);
-                })
+                }))
                 .On<Tool.MultipleMessageInputDataForm.MultipleMessageInputDataForm>(f =>
                 {
                     DataStructure view = FormDriver.Find<DataStructure>(f, "dataStructure");
@@ -168,23 +174,25 @@ namespace Tool.Tests.Talridor
                     }
                     FormDriver.Click(f, "ok");
                 })
-                .On<DefineMultipleOperationForm>(f =>
+                .On<DefineMultipleOperationForm>(counted(f =>
                 {
                     AddFromTree(designer, second);
                     AddFromTree(designer, first);
-                })
-                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[0]))
+                }), after(1))
+                .On<DefineMultipleOperationForm>(counted(f => DoubleClick(designer, Steps(designer)[0])), after(2))
                 .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
-                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, Steps(designer)[1]))
+                .On<DefineMultipleOperationForm>(counted(f => DoubleClick(designer, Steps(designer)[1])), after(3))
                 .On<MessageMappingDialog>(f => FormDriver.Click(f, "ok"))
-                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.OutputData))
+                .On<DefineMultipleOperationForm>(counted(f => DoubleClick(designer, designer.Controller.OutputData)), after(4))
                 .On<Tool.MultipleMessageOutputDataForm.MultipleMessageOutputDataForm>(f => FormDriver.Click(f, "ok"))
-                .On<DefineMultipleOperationForm>(f => DoubleClick(designer, designer.Controller.ErrorData))
+                .On<DefineMultipleOperationForm>(counted(f => DoubleClick(designer, designer.Controller.ErrorData)), after(5))
                 .On<Tool.MultipleMessageErrorData.MultipleMessageErrorDataForm>(f => FormDriver.Click(f, "ok"))
-                .On<DefineMultipleOperationForm>(f => FormDriver.Click(f, "ok")))
+                .On<DefineMultipleOperationForm>(f => FormDriver.Click(f, "ok"), after(6)))
             {
                 Assert.True(new DefineMultipleOperationController(new DefineMultipleOperationBindingObject(multiple)).Process(), string.Join(", ", script.Seen));
                 Assert.Null(script.Failure);
+                // Each step and data part mapped after the input data changed is no longer drawn as out of date.
+                Assert.All(Steps(designer).Concat(new[] { designer.Controller.OutputData, designer.Controller.ErrorData }), o => Assert.True(o.IsDefined, o.Name));
             }
         }
 

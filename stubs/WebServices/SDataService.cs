@@ -2,6 +2,8 @@
 //   /sdata/$schema                      XSD with the resource kinds (sme:role="resourceKind", pluralName, path)
 //   /sdata/customers, /sdata/orders     GET Atom feed (startIndex, count), POST Atom entry (sdata:payload) -> 201 entry
 //   /sdata/customers('1'), orders('1')  GET entry, PUT entry -> 200 entry, DELETE -> 200
+//   /sdata/customers/$batch, orders/$batch  POST Atom feed: each entry's http:httpMethod done on its id (else the collection)
+//                                       as the single call -> 200 feed of the answers, each with http:httpStatus
 // A rejected record or an unknown key answers 400/404 with sdata:diagnoses.
 using System;
 using System.Collections.Generic;
@@ -17,8 +19,9 @@ namespace WebServices
     {
         public const string PayloadNamespace = "urn:local-services:sdata";
         private static readonly XNamespace A = "http://www.w3.org/2005/Atom", S = "http://schemas.sage.com/sdata/2008/1",
-            Sme = "http://schemas.sage.com/sdata/sme/2007", Os = "http://a9.com/-/spec/opensearch/1.1/", P = PayloadNamespace;
-        private static readonly Regex Route = new Regex(@"^(customers|orders)(?:\('?(\d+)'?\))?$", RegexOptions.IgnoreCase);
+            Sme = "http://schemas.sage.com/sdata/sme/2007", Os = "http://a9.com/-/spec/opensearch/1.1/", P = PayloadNamespace,
+            H = "http://schemas.sage.com/sdata/http/2008/1";
+        private static readonly Regex Route = new Regex(@"^(customers|orders)(?:\('?(\d+)'?\))?(/\$batch)?$", RegexOptions.IgnoreCase);
         private readonly LocalServices _host;
 
         public SDataService(LocalServices host) { _host = host; }
@@ -38,7 +41,7 @@ namespace WebServices
             try
             {
                 Dictionary<string, string> f, result;
-                switch (call.Method + (id == null ? " list" : " item"))
+                switch (call.Method + (m.Groups[3].Success ? " batch" : id == null ? " list" : " item"))
                 {
                     case "GET list":
                         int start, count;
@@ -76,6 +79,20 @@ namespace WebServices
                             result = RestService.ToFields(store.UpdateOrder(id.Value, RestService.Get(f, "product") ?? old.Product, q == null ? old.Quantity : RestService.Int(q)));
                         }
                         SendEntry(call, 200, customers, result);
+                        return;
+                    case "POST batch":
+                        var answers = new XElement(A + "feed", Namespaces(), new XAttribute(XNamespace.Xmlns + "http", H.NamespaceName),
+                            new XElement(A + "title", m.Groups[1].Value), new XElement(A + "id", Root + path), Updated());
+                        foreach (var e in XDocument.Parse(call.Body).Root.Elements(A + "entry"))
+                        {
+                            var one = new Call((string)e.Element(H + "httpMethod") ?? "GET", new Uri((string)e.Element(A + "id") ?? Root + m.Groups[1].Value), null, e.ToString());
+                            Handle(one, one.Path.Substring("/sdata/".Length));
+                            var answer = one.ResponseBody == null ? new XElement(A + "entry") : XElement.Parse(one.ResponseBody);
+                            if (answer.Name != A + "entry") answer = new XElement(A + "entry", answer);
+                            answer.Add(new XElement(H + "httpStatus", one.Status));
+                            answers.Add(answer);
+                        }
+                        call.Reply(200, "application/atom+xml;type=feed;charset=utf-8", Xml(answers));
                         return;
                     case "DELETE item":
                         if (customers) store.DeleteCustomer(id.Value); else store.DeleteOrder(id.Value);

@@ -141,6 +141,41 @@ namespace Tool.Tests.Runtime
         }
 
         [Fact]
+        public void SDataBatchCreatesTheCustomerOfEachRecordAndOutputsTheServicesAnswer()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
+                HttpWebService service = project.CreateHttpWebService(project.GUID);
+                service.Name = "Shop";
+                service.Url.Value = store.Services.BaseUrl + "sdata/";
+                string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
+                var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateSDATAParser(service.Url.Value, false, service);
+                parser.Parse();
+                service.Type = WebServiceType.SDATA;
+                service.Operations.AddRange(parser.Operations);
+                project.WebServices.Add(service);
+                MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
+                multiple.Name = "CreateCustomers";
+                BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
+                batch.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "Createcustomer")));
+                multiple.DesignRoot.Sequence.Add(batch);
+                string record = "<InputData><InputSchema><customer><name>{0}</name><city>{1}</city></customer></InputSchema></InputData>";
+                AddStep(store, project, multiple, RuntimeTestStore.SchemaOf(string.Format(record, "Ann", "Oslo")));
+
+                string printed;
+                int exitCode = store.Run("multi", store.Input("two", "<Customers>" + string.Format(record, "Ann", "Oslo")
+                    + string.Format(record, "Bob", "Bergen") + "</Customers>"), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(printed.Contains("SuccessCount: 2"), printed);
+                string outputXml = printed.Substring(printed.IndexOf("OutputXML:"), printed.IndexOf("ErrorXML:") - printed.IndexOf("OutputXML:"));
+                Assert.Contains("<name>Bob</name><city>Bergen</city></customer></payload><httpStatus xmlns=\"http://schemas.sage.com/sdata/http/2008/1\">201</httpStatus>", outputXml);
+                Assert.Equal(new[] { "Ann", "Bob" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+            }
+        }
+
+        [Fact]
         public void ODataBatchDeletesTheCustomerOfEachRecordAnsweredWithNoBody()
         {
             using (var store = new RuntimeTestStore())

@@ -87,7 +87,7 @@ namespace WebServices
             yield return "OAuth 2.0  " + BaseUrl + "oauth2/authorize, oauth2/token; bearer-protected: " + BaseUrl + "bearer/<any path>   (client " + Auth.ClientId + " / " + Auth.ClientSecret + ")";
             yield return "OAuth 1.0  " + BaseUrl + "oauth1/request_token, oauth1/authorize, oauth1/access_token; signed: " + BaseUrl + "oauth1/signed/<any path>   (consumer " + Auth.ConsumerKey + " / " + Auth.ConsumerSecret + ")";
             yield return "OData v2   " + OData.Root + "  ($metadata, Customers, Orders, $links, $batch)";
-            yield return "SData      " + SData.Root + "  ($schema, customers, orders)";
+            yield return "SData      " + SData.Root + "  ($schema, customers, orders, $batch)";
         }
 
         private void Loop()

@@ -27,7 +27,7 @@ namespace WebServices
         public void Handle(Call call, string path)
         {
             if (!path.TrimEnd('/').Equals("/soap/customers", StringComparison.OrdinalIgnoreCase)) return;
-            if (call.Method == "GET")
+            if (call.Method == "GET" && call.Url.Query.Equals("?wsdl", StringComparison.OrdinalIgnoreCase))
             {
                 call.Reply(200, "text/xml", Wsdl());
                 return;

@@ -175,8 +175,9 @@ namespace Tool.HTTPConfiguration
                 _form.ValidateChildren();
                 using (Stream stream = _bo.WebService.Project.XMLDumpStream)
                 {
-                    // A matching hash means nothing changed, so Cancel closes without prompting.
-                    if (!DataHelper.VerifyMd5Hash(stream, _orginalLanrinexMd5))
+                    // A matching hash means nothing changed, so Cancel closes without prompting;
+                    // so does the close that an accepted WSDL result asks for, which discards all.
+                    if (!_closeAndDiscardAllChanges && !DataHelper.VerifyMd5Hash(stream, _orginalLanrinexMd5))
                     {
                         // The && binds tighter than ||. The _lanrinexParent null check therefore
                         // applies only to the NewConfigurationBindingObject case. A
@@ -640,7 +641,8 @@ namespace Tool.HTTPConfiguration
                                     _bo.WsdlParserData = wsdlParser.GetData();
                                     LongParsingWrapper.Resume();
                                     LongParsingWrapper.Stop();
-                                    _form.Close();
+                                    // The result closes the dialog as Close does; Mono ignores Close here.
+                                    _form.DialogResult = DialogResult.Cancel;
                                     break;
                                 }
                             }

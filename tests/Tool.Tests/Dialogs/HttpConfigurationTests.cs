@@ -14,6 +14,7 @@ using Tool.NewHTTPOperation;
 using Tool.Tests.Runtime;
 using Tool.VBFunction;
 using Tool.WebServiceConfigurations;
+using Tool.WSDLConfiguration;
 using TIAPI.StrongTypes;
 using Xunit;
 
@@ -133,6 +134,37 @@ namespace Tool.Tests.Dialogs
                     })
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
                 Assert.Equal("Orders|Orders service|" + url + "|True|True", shown);
+            }
+        }
+
+        /// <summary>
+        /// A WSDL URL given as the HTTP root: Interrogate proposes WSDL mode, and on Yes the HTTP form
+        /// closes and the WSDL form takes the service, which OK saves as a WSDL configuration.
+        /// </summary>
+        [Fact]
+        public void WsdlUrlAsTheHttpRootSwitchesToWsdlMode()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                var stored = Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Customers");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        FormDriver.Type(f, "urlValue", test.Services.BaseUrl + "soap/customers?wsdl");
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "interrogate");
+                    })
+                    .OnMessageBox(DialogResult.Yes)
+                    .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.IsType<WsdlWebService>(stored.Configurations.Current.Single().Project.WebServices.Single());
             }
         }
 

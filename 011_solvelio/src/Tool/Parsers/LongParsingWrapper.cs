@@ -245,6 +245,9 @@ namespace Tool.Parsers
 
 					if(_processingForm.InvokeRequired)
 					{
+						// Under Mono a dialog hidden by suspend has no handle left; its thread then
+						// ends on _closed without being told.
+						if(_processingForm.IsHandleCreated)
 						_processingForm.BeginInvoke(
 							new InvokeDelegate(_processingForm.Close));
 						// Waits for screenSubroutine to leave ShowDialog and set the event, so

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Host;
 using Lanrinex;
+using Tool.Credentials;
 using Tool.HTTPConfiguration;
 using Tool.HTTPOperation;
 using Tool.TestWebServiceConfiguration;
@@ -165,6 +166,50 @@ namespace Tool.Tests.Dialogs
                     .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
                 Assert.IsType<WsdlWebService>(stored.Configurations.Current.Single().Project.WebServices.Single());
+            }
+        }
+
+        /// <summary>
+        /// A root under secure/: interrogation is refused without credentials, so the credentials form
+        /// asks (the user chosen with the picker), and with them the OData operations come back.
+        /// </summary>
+        [Fact]
+        public void SecureRootAsksForCredentialsAndFindsTheOperations()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                var stored = Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                        FormDriver.Type(f, "configurationName", "Secure");
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                        FormDriver.Type(f, "urlValue", test.Services.BaseUrl + "secure/odata/");
+                        f.ValidateChildren();
+                        FormDriver.Click(f, "interrogate");
+                    })
+                    .On<CredentialsForm>(f => FormDriver.Find<Control>(f, "userEdit").Controls.OfType<Button>().Single().PerformClick())
+                    .On<Form>(f =>
+                    {
+                        f.Controls.OfType<TextBox>().Single().Text = test.Services.Auth.UserName;
+                        ((Button)f.AcceptButton).PerformClick();
+                    }, f => f.GetType() == typeof(Form))
+                    .On<CredentialsForm>(f =>
+                    {
+                        FormDriver.Type(f, "domainEdit", "");
+                        FormDriver.Type(f, "passwordEdit", test.Services.Auth.Password);
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                var service = (HttpWebService)stored.Configurations.Current.Single().Project.WebServices.Single();
+                Assert.NotEmpty(service.Operations);
+                Assert.Equal(test.Services.Auth.UserName, service.Authentication.Username.Value);
             }
         }
 

@@ -88,6 +88,33 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// The authorisation panel that the import opens for an OAuth 2.0 service shows the service's
+        /// client and token endpoint.
+        /// </summary>
+        [Fact]
+        public void OAuth2PanelShowsTheSettingsOfTheService()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                HttpWebService service = Customers(test, "bearer/rest/");
+                service.AuthMode = HttpWebService.HttpAuthModeEnum.OAuth2;
+                service.Authentication.Username.Value = "client";
+                service.Authentication.ExchangeEndpointURL.Value = test.Services.BaseUrl + "oauth2/token";
+                string shown = null;
+                using (var script = new UserScript().On<OAuth2Container>(f =>
+                {
+                    shown = FormDriver.Find<TextBox>(f, "txtClientID").Text + "|" + FormDriver.Find<TextBox>(f, "txtOAuth2TokentExchangeEndpointURL").Text;
+                    f.DialogResult = DialogResult.Cancel;
+                }))
+                {
+                    new OAuth2Container { WebService = service }.ShowDialog();
+                    Assert.Null(script.Failure);
+                }
+                Assert.Equal("client|" + test.Services.BaseUrl + "oauth2/token", shown);
+            }
+        }
+
+        /// <summary>
         /// OAuth 2.0 as the import's authorisation panel runs it for a service of a .lanrinex (its
         /// controller with the panel's model): the client-credentials grant gets a token from the local
         /// provider, the token is kept in the global settings, and a step calls the bearer-protected

@@ -24,11 +24,10 @@ namespace Tool.Controls.OAuth2
         public OAuth2Control()
         {
             InitializeComponent();
-            // The controller shares this model, and the binding source points at it, so edits in
-            // the panel reach the controller.
+            // The controller shares this model, and the binding source points at it once the
+            // control loads, so edits in the panel reach the controller.
             this.Model = new Model();
             this.Controller = new OAuth2ControlController() { Model = this.Model };
-            modelBindingSource.DataSource = this.Model;
         }
 
         public OAuth2Control(Model model, OAuth2ControlController controller)
@@ -181,6 +180,9 @@ namespace Tool.Controls.OAuth2
                 // Round-trips the "True"/"False" text written by cbUseJSON_CheckedChanged.
                 this.Model.UseJSON = bool.Parse(((SimpleParameter)WebService.Authentication.UseJSONForOAUTH2).Value);
             }
+            // Bound only now that the model holds the service's values: a box bound earlier shows
+            // the empty model, and under Mono its TextChanged then empties the service's value.
+            modelBindingSource.DataSource = this.Model;
             cmbGrantType.Enabled = cmbRedirectionMethod.SelectedIndex == 2;
             // Empty or "Localhost Port" counts as the default; that URL is built from the port, so
             // neither URL box is editable.

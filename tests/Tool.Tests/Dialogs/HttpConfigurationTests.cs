@@ -49,6 +49,7 @@ namespace Tool.Tests.Dialogs
         private static WebServiceConfigurationsBindingObject Edit(RuntimeTestStore test, UserScript script)
         {
             StoreEntry global = Runner.OpenGlobal(test.Folder);
+            Tool.Controls.OAuth2.OAUTH2TokenManager.InitGlobalSettings(global);
             using (script)
             {
                 if (new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(global), new StepAccessor()).Process())
@@ -443,6 +444,50 @@ namespace Tool.Tests.Dialogs
                     .On<MultipleWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
                 Assert.Equal(new[] { "Multi", "Rest" }, Names(stored));
+            }
+        }
+
+        /// <summary>
+        /// New → ".lanrinex file" of a service on OAuth 2.0: the authorisation panel gets a token from
+        /// the local provider with the client-credentials grant and keeps it as a global, and OK in the
+        /// HTTP editor saves the configuration.
+        /// </summary>
+        [Fact]
+        public void ImportedOAuth2ServiceIsAuthorisedAndSaved()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                HttpWebService exported = test.AddHttpConfiguration("Rest", GetCustomers());
+                exported.Url.Value = test.Services.BaseUrl + "bearer/rest/";
+                exported.AuthMode = HttpWebService.HttpAuthModeEnum.OAuth2;
+                exported.Authentication.Username.Value = "client";
+                exported.Authentication.ConsumerKey.Value = "client-secret";
+                exported.Authentication.ExchangeEndpointURL.Value = test.Services.BaseUrl + "oauth2/token";
+                exported.Authentication.AccessToken.Value = "RestAccessToken";
+                exported.Authentication.TokenSecret.Value = "RestRefreshToken";
+                string file = Path.Combine(test.Folder, "rest.lanrinex");
+                exported.Project.Save(file);
+                var stored = Edit(test, new UserScript()
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                    .On<NewConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<RadioButton>(f, "lanrinex").Checked = true;
+                        FormDriver.Find<TextBox>(f, "configurationName").Text = "imported1";
+                        FormDriver.Find<TextBox>(f, "lanrinexLocalFilePath").Text = file;
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<ImportWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<Tool.Controls.OAuth2.OAuth2Container>(f =>
+                    {
+                        FormDriver.Find<ComboBox>(f, "cmbRedirectionMethod").SelectedIndex = 2;
+                        FormDriver.Find<ComboBox>(f, "cmbGrantType").SelectedIndex = 2;
+                        FormDriver.Click(f, "btnAuthorise");
+                    })
+                    .OnMessageBox(DialogResult.OK)
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.Equal(new[] { "imported1", "Rest" }, Names(stored));
+                Assert.False(string.IsNullOrEmpty((string)Runner.OpenGlobal(test.Folder).GetField("RestAccessToken")));
             }
         }
     }

@@ -159,6 +159,8 @@ namespace Tool.Controls.OAuth2
             if (string.IsNullOrEmpty(((SimpleParameter)WebService.Authentication.RedirectionURL).Value))
             {
                 this.Model.RedirectionUrl = string.Format("http://localhost:{0}", numericUpDown1.Value.ToString());
+                // The service keeps the URL shown, which its editor's validation requires.
+                ((SimpleParameter)WebService.Authentication.RedirectionURL).Value = this.Model.RedirectionUrl;
             }
             else
             {

@@ -139,6 +139,26 @@ namespace Tool.Tests.Dialogs
             }
         }
 
+        /// <summary>New → no definition → the HTTP form: the root URL under the local services typed and interrogated.</summary>
+        private static UserScript InterrogateNewRoot(RuntimeTestStore test, string name, string path)
+        {
+            return new UserScript()
+                .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                .On<NewConfigurationForm>(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
+                    FormDriver.Type(f, "configurationName", name);
+                    FormDriver.Click(f, "ok");
+                })
+                .On<HTTPWebServiceConfigurationForm>(f =>
+                {
+                    FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
+                    FormDriver.Type(f, "urlValue", test.Services.BaseUrl + path);
+                    f.ValidateChildren();
+                    FormDriver.Click(f, "interrogate");
+                });
+        }
+
         /// <summary>
         /// A WSDL URL given as the HTTP root: Interrogate proposes WSDL mode, and on Yes the HTTP form
         /// closes and the WSDL form takes the service, which OK saves as a WSDL configuration.
@@ -148,21 +168,7 @@ namespace Tool.Tests.Dialogs
         {
             using (var test = new RuntimeTestStore())
             {
-                var stored = Edit(test, new UserScript()
-                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
-                    .On<NewConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
-                        FormDriver.Type(f, "configurationName", "Customers");
-                        FormDriver.Click(f, "ok");
-                    })
-                    .On<HTTPWebServiceConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
-                        FormDriver.Type(f, "urlValue", test.Services.BaseUrl + "soap/customers?wsdl");
-                        f.ValidateChildren();
-                        FormDriver.Click(f, "interrogate");
-                    })
+                var stored = Edit(test, InterrogateNewRoot(test, "Customers", "soap/customers?wsdl")
                     .OnMessageBox(DialogResult.Yes)
                     .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
@@ -179,21 +185,7 @@ namespace Tool.Tests.Dialogs
         {
             using (var test = new RuntimeTestStore())
             {
-                var stored = Edit(test, new UserScript()
-                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
-                    .On<NewConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<RadioButton>(f, "noDefinition").Checked = true;
-                        FormDriver.Type(f, "configurationName", "Secure");
-                        FormDriver.Click(f, "ok");
-                    })
-                    .On<HTTPWebServiceConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
-                        FormDriver.Type(f, "urlValue", test.Services.BaseUrl + "secure/odata/");
-                        f.ValidateChildren();
-                        FormDriver.Click(f, "interrogate");
-                    })
+                var stored = Edit(test, InterrogateNewRoot(test, "Secure", "secure/odata/")
                     .On<CredentialsForm>(f => FormDriver.Find<Control>(f, "userEdit").Controls.OfType<Button>().Single().PerformClick())
                     .On<Form>(f =>
                     {

@@ -531,7 +531,8 @@ namespace Tool.HTTPConfiguration
             // certificateImportControl
             // 
             this.certificateImportControl.Certificate = null;
-            this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Certificate", this.BindingObject, "X509Certificate", true));
+            // A removed certificate is kept as null: Mono's Binding would otherwise write DBNull and refuse to leave the control (.NET takes null for a class).
+            this.certificateImportControl.DataBindings.Add(new System.Windows.Forms.Binding("Certificate", this.BindingObject, "X509Certificate", true) { DataSourceNullValue = null });
             this.certificateImportControl.HorizontalButtonsVisible = true;
             this.certificateImportControl.Location = new System.Drawing.Point(16, 19);
             this.certificateImportControl.Name = "certificateImportControl";

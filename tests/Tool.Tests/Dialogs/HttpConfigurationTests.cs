@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Host;
 using Lanrinex;
 using Tool.Credentials;
+using Tool.Controls;
 using Tool.HTTPConfiguration;
 using Tool.HTTPOperation;
 using Tool.TestWebServiceConfiguration;
@@ -13,6 +15,8 @@ using Tool.MultipleWebServiceConfiguration;
 using Tool.NewConfiguration;
 using Tool.NewHTTPOperation;
 using Tool.Tests.Runtime;
+using Tool.Tests.Solvelio;
+using solvelio;
 using Tool.VBFunction;
 using Tool.WebServiceConfigurations;
 using Tool.WSDLConfiguration;
@@ -88,8 +92,9 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
-        /// New → no definition: the HTTP form refuses an empty name; its description, root URL, logging
-        /// and TLS 1.2 choice are saved on OK and shown again when the configuration is opened.
+        /// New → no definition: the HTTP form refuses an empty name; its description, root URL, logging,
+        /// TLS 1.2 choice, type, two constants and a global header are saved on OK and shown again when
+        /// the configuration is opened.
         /// </summary>
         [Fact]
         public void HttpConfigurationIsSavedAndShownAgain()
@@ -114,11 +119,20 @@ namespace Tool.Tests.Dialogs
                     .OnMessageBox(DialogResult.OK)
                     .On<HTTPWebServiceConfigurationForm>(f =>
                     {
+                        DataGridView constants = FormDriver.Find<DataGridView>(f, "constantsGrid");
+                        foreach (string name in new[] { "Region", "Channel" })
+                        {
+                            ClickOnTab(f, "constantsTab", "addButton");
+                            TypeCell(constants, constants.Rows.Count - 1, 0, name);
+                            TypeCell(constants, constants.Rows.Count - 1, 1, name.ToLower());
+                        }
+                        TypeCell(FormDriver.Find<DataGridView>(f, "headerGrid"), -1, 0, "X-Trace");
                         FormDriver.Type(f, "nameValue", "Orders");
                         FormDriver.Type(f, "descriptionValue", "Orders service");
                         FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked = true;
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
                         FormDriver.Type(f, "urlValue", url);
+                        FormDriver.Find<RadioButton>(f, "odataRadio").Checked = true;
                         f.ValidateChildren();
                         FormDriver.Click(f, "ok");
                     })
@@ -131,11 +145,13 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
                         shown = FormDriver.Find<TextBox>(f, "nameValue").Text + "|" + FormDriver.Find<TextBox>(f, "descriptionValue").Text + "|"
                             + FormDriver.Find<TextBox>(f, "urlValue").Text + "|" + FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked
-                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked;
+                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked + "|" + FormDriver.Find<RadioButton>(f, "odataRadio").Checked
+                            + "|" + string.Join(",", FormDriver.Find<DataGridView>(f, "constantsGrid").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + "=" + r.Cells[1].Value))
+                            + "|" + FormDriver.Find<DataGridView>(f, "headerGrid").Rows[0].Cells[0].Value;
                         FormDriver.Click(f, "cancel");
                     })
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
-                Assert.Equal("Orders|Orders service|" + url + "|True|True", shown);
+                Assert.Equal("Orders|Orders service|" + url + "|True|True|True|Region=region,Channel=channel|X-Trace", shown);
             }
         }
 
@@ -480,6 +496,122 @@ namespace Tool.Tests.Dialogs
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
                 Assert.Equal(new[] { "imported1", "Rest" }, Names(stored));
                 Assert.False(string.IsNullOrEmpty((string)Runner.OpenGlobal(test.Folder).GetField("RestAccessToken")));
+            }
+        }
+    
+        /// <summary>Types into a cell of a grid (-1: the new row), after showing its tab as the user does.</summary>
+        private static void TypeCell(DataGridView grid, int row, int column, string text)
+        {
+            for (Control c = grid.Parent; c != null; c = c.Parent)
+            {
+                if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
+            }
+            grid.CurrentCell = grid.Rows[row < 0 ? grid.NewRowIndex : row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+        }
+
+        /// <summary>What the authentication tab shows: the chosen mode, the filled boxes and the certificate.</summary>
+        private static string ShownAuthentication(Control control)
+        {
+            var shown = new List<string>();
+            foreach (Control c in control.Controls)
+            {
+                if (!c.Visible)
+                {
+                    continue;
+                }
+                if ((c is RadioButton && ((RadioButton)c).Checked && c.Parent.Name == "authenticationDetails") || (c is TextBox || c is ComboBox) && c.Text.Length > 0)
+                {
+                    shown.Add(c.Name + (c is RadioButton ? "" : "=" + c.Text));
+                }
+                else if (c.Name == "lblCertificateDetails")
+                {
+                    shown.Add(c.Text);
+                }
+                shown.AddRange(ShownAuthentication(c).Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
+            }
+            return string.Join(";", shown);
+        }
+
+        /// <summary>
+        /// Authentication on an https root: basic, Windows with logon credentials, OAuth 1.0 and a client
+        /// certificate (imported, then removed) are each chosen in one edit, saved on OK and shown again in the next.
+        /// </summary>
+        [Fact]
+        public void EachAuthenticationModeIsSavedAndShownAgain()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                HttpWebService service = test.AddHttpConfiguration("Rest", GetCustomers());
+                service.Url.Value = "https://127.0.0.1:" + test.Services.Port + "/rest/";
+                test.Save(service.Project);
+                TestRegistry.SetParameter("CertificateEncryptionKey", System.Convert.ToBase64String(Enumerable.Range(1, 24).Select(i => (byte)i).ToArray()));
+                string pfx = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(HttpConfigurationTests).Assembly.CodeBase).LocalPath), "Solvelio", "Data", "valid.pfx");
+                // Each edit: what is done on the tab, and the dialogs it opens.
+                var edits = new List<System.Tuple<System.Action<HTTPWebServiceConfigurationForm>, System.Func<UserScript, UserScript>>>();
+                System.Action<System.Action<HTTPWebServiceConfigurationForm>, System.Func<UserScript, UserScript>> edit = (act, then) => edits.Add(System.Tuple.Create(act, then));
+                edit(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "basicDigestAuthenticationRadio").Checked = true;
+                    FormDriver.Type(f, "usernameValue", "ann");
+                    FormDriver.Type(f, "passwordValue", "pw");
+                }, then => then);
+                edit(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "windowsAuthenticationRadio").Checked = true;
+                    FormDriver.Find<RadioButton>(f, "specifyLogon").Checked = true;
+                    Control details = FormDriver.Find<WindowsAuthenticationDetails>(f, "windowsAuthenticationDetails1");
+                    FormDriver.Type(details, "usernameValue", "bob");
+                    FormDriver.Type(details, "domainValue", "corp");
+                }, then => then);
+                edit(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "openAuthenticationRadio").Checked = true;
+                    FormDriver.Type(f, "consumerKeyValue", "key");
+                    FormDriver.Type(f, "sharedSecretValue", "secret");
+                    FormDriver.Find<ComboBox>(f, "signatureMethodValue").SelectedItem = "HMAC-SHA1";
+                }, then => then);
+                edit(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "x509AuthenticationRadioButton").Checked = true;
+                    FormDriver.Click(f, "btnImportCertificate");
+                }, then => then
+                    .On<CertificateLocationForm>(l =>
+                    {
+                        FormDriver.Type(l, "certificateFile", pfx);
+                        FormDriver.Click(l, "okButton");
+                    })
+                    .On<CertificateCredentialsForm>(c =>
+                    {
+                        FormDriver.Type(c, "passwordTextBox", "test");
+                        FormDriver.Click(c, "okButton");
+                    }));
+                edit(f => FormDriver.Click(f, "btnRemoveCertificate"), then => then.OnMessageBox(DialogResult.Yes));
+                edit(f => { }, then => then);
+
+                var shown = new List<string>();
+                foreach (var each in edits)
+                {
+                    Edit(test, each.Item2(EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
+                        {
+                            FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
+                            shown.Add(ShownAuthentication(FormDriver.Find<TabPage>(f, "authenticationTab")));
+                            each.Item1(f);
+                        }))
+                        .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                        .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                }
+                Assert.Equal(new[]
+                {
+                    "notRequiredRadio",
+                    "basicDigestAuthenticationRadio;usernameValue=ann;passwordValue=pw",
+                    "windowsAuthenticationRadio;usernameValue=bob;passwordValue=pw;domainValue=corp",
+                    "openAuthenticationRadio;sharedSecretValue=secret;consumerKeyValue=key;signatureMethodValue=HMAC-SHA1",
+                    "x509AuthenticationRadioButton;" + Language.Text(LanguageConstants.CERTIFICATE_IMPORTED),
+                    "x509AuthenticationRadioButton;" + Language.Text(LanguageConstants.NO_CERTIFICATE_IMPORTED)
+                }, shown.ToArray());
             }
         }
     }

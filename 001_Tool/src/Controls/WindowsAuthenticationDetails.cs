@@ -24,8 +24,8 @@ namespace Tool.Controls
 
         public WindowsAuthenticationDetails()
         {
-            currentLogon = new RadioButton { Name = "currentLogon", Text = "currentLogon", Location = new System.Drawing.Point(3, 3), AutoSize = true, Checked = true };
-            specifyLogon = new RadioButton { Name = "specifyLogon", Text = "specifyLogon", Location = new System.Drawing.Point(3, 26), AutoSize = true };
+            currentLogon = new RadioButton { Name = "currentLogon", Text = "<Use the current logon>", Location = new System.Drawing.Point(3, 3), AutoSize = true, Checked = true };
+            specifyLogon = new RadioButton { Name = "specifyLogon", Text = "<Specify logon credentials>", Location = new System.Drawing.Point(3, 26), AutoSize = true };
             usernameLabel = new Label { Name = "usernameLabel", Text = Language.Text(LanguageConstants.UserNameColon), Location = new System.Drawing.Point(20, 55), AutoSize = true };
             usernameValue = new TextBox { Name = "usernameValue", Location = new System.Drawing.Point(120, 52), Width = 250 };
             passwordLabel = new Label { Name = "passwordLabel", Text = Language.Text(LanguageConstants.PasswordColon), Location = new System.Drawing.Point(20, 81), AutoSize = true };

@@ -21,5 +21,21 @@ namespace Tool.Controls
                 if (binding.PropertyName == propertyName && binding.DataSourceUpdateMode == DataSourceUpdateMode.OnPropertyChanged) binding.WriteValue();
             }
         }
+
+        /// <summary>
+        /// Mono's Binding writes a radio button's Checked back whenever the form is validated, changed or not,
+        /// so of radios bound to setters that each choose their own value, the last one written won. .NET writes
+        /// only a changed value; under Mono the radio's binding is written when the radio becomes checked.
+        /// </summary>
+        internal static void WriteWhenChecked(RadioButton radio)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return;
+            }
+            Binding binding = radio.DataBindings["Checked"];
+            binding.DataSourceUpdateMode = DataSourceUpdateMode.Never;
+            radio.CheckedChanged += delegate { if (radio.Checked) binding.WriteValue(); };
+        }
     }
 }

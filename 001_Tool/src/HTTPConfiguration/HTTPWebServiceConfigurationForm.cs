@@ -64,6 +64,10 @@ namespace Tool.HTTPConfiguration
             // Starts true and is then tracked by which of the two type radios last got focus.
             unknownOtherRadioFocus = true;
             unknownOtherRadio.GotFocus += new EventHandler(unknownOtherRadio_GotFocus);
+            foreach (RadioButton typeRadio in new[] { odataRadio, sdataRadio, gdataRadio, unknownOtherRadio })
+            {
+                MonoBindings.WriteWhenChecked(typeRadio);
+            }
             odataRadio.GotFocus += new EventHandler(odataRadio_GotFocus);
         }
 

@@ -132,7 +132,7 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked = true;
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
                         FormDriver.Type(f, "urlValue", url);
-                        FormDriver.Find<RadioButton>(f, "odataRadio").Checked = true;
+                        FormDriver.Find<RadioButton>(f, "sdataRadio").Checked = true;
                         f.ValidateChildren();
                         FormDriver.Click(f, "ok");
                     })
@@ -145,7 +145,7 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
                         shown = FormDriver.Find<TextBox>(f, "nameValue").Text + "|" + FormDriver.Find<TextBox>(f, "descriptionValue").Text + "|"
                             + FormDriver.Find<TextBox>(f, "urlValue").Text + "|" + FormDriver.Find<CheckBox>(f, "ckEnableLogging").Checked
-                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked + "|" + FormDriver.Find<RadioButton>(f, "odataRadio").Checked
+                            + "|" + FormDriver.Find<CheckBox>(f, "chkUseTLS12").Checked + "|" + FormDriver.Find<RadioButton>(f, "sdataRadio").Checked
                             + "|" + string.Join(",", FormDriver.Find<DataGridView>(f, "constantsGrid").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + "=" + r.Cells[1].Value))
                             + "|" + FormDriver.Find<DataGridView>(f, "headerGrid").Rows[0].Cells[0].Value;
                         FormDriver.Click(f, "cancel");

@@ -420,6 +420,11 @@ namespace talridor.SchemaEditor
 					return;
 				}
 			}
+			else
+			{
+				// An XML sample marks the document as XML, as a JSON one marks it as JSON.
+				SchemaEditor.SchemaInfo = new OperationSchemaInfo();
+			}
 
 			// A failed inference stores null in the editor's schema set, since InferSchemaFromXml
 			// returns null after showing its error.

@@ -47,6 +47,27 @@ namespace Tool.Tests.Talridor
             }
         }
 
+        /// <summary>
+        /// The sample inferred last decides whether the operation's document is JSON: the output editor
+        /// offers no choice of its own.
+        /// </summary>
+        [Fact]
+        public void SampleInferredLastDecidesWhetherTheDocumentIsJson()
+        {
+            using (var shown = new ShownControl<SchemaEditor>(new SchemaEditor { ControlSchemaType = SchemaEditor.SchemaType.Output, CoreVersion = global::Lanrinex.Lanrinex.CurrentCoreVersion }))
+            using (new MessageBoxes())
+            {
+                SchemaEditor editor = shown.Control;
+                editor.XmlSchema = "{\"Order\":{\"Id\":7}}";
+                editor.inferSchema.PerformClick();
+                Assert.True(editor.SchemaInfo.IsJson);
+
+                editor.XmlSchema = Sample;
+                editor.inferSchema.PerformClick();
+                Assert.False(editor.SchemaInfo.IsJson);
+            }
+        }
+
         [Fact]
         public void InputSchemaKeepsNoNamespaceAndEditedTextReplacesTheSchema()
         {

@@ -380,6 +380,21 @@ namespace Tool.Tests.Dialogs
             }
         }
 
+        /// <summary>New → import a configuration file under the name "imported1" → the import form's OK.</summary>
+        private static UserScript ImportAsImported1(string file)
+        {
+            return new UserScript()
+                .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
+                .On<NewConfigurationForm>(f =>
+                {
+                    FormDriver.Find<RadioButton>(f, "lanrinex").Checked = true;
+                    FormDriver.Find<TextBox>(f, "configurationName").Text = "imported1";
+                    FormDriver.Find<TextBox>(f, "lanrinexLocalFilePath").Text = file;
+                    FormDriver.Click(f, "ok");
+                })
+                .On<ImportWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"));
+        }
+
         /// <summary>
         /// New → ".lanrinex file" under a new name, then OK in the HTTP editor: the configuration keeps
         /// the name chosen on import, beside the one it was exported from.
@@ -392,16 +407,7 @@ namespace Tool.Tests.Dialogs
                 HttpWebService exported = test.AddHttpConfiguration("Rest", GetCustomers());
                 string file = Path.Combine(test.Folder, "rest.lanrinex");
                 exported.Project.Save(file);
-                var stored = Edit(test, new UserScript()
-                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
-                    .On<NewConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<RadioButton>(f, "lanrinex").Checked = true;
-                        FormDriver.Find<TextBox>(f, "configurationName").Text = "imported1";
-                        FormDriver.Find<TextBox>(f, "lanrinexLocalFilePath").Text = file;
-                        FormDriver.Click(f, "ok");
-                    })
-                    .On<ImportWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                var stored = Edit(test, ImportAsImported1(file)
                     .On<HTTPWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Type(f, "descriptionValue", "imported");
@@ -475,16 +481,7 @@ namespace Tool.Tests.Dialogs
                 exported.Authentication.TokenSecret.Value = "RestRefreshToken";
                 string file = Path.Combine(test.Folder, "rest.lanrinex");
                 exported.Project.Save(file);
-                var stored = Edit(test, new UserScript()
-                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "newButton"))
-                    .On<NewConfigurationForm>(f =>
-                    {
-                        FormDriver.Find<RadioButton>(f, "lanrinex").Checked = true;
-                        FormDriver.Find<TextBox>(f, "configurationName").Text = "imported1";
-                        FormDriver.Find<TextBox>(f, "lanrinexLocalFilePath").Text = file;
-                        FormDriver.Click(f, "ok");
-                    })
-                    .On<ImportWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                var stored = Edit(test, ImportAsImported1(file)
                     .On<Tool.Controls.OAuth2.OAuth2Container>(f =>
                     {
                         FormDriver.Find<ComboBox>(f, "cmbRedirectionMethod").SelectedIndex = 2;
@@ -513,26 +510,23 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>What the authentication tab shows: the chosen mode, the filled boxes and the certificate.</summary>
-        private static string ShownAuthentication(Control control)
+        private static IEnumerable<string> ShownAuthentication(Control control)
         {
-            var shown = new List<string>();
-            foreach (Control c in control.Controls)
+            foreach (Control c in control.Controls.Cast<Control>().Where(c => c.Visible))
             {
-                if (!c.Visible)
-                {
-                    continue;
-                }
                 if ((c is RadioButton && ((RadioButton)c).Checked && c.Parent.Name == "authenticationDetails") || (c is TextBox || c is ComboBox) && c.Text.Length > 0)
                 {
-                    shown.Add(c.Name + (c is RadioButton ? "" : "=" + c.Text));
+                    yield return c.Name + (c is RadioButton ? "" : "=" + c.Text);
                 }
                 else if (c.Name == "lblCertificateDetails")
                 {
-                    shown.Add(c.Text);
+                    yield return c.Text;
                 }
-                shown.AddRange(ShownAuthentication(c).Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
+                foreach (string shown in ShownAuthentication(c))
+                {
+                    yield return shown;
+                }
             }
-            return string.Join(";", shown);
         }
 
         /// <summary>
@@ -549,16 +543,26 @@ namespace Tool.Tests.Dialogs
                 test.Save(service.Project);
                 TestRegistry.SetParameter("CertificateEncryptionKey", System.Convert.ToBase64String(Enumerable.Range(1, 24).Select(i => (byte)i).ToArray()));
                 string pfx = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(HttpConfigurationTests).Assembly.CodeBase).LocalPath), "Solvelio", "Data", "valid.pfx");
-                // Each edit: what is done on the tab, and the dialogs it opens.
-                var edits = new List<System.Tuple<System.Action<HTTPWebServiceConfigurationForm>, System.Func<UserScript, UserScript>>>();
-                System.Action<System.Action<HTTPWebServiceConfigurationForm>, System.Func<UserScript, UserScript>> edit = (act, then) => edits.Add(System.Tuple.Create(act, then));
-                edit(f =>
+                var shown = new List<string>();
+                // One edit: what the tab shows is kept, then what is done on it, the dialogs that opens, and OK.
+                void EditAuthentication(System.Action<HTTPWebServiceConfigurationForm> act, System.Func<UserScript, UserScript> then)
+                {
+                    Edit(test, then(EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
+                        {
+                            FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
+                            shown.Add(string.Join(";", ShownAuthentication(FormDriver.Find<TabPage>(f, "authenticationTab"))));
+                            act(f);
+                        }))
+                        .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                        .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                }
+                EditAuthentication(f =>
                 {
                     FormDriver.Find<RadioButton>(f, "basicDigestAuthenticationRadio").Checked = true;
                     FormDriver.Type(f, "usernameValue", "ann");
                     FormDriver.Type(f, "passwordValue", "pw");
                 }, then => then);
-                edit(f =>
+                EditAuthentication(f =>
                 {
                     FormDriver.Find<RadioButton>(f, "windowsAuthenticationRadio").Checked = true;
                     FormDriver.Find<RadioButton>(f, "specifyLogon").Checked = true;
@@ -566,14 +570,14 @@ namespace Tool.Tests.Dialogs
                     FormDriver.Type(details, "usernameValue", "bob");
                     FormDriver.Type(details, "domainValue", "corp");
                 }, then => then);
-                edit(f =>
+                EditAuthentication(f =>
                 {
                     FormDriver.Find<RadioButton>(f, "openAuthenticationRadio").Checked = true;
                     FormDriver.Type(f, "consumerKeyValue", "key");
                     FormDriver.Type(f, "sharedSecretValue", "secret");
                     FormDriver.Find<ComboBox>(f, "signatureMethodValue").SelectedItem = "HMAC-SHA1";
                 }, then => then);
-                edit(f =>
+                EditAuthentication(f =>
                 {
                     FormDriver.Find<RadioButton>(f, "x509AuthenticationRadioButton").Checked = true;
                     FormDriver.Click(f, "btnImportCertificate");
@@ -588,21 +592,9 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Type(c, "passwordTextBox", "test");
                         FormDriver.Click(c, "okButton");
                     }));
-                edit(f => FormDriver.Click(f, "btnRemoveCertificate"), then => then.OnMessageBox(DialogResult.Yes));
-                edit(f => { }, then => then);
+                EditAuthentication(f => FormDriver.Click(f, "btnRemoveCertificate"), then => then.OnMessageBox(DialogResult.Yes));
+                EditAuthentication(f => { }, then => then);
 
-                var shown = new List<string>();
-                foreach (var each in edits)
-                {
-                    Edit(test, each.Item2(EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
-                        {
-                            FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
-                            shown.Add(ShownAuthentication(FormDriver.Find<TabPage>(f, "authenticationTab")));
-                            each.Item1(f);
-                        }))
-                        .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
-                        .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
-                }
                 Assert.Equal(new[]
                 {
                     "notRequiredRadio",

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Lanrinex;
 using TIAPI.StrongTypes;
@@ -58,7 +59,7 @@ namespace Tool.Tests.Runtime
             using (var store = new RuntimeTestStore())
             {
                 HttpWebService service;
-                global::Lanrinex.Lanrinex project = ODataShop(store, out service);
+                global::Lanrinex.Lanrinex project = Shop(store, WebServiceType.ODATA, out service);
 
                 // A batch holding a changeset that creates a customer and an order, as the designer saves it.
                 MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
@@ -90,18 +91,30 @@ namespace Tool.Tests.Runtime
             }
         }
 
-        /// <summary>A configuration of the local OData service, read from its metadata as the wizard does.</summary>
-        private static global::Lanrinex.Lanrinex ODataShop(RuntimeTestStore store, out HttpWebService service)
+        /// <summary>A configuration of the local OData or SData service, read from its metadata or schema as the wizard does.</summary>
+        private static global::Lanrinex.Lanrinex Shop(RuntimeTestStore store, WebServiceType type, out HttpWebService service)
         {
             var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
             service = project.CreateHttpWebService(project.GUID);
             service.Name = "Shop";
-            service.Url.Value = store.Services.BaseUrl + "odata/";
+            service.Url.Value = store.Services.BaseUrl + (type == WebServiceType.ODATA ? "odata/" : "sdata/");
             string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
-            var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateODATAParser(service.Url.Value, false, service);
-            parser.Parse();
-            service.Type = WebServiceType.ODATA;
-            service.Operations.AddRange(parser.Operations);
+            var core = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion);
+            List<HttpOperation> operations;
+            if (type == WebServiceType.ODATA)
+            {
+                var parser = core.CreateODATAParser(service.Url.Value, false, service);
+                parser.Parse();
+                operations = parser.Operations;
+            }
+            else
+            {
+                var parser = core.CreateSDATAParser(service.Url.Value, false, service);
+                parser.Parse();
+                operations = parser.Operations;
+            }
+            service.Type = type;
+            service.Operations.AddRange(operations);
             project.WebServices.Add(service);
             return project;
         }
@@ -145,16 +158,8 @@ namespace Tool.Tests.Runtime
         {
             using (var store = new RuntimeTestStore())
             {
-                var project = new global::Lanrinex.Lanrinex { Name = "Shop" };
-                HttpWebService service = project.CreateHttpWebService(project.GUID);
-                service.Name = "Shop";
-                service.Url.Value = store.Services.BaseUrl + "sdata/";
-                string folder = System.IO.Path.GetDirectoryName(new System.Uri(typeof(solvelio.VersionedCore).Assembly.CodeBase).LocalPath);
-                var parser = new solvelio.VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateSDATAParser(service.Url.Value, false, service);
-                parser.Parse();
-                service.Type = WebServiceType.SDATA;
-                service.Operations.AddRange(parser.Operations);
-                project.WebServices.Add(service);
+                HttpWebService service;
+                global::Lanrinex.Lanrinex project = Shop(store, WebServiceType.SDATA, out service);
                 MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
                 multiple.Name = "CreateCustomers";
                 BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
@@ -183,7 +188,7 @@ namespace Tool.Tests.Runtime
                 store.Services.Store.AddCustomer("Ann", "Oslo");
                 store.Services.Store.AddCustomer("Bob", "Bergen");
                 HttpWebService service;
-                global::Lanrinex.Lanrinex project = ODataShop(store, out service);
+                global::Lanrinex.Lanrinex project = Shop(store, WebServiceType.ODATA, out service);
                 MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
                 multiple.Name = "DeleteCustomers";
                 BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);

@@ -92,9 +92,18 @@ namespace Dtl.Config.Ui.Controls
             }
         }
 
+        /// <summary>
+        /// The getter hands out a copy of the destination's schemas: what a caller adds to it (the tool adds an
+        /// operation's error schemas while it builds the step's error schema) is not kept in the mapping.
+        /// </summary>
         public XmlSchemaSet DestinationSchemaSet
         {
-            get { return _transformation.DestinationElement.SchemaSet; }
+            get
+            {
+                var copy = new XmlSchemaSet();
+                foreach (XmlSchema schema in _transformation.DestinationElement.SchemaSet.Schemas()) copy.Add(schema);
+                return copy;
+            }
             set
             {
                 _transformation.DestinationElement.SchemaSet = value;

@@ -47,6 +47,7 @@ namespace Tool.Tests.StepEditor
             _listOrders.Request.Type = HttpOperation.HttpOperationType.GET;
             _listOrders.Response.IsDataExposed = true;
             _listOrders.Response.OutputSchemaSet.Add(OrdersSchema);
+            _listOrders.Response.ErrorSchema = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='Fault' type='xs:string'/></xs:schema>";
             http.Operations.Add(_listOrders);
 
             new ConfigurationCollection(_global).LoadConfigFromStore();
@@ -120,6 +121,14 @@ namespace Tool.Tests.StepEditor
             Assert.NotEmpty(Tool.Helpers.DtlHelper.ReadTransformation(saved.DtlConfig).DestinationElement.SchemaSet.Schemas());
             Assert.Contains(saved.OutputSchemaSet.Schemas().Cast<System.Xml.Schema.XmlSchema>(), s => s.TargetNamespace == "urn:shop");
             Assert.NotEqual(0, saved.ErrorSchemaSet.Count);
+
+            // Opened again and saved with OK unchanged, the step still reads back as the runtime reads it.
+            form = ShowEditor(config, false);
+            EditorDriver.ClickAnsweringMessageBoxes(form, "ok", DialogResult.Yes);
+            form.Dispose();
+            _step.SaveEntry();
+            config.NotifyEntrySaved(_step);
+            Tool.Helpers.DtlHelper.ReadTransformation(new StepConfiguration(_step, new LanguageProvider()).DtlConfig).DestinationElement.SchemaSet.Compile();
         }
 
         [Fact]

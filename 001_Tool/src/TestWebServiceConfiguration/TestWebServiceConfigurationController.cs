@@ -223,6 +223,9 @@ namespace Tool.TestWebServiceConfiguration
 				parameters.Add(new TestParameter(param));
 			}
 
+			// Back to the first row before the list is replaced: a current row beyond the new
+			// list's end makes Mono's grid throw.
+			_form.parameterBindingSource.Position = 0;
 			_form.parameterBindingSource.DataSource = parameters;
 		}
 		

@@ -147,7 +147,7 @@ namespace Tool
         [DefaultString("<The required parameter '{0}' has no value>")] ExportRequiredParameterHasNoValue,
         [DefaultString("<Configuration Name:>")] ExportWebServiceConfigurationFormConfigurationNameLabelText,
         [DefaultString("<Parameters:>")] ExportWebServiceConfigurationFormParametersText,
-        [DefaultString("<Parameter values are written to the exported file as plain text.>")] ExportWebServiceConfigurationFormTipSecurityWarning,
+        [DefaultString("<Parameter values are written to the exported file protected for the current user of this machine: only that user, on this machine, can read them on import.>")] ExportWebServiceConfigurationFormTipSecurityWarning,
         [DefaultString("<Parameters can be made available for updating at the point of import of this web service configuration.>")] ExportWebServiceConfigurationFormTipText,
         [DefaultString("<Export Web Service Configuration File>")] ExportWebServiceConfigurationFormTitle,
         [DefaultString("<Find Type>")] FindType,

@@ -324,5 +324,45 @@ namespace Tool.Tests.Invoker
                 Assert.Contains("<City>Oslo</City>", shown);
             }
         }
+
+        /// <summary>A SOAP fault with its declared detail: the test dialog shows the service's reason.</summary>
+        [Fact]
+        public void SoapFaultShowsTheServicesReason()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+
+                string shown;
+                TestDialog(service, service.Operations.Single(o => o.Name == "GetCustomer"), new Dictionary<string, string> { { "id", "99" } }, false, out shown);
+
+                Assert.Contains("There is no customer 99.", shown);
+            }
+        }
+
+        /// <summary>With the cursor on the second parameter row, choosing another operation shows its parameters.</summary>
+        [Fact]
+        public void ChangingTheOperationShowsItsParameters()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = store.AddSoapConfiguration("Customers");
+                var names = new List<string>();
+                using (var script = new UserScript().On<TestWebServiceConfigurationForm>(f =>
+                {
+                    DataGridView grid = FormDriver.Find<DataGridView>(f, "parametersGrid");
+                    grid.CurrentCell = grid.Rows[1].Cells[1];
+                    FormDriver.Find<ComboBox>(f, "operationList").SelectedItem = "GetCustomer";
+                    names.AddRange(((List<TestParameter>)f.parameterBindingSource.DataSource).Select(r => r.Name));
+                    f.Close();
+                }))
+                {
+                    DialogSequences.OnTest(service, service.Operations.Single(o => o.Name == "AddCustomer"));
+                    Assert.Null(script.Failure);
+                }
+
+                Assert.Equal(new[] { "id" }, names.ToArray());
+            }
+        }
     }
 }

@@ -97,6 +97,25 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>A custom SOAP header of the configuration goes into the request of each record.</summary>
+        [Fact]
+        public void CustomSoapHeaderIsSentWithEachCall()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError).ParentWebService;
+                service.CustomSOAPHeaders = "<Trace xmlns=\"urn:try\"><Id>v1</Id></Trace>";
+                store.Save(service.Project);
+                int withHeader = 0;
+                store.Services.Served += call => withHeader += Regex.IsMatch(call.Body, "Header>.*urn:try.*v1.*</[^>]*Header>") ? 1 : 0;
+                string printed;
+                int exitCode = store.Run("add", store.Input("two", Customers("Ann", "Bob")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Equal(2, withHeader);
+            }
+        }
+
         /// <summary>A task's DynamicURL and dynamic properties, given as "Host.exe run" takes them (jobs 25, 26).</summary>
         [Fact]
         public void DynamicUrlIsCalledAndADynamicPropertyIsReadBack()

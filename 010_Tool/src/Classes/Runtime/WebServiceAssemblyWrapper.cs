@@ -142,6 +142,14 @@ namespace Tool.Classes.Runtime
                 // Runs before credentials are set; it succeeds only on the first build per factory
                 // because setCallerBehaviour skips a behaviour type that is already present.
                 setCallerXmlBehaviour();
+                // Mono's WsdlImporter imports no wsdl:fault, and Mono's client reads the detail of an
+                // undeclared fault as an ExceptionDetail, which fails: there each operation takes any
+                // detail as an XmlElement, so the fault arrives as a FaultException with its reason.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    foreach (OperationDescription operation in ((ServiceEndpoint)_caller.GetType().GetProperty("Endpoint").GetValue(_caller, null)).Contract.Operations)
+                        operation.Faults.Add(new FaultDescription(operation.Name + "Fault") { DetailType = typeof(XmlElement) });
+                }
 
                 if (_authType != WsdlAuthenticationType.None)
                 {
@@ -476,6 +484,13 @@ namespace Tool.Classes.Runtime
                     // Add throws if the property is already on the outgoing message; the scope is
                     // fresh for every call, so it is not.
                     OperationContext.Current.OutgoingMessageProperties.Add(HttpRequestMessageProperty.Name, requestMessage);
+                    // Mono's client does not write the endpoint address's headers (the custom SOAP
+                    // headers) into the message as .NET does: there they are added to each call.
+                    if (Type.GetType("Mono.Runtime") != null)
+                    {
+                        foreach (AddressHeader header in ((ServiceEndpoint)type.GetProperty("Endpoint").GetValue(_caller, null)).Address.Headers)
+                            OperationContext.Current.OutgoingMessageHeaders.Add(new AddressMessageHeader(header));
+                    }
 
                     WebServiceRuntimeTracer.Tracer.InfoTrace("Invoking web service method call");
                     WebServiceRuntimeTracer.Tracer.DebugTrace("Calling Web Service", "invoking web service method call");
@@ -737,6 +752,19 @@ namespace Tool.Classes.Runtime
             return result.DocumentElement;
         }
 
+
+        /// <summary>An address header as a message header, written as it is (Mono's ToMessageHeader is not implemented).</summary>
+        private class AddressMessageHeader : MessageHeader
+        {
+            private readonly AddressHeader _header;
+            public AddressMessageHeader(AddressHeader header) { _header = header; }
+            public override string Name { get { return _header.Name; } }
+            public override string Namespace { get { return _header.Namespace; } }
+            protected override void OnWriteHeaderContents(XmlDictionaryWriter writer, MessageVersion messageVersion)
+            {
+                _header.WriteAddressHeaderContents(writer);
+            }
+        }
 
         private object[] BuildArgsForMethodCall(string xml)
         {

@@ -325,7 +325,7 @@ namespace Tool.Tests.Invoker
             }
         }
 
-        /// <summary>A SOAP fault with its declared detail: the test dialog shows the service's reason.</summary>
+        /// <summary>A SOAP fault with its declared detail: the test dialog shows the service's reason and the detail.</summary>
         [Fact]
         public void SoapFaultShowsTheServicesReason()
         {
@@ -337,6 +337,7 @@ namespace Tool.Tests.Invoker
                 TestDialog(service, service.Operations.Single(o => o.Name == "GetCustomer"), new Dictionary<string, string> { { "id", "99" } }, false, out shown);
 
                 Assert.Contains("There is no customer 99.", shown);
+                Assert.Contains("UnknownId", shown);
             }
         }
 

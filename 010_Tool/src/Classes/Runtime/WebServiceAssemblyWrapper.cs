@@ -676,6 +676,8 @@ namespace Tool.Classes.Runtime
             if (uncereializedDetailMessageFault.HasDetail)
             {
                 System.Xml.XmlDictionaryReader busDetailsXmlReader = uncereializedDetailMessageFault.GetReaderAtDetailContents();
+                // Mono's reader starts before the detail's element; .NET's is on it already.
+                busDetailsXmlReader.MoveToContent();
                 errorInformation.AppendChild(result.CreateElement("Detail")).InnerXml = busDetailsXmlReader.ReadInnerXml();
             }
 

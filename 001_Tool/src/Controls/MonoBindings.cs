@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Tool.Controls
@@ -36,6 +37,39 @@ namespace Tool.Controls
             Binding binding = radio.DataBindings["Checked"];
             binding.DataSourceUpdateMode = DataSourceUpdateMode.Never;
             radio.CheckedChanged += delegate { if (radio.Checked) binding.WriteValue(); };
+        }
+
+        /// <summary>
+        /// Mono's Binding writes a combo box's SelectedItem back whenever the form is validated, changed or not, so a
+        /// setter that rebuilds what hangs on the selection ran on every OK. .NET writes only a changed value; under
+        /// Mono the binding is written when the user picks an item.
+        /// </summary>
+        internal static void WriteWhenPicked(ComboBox combo)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return;
+            }
+            Binding binding = combo.DataBindings["SelectedItem"];
+            binding.DataSourceUpdateMode = DataSourceUpdateMode.Never;
+            combo.SelectionChangeCommitted += delegate { binding.WriteValue(); };
+        }
+
+        /// <summary>
+        /// Mono's Binding writes a control's property back whenever the form is validated, changed or not (a client
+        /// certificate written back unchanged is encrypted anew, and Cancel then asked to save). .NET writes only a
+        /// value the control reported changed; under Mono the binding writes on validation once the control has
+        /// raised PropertyChanged for it.
+        /// </summary>
+        internal static void WriteWhenChanged(Control control, string propertyName)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return;
+            }
+            Binding binding = control.DataBindings[propertyName];
+            binding.DataSourceUpdateMode = DataSourceUpdateMode.Never;
+            ((INotifyPropertyChanged)control).PropertyChanged += (sender, e) => { if (e.PropertyName == propertyName) binding.DataSourceUpdateMode = DataSourceUpdateMode.OnValidation; };
         }
     }
 }

@@ -33,6 +33,7 @@ namespace Tool.HTTPConfiguration
         {
             InitializeComponent();
             Tool.Controls.MonoGridRows.Attach(headerGrid);
+            Tool.Controls.MonoBindings.WriteWhenChanged(certificateImportControl, "Certificate");
 
             // Runs right after InitializeComponent so the translated texts replace the designer's
             // placeholder texts before the form is shown.

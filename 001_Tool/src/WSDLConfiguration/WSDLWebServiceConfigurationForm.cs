@@ -18,6 +18,8 @@ namespace Tool.WSDLConfiguration
             //
             InitializeComponent();
             MonoGridRows.Attach(headerGrid);
+            MonoBindings.WriteWhenPicked(selectedEndpoint);
+            MonoBindings.WriteWhenChanged(certificateImportControl, "Certificate");
 			_controller=controller;
 			_bo=bo;
 

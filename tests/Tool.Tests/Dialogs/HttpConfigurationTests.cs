@@ -592,6 +592,13 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Type(c, "passwordTextBox", "test");
                         FormDriver.Click(c, "okButton");
                     }));
+                // Only looked at, the configuration with its certificate is left with Cancel without a question.
+                Edit(test, EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
+                        FormDriver.Click(f, "cancel");
+                    })
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")));
                 EditAuthentication(f => FormDriver.Click(f, "btnRemoveCertificate"), then => then.OnMessageBox(DialogResult.Yes));
                 EditAuthentication(f => { }, then => then);
 

@@ -79,7 +79,12 @@ namespace Tool.Tests.Dialogs
                         TypeHeader(f, -1, "X-Client", "tests");
                         FormDriver.Click(f, "ok");
                     })
-                    .On<WSDLWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WSDLWebServiceConfigurationForm>(f =>
+                    {
+                        // Only looked at, the endpoint keeps the operations (and their headers) as they are.
+                        FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 1;
+                        FormDriver.Click(f, "ok");
+                    })
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")))
                 {
                     // On OK the host saves the global entry; the step below reads the configuration from it.
@@ -183,6 +188,25 @@ namespace Tool.Tests.Dialogs
                 ImportCertificate(store.Folder, pfx, false, "test");
                 Assert.Equal(WsdlWebService.WsdlAuthModeEnum.X509Certificate, kept().AuthMode);
                 Assert.Equal(new X509Certificate2(pfx, "test").Thumbprint, CertificateHelper.DeserializeCertificate(kept().X509Certificate.Value).Thumbprint);
+
+                // Only looked at, the configuration is left with Cancel without a question.
+                using (var script = new UserScript()
+                    .On<WebServiceConfigurationsForm>(f =>
+                    {
+                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                        FormDriver.Click(f, "editButton");
+                    })
+                    .On<WSDLWebServiceConfigurationForm>(f =>
+                    {
+                        FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 5;
+                        FormDriver.Click(f, "cancel");
+                    })
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "cancel")))
+                {
+                    new WebServiceConfigurationsController(new WebServiceConfigurationsBindingObject(Runner.OpenGlobal(store.Folder)), new StepAccessor()).Process();
+                    Assert.Null(script.Failure);
+                    Assert.True(script.Done, string.Join(", ", script.Seen));
+                }
             }
         }
     }

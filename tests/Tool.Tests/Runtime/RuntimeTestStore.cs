@@ -34,38 +34,15 @@ namespace Tool.Tests.Runtime
             Directory.CreateDirectory(Folder);
         }
 
-        /// <summary>A configuration read from the local SOAP service's WSDL, through VersionedCore as the wizard does.</summary>
+        /// <summary>A configuration read from the local SOAP service's WSDL, through VersionedCore and the configuration's binding object as the wizard does.</summary>
         internal WsdlWebService AddSoapConfiguration(string name)
         {
             var project = new global::Lanrinex.Lanrinex { Name = name };
             string folder = Path.GetDirectoryName(new Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath);
             IWSDLReader reader = new VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateWSDLReader(Services.Soap.Url + "?wsdl", false, false, null);
-            IWSDLParserOutputData data = ParseWsdl(reader, project).GetData();
             WsdlWebService service = project.CreateWsdlWebService(project.GUID);
             service.Name = name;
-            service.EmbeddedWsdls.AddRange(data.WSDLs);
-            service.ImportedSchemas.AddRange(data.XmlSchemas);
-            service.UseOldStyleWrappers = data.IsOldStyleWrapper;
-            foreach (var pair in data.WebServiceUrls)
-            {
-                ExportParameter url = project.CreateExportParameter(service.ServiceUrls.GUID);
-                url.Name = pair.Key;
-                url.Value = pair.Value;
-                service.ServiceUrls.Add(url);
-            }
-            string port = data.Operations.Keys.First();
-            service.SelectedEndPoint = port;
-            service.AvailableEndPoints.Add(port);
-            foreach (WsdlOperation parsed in data.Operations[port])
-            {
-                WsdlOperation operation = project.CreateWsdlOperation(service, service.GUID);
-                operation.Name = parsed.Name;
-                operation.MethodName = parsed.MethodName;
-                operation.InputMessageSchema = parsed.InputMessageSchema;
-                operation.OutputMessageSchema = parsed.OutputMessageSchema;
-                operation.FaultMessageSchema = parsed.FaultMessageSchema;
-                service.Operations.Add(operation);
-            }
+            new Tool.WSDLConfiguration.WSDLWebServiceConfigurationBindingObject(ref service, ParseWsdl(reader, project).GetData());
             project.WebServices.Add(service);
             Save(project);
             return service;

@@ -19,7 +19,7 @@ namespace Tool.NewHTTPOperation
             method = new ComboBox { Name = "method", Location = new System.Drawing.Point(12, 40), Width = 120, DropDownStyle = ComboBoxStyle.DropDownList };
             method.DataSource = Enum.GetValues(typeof(HttpOperation.HttpOperationType));
             operationName.DataBindings.Add("Text", BindingObject, "Name", true, DataSourceUpdateMode.OnPropertyChanged);
-            method.DataBindings.Add("SelectedItem", BindingObject, "Method", true, DataSourceUpdateMode.OnPropertyChanged);
+            method.DataBindings.Add("SelectedItem", BindingObject, "Method", true);
             BindingObject.DataSource = typeof(NewHTTPOperationBindingObject);
             Controls.AddRange(new Control[] { operationName, method });
             ClientSize = new System.Drawing.Size(330, 110);

@@ -293,6 +293,36 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// Operations → Add: the method chosen in the new-operation dialog's list is the operation's, so a
+        /// POST gets the input document tab.
+        /// </summary>
+        [Fact]
+        public void NewOperationKeepsTheMethodChosen()
+        {
+            using (var test = new RuntimeTestStore())
+            {
+                test.AddHttpConfiguration("Rest", GetCustomers());
+                string[] tabs = null;
+                Edit(test, EditFirst(new UserScript())
+                    .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
+                    .On<NewHTTPOperationForm>(f =>
+                    {
+                        TypeKeys(f, "operationName", "AddCustomer");
+                        FormDriver.Find<ComboBox>(f, "method").SelectedItem = HttpOperation.HttpOperationType.POST;
+                        FormDriver.Click(f, "ok");
+                    })
+                    .On<HTTPOperationForm>(f =>
+                    {
+                        tabs = FormDriver.Find<TabControl>(f, "tabs").TabPages.Cast<TabPage>().Select(t => t.Name).ToArray();
+                        FormDriver.Click(f, "cancel");
+                    })
+                    .On<HTTPWebServiceConfigurationForm>(f => FormDriver.Click(f, "ok"))
+                    .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
+                Assert.Contains("inputDocumentTab", tabs);
+            }
+        }
+
+        /// <summary>
         /// Advanced → Add function: an empty name is refused; two named functions are saved with the
         /// configuration.
         /// </summary>

@@ -15,8 +15,8 @@ namespace Tool.Controls.OAuth2
         {
             oauth2Control = new OAuth2Control { Name = "oauth2Control", Dock = DockStyle.Fill };
             oauth2Control.Authorized += delegate { DialogResult = DialogResult.OK; };
-            Controls.Add(oauth2Control);
             ClientSize = oauth2Control.Size;
+            Controls.Add(oauth2Control);
             StartPosition = FormStartPosition.CenterParent;
             Text = Language.Text(LanguageConstants.WSDLConfigAuthentication);
         }

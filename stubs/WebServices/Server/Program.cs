@@ -1,6 +1,6 @@
 // Local stand-in service for tries and tests: Server.exe <port> starts all the local services on
 // http://127.0.0.1:<port>/ and runs until Enter (or Ctrl-C, or end of input when started in the background).
-// Each call served is printed with its request headers.
+// Each call served is printed with its request headers, and the request body below them when it has one.
 using System;
 using System.Threading;
 
@@ -19,7 +19,8 @@ namespace WebServices.Server
             using (var services = new LocalServices(port))
             {
                 services.Served += call => Console.WriteLine(call.Method + " " + call.Url.PathAndQuery + " -> " + call.Status + "   "
-                    + string.Join("; ", Array.ConvertAll(call.Headers.AllKeys, name => name + ": " + call.Headers[name])));
+                    + string.Join("; ", Array.ConvertAll(call.Headers.AllKeys, name => name + ": " + call.Headers[name]))
+                    + (call.Body.Length == 0 ? "" : Environment.NewLine + "  " + call.Body));
                 services.Start();
                 Console.WriteLine("Listening on " + services.BaseUrl + " (Enter or Ctrl-C stops)");
                 foreach (var line in services.Describe())

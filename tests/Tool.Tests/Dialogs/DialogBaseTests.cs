@@ -47,11 +47,7 @@ namespace Tool.Tests.Dialogs
                 test.AddSoapConfiguration("Customers");
                 StoreEntry global = Runner.OpenGlobal(test.Folder);
                 using (var script = new UserScript()
-                    .On<WebServiceConfigurationsForm>(f =>
-                    {
-                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
-                        FormDriver.Click(f, "editButton");
-                    })
+                    .EditFirstConfiguration()
                     .On<WSDLWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Type(f, "descriptionEdit", "applied");

@@ -143,6 +143,16 @@ namespace Tool.Tests.Dialogs
             return this;
         }
 
+        /// <summary>When the global settings editor is on top, choose its first configuration and Edit.</summary>
+        internal UserScript EditFirstConfiguration()
+        {
+            return On<Tool.WebServiceConfigurations.WebServiceConfigurationsForm>(f =>
+            {
+                FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
+                FormDriver.Click(f, "editButton");
+            });
+        }
+
         internal bool Done { get { return _steps.Count == 0; } }
 
         private static bool isMessageBox(Form form)

@@ -66,15 +66,6 @@ namespace Tool.Tests.Dialogs
             return new WebServiceConfigurationsBindingObject(Runner.OpenGlobal(test.Folder));
         }
 
-        private static UserScript EditFirst(UserScript script)
-        {
-            return script.On<WebServiceConfigurationsForm>(f =>
-            {
-                FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
-                FormDriver.Click(f, "editButton");
-            });
-        }
-
         private static string[] Names(WebServiceConfigurationsBindingObject stored)
         {
             return stored.Configurations.Current.Select(c => c.Name).OrderBy(n => n).ToArray();
@@ -139,7 +130,7 @@ namespace Tool.Tests.Dialogs
                     .On<WebServiceConfigurationsForm>(f => FormDriver.Click(f, "ok")));
 
                 string shown = null;
-                Edit(test, EditFirst(new UserScript())
+                Edit(test, new UserScript().EditFirstConfiguration()
                     .On<HTTPWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "webServiceRootTab");
@@ -232,7 +223,7 @@ namespace Tool.Tests.Dialogs
             using (var test = new RuntimeTestStore())
             {
                 test.AddHttpConfiguration("Rest", GetCustomers());
-                var stored = Edit(test, EditFirst(new UserScript())
+                var stored = Edit(test, new UserScript().EditFirstConfiguration()
                     .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
                     .On<NewHTTPOperationForm>(f =>
                     {
@@ -259,7 +250,7 @@ namespace Tool.Tests.Dialogs
             {
                 test.Services.Store.AddCustomer("Ann", "Oslo");
                 test.AddHttpConfiguration("Rest", GetCustomers());
-                var stored = Edit(test, EditFirst(new UserScript())
+                var stored = Edit(test, new UserScript().EditFirstConfiguration()
                     .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
                     .On<NewHTTPOperationForm>(f =>
                     {
@@ -303,7 +294,7 @@ namespace Tool.Tests.Dialogs
             {
                 test.AddHttpConfiguration("Rest", GetCustomers());
                 string[] tabs = null;
-                Edit(test, EditFirst(new UserScript())
+                Edit(test, new UserScript().EditFirstConfiguration()
                     .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "operationsTab", "addSingle"))
                     .On<NewHTTPOperationForm>(f =>
                     {
@@ -333,7 +324,7 @@ namespace Tool.Tests.Dialogs
             {
                 test.AddHttpConfiguration("Rest", GetCustomers());
                 bool refused = false;
-                var stored = Edit(test, EditFirst(new UserScript())
+                var stored = Edit(test, new UserScript().EditFirstConfiguration()
                     .On<HTTPWebServiceConfigurationForm>(f => ClickOnTab(f, "advancedTab", "addFunction"))
                     .On<VBFunctionForm>(f =>
                     {
@@ -577,7 +568,7 @@ namespace Tool.Tests.Dialogs
                 // One edit: what the tab shows is kept, then what is done on it, the dialogs that opens, and OK.
                 void EditAuthentication(System.Action<HTTPWebServiceConfigurationForm> act, System.Func<UserScript, UserScript> then)
                 {
-                    Edit(test, then(EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
+                    Edit(test, then(new UserScript().EditFirstConfiguration().On<HTTPWebServiceConfigurationForm>(f =>
                         {
                             FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
                             shown.Add(string.Join(";", ShownAuthentication(FormDriver.Find<TabPage>(f, "authenticationTab"))));
@@ -623,7 +614,7 @@ namespace Tool.Tests.Dialogs
                         FormDriver.Click(c, "okButton");
                     }));
                 // Only looked at, the configuration with its certificate is left with Cancel without a question.
-                Edit(test, EditFirst(new UserScript()).On<HTTPWebServiceConfigurationForm>(f =>
+                Edit(test, new UserScript().EditFirstConfiguration().On<HTTPWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Find<TabControl>(f, "tabs").SelectedTab = FormDriver.Find<TabPage>(f, "authenticationTab");
                         FormDriver.Click(f, "cancel");

@@ -55,11 +55,7 @@ namespace Tool.Tests.Dialogs
                     StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
                 StoreEntry global = Runner.OpenGlobal(store.Folder);
                 using (var script = new UserScript()
-                    .On<WebServiceConfigurationsForm>(f =>
-                    {
-                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
-                        FormDriver.Click(f, "editButton");
-                    })
+                    .EditFirstConfiguration()
                     .On<WSDLWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 2;
@@ -114,11 +110,7 @@ namespace Tool.Tests.Dialogs
         {
             StoreEntry global = Runner.OpenGlobal(folder);
             var script = new UserScript()
-                .On<WebServiceConfigurationsForm>(f =>
-                {
-                    FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
-                    FormDriver.Click(f, "editButton");
-                })
+                .EditFirstConfiguration()
                 .On<WSDLWebServiceConfigurationForm>(f =>
                 {
                     FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 5;
@@ -191,11 +183,7 @@ namespace Tool.Tests.Dialogs
 
                 // Only looked at, the configuration is left with Cancel without a question.
                 using (var script = new UserScript()
-                    .On<WebServiceConfigurationsForm>(f =>
-                    {
-                        FormDriver.Find<ListBox>(f, "configurations").SelectedIndex = 0;
-                        FormDriver.Click(f, "editButton");
-                    })
+                    .EditFirstConfiguration()
                     .On<WSDLWebServiceConfigurationForm>(f =>
                     {
                         FormDriver.Find<TabControl>(f, "WSDLConfigtabctrl").SelectedIndex = 5;

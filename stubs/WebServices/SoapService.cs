@@ -5,7 +5,7 @@
 // an empty name gives a plain soap:Client fault (faultstring only, no detail). Mono's WsdlImporter imports no
 // wsdl:fault, so Mono's WCF client turns a fault with a detail into a SerializationException (unless the caller
 // declares a fault that takes it), and one without a detail into a FaultException; the ASMX client
-// (SoapHttpClientProtocol) reads both as SoapException. The SOAP headers of each request are printed to the console.
+// (SoapHttpClientProtocol) reads both as SoapException.
 using System;
 using System.Linq;
 using System.Security;
@@ -40,8 +40,6 @@ namespace WebServices
             {
                 var doc = new XmlDocument();
                 doc.LoadXml(call.Body);
-                var header = doc.DocumentElement?.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.LocalName == "Header" && e.NamespaceURI == SoapNs);
-                if (header != null) Console.WriteLine("SOAP headers of " + call.Url.PathAndQuery + ": " + header.InnerXml);
                 body = doc.DocumentElement?.ChildNodes.OfType<XmlElement>()
                     .FirstOrDefault(e => e.LocalName == "Body" && e.NamespaceURI == SoapNs)?.ChildNodes.OfType<XmlElement>().FirstOrDefault();
             }

@@ -208,6 +208,8 @@ namespace Host
                 runtime = CreateToolObject(ToolRuntimeGuid);
                 var run = (IRuntimeInitialise)runtime;
                 run.Initialise(stepEntry, global, status, new Logger(output), new IterationCounter(), new ToolDebugger());
+                // The designer goes no further than a failed initialisation.
+                if (status.ErrorReported) return 1;
                 run.PostInitialise(new NamespaceResolver(), new ToolMemoryRuntime());
                 ((ISharedDatabaseConnections)runtime).SetConnectionsManager(Connections);
                 foreach (string property in properties.Where(p => p.StartsWith("DynamicURL=")))

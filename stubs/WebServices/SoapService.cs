@@ -1,5 +1,5 @@
 // Local stand-in service for tries and tests: a SOAP 1.1 document/literal "Customers" service with its WSDL.
-// It dispatches on the body element's name, as Mono's WCF client sends SOAPAction "*".
+// It dispatches on the body element's name.
 // Operations: AddCustomer(name, city) -> id; GetCustomer(id) -> Customer; ListCustomers(city?) -> Customer[];
 // DeleteCustomer(id) -> bool. An unknown id gives a SOAP Fault with the CustomerFault detail the WSDL declares;
 // an empty name gives a plain soap:Client fault (faultstring only, no detail). Mono's WsdlImporter imports no

@@ -34,15 +34,22 @@ namespace Tool.Tests.Runtime
             Directory.CreateDirectory(Folder);
         }
 
-        /// <summary>A configuration read from the local SOAP service's WSDL, through VersionedCore and the configuration's binding object as the wizard does.</summary>
-        internal WsdlWebService AddSoapConfiguration(string name)
+        /// <summary>
+        /// A configuration read from a WSDL file, or by default from the local SOAP service's WSDL, through VersionedCore and the
+        /// configuration's binding object as the wizard does; the endpoint, when given, is then chosen as on the Endpoints tab.
+        /// </summary>
+        internal WsdlWebService AddSoapConfiguration(string name, string wsdlFile = null, string endpoint = null)
         {
             var project = new global::Lanrinex.Lanrinex { Name = name };
             string folder = Path.GetDirectoryName(new Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath);
-            IWSDLReader reader = new VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateWSDLReader(Services.Soap.Url + "?wsdl", false, false, null);
+            IWSDLReader reader = new VersionedCore(folder, global::Lanrinex.Lanrinex.CurrentCoreVersion).CreateWSDLReader(wsdlFile ?? Services.Soap.Url + "?wsdl", wsdlFile != null, false, null);
             WsdlWebService service = project.CreateWsdlWebService(project.GUID);
             service.Name = name;
-            new Tool.WSDLConfiguration.WSDLWebServiceConfigurationBindingObject(ref service, ParseWsdl(reader, project).GetData());
+            var binding = new Tool.WSDLConfiguration.WSDLWebServiceConfigurationBindingObject(ref service, ParseWsdl(reader, project).GetData());
+            if (endpoint != null)
+            {
+                binding.SelectedEndPoint = endpoint;
+            }
             project.WebServices.Add(service);
             Save(project);
             return service;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Lanrinex;
@@ -20,9 +21,10 @@ namespace Tool.Tests.Runtime
                 + "</Customers>";
         }
 
-        private static WsdlOperation SoapStep(RuntimeTestStore store, StepFailOptions stepFail, TaskFailOptions taskFail)
+        private static WsdlOperation SoapStep(RuntimeTestStore store, StepFailOptions stepFail, TaskFailOptions taskFail,
+            string wsdlFile = null, string endpoint = null)
         {
-            WsdlWebService service = store.AddSoapConfiguration("Customers");
+            WsdlWebService service = store.AddSoapConfiguration("Customers", wsdlFile, endpoint);
             WsdlOperation add = service.Operations.Single(o => o.Name == "AddCustomer");
             store.AddStep("add", "Customers", add, "customers", add.InputMessageSchema.Value, stepFail, taskFail);
             return add;
@@ -34,10 +36,13 @@ namespace Tool.Tests.Runtime
             using (var store = new RuntimeTestStore())
             {
                 SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                var actions = new List<string>();
+                store.Services.Served += call => actions.Add(call.Header("SOAPAction"));
                 string printed;
                 int exitCode = store.Run("add", store.Input("three", Customers("Ann", "Bob", "Cy")), out printed);
 
                 Assert.True(exitCode == 0, printed);
+                Assert.Equal(Enumerable.Repeat("\"urn:local-services:customers/AddCustomer\"", 3), actions);
                 Assert.True(3 == Regex.Matches(printed, "<AddCustomerResult>\\d+</AddCustomerResult>").Count, printed);
                 Assert.Contains("SuccessCount: 3", printed);
                 Assert.Equal(new[] { "Ann", "Bob", "Cy" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
@@ -94,6 +99,30 @@ namespace Tool.Tests.Runtime
 
                 Assert.True(exitCode == 0, printed);
                 Assert.Contains("Customers_Region = north", printed);
+            }
+        }
+
+        /// <summary>A step on the second port of a WSDL with two ports calls that port's address.</summary>
+        [Fact]
+        public void StepOnTheSecondEndpointCallsIt()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                string soap = store.Services.Soap.Wsdl();
+                int end = soap.IndexOf("</wsdl:binding>") + "</wsdl:binding>".Length;
+                string second = soap.Substring(soap.IndexOf("<wsdl:binding"), end - soap.IndexOf("<wsdl:binding")).Replace("name=\"CustomersSoap\" type", "name=\"CustomersSoapB\" type");
+                string wsdl = System.IO.Path.Combine(store.Folder, "two-ports.wsdl");
+                System.IO.File.WriteAllText(wsdl, soap.Insert(end, second).Replace("</wsdl:port>", "</wsdl:port><wsdl:port name=\"CustomersSoapB\" binding=\"tns:CustomersSoapB\">"
+                    + "<soap:address location=\"" + store.Services.Soap.Url + "?port=B\"/></wsdl:port>"));
+                SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError, wsdl, "CustomersSoapB");
+                var queries = new List<string>();
+                store.Services.Served += call => queries.Add(call.Url.Query);
+                string printed;
+                int exitCode = store.Run("add", store.Input("two", Customers("Ann", "Bob")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Equal(new[] { "?port=B", "?port=B" }, queries);
+                Assert.Equal(2, store.Services.Store.Customers().Count);
             }
         }
 

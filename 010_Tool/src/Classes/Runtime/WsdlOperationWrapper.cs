@@ -733,6 +733,13 @@ namespace Tool.Classes.Runtime
             var contracts = importer.ImportAllContracts();
             _bindings = importer.ImportAllBindings();
             _endpoints = importer.ImportAllEndpoints();
+            // Mono's importer names each endpoint "<binding>_<portType>" and leaves each request's
+            // Action as "*": there they take their port's name and the WSDL's soapAction, as on .NET.
+            if (RunsOnMono)
+            {
+                NameEndpointsAfterTheirPorts(importer.WsdlDocuments, _endpoints);
+                SetRequestSoapActions(importer.WsdlDocuments, contracts);
+            }
 
             // Import errors are only reported when no endpoints or no bindings were found;
             // otherwise they are ignored.
@@ -797,6 +804,56 @@ namespace Tool.Classes.Runtime
                 return importer;
             }
             return CreateWsdlImporterWithMaxQuotas(metadata, importer);
+        }
+
+        private static void NameEndpointsAfterTheirPorts(ServiceDescriptionCollection wsdls, ServiceEndpointCollection endpoints)
+        {
+            foreach (System.Web.Services.Description.ServiceDescription wsdl in wsdls)
+            {
+                foreach (Service service in wsdl.Services)
+                {
+                    foreach (Port port in service.Ports)
+                    {
+                        var address = (SoapAddressBinding)port.Extensions.Find(typeof(SoapAddressBinding));
+                        foreach (var endpoint in endpoints)
+                        {
+                            if (address != null && endpoint.Binding.Name == port.Binding.Name && endpoint.Binding.Namespace == port.Binding.Namespace
+                                && endpoint.Address.Uri == new Uri(address.Location))
+                            {
+                                endpoint.Name = port.Name;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private static void SetRequestSoapActions(ServiceDescriptionCollection wsdls, System.Collections.ObjectModel.Collection<ContractDescription> contracts)
+        {
+            foreach (System.Web.Services.Description.ServiceDescription wsdl in wsdls)
+            {
+                foreach (System.Web.Services.Description.Binding binding in wsdl.Bindings)
+                {
+                    foreach (var contract in contracts)
+                    {
+                        if (contract.Name != binding.Type.Name || contract.Namespace != binding.Type.Namespace)
+                        {
+                            continue;
+                        }
+                        foreach (OperationBinding operationBinding in binding.Operations)
+                        {
+                            var soapOperation = (SoapOperationBinding)operationBinding.Extensions.Find(typeof(SoapOperationBinding));
+                            OperationDescription operation = contract.Operations.Find(operationBinding.Name);
+                            if (soapOperation != null && operation != null && !string.IsNullOrEmpty(soapOperation.SoapAction))
+                            {
+                                // Action has no setter; Mono's MessageDescription keeps it in its field "action".
+                                typeof(MessageDescription).GetField("action", BindingFlags.NonPublic | BindingFlags.Instance)
+                                    .SetValue(operation.Messages[0], soapOperation.SoapAction);
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         private static bool RunsOnMono

@@ -109,8 +109,8 @@ namespace Tool.Tests.Runtime
             using (var store = new RuntimeTestStore())
             {
                 string soap = store.Services.Soap.Wsdl();
-                int end = soap.IndexOf("</wsdl:binding>") + "</wsdl:binding>".Length;
-                string second = soap.Substring(soap.IndexOf("<wsdl:binding"), end - soap.IndexOf("<wsdl:binding")).Replace("name=\"CustomersSoap\" type", "name=\"CustomersSoapB\" type");
+                int start = soap.IndexOf("<wsdl:binding"), end = soap.IndexOf("</wsdl:binding>") + "</wsdl:binding>".Length;
+                string second = soap.Substring(start, end - start).Replace("name=\"CustomersSoap\" type", "name=\"CustomersSoapB\" type");
                 string wsdl = System.IO.Path.Combine(store.Folder, "two-ports.wsdl");
                 System.IO.File.WriteAllText(wsdl, soap.Insert(end, second).Replace("</wsdl:port>", "</wsdl:port><wsdl:port name=\"CustomersSoapB\" binding=\"tns:CustomersSoapB\">"
                     + "<soap:address location=\"" + store.Services.Soap.Url + "?port=B\"/></wsdl:port>"));

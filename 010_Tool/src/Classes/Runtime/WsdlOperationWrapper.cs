@@ -815,10 +815,15 @@ namespace Tool.Classes.Runtime
                     foreach (Port port in service.Ports)
                     {
                         var address = (SoapAddressBinding)port.Extensions.Find(typeof(SoapAddressBinding));
+                        if (address == null)
+                        {
+                            continue;
+                        }
+                        var location = new Uri(address.Location);
                         foreach (var endpoint in endpoints)
                         {
-                            if (address != null && endpoint.Binding.Name == port.Binding.Name && endpoint.Binding.Namespace == port.Binding.Namespace
-                                && endpoint.Address.Uri == new Uri(address.Location))
+                            if (endpoint.Binding.Name == port.Binding.Name && endpoint.Binding.Namespace == port.Binding.Namespace
+                                && endpoint.Address.Uri == location)
                             {
                                 endpoint.Name = port.Name;
                             }
@@ -830,6 +835,8 @@ namespace Tool.Classes.Runtime
 
         private static void SetRequestSoapActions(ServiceDescriptionCollection wsdls, System.Collections.ObjectModel.Collection<ContractDescription> contracts)
         {
+            // Action has no setter; Mono's MessageDescription keeps it in its field "action".
+            FieldInfo action = typeof(MessageDescription).GetField("action", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (System.Web.Services.Description.ServiceDescription wsdl in wsdls)
             {
                 foreach (System.Web.Services.Description.Binding binding in wsdl.Bindings)
@@ -846,9 +853,7 @@ namespace Tool.Classes.Runtime
                             OperationDescription operation = contract.Operations.Find(operationBinding.Name);
                             if (soapOperation != null && operation != null && !string.IsNullOrEmpty(soapOperation.SoapAction))
                             {
-                                // Action has no setter; Mono's MessageDescription keeps it in its field "action".
-                                typeof(MessageDescription).GetField("action", BindingFlags.NonPublic | BindingFlags.Instance)
-                                    .SetValue(operation.Messages[0], soapOperation.SoapAction);
+                                action.SetValue(operation.Messages[0], soapOperation.SoapAction);
                             }
                         }
                     }

@@ -145,7 +145,7 @@ namespace Tool.Classes.Runtime
                 // Mono's WsdlImporter imports no wsdl:fault, and Mono's client reads the detail of an
                 // undeclared fault as an ExceptionDetail, which fails: there each operation takes any
                 // detail as an XmlElement, so the fault arrives as a FaultException with its reason.
-                if (Type.GetType("Mono.Runtime") != null)
+                if (WsdlOperationWrapper.RunsOnMono)
                 {
                     foreach (OperationDescription operation in ((ServiceEndpoint)_caller.GetType().GetProperty("Endpoint").GetValue(_caller, null)).Contract.Operations)
                         operation.Faults.Add(new FaultDescription(operation.Name + "Fault") { DetailType = typeof(XmlElement) });
@@ -486,7 +486,7 @@ namespace Tool.Classes.Runtime
                     OperationContext.Current.OutgoingMessageProperties.Add(HttpRequestMessageProperty.Name, requestMessage);
                     // Mono's client does not write the endpoint address's headers (the custom SOAP
                     // headers) into the message as .NET does: there they are added to each call.
-                    if (Type.GetType("Mono.Runtime") != null)
+                    if (WsdlOperationWrapper.RunsOnMono)
                     {
                         foreach (AddressHeader header in ((ServiceEndpoint)type.GetProperty("Endpoint").GetValue(_caller, null)).Address.Headers)
                             OperationContext.Current.OutgoingMessageHeaders.Add(new AddressMessageHeader(header));

@@ -861,7 +861,7 @@ namespace Tool.Classes.Runtime
             }
         }
 
-        private static bool RunsOnMono
+        internal static bool RunsOnMono
         {
             get { return Type.GetType("Mono.Runtime") != null; }
         }

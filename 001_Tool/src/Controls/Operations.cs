@@ -379,7 +379,7 @@ namespace Tool.Controls
 		private void editMultiple_Click( object sender, EventArgs e )
 		{
 			int index = MultipleSelectedIndex;
-			if ( index >= 0 )
+			if ( index >= 0 && index < WebService.Project.MultipleOperations.Count )
 			{
 				MultipleOperation origOp = WebService.Project.MultipleOperations[index];
 				// The binding object is cloned so the dialog edits a copy; the project stays
@@ -488,6 +488,7 @@ namespace Tool.Controls
 							MessageBox.Show( result.ErrorMessages[0], Language.Text( LanguageConstants.INFORMATION_WARNING ),
 								MessageBoxButtons.OK, MessageBoxIcon.Error );
 							e.Cancel = true;
+							return;
 						}
 						try
 						{

@@ -54,7 +54,7 @@ namespace Tool.Controls
             // you should not be able to insert text before the root url (ie. between index 0 and currentUrl.Length,
             // if drop location is before this we will set it to be currentUrl.Length to force the insert to the end of the text box)
             // The +1 is to give a little forgiveness - if the user inserts the text 1 char after the rootUrl they're probably fine.
-            var adjustedInsertionPoint = dropLocation + 1;
+            var adjustedInsertionPoint = Math.Min(dropLocation + 1, urlText.Text.Length);
 
             if (parameter != null && adjustedInsertionPoint >= 0)
             {
@@ -192,14 +192,14 @@ namespace Tool.Controls
         }
 
         /// <summary>
-        /// Keystrokes are blocked only while the caret starts inside the root; at the index just
-        /// after it they pass.
+        /// Keystrokes are blocked while the caret starts inside the root; at the index just
+        /// after it they pass, except a Backspace with no selection, which would delete into the root.
         /// </summary>
         private void urlText_KeyDown(object sender, KeyEventArgs e)
         {
             // don't allow modification of the substring which represents the url with keystrokes unless the user is using navigation keys or
             // extended range format operations like cut and paste
-            if (urlText.SelectionStart < _currentUrl.Length && !IsNavigationKey(e.KeyCode) && !IsAllowedFormatOperation(e))
+            if ((urlText.SelectionStart < _currentUrl.Length || (e.KeyCode == Keys.Back && urlText.SelectionLength == 0 && urlText.SelectionStart == _currentUrl.Length && _currentUrl.Length > 0)) && !IsNavigationKey(e.KeyCode) && !IsAllowedFormatOperation(e))
             {
                 // SuppressKeyPress also stops the character from being typed.
                 e.SuppressKeyPress = true;

@@ -87,6 +87,9 @@ namespace Tool.ExportWebServiceConfiguration {
         /// current cell's row; only a click landing on the button column opens the tip editor.
         /// </summary>
         private void selectedParametersGrid_CellClick(object sender, DataGridViewCellEventArgs e) {
+      if (this.selectedParametersGrid.CurrentCell == null) {
+       return;
+      }
       int index = this.selectedParametersGrid.CurrentCell.RowIndex;
       if (this.selectedParametersGrid.CurrentCell is DataGridViewButtonCell) {
        _controller.OnEditTipText(index);

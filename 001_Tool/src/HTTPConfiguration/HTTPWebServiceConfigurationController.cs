@@ -304,8 +304,8 @@ namespace Tool.HTTPConfiguration
         public void OnSingleEdit()
         {
             int selectedSingleOperationIndex = _form.operations.SingleSelectedIndex;
-            // The upper bound allows an index equal to Count, which is one past the last item.
-            if (selectedSingleOperationIndex >= 0 && selectedSingleOperationIndex <= _bo.WebService.Operations.Count)
+            // The upper bound excludes an index equal to Count, which is one past the last item.
+            if (selectedSingleOperationIndex >= 0 && selectedSingleOperationIndex < _bo.WebService.Operations.Count)
             {
                 // The edit works on a clone, so cancelling the operation dialog leaves _bo
                 // untouched. On OK the whole cloned service replaces the current one, and data

@@ -356,6 +356,7 @@ namespace Tool.Helpers
                     // DTDs are ignored and no resolver is set, so reading the fault schema never
                     // fetches external resources.
                     output.Add(XmlSchema.Read(xmlReader, null));
+                    output.Compile();
                 }
             }
             catch (Exception)
@@ -391,8 +392,12 @@ namespace Tool.Helpers
             {
                 // false selects the first child of the fault root as Detail's type, unlike the
                 // HTTP and multi-op paths, which use the root's own type.
-                XmlSchemaElement detail = prepareExternalSchemaSetRootElement(schema, @"Detail", BuildFaultSchemaSet(faultSchema), false);
-                errorInformationParticle.Items.Add(detail);
+                XmlSchemaSet faultSchemaSet = BuildFaultSchemaSet(faultSchema);
+                if (faultSchemaSet != null)
+                {
+                    XmlSchemaElement detail = prepareExternalSchemaSetRootElement(schema, @"Detail", faultSchemaSet, false);
+                    errorInformationParticle.Items.Add(detail);
+                }
             }
 
             elements = new String[] { @"Namespace", @"FaultCode" };

@@ -268,6 +268,8 @@ namespace Tool.Helpers
                 {
                     var newComplexType = new XmlSchemaComplexType();
                     copyAttributes(newComplexType, type as XmlSchemaComplexType);
+                    newComplexType.IsMixed = (type as XmlSchemaComplexType).IsMixed;
+                    newComplexType.AnyAttribute = (type as XmlSchemaComplexType).AnyAttribute;
                     // Attributes are processed on the copy's collection. That collection holds the
                     // same attribute objects as the source type, so the rewritten type names also
                     // show up on the source.
@@ -544,6 +546,11 @@ namespace Tool.Helpers
                 processParticle(complexParticle, processedTypes);
             }
 
+            if (complexType.ContentModel != null)
+            {
+                processContentModel(complexType.ContentModel, processedTypes);
+            }
+
             processAttributes(complexType.Attributes, processedTypes);
         }
 
@@ -622,8 +629,17 @@ namespace Tool.Helpers
                     var e = findElement(elem.RefName);
                     if (e != null)
                     {
-                        newItems.Add(e);
-                        updateSchemaReferences(e, processedTypes);
+                        if ((elem.MinOccursString != null || elem.MaxOccursString != null) && !(groupBase is XmlSchemaAll))
+                        {
+                            var occurs = new XmlSchemaSequence { MinOccursString = elem.MinOccursString, MaxOccursString = elem.MaxOccursString };
+                            occurs.Items.Add(e);
+                            newItems.Add(occurs);
+                        }
+                        else
+                        {
+                            newItems.Add(e);
+                        }
+                        updateSchemaReferences(e, new HashSet<XmlQualifiedName>(processedTypes));
                         processedElement = true;
                     }
                 }
@@ -784,7 +800,7 @@ namespace Tool.Helpers
         XmlSchemaGroup findGroup(XmlQualifiedName groupName)
         {
             //search the rest of the schemas
-            foreach (XmlSchema schema in _set.Schemas())
+            foreach (XmlSchema schema in getSchemasWithIncludes())
             {
                 if (schema == _mainSchema)
                 {
@@ -803,10 +819,37 @@ namespace Tool.Helpers
             return null;
         }
 
+        List<XmlSchema> getSchemasWithIncludes()
+        {
+            var schemas = new List<XmlSchema>();
+            foreach (XmlSchema schema in _set.Schemas())
+            {
+                addWithIncludes(schema, schemas);
+            }
+            return schemas;
+        }
+
+        void addWithIncludes(XmlSchema schema, List<XmlSchema> schemas)
+        {
+            if (schema == null || schemas.Contains(schema))
+            {
+                return;
+            }
+            schemas.Add(schema);
+            foreach (XmlSchemaObject external in schema.Includes)
+            {
+                var include = external as XmlSchemaInclude;
+                if (include != null)
+                {
+                    addWithIncludes(include.Schema, schemas);
+                }
+            }
+        }
+
         XmlSchemaAttributeGroup findAttrGroup(XmlQualifiedName groupName)
         {
             //search the rest of the schemas
-            foreach (XmlSchema schema in _set.Schemas())
+            foreach (XmlSchema schema in getSchemasWithIncludes())
             {
                 if (schema == _mainSchema)
                 {

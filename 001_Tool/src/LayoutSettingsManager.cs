@@ -258,14 +258,14 @@ namespace Tool
 
             public SafeBinder(Type type)
             {
-                allowedTypes = new[] { type };
+                allowedTypes = new[] { type }.Concat(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(e => e.FieldType)).Distinct().ToArray();
                 // The allowed assemblies are those of the public field types of the settings type.
                 allowedAssemblies = type.GetFields().Select(e => e.FieldType.Assembly).Distinct().ToArray();
             }
 
             public override Type BindToType(string assemblyName, string typeName)
             {
-                if (allowedAssemblies.Any(e => e.FullName == assemblyName))
+                if (allowedAssemblies.Any(e => e.FullName == assemblyName) && allowedTypes.Any(e => e.FullName == typeName))
                     return null;
 
                 if (allowedTypes.Any(e => e.FullName == typeName && e.Assembly.FullName == assemblyName))

@@ -199,7 +199,7 @@ namespace Tool.MessageMapping
                 }
                 _operationsWithDocOutput = MessageMappingHelper.GetOperationsWithDocumentOutput(_bo.DesignRoot, _bo.CurrentOperation.OperationDefinition);
                 _form.previousOperationsDocuments.DataSource = _operationsWithDocOutput;
-                _form.previousOperationsDocuments.DisplayMember = @"Name";
+                _form.previousOperationsDocuments.DisplayMember = string.Empty;
             }
             else if (operation is WsdlOperation)
             {

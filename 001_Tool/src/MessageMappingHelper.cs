@@ -143,9 +143,9 @@ namespace Tool
             public override List<string> GetOperationsWithDocumentOutput (MultipleOperationDesignRoot designRoot, Operation currentOperation)
             {
                 List<string> operations = new List<string>();
-                // Only operations before the current one are returned. The break inside a batch or
-                // change set ends only that inner loop, so operations after the current one in
-                // later top-level items are still examined and may be added.
+                // Only operations before the current one are returned. Reaching the current one
+                // inside a batch or change set ends the whole walk, so later top-level items are
+                // not examined.
                 foreach (LanrinexObject to in designRoot.Sequence)
                 {
                     if (to is OperationDesign)
@@ -164,7 +164,7 @@ namespace Tool
                             if (to2 is OperationDesign)
                             {
                                 Operation op2 = (to2 as OperationDesign).Operation;
-                                if (op2 == currentOperation) break;
+                                if (op2 == currentOperation) return operations;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
@@ -175,7 +175,7 @@ namespace Tool
                                     if (to3 is OperationDesign)
                                     {
                                         Operation op3 = (to3 as OperationDesign).Operation;
-                                        if (op3 == currentOperation) break;
+                                        if (op3 == currentOperation) return operations;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
                                     }
@@ -258,10 +258,10 @@ namespace Tool
                             if (to2 is OperationDesign)
                             {
                                 Operation op2 = (to2 as OperationDesign).Operation;
-                                // This break leaves only the batch loop. Later top-level items are
-                                // still visited and their operations are added.
+                                // Reaching the current design here ends the whole walk. Later
+                                // top-level items are not visited.
                                 if (to2 == currenOperationDesign)
-                                    break;
+                                    return preceedingOperations;
                                 preceedingOperations.Add(to2 as OperationDesign);
                             }
                             else if (to2 is ChangeSetDesign)
@@ -272,7 +272,7 @@ namespace Tool
                                     {
                                         Operation op3 = (to3 as OperationDesign).Operation;
                                         if (to3 == currenOperationDesign)
-                                            break;
+                                            return preceedingOperations;
                                         preceedingOperations.Add(to3 as OperationDesign);
                                     }
                                 }
@@ -458,10 +458,13 @@ namespace Tool
                     opElementType = CreateSchemaObject(prevOperationSet, previousOperation.Name) as XmlSchemaComplexType;
                     AddSchemaTypes(schema, prevOperationSet);
                 }
-                // The element's type is rebuilt from a fresh schema set. The type computed above
-                // is used only for the cookie insert. The element therefore carries the type from
-                // this second call.
+                // The element's type is rebuilt from a fresh schema set. SetCookie is inserted
+                // into this type as well when cookie mapping is allowed.
                 operationElement.SchemaType = CreateOperationType(name, previousOperation.OperationDefinition);
+                if (GetAllowCookieMappingOptionValue(previousOperation.OperationDefinition))
+                {
+                    ((operationElement.SchemaType as XmlSchemaComplexType).Particle as XmlSchemaSequence).Items.Insert(0, new XmlSchemaElement { Name = SET_COOKIE });
+                }
 
                 return operationElement;
             }
@@ -476,6 +479,7 @@ namespace Tool
                 LanguageProvider m_language = new LanguageProvider();
 
                 var schema = new XmlSchemaSet();
+                schema.CompilationSettings = new XmlSchemaCompilationSettings() { EnableUpaCheck = false };
 
                 XmlSchema docRoot = null;
                 // The newer layout adds the root schema to the set before the operations are
@@ -582,6 +586,7 @@ namespace Tool
                     destinationSchema, 
                     parentParticle, 
                     getOperationNodeName(opDesign));
+                if (operationElement == null) return;
 
                 // Remove the decorator-debris
                 new Tool.Helpers.SupplementaryReferenceDecorator (operationElement).Remove ();
@@ -2065,7 +2070,7 @@ namespace Tool
                             if (to2 is OperationDesign)
                             {
                                 Operation op2 = (to2 as OperationDesign).Operation;
-                                if (op2 == currentOperation) break;
+                                if (op2 == currentOperation) return operations;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
@@ -2076,7 +2081,7 @@ namespace Tool
                                     if (to3 is OperationDesign)
                                     {
                                         Operation op3 = (to3 as OperationDesign).Operation;
-                                        if (op3 == currentOperation) break;
+                                        if (op3 == currentOperation) return operations;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
                                     }
@@ -2152,7 +2157,7 @@ namespace Tool
                             {
                                 Operation op2 = (to2 as OperationDesign).Operation;
                                 if (to2 == currenOperationDesign)
-                                    break;
+                                    return preceedingOperations;
                                 preceedingOperations.Add(to2 as OperationDesign);
                             }
                             else if (to2 is ChangeSetDesign)
@@ -2163,7 +2168,7 @@ namespace Tool
                                     {
                                         Operation op3 = (to3 as OperationDesign).Operation;
                                         if (to3 == currenOperationDesign)
-                                            break;
+                                            return preceedingOperations;
                                         preceedingOperations.Add(to3 as OperationDesign);
                                     }
                                 }
@@ -2314,6 +2319,10 @@ namespace Tool
                     AddSchemaTypes(schema, prevOperationSet);
                 }
                 operationElement.SchemaType = CreateOperationType(previousOperation.OperationDefinition);
+                if (GetAllowCookieMappingOptionValue(previousOperation.OperationDefinition))
+                {
+                    ((operationElement.SchemaType as XmlSchemaComplexType).Particle as XmlSchemaSequence).Items.Insert(0, new XmlSchemaElement { Name = SET_COOKIE });
+                }
 
                 return operationElement;
             }
@@ -2421,13 +2430,14 @@ namespace Tool
 
                 // Creation of the element holding the complexType holding the schemas being transferred. 
                 var operationName = getOperationNodeName(opDesign);
-                // The older layout dereferences the result directly. A second operation that
-                // shares a node name makes addOperationElement return null, and this line then
-                // throws.
-                var operationElementContext = addOperationElement(previousOperation,
+                // A second operation that shares a node name makes addOperationElement return
+                // null, and it is then skipped.
+                var operationElement = addOperationElement(previousOperation,
                     destinationSchema,
                     parentParticle,
-                    operationName).SchemaType as XmlSchemaComplexType;
+                    operationName);
+                if (operationElement == null) return;
+                var operationElementContext = operationElement.SchemaType as XmlSchemaComplexType;
                 var contextParticle = GetOperationTypeParticle(operationElementContext);
 
                 Tool.Helpers.OperationErrorSchemaGenerator.AddErrorParticle(opDetails, operationSchemaSet, destinationSchema, contextParticle);

@@ -173,7 +173,7 @@ namespace TelteNex.OAuth2.Authentication
                         }
 
                         // Check to see if the redirection Uri matches 
-                        Uri responseUriTemp = new Uri(responseUri.Scheme + "://" + responseUri.Host + responseUri.LocalPath);
+                        Uri responseUriTemp = new Uri(responseUri.Scheme + "://" + responseUri.Authority + responseUri.LocalPath);
 
                         Uri redirectUri = new Uri(this._redirectUri);
                         if (Uri.Compare(responseUriTemp, redirectUri, UriComponents.AbsoluteUri, UriFormat.UriEscaped, StringComparison.InvariantCultureIgnoreCase) == 0)

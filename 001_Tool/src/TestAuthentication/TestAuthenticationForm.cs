@@ -43,7 +43,7 @@ namespace Tool.TestAuthentication
 
         /// <summary>
         /// Repopulates the operation names while keeping the current selection by position. If the
-        /// list shrank below the saved index, setting SelectedIndex throws; -1 clears the
+        /// list shrank below the saved index, -1 is used instead; -1 clears the
         /// selection.
         /// </summary>
         public override void RefreshUI()
@@ -60,7 +60,7 @@ namespace Tool.TestAuthentication
                 operationList.Items.Add(operation.Name);
             }
 
-            operationList.SelectedIndex = selectedIndex;
+            operationList.SelectedIndex = selectedIndex < operationList.Items.Count ? selectedIndex : -1;
         }
 
         private void TestAuthenticationForm_Load(object sender, EventArgs e)

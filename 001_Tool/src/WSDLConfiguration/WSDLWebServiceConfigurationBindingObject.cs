@@ -87,6 +87,10 @@ namespace Tool.WSDLConfiguration
                             // and copyNetworkCredentials fails on its first line.
                             var credentials = data.Credentials as NetworkCredential;
                             copyNetworkCredentials(dataModel, credentials);
+                            if (string.IsNullOrEmpty(credentials.Domain))
+                            {
+                                dataModel.AuthMode = WsdlWebService.WsdlAuthModeEnum.BasicDigest;
+                            }
                             break;
                     }
                 }
@@ -344,9 +348,14 @@ namespace Tool.WSDLConfiguration
                     DataModel.Operations.RemoveAt(0);
                 }
 
-                // The indexer throws KeyNotFoundException if the selected name is not a port key,
-                // and an empty string never is one.
-                foreach (var operation in Ports[SelectedEndPoint])
+                // If the selected name is not a port key (an empty string never is one), the
+                // operations list stays empty.
+                List<WsdlOperation> portOperations;
+                if (!Ports.TryGetValue(SelectedEndPoint, out portOperations))
+                {
+                    return;
+                }
+                foreach (var operation in portOperations)
                 {
                     var tmpOperation = DataModel.Project.CreateWsdlOperation(DataModel, DataModel.GUID);
                     tmpOperation.Available = operation.Available;
@@ -677,9 +686,9 @@ namespace Tool.WSDLConfiguration
             XmlDocument document = new XmlDocument();
             try
             {
-                // The unwrapped text is loaded first, so it must be a document with a single root
-                // by itself; the wrapped load then also has to succeed.
-                document.LoadXml(CustomSOAPHeaders);
+                // The unwrapped text is loaded first as a fragment, so sibling elements are
+                // accepted; the wrapped load then also has to succeed.
+                document.CreateDocumentFragment().InnerXml = CustomSOAPHeaders;
                 document.LoadXml(wrapped);
                 return true;
             }

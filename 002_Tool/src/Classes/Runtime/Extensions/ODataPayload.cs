@@ -45,7 +45,7 @@ namespace Tool.Classes.Runtime.Extensions
             Title = GetNodeValue("title", navigator);
             Description = GetNodeValue("summary", navigator);
             Updated = GetNodeValue("updated", navigator);
-            Etag = GetNodeValue("etag", navigator);
+            Etag = navigator.GetAttribute("etag", ODATA_NS);
 
             var categoryNodes = entryDocumentElement.SelectNodes("//atom:entry/atom:category", manager);
             string contractOperationName = string.Empty;

@@ -224,9 +224,8 @@ namespace Tool.Classes.Runtime.Extensions
             {
                 if (HasAttribute("nil", childNode))
                 {
-                    // Boolean.Parse accepts only "true" or "false" in any case, so "1" or "0"
-                    // throws here.
-                    if (Boolean.Parse(childNode.Attributes["nil"].Value))
+                    // The nil value may be "true", "false", "1" or "0".
+                    if (IsNilValue(childNode.Attributes["nil"].Value))
                         namespaceToRemove.Add(childNode);
                 }
                 else if (childNode.HasChildNodes)
@@ -247,7 +246,7 @@ namespace Tool.Classes.Runtime.Extensions
         {
             if (HasAttribute("nil", node))
             {
-                if (Boolean.Parse(node.Attributes["nil"].Value))
+                if (IsNilValue(node.Attributes["nil"].Value))
                     nodesToRemove.Add(node);
             }
             else if (node.HasChildNodes)
@@ -410,26 +409,36 @@ namespace Tool.Classes.Runtime.Extensions
             return node.Attributes[localName] != null;
         }
 
+        private static bool IsNilValue(string value)
+        {
+            var trimmed = value.Trim();
+            if (trimmed == "1")
+                return true;
+            if (trimmed == "0")
+                return false;
+            return Boolean.Parse(trimmed);
+        }
+
         private void WriteXmlNode(XmlWriter writer, XmlNode node)
         {
             // Children marked nil="true" are left out of the output, in the same way as
             // RemoveEmpty drops them.
             if (HasAttribute("nil", node))
-                if (Boolean.Parse(node.Attributes["nil"].Value))
+                if (IsNilValue(node.Attributes["nil"].Value))
                     return;
             if (ExtensionHelper.ContainsOnlyText(node))
             {
                 writer.WriteElementString(GetPrefix(node), node.Name, GetUri(node), node.InnerText);
                 return;
             }
-            // Complex children are written raw with an unprefixed name and a new uuid; the sdata
+            // Complex children are written raw with the slx prefix and a new uuid; the sdata
             // prefix depends on the declaration made by WriteXmlNamespaceDeclaration.
-            writer.WriteRaw(string.Format("<{0} xmlns:slx=\"{1}\" sdata:uuid=\"{2}\">", node.Name, GetUri(node), Guid.NewGuid().ToString()));
+            writer.WriteRaw(string.Format("<slx:{0} xmlns:slx=\"{1}\" sdata:uuid=\"{2}\">", node.Name, GetUri(node), Guid.NewGuid().ToString()));
             foreach (XmlNode childNode in node.ChildNodes)
             {
                 WriteXmlNode(writer, childNode);
             }
-            writer.WriteRaw(string.Format("</{0}>", node.Name));
+            writer.WriteRaw(string.Format("</slx:{0}>", node.Name));
         }
 
         private readonly Dictionary<string, string> _nsToPrefix = new Dictionary<string, string>();

@@ -599,9 +599,9 @@ namespace Tool.Classes.Runtime {
                         object thisProperty = _dereferencedType.InvokeMember(propertyName, BindingFlags.GetProperty, null, o, arrayArgs);
                         if(thisProperty != null && _properties.Keys.Contains(propertyName)) {
                             XmlAttribute newAttribute = createDocument.CreateAttribute(propertyName);
-                            // Assigning InnerXml on an attribute escapes the text, and the value
-                            // is the property's ToString form.
-                            newAttribute.InnerXml = thisProperty.ToString();
+                            // Assigning Value keeps the text as it is, and the value is the
+                            // property's ToString form.
+                            newAttribute.Value = thisProperty.ToString();
                             startNode.Attributes.Append(newAttribute);
                         }
                     }
@@ -809,7 +809,7 @@ namespace Tool.Classes.Runtime {
                             object[] arrayArgs = new object[] { propertyValue };
                             _dereferencedType.InvokeMember(propertyName, BindingFlags.SetProperty, null, newObject, arrayArgs);
                         }
-                        else {
+                        else if(_properties.ContainsKey(propertyName)) {
                             object builtObject = _properties[propertyName].BuildObjectForPropertySet(thisNode);
                             // Properties that build to null are left at their default values.
                             if(builtObject != null) {

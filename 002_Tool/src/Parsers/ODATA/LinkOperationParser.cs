@@ -40,8 +40,8 @@ namespace Tool.Parsers.ODATA
 
             operation.Request.UseWebServiceUrl = true;
             // Example: set "Orders", param "OrderId", target set "Customers" gives
-            // "/Orders('{OrderId}')/$links/Customers", with the key quoted.
-            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}", entitySetName, "'{" + param + "}'", linkToEntitySetName);
+            // "/Orders({OrderId})/$links/Customers".
+            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}", entitySetName, "{" + param + "}", linkToEntitySetName);
 
             operation.Request.Type = HttpOperation.HttpOperationType.POST;
             operation.Request.WriteCustomMessageBody = true;

@@ -64,9 +64,10 @@ namespace Tool.Parsers.ODATA
                 }
                 catch(XmlException)
                 {
-                    // Malformed XML leaves _xml null, so the later XPath query throws instead of
-                    // ending quietly.
-                    _xml = null;
+                    // Malformed XML resets the document and is rethrown, so Parse stops without
+                    // adding any operations.
+                    _xml = new XmlDocument();
+                    throw;
                 }
             }
         }
@@ -85,6 +86,9 @@ namespace Tool.Parsers.ODATA
             {
                 LoadXml();
             } catch (ArgumentNullException)
+            {
+                return;
+            } catch (XmlException)
             {
                 return;
             }

@@ -34,9 +34,9 @@ namespace Tool.Parsers.ODATA
 
             operation.Request.UseWebServiceUrl = true;
             // Example: "Order", "OrderId", "Customer", "CustomerId" gives
-            // "/Order({OrderId})/$links/Customer{CustomerId}", using entity names rather than set
+            // "/Order({OrderId})/$links/Customer({CustomerId})", using entity names rather than set
             // names.
-            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}{3}", entityName, "{" + param + "}", linkTo, "{" + linkToParam + "}");
+            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}({3})", entityName, "{" + param + "}", linkTo, "{" + linkToParam + "}");
 
             operation.Request.Type = HttpOperation.HttpOperationType.DELETE;
 

@@ -1656,7 +1656,7 @@ namespace Tool.Parsers
                     XmlSchemaComplexType innerComplexType =
                         innerElement.SchemaType as XmlSchemaComplexType;
 
-                    if (innerComplexType != null && (innerComplexType.Particle as XmlSchemaGroupBase).Items.Count == 1)
+                    if (innerComplexType != null && innerComplexType.Particle is XmlSchemaGroupBase && (innerComplexType.Particle as XmlSchemaGroupBase).Items.Count == 1)
                     {
                         XmlSchemaElement containedElement =
                             (innerComplexType.Particle as XmlSchemaGroupBase).Items[0] as XmlSchemaElement;
@@ -2189,10 +2189,10 @@ namespace Tool.Parsers
 
             List<XmlSchemaObject> elementsToRemove = new List<XmlSchemaObject>();
             // first: repair root element
-            foreach (System.Collections.DictionaryEntry o in s.Elements)
+            foreach (XmlSchemaObject o in s.Items)
             {
                 elementsToRemove = new List<XmlSchemaObject>();
-                CheckAndRepair(o.Value as XmlSchemaObject, elementsToRemove);
+                CheckAndRepair(o, elementsToRemove);
             }
 
             if (ContainsEncoding(s))
@@ -2663,10 +2663,7 @@ namespace Tool.Parsers
             {
                 XmlSchemaObject obj = RecreateAttribute(xso);
 
-                if (obj != null)
-                {
-                    createdObj.Add(obj);
-                }
+                AddAttributes(createdObj, obj);
             }
 
             if (originalType.ContentModel != null)
@@ -2690,10 +2687,7 @@ namespace Tool.Parsers
                     {
                         XmlSchemaObject obj = RecreateAttribute(xso);
 
-                        if (obj != null)
-                        {
-                            createdObj.Add(obj);
-                        }
+                        AddAttributes(createdObj, obj);
                     }
 
                 }
@@ -2749,9 +2743,9 @@ namespace Tool.Parsers
                     }
                     else
                     {
-                        // This branch runs when type is null, so type.QualifiedName throws here.
+                        // type is null here, so the copy is made from the attribute's type name.
                         newAttribute.SchemaType =
-                            CreateType<XmlSchemaSimpleType>(type, type.QualifiedName, null, null, false, false) as
+                            CreateType<XmlSchemaSimpleType>(type, origAttribute.SchemaTypeName, null, null, false, false) as
                             XmlSchemaSimpleType;
                         newAttribute.SchemaType.Name = null;
                     }
@@ -2778,8 +2772,7 @@ namespace Tool.Parsers
                     XmlSchemaObject orgSchemaObject in origGroup.Attributes)
                 {
 
-                    XmlSchemaAttribute orgGroupAttribute = (XmlSchemaAttribute)orgSchemaObject;
-                    newGroup.Attributes.Add(RecreateAttribute(orgGroupAttribute));
+                    AddAttributes(newGroup.Attributes, RecreateAttribute(orgSchemaObject));
                 }
 
 
@@ -2813,7 +2806,39 @@ namespace Tool.Parsers
                 group = _schemaSet.GlobalElements[qualifiedName] as XmlSchemaAttributeGroup;
             }
 
+            // Attribute groups are held only in the attribute group table of their schema.
+            if (group == null)
+            {
+                foreach (XmlSchema schema in _schemaSet.Schemas())
+                {
+                    group = schema.AttributeGroups[qualifiedName] as XmlSchemaAttributeGroup;
+                    if (group != null)
+                    {
+                        break;
+                    }
+                }
+            }
+
             return group;
+        }
+
+        /// <summary>
+        /// Adds a recreated attribute, or each attribute of a recreated group, since a group copy
+        /// cannot stand among attributes. Null is skipped.
+        /// </summary>
+        private void AddAttributes(XmlSchemaObjectCollection attributes, XmlSchemaObject attOrGroup)
+        {
+            if (attOrGroup is XmlSchemaAttributeGroup)
+            {
+                foreach (XmlSchemaObject groupAttribute in (attOrGroup as XmlSchemaAttributeGroup).Attributes)
+                {
+                    attributes.Add(groupAttribute);
+                }
+            }
+            else if (attOrGroup != null)
+            {
+                attributes.Add(attOrGroup);
+            }
         }
 
 

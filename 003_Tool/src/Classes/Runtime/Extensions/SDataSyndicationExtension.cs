@@ -249,6 +249,9 @@ namespace Tool.Classes.Runtime.Extensions
 				}
 			}
 
+			if (nilNSAttributeName == string.Empty && xsi.Count > 0)
+				nilNSAttributeName = xsi[0].Prefix;
+
 			if (nilNSAttributeName != string.Empty) //restore xsi namespace
 			{
 				XmlAttribute namespaceAttribute = doc.CreateAttribute(string.Format("xmlns:{0}", nilNSAttributeName));
@@ -413,8 +416,8 @@ namespace Tool.Classes.Runtime.Extensions
 			XmlAttribute nil = FindAttribute(
 				"nil", SCHEMA_INSTANCE, node);
 
-			// bool.Parse throws on values other than "true" or "false", in any case, e.g. "1".
-			if (nil != null && bool.Parse(nil.Value))
+			// The nil value may be "true", "false", "1" or "0", in any case.
+			if (nil != null && XmlConvert.ToBoolean(nil.Value.ToLower()))
 			{
 				// A nil element is written empty with its own xsi declaration, and its other
 				// attributes are left out.

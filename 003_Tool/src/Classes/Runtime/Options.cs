@@ -188,33 +188,36 @@ namespace Tool.Classes.Runtime
                 return wsdl;
             }
 
-            // Adds one service per binding, all sharing the name DefaultServiceName. For a binding
+            // Adds one service named DefaultServiceName with one port per binding. For a binding
             // named Foo and the prefix tns, the port is FooService with binding tns:Foo.
+            XmlElement serviceElement = null;
             foreach (XmlNode binding in doc.SelectNodes("//wsdl:binding/@name", namespaceMgr))
             {
                 var bindingName = binding.Value;
-                var serviceElement = doc.CreateElement(
-                    "wsdl",
-                    "service",
-                    "http://schemas.xmlsoap.org/wsdl/");
-                
-                root.AppendChild(serviceElement);
+                if (serviceElement == null)
+                {
+                    serviceElement = doc.CreateElement(
+                        "wsdl",
+                        "service",
+                        "http://schemas.xmlsoap.org/wsdl/");
 
-                var attr = doc.CreateAttribute("name");
-                attr.Value = "DefaultServiceName";
-                serviceElement.Attributes.Append(attr);
+                    root.AppendChild(serviceElement);
 
-                // Parsing this fragment relies on the wsdl and soap prefixes being declared in
-                // scope on the document.
-                serviceElement.InnerXml = "<wsdl:port binding=\"\" name=\"\"> <soap:address  location=\"\"/></wsdl:port>";
+                    var attr = doc.CreateAttribute("name");
+                    attr.Value = "DefaultServiceName";
+                    serviceElement.Attributes.Append(attr);
+                }
 
-                var portNode = serviceElement.SelectSingleNode("wsdl:port", namespaceMgr);
-                portNode.Attributes["name"].Value = bindingName + "Service";
-                portNode.Attributes["binding"].Value = String.Format("{0}:{1}", prefix, bindingName);
+                // The port and its address are built as elements in their namespaces, so no
+                // prefix needs to be declared on the document.
+                var portNode = doc.CreateElement("wsdl", "port", "http://schemas.xmlsoap.org/wsdl/");
+                serviceElement.AppendChild(portNode);
+                portNode.SetAttribute("binding", String.Format("{0}:{1}", prefix, bindingName));
+                portNode.SetAttribute("name", bindingName + "Service");
 
-                serviceElement
-                    .SelectSingleNode(".//soap:address", namespaceMgr)
-                    .Attributes[@"location"].Value = url;
+                var addressNode = doc.CreateElement("soap", "address", "http://schemas.xmlsoap.org/wsdl/soap/");
+                portNode.AppendChild(addressNode);
+                addressNode.SetAttribute("location", url);
             }
 
             return doc.OuterXml;

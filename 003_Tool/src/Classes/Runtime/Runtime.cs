@@ -406,9 +406,9 @@ namespace Tool.Classes.Runtime
                     rootNodeToUse = this._rootNode;
                 }
 
-                // AppendChild moves each node out of the fragment, which changes ChildNodes while
-                // this loop is running over it.
-                foreach (XmlNode node in fragment.ChildNodes)
+                // AppendChild moves each node out of the fragment, so the loop runs over a copy of
+                // ChildNodes.
+                foreach (XmlNode node in fragment.ChildNodes.Cast<XmlNode>().ToList())
                 {
                     // An XML declaration may only appear at the start of a document, so any
                     // declaration from a call result is dropped.

@@ -283,8 +283,8 @@ namespace Tool.Classes.Runtime
             var host = uri.Host;
             var resource = uri.PathAndQuery;
 
-            // Throws KeyNotFoundException when no Content-Type header was set.
-            var contentType = _requestHeaders["Content-Type"];
+            // A missing Content-Type header gives null here.
+            var contentType = _requestHeaders.ContainsKey("Content-Type") ? _requestHeaders["Content-Type"] : null;
 
             // Build the body as well
             if (length == 0)
@@ -330,11 +330,15 @@ namespace Tool.Classes.Runtime
                             _webRequest.Accept = item.Value;
                             break;
                         case "connection":
-                            // Only the exact text Keep-alive maps to KeepAlive; any other casing
-                            // is passed to Connection.
-                            if (item.Value == "Keep-alive")
+                            // Keep-alive and close, in any casing, map to KeepAlive; any other
+                            // value is passed to Connection.
+                            if (string.Equals(item.Value, "Keep-alive", StringComparison.OrdinalIgnoreCase))
                             {
                                 _webRequest.KeepAlive = true;
+                            }
+                            else if (string.Equals(item.Value, "close", StringComparison.OrdinalIgnoreCase))
+                            {
+                                _webRequest.KeepAlive = false;
                             }
                             else
                             {
@@ -369,8 +373,12 @@ namespace Tool.Classes.Runtime
                             _webRequest.Referer = item.Value;
                             break;
                         case "transfer-encoding":
+                            // chunked itself comes from SendChunked.
                             _webRequest.SendChunked = true;
-                            _webRequest.TransferEncoding = item.Value;
+                            if (item.Value == null || item.Value.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) < 0)
+                            {
+                                _webRequest.TransferEncoding = item.Value;
+                            }
                             break;
                         case "user-agent":
                             _webRequest.UserAgent = item.Value;
@@ -529,8 +537,8 @@ namespace Tool.Classes.Runtime
                     else
                     {
                         Stream requestStream = _webRequest.GetRequestStream();
-                        // ASCII encoding replaces any non-ASCII character with '?'.
-                        byte[] data = new ASCIIEncoding().GetBytes(_requestMessageBodyString);
+                        // UTF-8 encoding keeps non-ASCII characters intact.
+                        byte[] data = new UTF8Encoding().GetBytes(_requestMessageBodyString);
                         requestStream.Write(data, 0, data.Length);
                         requestStream.Close();
                     }
@@ -666,7 +674,7 @@ namespace Tool.Classes.Runtime
             var resources = uri.PathAndQuery.Split(new[] {'/'});
             var resource = resources[resources.Length - 1];
 
-            var contentType = _requestHeaders["Content-Type"];
+            var contentType = _requestHeaders.ContainsKey("Content-Type") ? _requestHeaders["Content-Type"] : null;
 
             // Build the body as well
             if (length == 0)

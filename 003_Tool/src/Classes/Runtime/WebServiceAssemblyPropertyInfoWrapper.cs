@@ -113,13 +113,13 @@ namespace Tool.Classes.Runtime
             if (_outputSchemaElement != null)
             {
                 // When the schema names a base type of the value, a copy of the element typed with
-                // the derived schema type replaces the stored one, and that replacement persists
-                // for later calls on this wrapper.
+                // the derived schema type is used for this call only; the stored element is kept.
+                XmlSchemaElement outputElement = this._outputSchemaElement;
                 if (RequiresDerivedTypeLookup(o))
                 {
-                    _outputSchemaElement = NewElementForDerivedType(_outputSchemaElement, o);
+                    outputElement = NewElementForDerivedType(_outputSchemaElement, o);
                 }
-                return wrappedType.CreateXmlFromObject(o, this._outputSchemaElement);
+                return wrappedType.CreateXmlFromObject(o, outputElement);
             }
             else
             {
@@ -191,9 +191,9 @@ namespace Tool.Classes.Runtime
 
             XmlElement element = attr.OwnerDocument.CreateElement(name);
 
-            // The value is assigned as InnerXml, so markup characters in the attribute value are
-            // parsed rather than kept as text.
-            element.InnerXml = attr.Value;
+            // The value is assigned as InnerText, so markup characters in the attribute value are
+            // kept as text.
+            element.InnerText = attr.Value;
 
             return element;
         }

@@ -464,7 +464,7 @@ namespace Tool.Classes.Runtime
 
             XmlSchemaType thisSchemaElementType = thisSchemaElement.ElementSchemaType;
             if (null == thisSchemaElementType)
-                thisSchemaElementType = thisSchemaElement.ElementSchemaType;
+                thisSchemaElementType = thisSchemaElement.SchemaType;
 
             if (null == thisSchemaElementType && thisSchemaElement.SchemaTypeName != null)
             {
@@ -839,7 +839,7 @@ namespace Tool.Classes.Runtime
                                 XmlSchemaElement arraySchema = GetArraySchema(propertySchema.Value);
 
                                 string typeIdentifier = objectInArray.GetType().Name;
-                                if (arraySchema.SchemaTypeName.Name == typeIdentifier)
+                                if (arraySchema != null && arraySchema.SchemaTypeName.Name == typeIdentifier)
                                 {
                                     XmlNode theNode = arrayXmlDocument.CreateNode(XmlNodeType.Element, propertySchema.Value.Name, "");
                                     XmlDocumentFragment innerFragment = arrayXmlDocument.CreateDocumentFragment();
@@ -940,6 +940,9 @@ namespace Tool.Classes.Runtime
                                     arg = _dereferencedType.InvokeMember(p.Name, BindingFlags.GetProperty, null, o, null);
                                 }
                                 catch { }
+
+                                if (null == arg)
+                                    continue;
 
                                 Type argType = arg.GetType();
 
@@ -1240,6 +1243,8 @@ namespace Tool.Classes.Runtime
                                     arg = _dereferencedType.InvokeMember(p.Name, BindingFlags.GetProperty, null, o, null);
                                 }
                                 catch { }
+                                if (null == arg)
+                                    continue;
                                 Type argType = arg.GetType();
 
                                 XmlDocumentFragment fragment = complexXml.CreateDocumentFragment();
@@ -1449,7 +1454,7 @@ namespace Tool.Classes.Runtime
                             if (null != result && _properties.Keys.Contains(propertyAttributeName))
                             {
                                 XmlAttribute theAttribute = complexObjDocument.CreateAttribute(propertyAttributeName);
-                                theAttribute.InnerXml = result.ToString();
+                                theAttribute.Value = result.ToString();
                                 nextLayerRootNode.Attributes.Append(theAttribute);
                             }
                         }
@@ -1495,6 +1500,9 @@ namespace Tool.Classes.Runtime
 
                 foreach (Object objectInArray in (Array)o)
                 {
+                    if (null == objectInArray)
+                        continue;
+
                     Type objectType = objectInArray.GetType();
 
                     XmlDocumentFragment documentFragment = arrayXmlDocument.CreateDocumentFragment();
@@ -1707,14 +1715,14 @@ namespace Tool.Classes.Runtime
                             // <Car><CarType>…</CarType></Car> builds from CarType.
                             foreach (XmlSchemaObject item in ((XmlSchemaChoice)((XmlSchemaComplexType)schemaRootForArrayType.ElementSchemaType).Particle).Items)
                             {
-                                XmlSchemaElement elem = (XmlSchemaElement)item;
+                                XmlSchemaElement elem = item as XmlSchemaElement;
                                 if (elem != null && elem.Name == theNode.Name)
                                 {
                                     thisElemSchemaElement = elem;
-                                    XmlSchemaComplexType elemTheComplexType = (XmlSchemaComplexType)thisElemSchemaElement.ElementSchemaType;
+                                    XmlSchemaComplexType elemTheComplexType = thisElemSchemaElement.ElementSchemaType as XmlSchemaComplexType;
                                     if (elemTheComplexType == null)
                                         break;
-                                    XmlSchemaSequence elemTypeParticleSequence = (XmlSchemaSequence)elemTheComplexType.Particle;
+                                    XmlSchemaSequence elemTypeParticleSequence = elemTheComplexType.Particle as XmlSchemaSequence;
                                     if (elemTypeParticleSequence == null)
                                         break;
                                     if (elemTypeParticleSequence.MinOccurs != 1 || elemTypeParticleSequence.MaxOccurs != 1)
@@ -1722,7 +1730,7 @@ namespace Tool.Classes.Runtime
 
                                     foreach (XmlSchemaObject thisNode2 in elemTypeParticleSequence.Items)
                                     {
-                                        XmlSchemaElement elemTypeParticle = (XmlSchemaElement)thisNode2;
+                                        XmlSchemaElement elemTypeParticle = thisNode2 as XmlSchemaElement;
                                         if (elemTypeParticle != null
                                             && elemTypeParticle.Name == theNode.Name + "Type"
                                             && theNode.FirstChild != null
@@ -1832,6 +1840,9 @@ namespace Tool.Classes.Runtime
                 for (int i = 0; i < _dereferencedType.GetProperties().Count(); i++)
                 {
                     string property = _dereferencedType.GetProperties()[i].Name;
+                    // indexed properties were skipped in the constructor
+                    if (!_properties.ContainsKey(property))
+                        continue;
                     // RPC encoding support Boolean Specified properties are set from the presence of their property
                     if (true == _booleanSpecifieds.Keys.Contains(property))
                     {
@@ -2223,7 +2234,7 @@ namespace Tool.Classes.Runtime
                     case "base64Binary":
                         return Type.GetType("System.Byte[]");
                     case "QName":
-                        return Type.GetType("System.Xml.XmlQualifiedName");
+                        return typeof(XmlQualifiedName);
                     default:
 
 

@@ -70,9 +70,8 @@ namespace Tool.Classes.Runtime
             _caller = null;
             _lastEndpointUri = null;
 
-            // Types are matched on their short name, but the dictionary key is the full name while
-            // the lookup uses the short name, so this only succeeds when the client type sits in
-            // no namespace; a second type with the same short name in another namespace adds a
+            // Types are matched on their short name and the dictionary is keyed and read by the
+            // full name; a second type with the same short name in another namespace adds a
             // second entry.
             foreach (Type type in _webServiceAssembly.GetExportedTypes())
             {
@@ -81,7 +80,7 @@ namespace Tool.Classes.Runtime
                     _availableServices.Add(type.FullName, new WebServiceAssemblyServiceWrapper(type, opts, new Dictionary<string, XmlSchemaElement>()));
                     // An unknown method name throws KeyNotFoundException from this indexer before
                     // the not-found check below runs.
-                    this._methodWrapper = _availableServices[_serviceClientName].Methods[_methodName];
+                    this._methodWrapper = _availableServices[type.FullName].Methods[_methodName];
                     _methodWrapper.DumpMethodParams();
                     _methodWrapper.WebServiceAssembly = _webServiceAssembly;
                 }
@@ -174,8 +173,8 @@ namespace Tool.Classes.Runtime
         }
 
         /// <summary>
-        /// Must run after ConstructCaller; a new behaviour is added on every LoadCallData, so
-        /// repeated loads stack behaviours on the same endpoint.
+        /// Must run after ConstructCaller; the behaviour is added once per endpoint, and later
+        /// LoadCallData calls hand their cookies to the one already added.
         /// </summary>
         private void AddCookieBehaviourToCaller()
         {
@@ -185,7 +184,14 @@ namespace Tool.Classes.Runtime
             if (channelFactory != null)
             {
                 // add this behaviour to the cache factory
-                channelFactory.Endpoint.Behaviors.Add(_cookieBehaviour);
+                CookieBehavior added = channelFactory.Endpoint.Behaviors.Find<CookieBehavior>();
+                if (added != null)
+                {
+                    added.Cookies = _cookies;
+                    _cookieBehaviour = added;
+                }
+                else
+                    channelFactory.Endpoint.Behaviors.Add(_cookieBehaviour);
 
             }
         }
@@ -395,9 +401,8 @@ namespace Tool.Classes.Runtime
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
             object[] returnObj;
-            // FirstChild may be an XML declaration or comment rather than the root element; the
-            // call data must start with its element.
-            XmlNode rootNode = doc.FirstChild;
+            // DocumentElement skips an XML declaration or comment before the root element.
+            XmlNode rootNode = doc.DocumentElement;
             if (rootNode != null)
             {
                 returnObj = this._methodWrapper.BuildObjectForMethodCall(rootNode);

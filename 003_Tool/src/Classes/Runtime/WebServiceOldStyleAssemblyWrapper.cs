@@ -102,7 +102,7 @@ namespace Tool.Classes.Runtime
                     // The same schema dictionary is shared with the service wrapper, so both see
                     // identical header entries.
                     _availableServices.Add(type.FullName, new WebServiceAssemblyServiceWrapper(type, opts, _outputSoapHeaderPropertySchemas));
-                    this._methodWrapper = _availableServices[_serviceClientName].Methods[_methodName];
+                    this._methodWrapper = _availableServices[type.FullName].Methods[_methodName];
                     _methodWrapper.WebServiceAssembly = _webServiceAssembly;
                     _methodWrapper.OutputXmlSchemaSet = _outputSchemaSet;                    
                     _methodWrapper.DumpMethodParams();
@@ -176,7 +176,7 @@ namespace Tool.Classes.Runtime
                 return;
             }
             // Cookies are "name=value" pairs separated by ';'; parts with a value containing '='
-            // or without one are dropped, and names keep surrounding spaces.
+            // or without one are dropped, and surrounding spaces are trimmed from names.
             string[] cookies = _cookies.Split(';');
             string hostUrl = new Uri(((WebClientProtocol)_caller).Url).Host;
             CookieContainer container = new CookieContainer();
@@ -187,7 +187,7 @@ namespace Tool.Classes.Runtime
                 {
                     // Cookies are bound to the service host with path "/", so they only accompany
                     // requests to that host.
-                    container.Add(new Cookie(cookieParts[0], cookieParts[1], "/", hostUrl));
+                    container.Add(new Cookie(cookieParts[0].Trim(), cookieParts[1], "/", hostUrl));
                 }
             }
             if (container.Count > 0)
@@ -478,7 +478,7 @@ namespace Tool.Classes.Runtime
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
             object[] returnObj;
-            XmlNode rootNode = doc.FirstChild;
+            XmlNode rootNode = doc.DocumentElement;
             if (rootNode != null)
             {
                 returnObj = this._methodWrapper.BuildObjectForMethodCall(rootNode);
@@ -494,7 +494,7 @@ namespace Tool.Classes.Runtime
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
-            XmlNode rootNode = doc.FirstChild;
+            XmlNode rootNode = doc.DocumentElement;
 
             if(rootNode != null)
             {

@@ -445,7 +445,7 @@ namespace Tool.Classes.Runtime
                 importer.AddServiceDescription(wsdl, null, null);
                 // Only the first service of each description is looked at, and a later
                 // description's name replaces an earlier one.
-                if (wsdl.Services[0].Name != null && wsdl.Services[0].Name != String.Empty)
+                if (wsdl.Services.Count > 0 && wsdl.Services[0].Name != null && wsdl.Services[0].Name != String.Empty)
                 {
                     _serviceClientName = wsdl.Services[0].Name;
                 }

@@ -69,7 +69,8 @@ namespace Tool.Classes
             Extension.Uri = GetNamepsaceUri(inputXml);
             Extension.XmlOutput = inputXml;
 
-            // If-Match is only copied for DELETE; the header name match ignores case.
+            // If-Match is only copied for DELETE and cleared otherwise; the header name match ignores case.
+            Extension.IfMatchValue = null;
             if (httpMethod.ToUpper() == "DELETE")
             {
                 // On a miss FirstOrDefault returns a default pair, so HasValue is always true and
@@ -251,7 +252,7 @@ namespace Tool.Classes
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(xml);
 
-                    // The path is built from qualified names with no positions, so among
+                    // The path is built from local names and namespaces with no positions, so among
                     // same-named siblings only the first is stamped.
                     XmlNode node = doc.SelectSingleNode(xPath);
 
@@ -272,8 +273,8 @@ namespace Tool.Classes
         }
 
         /// <summary>
-        /// Builds an absolute path from names, for example "/order/line/item"; the document node is
-        /// excluded.
+        /// Builds an absolute path from local names and namespace URIs, one step per element; the
+        /// document node is excluded.
         /// </summary>
         private string CreateXPathForElement(XmlNode xmlNode)
         {
@@ -282,7 +283,7 @@ namespace Tool.Classes
             List<string> nodes = new List<string>();
             while (xmlNode.ParentNode != null)
             {
-                nodes.Add(xmlNode.Name);
+                nodes.Add("*[local-name()='" + xmlNode.LocalName + "' and namespace-uri()='" + xmlNode.NamespaceURI + "']");
                 xmlNode = xmlNode.ParentNode;
             }
 

@@ -48,9 +48,9 @@ namespace Tool.Parsers.ODATA
                 httpOperation.Request.ResourcePath = String.Format("/{0}('{1}')/$links/{2}", linkEntitySet,
                     "{" + parentInputParameterName + "}", navigationPropertyName);
             }
-            // A single-valued target ("0..1") replaces the link with PUT; collection-valued
+            // A single-valued target ("0..1" or "1") replaces the link with PUT; collection-valued
             // navigation adds one with POST.
-            if (multiplicity == "0..1")
+            if (multiplicity == "0..1" || multiplicity == "1")
             {
                 httpOperation.Request.Type = HttpOperation.HttpOperationType.PUT;
             }

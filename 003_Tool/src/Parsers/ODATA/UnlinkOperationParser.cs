@@ -35,7 +35,7 @@ namespace Tool.Parsers.ODATA
             var operation = PreCreateOperation();
             operation.Name = string.Format("Unlink{0}From{1}", navigationProperty, entityName);
             operation.Request.UseWebServiceUrl = true;
-            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}({3})", propertyToLinkNavigationPropertySetName, "{" + keyPropertyToLink + "}", entitySetName, "{" + keyProperty + "}");
+            operation.Request.ResourcePath = string.Format("/{0}({1})/$links/{2}({3})", propertyToLinkNavigationPropertySetName, "{" + keyPropertyToLink + "}", XmlHelper.GetAttributeValue(NavigationPropertyNode, "name"), "{" + keyProperty + "}");
             operation.Request.Type = HttpOperation.HttpOperationType.DELETE;
 
             // The body is empty for this DELETE; the header is set to match the XML $links format.

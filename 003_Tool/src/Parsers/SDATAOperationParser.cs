@@ -30,7 +30,7 @@ namespace Tool.Parsers
 
         protected string GetUrl(string originalUrl)
         {
-            string url = string.Empty;
+            string url = originalUrl;
 
             if (originalUrl.ToLower().EndsWith(SDATA_SCHEMA))
             {

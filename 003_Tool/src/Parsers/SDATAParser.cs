@@ -102,7 +102,7 @@ namespace Tool.Parsers
 
 
             }
-            else if (_servicePath.ToLower().EndsWith(SDATA_POSTFIX) == false)
+            else if (_servicePath.ToLower().TrimEnd('/').EndsWith(SDATA_POSTFIX) == false)
             {
                 schemaStr = GetSchemaFromUrl(_servicePath+SDATA_POSTFIX);
             }
@@ -203,7 +203,7 @@ namespace Tool.Parsers
             {
                 XmlSchemaElement element = globalElement.Value as XmlSchemaElement;
 
-                if (element != null)
+                if (element != null && element.UnhandledAttributes != null)
                 {
                     var roleAttr = element.UnhandledAttributes.FirstOrDefault(a1 => a1.LocalName == ROLE_ATTR);
 

@@ -348,9 +348,9 @@ namespace Tool.Parsers
                 _createdTypes = new Dictionary<XmlQualifiedName, XmlSchemaType>();
                 foreach (PortType portType in service.ServiceDescription.PortTypes)
                 {
-                    // Port types with the same name share one operations list. Each endpoint key
-                    // points at that same list, so adding to webServiceOperations fills every
-                    // endpoint.
+                    // Port types with the same name share one operations list. Each endpoint bound
+                    // to this port type points at that list, so adding to webServiceOperations
+                    // fills each of those endpoints.
                     if (!_operations.ContainsKey(portType.Name))
                     {
                         webServiceOperations = new List<WsdlOperation>();
@@ -359,7 +359,7 @@ namespace Tool.Parsers
                         {
                             foreach (var endpoint in endpoints)
                             {
-                                if (!_operations.ContainsKey(endpoint))
+                                if (!_operations.ContainsKey(endpoint) && EndpointUsesPortType(endpoint, portType, services))
                                 {
                                     _operations.Add(endpoint, webServiceOperations);
                                 }
@@ -499,6 +499,28 @@ namespace Tool.Parsers
                 }
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// True when the named port is bound to this port type, or when its description has no
+        /// bindings.
+        /// </summary>
+        private bool EndpointUsesPortType(string endpoint, PortType portType, List<WSDLService> services)
+        {
+            foreach (var s in services)
+            {
+                foreach (var item in s.ServiceDescription.Services)
+                {
+                    foreach (Port port in ((Service)item).Ports)
+                    {
+                        if (port.Name == endpoint && (s.ServiceDescription.Bindings.Count == 0 || GetPortTypeName(port, s.ServiceDescription) == portType.Name))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
         }
         
         private string GetPortTypeName(Port port, ServiceDescription serviceDescription)
@@ -1395,7 +1417,7 @@ namespace Tool.Parsers
                             XmlSchemaComplexType type = element.SchemaType as XmlSchemaComplexType;
                             if (type != null)
                             {
-                                if ((type.Particle as XmlSchemaGroupBase).Items.Count == 1)
+                                if (type.Particle is XmlSchemaGroupBase && (type.Particle as XmlSchemaGroupBase).Items.Count == 1)
                                 {
                                     XmlSchemaElement innerElement = (type.Particle as XmlSchemaGroupBase).Items[0] as XmlSchemaElement;
                                     if (innerElement != null)
@@ -1835,12 +1857,12 @@ namespace Tool.Parsers
         private void RepairSchema(XmlSchema s)
         {
             List<XmlSchemaObject> removeElements = new List<XmlSchemaObject>();
-            foreach (DictionaryEntry element in s.Elements)
+            foreach (XmlSchemaObject element in s.Items)
             {
                 // The list is recreated per element. CheckAndRepair clears it after each sequence
                 // it handles.
                 removeElements = new List<XmlSchemaObject>();
-                CheckAndRepair(element.Value as XmlSchemaObject, removeElements);
+                CheckAndRepair(element, removeElements);
             }
             if (ContainsEncoding(s))
             {
@@ -2287,7 +2309,7 @@ namespace Tool.Parsers
             foreach (XmlSchemaObject referenced in originalType.Attributes)
             {
                 XmlSchemaObject attOrGroup = RecreateAttribute(referenced, context);
-                if (attOrGroup != null) { attributesAndGroups.Add(attOrGroup); }
+                AddAttributes(attributesAndGroups, attOrGroup);
             }
             if (originalType.ContentModel != null)
             {
@@ -2309,7 +2331,7 @@ namespace Tool.Parsers
                     foreach (XmlSchemaObject referenced in refAttributes)
                     {
                         XmlSchemaObject attOrGroup = RecreateAttribute(referenced, context);
-                        if (attOrGroup != null) { attributesAndGroups.Add(attOrGroup); }
+                        AddAttributes(attributesAndGroups, attOrGroup);
                     }
                 }
 
@@ -2356,7 +2378,7 @@ namespace Tool.Parsers
                     }
                     else
                     {
-                        (attOrGroup as XmlSchemaAttribute).SchemaType = CreateType<XmlSchemaSimpleType>(attType, attType.QualifiedName, null, null, false, false, context) as XmlSchemaSimpleType;
+                        (attOrGroup as XmlSchemaAttribute).SchemaType = CreateType<XmlSchemaSimpleType>(attType, att.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
                         (attOrGroup as XmlSchemaAttribute).SchemaType.Name = null;
                     }
 
@@ -2373,8 +2395,7 @@ namespace Tool.Parsers
                 (attOrGroup as XmlSchemaAttributeGroup).Name = grupo.Name;
                 foreach (XmlSchemaObject referenced in grupo.Attributes)
                 {
-                    XmlSchemaAttribute att2 = (XmlSchemaAttribute)referenced;
-                    (attOrGroup as XmlSchemaAttributeGroup).Attributes.Add(RecreateAttribute(att2, context));
+                    AddAttributes((attOrGroup as XmlSchemaAttributeGroup).Attributes, RecreateAttribute(referenced, context));
 
                 }
             } else if (grupoRef != null)
@@ -2389,14 +2410,40 @@ namespace Tool.Parsers
             return attOrGroup;
         }
         /// <summary>
-        /// Looks up the group among global attributes, then types, then elements, and returns the
-        /// first match.
+        /// Adds a recreated attribute, or each attribute of a recreated group, since a group copy
+        /// cannot stand among attributes. Null is skipped.
+        /// </summary>
+        private void AddAttributes(XmlSchemaObjectCollection attributes, XmlSchemaObject attOrGroup)
+        {
+            if (attOrGroup is XmlSchemaAttributeGroup)
+            {
+                foreach (XmlSchemaObject groupAttribute in (attOrGroup as XmlSchemaAttributeGroup).Attributes)
+                {
+                    attributes.Add(groupAttribute);
+                }
+            }
+            else if (attOrGroup != null)
+            {
+                attributes.Add(attOrGroup);
+            }
+        }
+        /// <summary>
+        /// Looks up the group among global attributes, then types, then elements, then the
+        /// attribute groups of each schema, and returns the first match.
         /// </summary>
         private XmlSchemaAttributeGroup GetGroupByName(XmlQualifiedName qualifiedName)
         {
             XmlSchemaAttributeGroup result = _schemaSet.GlobalAttributes[qualifiedName] as XmlSchemaAttributeGroup;
             if (result == null) { result = _schemaSet.GlobalTypes[qualifiedName] as XmlSchemaAttributeGroup; }
             if (result == null) { result = _schemaSet.GlobalElements[qualifiedName] as XmlSchemaAttributeGroup; }
+            if (result == null)
+            {
+                foreach (XmlSchema schema in _schemaSet.Schemas())
+                {
+                    result = schema.AttributeGroups[qualifiedName] as XmlSchemaAttributeGroup;
+                    if (result != null) { break; }
+                }
+            }
             return result;
         }
         /// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.Services.Description;
 using System.Xml;
 using System.Xml.Schema;
@@ -61,7 +62,7 @@ namespace Tool.Parsers
                     if (!string.IsNullOrEmpty(data))
                     {
                         result.Add(XmlSchema.Read(new StringReader(data), null));
-                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, path, local,
+                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, ResolveLocation(schemaLocation, path), local,
                             alreadyImportedSchemaLocations);
                         if (importedSchemas.Count > 0)
                         {
@@ -93,7 +94,7 @@ namespace Tool.Parsers
                         XmlSchema importedSchema = XmlSchema.Read(new StringReader(data), null);
                         allSchemas.Add(importedSchema);
                         schemaSet.Add(importedSchema);
-                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, path, local, alreadyVisitedLocations);
+                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, ResolveLocation(schemaLocation, path), local, alreadyVisitedLocations);
                         if (importedSchemas.Count > 0)
                         {
                             foreach (XmlSchema childschema in importedSchemas)
@@ -192,7 +193,7 @@ namespace Tool.Parsers
             }
 
 
-            wsdl = wsdl.Replace(XS_ANY, VALID_XS_ANY);
+            wsdl = Regex.Replace(wsdl, Regex.Escape(XS_ANY) + @"(?=[\s/>])(?![^>]*\snamespace\s*=)", VALID_XS_ANY);
 
 
 
@@ -231,7 +232,7 @@ namespace Tool.Parsers
                 {
 
                     Uri uri2 = new Uri(urimainwsdl);
-                    request = System.Net.WebRequest.Create(uri2.AbsoluteUri.Remove(uri2.AbsoluteUri.Length - uri2.Segments.Last().Length) + path) as HttpWebRequest;
+                    request = System.Net.WebRequest.Create(new Uri(uri2, path)) as HttpWebRequest;
                 }
 
                 if (request != null)
@@ -275,6 +276,19 @@ namespace Tool.Parsers
         private string ToFullPath(string location, string path)
         {
             return Path.Combine(Path.GetDirectoryName(path), location);
+        }
+
+        private string ResolveLocation(string location, string path)
+        {
+            if (IsUri(location))
+            {
+                return location;
+            }
+            if (IsUri(path))
+            {
+                return new Uri(new Uri(path), location).AbsoluteUri;
+            }
+            return ToFullPath(location, path);
         }
 
         private bool IsLocal(string location)
@@ -371,7 +385,7 @@ namespace Tool.Parsers
                             XmlSchema includedSchema = XmlSchema.Read(new StringReader(data), null);
                             xmlSchemas.Add(includedSchema);
                             alreadyVisitedLocations.Add(schemaLocation);
-                            xmlSchemas.AddRange(GetIncludesFromSchema(includedSchema, path, alreadyVisitedLocations));
+                            xmlSchemas.AddRange(GetIncludesFromSchema(includedSchema, ResolveLocation(schemaLocation, path), alreadyVisitedLocations));
                         }
                     }
                 }

@@ -32,12 +32,14 @@ namespace Tool.Parsers
             }
 
             // A sequence, choice or all contributes the sum of its children. The out list ends up
-            // holding only what the last child reported, not the union.
+            // holding the union of what the children reported.
             if (groupBase != null)
             {
                 foreach (XmlSchemaObject schemaObject in groupBase.Items)
                 {
-                    count += FindAndMarkAllBaseTypes(schemaObject, schemaSet, baseTypeNames, parsedTypes, out foundBaseTypes);
+                    List<XmlSchemaType> childFound;
+                    count += FindAndMarkAllBaseTypes(schemaObject, schemaSet, baseTypeNames, parsedTypes, out childFound);
+                    foundBaseTypes.AddRange(childFound);
                 }
                 return count;
             }
@@ -113,7 +115,9 @@ namespace Tool.Parsers
                             // Always true here, because only elements reach this branch.
                             if (obj is XmlSchemaElement)
                             {
-                                count += FindAndMarkAllBaseTypes(item, schemaSet, baseTypeNames, parsedTypes, out foundBaseTypes);
+                                List<XmlSchemaType> childFound;
+                                count += FindAndMarkAllBaseTypes(item, schemaSet, baseTypeNames, parsedTypes, out childFound);
+                                foundBaseTypes.AddRange(childFound);
                             }
                         }
                     }
@@ -170,7 +174,7 @@ namespace Tool.Parsers
         /// </summary>
         public static void FindAndMarkAllAnyTypes(XmlSchemaSet schemaSet)
         {
-            foreach (object obj in schemaSet.GlobalTypes)
+            foreach (object obj in schemaSet.GlobalTypes.Values)
             {
                 XmlSchemaType type = obj as XmlSchemaType;
                 if (type != null)
@@ -182,7 +186,7 @@ namespace Tool.Parsers
                 }
             }
 
-            foreach (object obj in schemaSet.GlobalElements)
+            foreach (object obj in schemaSet.GlobalElements.Values)
             {
                 XmlSchemaElement element = obj as XmlSchemaElement;
                 if (element != null)
@@ -259,12 +263,6 @@ namespace Tool.Parsers
                         }
                     }
                 }
-                else
-                {
-                    // An element with neither an inline simple nor an inline complex type throws
-                    // here, which includes every element that only references a named type.
-                    throw new Exception("No elements in complex type!");
-                }
             }
         }
 
@@ -296,9 +294,9 @@ namespace Tool.Parsers
             {
                 foreach (XmlSchemaObject item in annotation.Items)
                 {
-                    // Compares the first markup node's text only, and assumes every documentation
-                    // item has at least one markup node.
-                    if (item is XmlSchemaDocumentation && ((item as XmlSchemaDocumentation).Markup[0].InnerText == textToMark))
+                    // Compares the first markup node's text only, and skips documentation items
+                    // with no markup nodes.
+                    if (item is XmlSchemaDocumentation && (item as XmlSchemaDocumentation).Markup != null && (item as XmlSchemaDocumentation).Markup.Length > 0 && ((item as XmlSchemaDocumentation).Markup[0].InnerText == textToMark))
                     {
                         return true;
                     }

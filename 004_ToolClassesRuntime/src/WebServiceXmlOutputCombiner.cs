@@ -101,7 +101,7 @@ namespace Tool.Classes.Runtime
                 {
                     rootNode = _rootNode;
                 }
-                foreach (XmlNode node in fragNode.ChildNodes)
+                foreach (XmlNode node in fragNode.ChildNodes.Cast<XmlNode>().ToList())
                 {
                     if (!(node is XmlDeclaration))
                     /* a combined xml document should have only one xml 

@@ -130,8 +130,8 @@ namespace talridor.DataStructure
       string schema = string.Empty;
       try
       {
-        // An empty tree yields an empty string rather than a schema.
-        if (Control.schemaTreeView.Nodes.Count > 0)
+        // An empty tree yields an empty string rather than a schema, unless a custom schema is kept.
+        if (Control.schemaTreeView.Nodes.Count > 0 || !string.IsNullOrEmpty(_customSchema))
         {
           schema = GenerateXmlSchema();
         }
@@ -152,6 +152,23 @@ namespace talridor.DataStructure
           try
           {
             CreateTreeFromSchema(value);
+            if (string.IsNullOrEmpty(_customSchema))
+            {
+              Control.structureDesc.Text = LanguageProvider.GetStringDefault(
+                38,
+                111,
+                "<Structure:>");
+              Control.schemaTreeView.CustomSchemaView = false;
+            }
+            else
+            {
+              string message = LanguageProvider.GetStringDefault(
+                38,
+                113,
+                "<Custom XML schema imported>");
+              Control.structureDesc.Text = message;
+              Control.schemaTreeView.CustomSchemaView = true;
+            }
           }
           catch (ExampleXMLCreationException e)
           {
@@ -164,12 +181,7 @@ namespace talridor.DataStructure
           }
           catch (Exception)
           {
-            string message = LanguageProvider.GetStringDefault(
-              38,
-              113,
-              "<Custom XML schema imported>");
-            Control.structureDesc.Text = message;
-            Control.schemaTreeView.CustomSchemaView = true;
+            ShowErrorMessage(91, "<The provided schema is invalid>");
           }
         }
 
@@ -203,6 +215,7 @@ namespace talridor.DataStructure
         try
         {
           CreateTreeFromXml(xml);
+          _customSchema = string.Empty;
         }
         catch (Exception)
         {
@@ -216,8 +229,11 @@ namespace talridor.DataStructure
           Control.dynamicPropertyGrid.SelectedObject = null;
           Control.elementPropertiesDesc.Text = string.Empty;
         }
-        // Assumes the tree holds at least one node here, including after the fallback above.
-        Control.schemaTreeView.SelectedNode = Control.schemaTreeView.Nodes[0];
+        // After the fallback above the tree may hold no node.
+        if (Control.schemaTreeView.Nodes.Count > 0)
+        {
+          Control.schemaTreeView.SelectedNode = Control.schemaTreeView.Nodes[0];
+        }
         RevalidateNodes(Control.schemaTreeView.Nodes);
         Control.schemaTreeView.ExpandAll();
 

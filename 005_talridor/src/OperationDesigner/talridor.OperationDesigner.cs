@@ -2157,11 +2157,10 @@ namespace talridor.OperationDesigner
                 else if (isInBatch && !isInChangeSet)
                 {
                     (EditingObject as ChangeSet).Parent = ParentBatch;
+                    (ParentBatch as Batch).ChangeSets.Add(EditingObject as ChangeSet);
 
                     if (IsDrawing)
                     {
-                        (ParentBatch as Batch).ChangeSets.Add(EditingObject as ChangeSet);
-
                         (EditingObject as ChangeSet).Name = _translatedChangeSetName;
                     }
 
@@ -3175,7 +3174,7 @@ namespace talridor.OperationDesigner
                 ReconnectOperations();
                 DesignPanel.Refresh();
 
-                if (OperationRemoved != null)
+                if (OperationRemoved != null && _selectedOperation != null)
                 {
                     OperationRemoved(new OperationEventArgs() { Operation = _selectedOperation, FollowingOperations = GetFollowingOperations(_selectedOperation) });
                 }
@@ -3184,6 +3183,7 @@ namespace talridor.OperationDesigner
             {
                 if (_selectedOperation != null && OperationClicked != null)
                 {
+                    setSelectedObject(_selectedOperation);
                     OperationClicked(new OperationEventArgs() { Operation = _selectedOperation, OperationDesign = _selectedOperationDesign });
                 }
             }

@@ -410,6 +410,7 @@ namespace Tool.Classes
             if (_state.Operation == null || (value != null && _state.Operation.OperationID != value.OperationID))
             {
                 _state.Operation = value;
+                _errorSchemaSet = null;
                 if (this.IsDocumentSourceAllowed)
                 {
                     if (_state.InputType == InputSourceType.Document)
@@ -467,6 +468,7 @@ namespace Tool.Classes
             // Unlike internalSetOperation, this always assigns, including null, and never clears
             // the DTL. Use it to rebuild the destination schema for the same operation.
             _state.Operation = operation;
+            _errorSchemaSet = null;
             if (this.IsDocumentSourceAllowed)
             {
                 if (_state.InputType == InputSourceType.Document)
@@ -1514,8 +1516,8 @@ namespace Tool.Classes
 						_stepConfig.DtlConfig = largeString;
 					}
 
-                    // The error schema set is built once and then reused for this controller's
-                    // lifetime. IsValidErrorSchema fills the same field, so whichever of the two
+                    // The error schema set is built once and then reused until the operation
+                    // changes. IsValidErrorSchema fills the same field, so whichever of the two
                     // runs first builds it.
                     if (_errorSchemaSet == null)
                     {

@@ -235,6 +235,11 @@ namespace Tool.Classes.Helpers
             }
             else
             {
+                XmlSchemaComplexType inlineType = elem.SchemaType as XmlSchemaComplexType;
+                if (inlineType != null && inlineType.ContentModel != null && !_processed.Contains(inlineType))
+                {
+                    processContentModel(inlineType.ContentModel, processedTypes);
+                }
                 processType(elem.SchemaType, processedTypes);
             }
         }
@@ -295,6 +300,8 @@ namespace Tool.Classes.Helpers
                     // reference with the source type, not deep-copied. Rewriting them below
                     // therefore also changes the source schema's objects.
                     copyAttributes(newType, type as XmlSchemaComplexType);
+                    newType.IsMixed = (type as XmlSchemaComplexType).IsMixed;
+                    newType.AnyAttribute = (type as XmlSchemaComplexType).AnyAttribute;
                     processAttributes(newType.Attributes, processedTypes);
                     newType.Particle = (type as XmlSchemaComplexType).Particle;
                     newType.ContentModel = (type as XmlSchemaComplexType).ContentModel;
@@ -538,7 +545,7 @@ namespace Tool.Classes.Helpers
 
         /// <summary>
         /// Only the particle and attributes of a complex type are walked here; ContentModel is
-        /// handled in getProcessedType.
+        /// handled in getProcessedType and updateSchemaReferences.
         /// </summary>
         private void processType(XmlSchemaType type, HashSet<XmlQualifiedName> processedTypes)
         {
@@ -644,10 +651,22 @@ namespace Tool.Classes.Helpers
                     if (element.RefName.Namespace != XmlSchema.Namespace)
                     {
                         XmlSchemaElement refElement = findElement(element.RefName);
+                        bool defaultOccurs = element.MinOccurs == 1 && element.MaxOccurs == 1;
                         if (refElement != null)
                         {
-                            newItems.Add(refElement);
-                            updateSchemaReferences(refElement, processedTypes);
+                            if (defaultOccurs || groupBase is XmlSchemaAll)
+                            {
+                                newItems.Add(refElement);
+                            }
+                            else
+                            {
+                                XmlSchemaSequence occursWrapper = new XmlSchemaSequence();
+                                occursWrapper.MinOccursString = element.MinOccursString;
+                                occursWrapper.MaxOccursString = element.MaxOccursString;
+                                occursWrapper.Items.Add(refElement);
+                                newItems.Add(occursWrapper);
+                            }
+                            updateSchemaReferences(refElement, new HashSet<XmlQualifiedName>(processedTypes));
                             skip = true;
                         }
                     }
@@ -789,7 +808,7 @@ namespace Tool.Classes.Helpers
 
         private XmlSchemaGroup findGroup(XmlQualifiedName groupName)
         {
-            foreach (XmlSchema schema in _set.Schemas())
+            foreach (XmlSchema schema in getSchemasWithIncludes())
             {
                 if (schema != this._mainSchema)
                 {
@@ -807,9 +826,36 @@ namespace Tool.Classes.Helpers
             return null;
         }
 
+        private List<XmlSchema> getSchemasWithIncludes()
+        {
+            List<XmlSchema> schemas = new List<XmlSchema>();
+            foreach (XmlSchema schema in _set.Schemas())
+            {
+                addWithIncludes(schema, schemas);
+            }
+            return schemas;
+        }
+
+        private void addWithIncludes(XmlSchema schema, List<XmlSchema> schemas)
+        {
+            if (schema == null || schemas.Contains(schema))
+            {
+                return;
+            }
+            schemas.Add(schema);
+            foreach (XmlSchemaObject external in schema.Includes)
+            {
+                XmlSchemaInclude include = external as XmlSchemaInclude;
+                if (include != null)
+                {
+                    addWithIncludes(include.Schema, schemas);
+                }
+            }
+        }
+
         private XmlSchemaAttributeGroup findAttrGroup(XmlQualifiedName groupName)
         {
-            foreach (XmlSchema schema in _set.Schemas())
+            foreach (XmlSchema schema in getSchemasWithIncludes())
             {
                 if (schema != this._mainSchema)
                 {

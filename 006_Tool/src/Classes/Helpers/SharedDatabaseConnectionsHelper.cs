@@ -23,7 +23,7 @@ namespace Tool.Classes.Helpers
         {
             _storeEntryDbConnections = sharedConnectionsStore;
             _storedConnections = new List<ConnectionInfo>();
-            // The connections that already exist are counted once, when the object is built.
+            // The connections that already exist are counted when the object is built and again after each save.
             // deleteUnusedConnections relies on this count to clear leftover fields.
             getConnections();
         }
@@ -89,11 +89,13 @@ namespace Tool.Classes.Helpers
                 }
             }
             deleteUnusedConnections(lastConnection);
+            _storedConnections.Clear();
+            getConnections();
         }
 
         /// <summary>
-        /// _storedConnections is not refreshed after a save, so saving twice on one instance uses
-        /// the count that was read at construction.
+        /// _storedConnections is refreshed after each save, so each save uses
+        /// the count of fields currently stored.
         /// </summary>
         private void deleteUnusedConnections(int counter)
         {

@@ -127,7 +127,9 @@ namespace Tool.Classes.Runtime
             }
             // extra check to ensure characters are valid as fields can contain alphanumeric characters
             // wher as properties don't all alphanumeric characters are replaced with the underscore character (_).
-            propertyName = Regex.Replace(propertyName, @"[^\w\._]", "_");
+            propertyName = Regex.Replace(propertyName, @"[^\w_]", "_");
+            if (propertyName.Length > 0 && char.IsDigit(propertyName[0]))
+                propertyName = "_" + propertyName;
             return propertyName;
         }
 

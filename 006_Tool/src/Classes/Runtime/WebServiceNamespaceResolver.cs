@@ -147,7 +147,7 @@ namespace Tool.Classes.Runtime
         }
 
         /// <summary>
-        /// Scans the original text for each "{" and the next "}" after the scan position; each
+        /// Scans the original text for each "{" and the next "}" after it; each
         /// marker is replaced throughout the result, so a repeated marker is resolved once per
         /// occurrence but every copy is replaced on the first pass.
         /// </summary>
@@ -165,10 +165,10 @@ namespace Tool.Classes.Runtime
                 openBraceIndex = sourceText.IndexOf("{", startRemoveIndex);
                 // Adding "}".Length makes the end exclusive; when no "}" remains, IndexOf gives -1
                 // and the end becomes 0.
-                endRemoveIndex = sourceText.IndexOf("}", startRemoveIndex) + "}".Length;
+                endRemoveIndex = sourceText.IndexOf("}", Math.Max(openBraceIndex, startRemoveIndex)) + "}".Length;
 
                 //test for no more braces
-                if (openBraceIndex == -1) { break; }
+                if (openBraceIndex == -1 || endRemoveIndex == 0) { break; }
 
                 markerString = sourceText.Substring(openBraceIndex, endRemoveIndex - openBraceIndex);
 
@@ -198,10 +198,10 @@ namespace Tool.Classes.Runtime
             while (startRemoveIndex < sourceText.Length)
             {
                 openBraceIndex = sourceText.IndexOf("{", startRemoveIndex);
-                endRemoveIndex = sourceText.IndexOf("}", startRemoveIndex) + "}".Length;
+                endRemoveIndex = sourceText.IndexOf("}", Math.Max(openBraceIndex, startRemoveIndex)) + "}".Length;
 
                 //test for no more braces
-                if (openBraceIndex == -1) { break; }
+                if (openBraceIndex == -1 || endRemoveIndex == 0) { break; }
 
                 markerString = sourceText.Substring(openBraceIndex, endRemoveIndex - openBraceIndex);
 
@@ -232,10 +232,10 @@ namespace Tool.Classes.Runtime
             while (startRemoveIndex < sourceText.Length)
             {
                 openBraceIndex = sourceText.IndexOf("{", startRemoveIndex);
-                endRemoveIndex = sourceText.IndexOf("}", startRemoveIndex) + "}".Length;
+                endRemoveIndex = sourceText.IndexOf("}", Math.Max(openBraceIndex, startRemoveIndex)) + "}".Length;
 
                 //test for no more braces
-                if (openBraceIndex == -1) { break; }
+                if (openBraceIndex == -1 || endRemoveIndex == 0) { break; }
 
                 markerString = sourceText.Substring(openBraceIndex, endRemoveIndex - openBraceIndex);
 

@@ -402,13 +402,15 @@ namespace Tool.Classes.Runtime
 				String displayString = LogDisplayAndReturnExceptionStack(exception.InnerException, "calling web service");
 				// The failed call's input data is added to the error output before rethrowing, so
 				// it is kept even when the step stops here.
-				_errorDocumentBuilder.Append(this.AppendInputDataToErrorXml(_caller.ErrorXml));
+				if (!String.IsNullOrEmpty(_caller.ErrorXml))
+					_errorDocumentBuilder.Append(this.AppendInputDataToErrorXml(_caller.ErrorXml));
 				throw new WebServiceCallFailedException(displayString, exception.InnerException);
 			}
 			catch (Exception exception)
 			{
 				String displayString = LogDisplayAndReturnExceptionStack(exception, "calling web service");
-				_errorDocumentBuilder.Append(this.AppendInputDataToErrorXml(_caller.ErrorXml));
+				if (!String.IsNullOrEmpty(_caller.ErrorXml))
+					_errorDocumentBuilder.Append(this.AppendInputDataToErrorXml(_caller.ErrorXml));
 				throw new WebServiceCallFailedException(displayString, exception);
 			}
 		}

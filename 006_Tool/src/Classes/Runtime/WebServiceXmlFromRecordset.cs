@@ -35,6 +35,7 @@ namespace Tool.Classes.Runtime
 		
 			get
 			{
+				_dataTable.Clear();
 				try
 				{
 					// The recordset signals end of data by throwing, so an empty recordset returns

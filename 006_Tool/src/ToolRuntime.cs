@@ -323,6 +323,7 @@ namespace Tool
 			System.Exception callException = null;
 			bool continueCalling = true;
 			int callCount = 0;
+			int failCountAtStart = _failCallCount;
 			
 			// run the driven processing code here
 			if (!this._initialised)
@@ -460,13 +461,13 @@ namespace Tool
 			// callException holds only the most recent failure, and that is what gets rethrown.
 			// Without FailTask the step is marked as an error and returns without a summary log
 			// entry.
-			if (_stepFailOptions == StepFailOptions.StopTaskIfFailed && _failCallCount > 0) {
+			if (_stepFailOptions == StepFailOptions.StopTaskIfFailed && _failCallCount > failCountAtStart) {
 				_statusUpdater.UpdateStepStatus(StepStatus.SS_ERROR);
 				
 				if (this._taskFailOptions == TaskFailOptions.FailTask) {
 					readingInputs = _lang.GetStringDefault(40, 516, "<Step failed, {0} calls complete {1} calls failed>");
 					_logger.LogEvent(LogEventType.LT_ERROR, 
-						String.Format(readingInputs, callCount, _failCallCount), 0);
+						String.Format(readingInputs, callCount, _failCallCount - failCountAtStart), 0);
 					if (callException != null) {
 						throw callException;
 					}
@@ -480,10 +481,10 @@ namespace Tool
 			} else {
 				// When the step is not set to stop, failures still end in SS_COMPLETE, and a
 				// warning is logged with the counts.
-				if (_failCallCount > 0) {
+				if (_failCallCount > failCountAtStart) {
 					readingInputs = _lang.GetStringDefault(40, 515, "<{0} of {1} web service call(s) complete, {2} call(s) failed>");
 					string completeMessage = String.Format(readingInputs, 
-						callCount, this._transformerCaller.TotalCallCount, this._failCallCount);
+						callCount, this._transformerCaller.TotalCallCount, this._failCallCount - failCountAtStart);
 					_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_COMPLETE, completeMessage);
 					_logger.LogEvent(LogEventType.LT_WARNING, 
 						completeMessage, 0);

@@ -145,9 +145,9 @@ namespace Tool.Classes.Runtime
 
             foreach (BatchOperationInternalOperationContainer container in _internalOps)
             {
-                // The name used here is the container's operation name, which is null for
-                // changesets.
-                _errorXml += this.GetOperationCallFailErrorOutput(container.OperationName, message);
+                // The name used here is the container's operation name, or "changeset" for
+                // changesets, which have no operation name, as their output is named.
+                _errorXml += this.GetOperationCallFailErrorOutput(container.OperationName ?? CHANGESET, message);
             }
 
             _errorXml += "</batch>";

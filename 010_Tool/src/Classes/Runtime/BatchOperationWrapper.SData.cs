@@ -129,6 +129,10 @@ namespace Tool.Classes.Runtime
             {
                 this.ExtractSdataOutputs();
             }
+            else
+            {
+                throw new solvelio.Exceptions.MultipleOperationException("Error occured when requesting data. Status code: " + _webClient.ResponseStatusCode, null);
+            }
         }
     }
 }

@@ -371,6 +371,8 @@ namespace Tool.Classes.Runtime
             _xmlCallData = xmlCallData;
 
             // Clear down the output cached information.
+            _outputXml = null;
+            _errorXml = null;
             _odataBatchBodyBuilder = new StringWriter();
             // Builders are recreated so a second LoadCallData on the same wrapper starts from an
             // empty body and does not add to the earlier one.
@@ -498,8 +500,17 @@ namespace Tool.Classes.Runtime
 
         protected string ExtractError(string errorInformation, string operationName)
         {
-            // If "<?xml" is not found, IndexOf gives -1 and Substring throws.
+            // If "<?xml" is not found, the error text is kept as plain text inside the element.
             int firstStartXml = errorInformation.IndexOf("<?xml");
+
+            if (firstStartXml < 0)
+            {
+                XmlDocument textDoc = new XmlDocument();
+                XmlNode textNode = textDoc.CreateElement(operationName);
+                textNode.InnerText = errorInformation;
+                textDoc.AppendChild(textNode);
+                return textDoc.DocumentElement.OuterXml;
+            }
 
             XmlDocument document = new XmlDocument();
             document.LoadXml(errorInformation.Substring(firstStartXml));

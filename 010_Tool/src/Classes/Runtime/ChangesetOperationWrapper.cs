@@ -30,6 +30,7 @@ namespace Tool.Classes.Runtime
         private Dictionary<string, string> _batchHttpBoundaryHeaders;
         private string _cookies;
         private string _xmlCallData;
+        private HttpOperation _firstHttpOperation;
 
         private StringWriter _batchBodyBuilder = new StringWriter();
 
@@ -70,6 +71,10 @@ namespace Tool.Classes.Runtime
 				            currentSeq.Operation.Name, currentSeq.MappingXML, currentSeq.AlternativeOutputSchemaRootNodeName);
 
                         _internalOps.Add(op2);
+                        if (_firstHttpOperation == null)
+                        {
+                            _firstHttpOperation = (HttpOperation)actualOperation;
+                        }
 		            }
                 }
             }
@@ -148,7 +153,7 @@ namespace Tool.Classes.Runtime
                 return constants;
             }
 
-            var httpOperation = _internalOps[0].Operation as HttpOperation;
+            var httpOperation = _firstHttpOperation;
 
             if (httpOperation != null)
             {

@@ -7,7 +7,7 @@ namespace Tool.Classes.Runtime
 {
     /// <summary>
     /// Sends the stored Cookie header on each request and replaces it with the Set-Cookie header of
-    /// each HTTP reply.
+    /// each HTTP reply that carries one.
     /// </summary>
     public class CookieInspector : IClientMessageInspector
     {
@@ -19,9 +19,12 @@ namespace Tool.Classes.Runtime
             if (reply.Properties.ContainsKey(HttpResponseMessageProperty.Name))
             {
                 HttpResponseMessageProperty httpResponse = (HttpResponseMessageProperty)reply.Properties[HttpResponseMessageProperty.Name];
-                // Overwritten even when the reply has no Set-Cookie header, in which case the
-                // value becomes null.
-                Cookies = httpResponse.Headers[HttpResponseHeader.SetCookie];
+                // Overwritten only when the reply carries a Set-Cookie header.
+                string setCookie = httpResponse.Headers[HttpResponseHeader.SetCookie];
+                if (!string.IsNullOrEmpty(setCookie))
+                {
+                    Cookies = setCookie;
+                }
             }
         }
 

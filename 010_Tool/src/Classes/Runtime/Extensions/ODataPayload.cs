@@ -100,7 +100,7 @@ namespace Tool.Classes.Runtime.Extensions
              Title = GetNodeValue("title", navigator);
              Description = GetNodeValue("summary", navigator);
              Updated = GetNodeValue("updated", navigator);
-             Etag = GetNodeValue("etag", navigator);
+             Etag = navigator.GetAttribute("etag", ODATA_NS);
 
             // The "atom" prefix must already be registered in the manager; without it this query
             // throws an XPath exception.

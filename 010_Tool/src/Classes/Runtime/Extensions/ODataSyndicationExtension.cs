@@ -48,12 +48,12 @@ namespace Tool.Classes.Runtime.Extensions
         public bool Load(IXPathNavigable source)
         {
             XPathNavigator navigator = source.CreateNavigator();
-            // The result of the private Load is ignored, so the Loaded event fires and true is
-            // returned even when the source was not an entry.
-            Load(navigator);
+            // The Loaded event fires and true is returned only when the source was an entry.
+            bool loaded = Load(navigator);
 
-            OnExtensionLoaded(new SyndicationExtensionLoadedEventArgs(source, this));
-            return true;
+            if (loaded)
+                OnExtensionLoaded(new SyndicationExtensionLoadedEventArgs(source, this));
+            return loaded;
         }
 
         /// <summary>
@@ -251,10 +251,9 @@ namespace Tool.Classes.Runtime.Extensions
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(navigator.OuterXml);
 
-            // Non-entry sources return early and leave XmlOutput as it was; WriteTo then depends
-            // on an earlier successful load.
+            // Non-entry sources return false and leave XmlOutput as it was.
             if (xmlDoc.DocumentElement.LocalName.ToLower() != "entry")
-                return true;
+                return false;
 
             ODataPayload odataPayload = new ODataPayload();
             odataPayload.Load(navigator, CreateNamespaceManager(navigator));

@@ -301,12 +301,12 @@ namespace Tool.Classes.Runtime
                     _outputXml = PerformMapping(_combinedReceivedData.XmlString, _multiOperationGlobal.OutputMappingXML);
                     _outputXml = RemoveXmlDeclaration(_outputXml); // remove hidden xml declaration
                     // Result shape is <Name><OutputSchema>mapped</OutputSchema></Name>, with the
-                    // name used unencoded here.
-                    _outputXml = string.Format("<{0}>", _multiOperationGlobal.Name) +
+                    // name encoded as an XML name here.
+                    _outputXml = string.Format("<{0}>", XmlConvert.EncodeName(_multiOperationGlobal.Name)) +
                                      "<" + "OutputSchema" + ">" +
                                      _outputXml +
                                      "</" + "OutputSchema" + ">" +
-                                  "</" + _multiOperationGlobal.Name + ">";
+                                  "</" + XmlConvert.EncodeName(_multiOperationGlobal.Name) + ">";
                 }
                 catch (Exception e)
                 {
@@ -663,7 +663,7 @@ namespace Tool.Classes.Runtime
 			XmlDocument errorOutputDoc = new XmlDocument();
 			errorOutputDoc.AppendChild(errorOutputDoc.CreateXmlDeclaration("1.0", null, null));
 			
-			XmlNode detailOutputNode = errorOutputDoc.AppendChild(errorOutputDoc.CreateElement(operationName)).AppendChild(errorOutputDoc.CreateElement("ErrorData")).AppendChild(errorOutputDoc.CreateElement("ErrorInformation")).AppendChild(errorOutputDoc.CreateElement("Detail"));
+			XmlNode detailOutputNode = errorOutputDoc.AppendChild(errorOutputDoc.CreateElement(XmlConvert.EncodeName(operationName))).AppendChild(errorOutputDoc.CreateElement("ErrorData")).AppendChild(errorOutputDoc.CreateElement("ErrorInformation")).AppendChild(errorOutputDoc.CreateElement("Detail"));
 			
 			if (!String.IsNullOrEmpty(errorOutput))
 			{
@@ -695,8 +695,8 @@ namespace Tool.Classes.Runtime
 			}
 		}
 		/// <summary>
-		/// Copies the children of the input's first node under InputData. With a leading
-		/// declaration, that node has no children and InputData stays empty.
+		/// Copies the children of the input's root element under InputData. A leading
+		/// declaration is skipped.
 		/// </summary>
 		private string RemoveRootCallNode(string inputXml)
 		{
@@ -707,7 +707,7 @@ namespace Tool.Classes.Runtime
             XmlDeclaration declaration = outputDoc.CreateXmlDeclaration("1.0", String.Empty, String.Empty);
             outputDoc.AppendChild(declaration);
             XmlNode rootNode = outputDoc.AppendChild(outputDoc.CreateElement("InputData"));
-            foreach (XmlNode node in inputDoc.FirstChild.ChildNodes)
+            foreach (XmlNode node in inputDoc.DocumentElement.ChildNodes)
             {
                 rootNode.AppendChild(outputDoc.ImportNode(node, true));
             }

@@ -97,11 +97,11 @@ namespace Tool.Classes.Runtime
 
 		private static string CalculatePlainSignature( AuthorizationData data)
 		{
-			// The whole "secret&secret" is escaped once more, so the "&" goes into the header as
+			// The header builder escapes the whole "secret&secret", so the "&" goes into the header as
 			// "%26".
-			return Uri.EscapeDataString(
+			return 
 			Uri.EscapeDataString(data.ConsumerSecret) + "&" +
-			   Uri.EscapeDataString(data.TokenSecret));
+			   Uri.EscapeDataString(data.TokenSecret);
 		}
 
 		private static string CalculateHmacSignature(AuthorizationData data, string nonce, string timestamp)

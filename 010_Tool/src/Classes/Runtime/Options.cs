@@ -163,30 +163,35 @@ namespace Tool.Classes.Runtime
 				return wsdl;
 			}
 			var bindingNames = wsdlDoc.SelectNodes("//wsdl:binding/@name", nsMgr); 
-			// 2. Create a service node for each 'binding' node that does not have a pair 'service' node. (needs to describe the port -names used to describe locations/"port" nodes)
+			// 2. Create one service node with a port for each 'binding' node. (needs to describe the port -names used to describe locations/"port" nodes)
 			//<wsdl:service name="WeatherDetailsServiceBinding">
 			//  <wsdl:port binding="tns:WeatherDetailsBinding" name="WeatherDetailsService">
 			//    <soap:address location="%%SoapEndpointUrl%%"/>
 			//  </wsdl:port>
 			//</wsdl:service>
+			XmlElement serviceNode = null;
 			foreach (XmlNode node in bindingNames)
 			{
 				var serviceName = node.Value;
-				var serviceNode = wsdlDoc.CreateElement("wsdl", "service", "http://schemas.xmlsoap.org/wsdl/");
-				definitionNode.AppendChild(serviceNode);
-				var nameAtt = wsdlDoc.CreateAttribute("name");
-				nameAtt.Value = "DefaultServiceName";
-				serviceNode.Attributes.Append(nameAtt);
-				// The placeholder values are only there so the attributes exist; the next lines
-				// overwrite them.
-				serviceNode.InnerXml = @"<wsdl:port binding=""%%BindNamePlaceholder%%"" name=""%%ServiceNamePlaceholder%%""> <soap:address  location=""%%SoapEndpointUrlPlaceholder%%""/></wsdl:port>";
-				var portNode = serviceNode.SelectSingleNode("wsdl:port", nsMgr);
-				portNode.Attributes["name"].Value = serviceName + "Service";
+				if (serviceNode == null)
+				{
+					serviceNode = wsdlDoc.CreateElement("wsdl", "service", "http://schemas.xmlsoap.org/wsdl/");
+					definitionNode.AppendChild(serviceNode);
+					var nameAtt = wsdlDoc.CreateAttribute("name");
+					nameAtt.Value = "DefaultServiceName";
+					serviceNode.Attributes.Append(nameAtt);
+				}
+				// The port and its address are built as elements in their namespaces, so no
+				// prefix needs to be declared on the document.
+				var portNode = wsdlDoc.CreateElement("wsdl", "port", "http://schemas.xmlsoap.org/wsdl/");
+				serviceNode.AppendChild(portNode);
 				// Binding "WeatherDetailsBinding" with prefix "tns" gives port
 				// "WeatherDetailsBindingService" and binding "tns:WeatherDetailsBinding".
-				portNode.Attributes["binding"].Value = string.Format("{0}:{1}", targetPrefix, serviceName);
-				var addressNode = serviceNode.SelectSingleNode(".//soap:address", nsMgr);
-				addressNode.Attributes["location"].Value = url;
+				portNode.SetAttribute("binding", string.Format("{0}:{1}", targetPrefix, serviceName));
+				portNode.SetAttribute("name", serviceName + "Service");
+				var addressNode = wsdlDoc.CreateElement("soap", "address", "http://schemas.xmlsoap.org/wsdl/soap/");
+				portNode.AppendChild(addressNode);
+				addressNode.SetAttribute("location", url);
 			}
 			return wsdlDoc.OuterXml;
 		}

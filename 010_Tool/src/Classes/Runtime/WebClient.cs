@@ -362,8 +362,8 @@ namespace Tool.Classes.Runtime
             var uri = new Uri(_url);
             var host = uri.Host;
             var path = uri.PathAndQuery;
-            // Indexing throws KeyNotFoundException when no Content-Type header was set.
-            var contentType = _requestHeaders["Content-Type"];
+            // A missing Content-Type header gives null here.
+            var contentType = _requestHeaders.ContainsKey("Content-Type") ? _requestHeaders["Content-Type"] : null;
             if (messageBodyCharacters == 0)
             {
                 return string.Format("{0} {1} {2}\nHost: {3}\n", method, path, version, host);
@@ -476,11 +476,15 @@ namespace Tool.Classes.Runtime
                             _webRequest.Accept = httpHeader.Value;
                             break;
                         case "connection":
-                            // Only the exact text "Keep-alive" maps to KeepAlive; other spellings
-                            // are passed through as the Connection header value.
-                            if (httpHeader.Value == "Keep-alive")
+                            // Keep-alive and close, in any letter case, map to KeepAlive; other
+                            // values are passed through as the Connection header value.
+                            if (httpHeader.Value != null && httpHeader.Value.IndexOf("keep-alive", StringComparison.OrdinalIgnoreCase) >= 0)
                             {
                                 _webRequest.KeepAlive = true;
+                            }
+                            else if (httpHeader.Value != null && httpHeader.Value.IndexOf("close", StringComparison.OrdinalIgnoreCase) >= 0)
+                            {
+                                _webRequest.KeepAlive = false;
                             }
                             else
                             {
@@ -523,9 +527,13 @@ namespace Tool.Classes.Runtime
                             break;
                         case "transfer-encoding":
                             // Setting TransferEncoding requires SendChunked to be true first, so
-                            // the order of these two lines must stay.
+                            // the order of these steps must stay; chunked itself comes from
+                            // SendChunked.
                             _webRequest.SendChunked = true;
-                            _webRequest.TransferEncoding = httpHeader.Value;
+                            if (httpHeader.Value == null || httpHeader.Value.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) < 0)
+                            {
+                                _webRequest.TransferEncoding = httpHeader.Value;
+                            }
                             break;
                         case "user-agent":
                             _webRequest.UserAgent = httpHeader.Value;
@@ -965,7 +973,7 @@ namespace Tool.Classes.Runtime
             //in changesets must include everything after '/', no query strings allowed.
             var pathSegments = uri.PathAndQuery.Split('/');
             var path = pathSegments[pathSegments.Length - 1];
-            var contentType = _requestHeaders["Content-Type"];
+            var contentType = _requestHeaders.ContainsKey("Content-Type") ? _requestHeaders["Content-Type"] : null;
 
             if (messageBodyCharacters == 0)
             {

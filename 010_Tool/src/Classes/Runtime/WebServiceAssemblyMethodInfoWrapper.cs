@@ -93,10 +93,10 @@ namespace Tool.Classes.Runtime
                     bool val = thisMethodNode.SelectSingleNode(xs) != null;
                     if (!val)
                     {
-                        // This lookup uses the orbWSC prefix without a namespace manager, unlike
+                        // This lookup uses the orbWSC prefix with a namespace manager, like
                         // the parameter lookups below.
                         xs = String.Format("{0}:{1}", "orbWSC", _booleanSpecifieds[pName]);
-                        val = thisMethodNode.SelectSingleNode(xs) != null;
+                        val = thisMethodNode.SelectSingleNode(xs, XmlUtilities.CreateNamespaceManager(thisMethodNode.OwnerDocument)) != null;
                     }
                     retval[i] = val;
                     continue;

@@ -107,13 +107,14 @@ namespace Tool.Classes.Runtime
 
             if (_outputSchemaElement != null)
             {
+                XmlSchemaElement outputElement = _outputSchemaElement;
                 if (RequiresDerivedTypeLookup(o))
                 {
-                    // The replacement element is stored in the field, so later calls on this
-                    // wrapper start from the derived type's element instead of the declared one.
-                    _outputSchemaElement = NewElementForDerivedType(_outputSchemaElement, o);
+                    // The replacement element is used for this call only, so later calls on this
+                    // wrapper start from the declared element again.
+                    outputElement = NewElementForDerivedType(_outputSchemaElement, o);
                 }
-                return wrapper.CreateXmlFromObject(o, _outputSchemaElement, false);
+                return wrapper.CreateXmlFromObject(o, outputElement, false);
             }
             else
             {
@@ -163,7 +164,7 @@ namespace Tool.Classes.Runtime
                 wrapper.WebServiceAssembly = _thisWebServiceAssembly;
                 return wrapper.CreateObjectOfType(targetNode);
             }
-            else if (null != thisNode.Attributes)
+            else if (null != thisNode.Attributes && null != thisNode.Attributes[query])
             {
                 // The attribute value is wrapped in a new element so that the element-based merge
                 // and build path can process it unchanged.
@@ -485,9 +486,9 @@ namespace Tool.Classes.Runtime
             }
 
             XmlElement xe = attr.OwnerDocument.CreateElement(attr.Name);
-            // The value is assigned as InnerXml, so it is parsed as markup: an attribute value
-            // containing "<" or "&" becomes elements or entities, or throws when malformed.
-            xe.InnerXml = attr.Value;
+            // The value is assigned as InnerText, so characters such as "<" or "&" stay literal
+            // text in the new element.
+            xe.InnerText = attr.Value;
             return xe;
         }
         /// <summary>

@@ -317,21 +317,21 @@ namespace Tool.Classes.Runtime
                         // local name. A nested "<name>Type" element moves one level deeper.
                         foreach (XmlSchemaObject objSchemaItem in ((XmlSchemaChoice)(((XmlSchemaComplexType)thisSchemaElement.ElementSchemaType).Particle)).Items)
                         {
-                            XmlSchemaElement choiceElement = (XmlSchemaElement)objSchemaItem;
+                            XmlSchemaElement choiceElement = objSchemaItem as XmlSchemaElement;
 
                             if (choiceElement != null && choiceElement.Name == RetNode.LocalName)
                             {
                                 arraySchema = choiceElement;
 
-                                XmlSchemaComplexType choice1 = (XmlSchemaComplexType)arraySchema.ElementSchemaType;
+                                XmlSchemaComplexType choice1 = arraySchema.ElementSchemaType as XmlSchemaComplexType;
                                 if (choice1 == null) break;
 
-                                XmlSchemaSequence sequence = (XmlSchemaSequence)choice1.Particle;
+                                XmlSchemaSequence sequence = choice1.Particle as XmlSchemaSequence;
                                 if (sequence == null || sequence.MinOccurs != 1 || sequence.MaxOccurs != 1) break;
 
                                 foreach (XmlSchemaObject objSeqItem in sequence.Items)
                                 {
-                                    XmlSchemaElement thisElement = (XmlSchemaElement)objSeqItem;
+                                    XmlSchemaElement thisElement = objSeqItem as XmlSchemaElement;
 
                                     if (thisElement != null && thisElement.Name == RetNode.LocalName + "Type" && RetNode.FirstChild != null && RetNode.FirstChild.LocalName == RetNode.LocalName + "Type")
                                     {
@@ -684,9 +684,9 @@ namespace Tool.Classes.Runtime
             XmlSchemaType st = thisSchemaElement.ElementSchemaType;
             if (st == null)
             {
-                // This reads ElementSchemaType again. A null result falls through to the lookup by
+                // This reads the inline SchemaType. A null result falls through to the lookup by
                 // name.
-                st = thisSchemaElement.ElementSchemaType;
+                st = thisSchemaElement.SchemaType;
             }
             if ((st == null) && (thisSchemaElement.SchemaTypeName != null))
             {
@@ -1046,7 +1046,7 @@ namespace Tool.Classes.Runtime
                                         // The match is on the schema type name of the item found
                                         // under each candidate element. The object is wrapped in
                                         // the candidate's element.
-                                        if (schemaElementTmp.SchemaTypeName.Name == schemaType)
+                                        if (schemaElementTmp != null && schemaElementTmp.SchemaTypeName.Name == schemaType)
                                         {
                                             XmlNode schemaNode = ret.CreateNode(XmlNodeType.Element, property.Value.Name, "");
                                             XmlDocumentFragment docFragTmp = ret.CreateDocumentFragment();
@@ -1138,6 +1138,7 @@ namespace Tool.Classes.Runtime
                                 catch
                                 {
                                 }
+                                if (oChild == null) continue;
                                 Type t = oChild.GetType();
 
                                 XmlDocumentFragment docfrag = doc.CreateDocumentFragment();
@@ -1436,6 +1437,7 @@ namespace Tool.Classes.Runtime
                                 catch
                                 {
                                 }
+                                if (oChild == null) continue;
                                 Type t = oChild.GetType();
 
                                 XmlDocumentFragment docfrag = xdoc.CreateDocumentFragment();
@@ -1709,10 +1711,10 @@ namespace Tool.Classes.Runtime
                             }
                         }
                     }
-                    else if (ChoiceItemsRegex.Match(key) != null)
+                    else if (ChoiceItemsRegex.IsMatch(key))
                     {
                         XmlDocumentFragment docfrag = ret.CreateDocumentFragment();
-                        // A schema key with no matching CLR property is treated as a choice group.
+                        // A ChoiceItems schema key with no matching CLR property is treated as a choice group.
                         // The same object is serialized again under that schema element.
                         // Single-choice mode is used unless the schema has more than one
                         // ChoiceItems group.
@@ -1849,7 +1851,8 @@ namespace Tool.Classes.Runtime
                 ret.AppendChild(retParent);
                 foreach (object oo in (Array)o)
                 {
-                    // Every entry is read without a null check.
+                    // Null entries are skipped and produce no element.
+                    if (oo == null) continue;
                     Type t = oo.GetType();
                     XmlDocumentFragment docfrag = ret.CreateDocumentFragment();
                     WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
@@ -2101,6 +2104,8 @@ namespace Tool.Classes.Runtime
             {
                 // deserialize each property the best way we can...
                 string pname = _dereferencedType.GetProperties()[i].Name;
+                // Indexers were skipped in the constructor, so they have no wrapper.
+                if (!_properties.ContainsKey(pname)) continue;
                 // test for the Specified companion
                 if (_booleanSpecifieds.Keys.Contains(pname))
                 {

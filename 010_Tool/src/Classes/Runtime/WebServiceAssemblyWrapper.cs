@@ -49,6 +49,7 @@ namespace Tool.Classes.Runtime
         string _cookies;
         CookieBehavior _cookieBehaviour;
         Dictionary<string, string> _customHttpHeaders = new Dictionary<string, string>();
+        Dictionary<string, string> _optionHttpHeaders;
         IWebServiceNamespaceResolver _namespaceResolver;
         X509Certificate2 _certificate;
         WCFTraceBehaviour _tracingBehaviour;
@@ -70,12 +71,11 @@ namespace Tool.Classes.Runtime
 
             SetCustomHttpHeaders(opts.InputHttpHeaders);
             SetCustomHttpHeaders(opts.GlobalInputHttpHeaders);
+            _optionHttpHeaders = new Dictionary<string, string>(_customHttpHeaders);
 
 
-            // Types are matched by short Name but stored by FullName, while the method lookup
-            // indexes by the short name; this succeeds only when the client type sits in no
-            // namespace. Two exported types sharing the short name make Add throw on the duplicate
-            // key.
+            // Types are matched by short Name and stored and looked up by FullName. Two exported
+            // types sharing the short name make Add throw on the duplicate key.
             Type[] exported = _webServiceAssembly.GetExportedTypes();
 
             foreach (Type thisType in exported)
@@ -85,7 +85,7 @@ namespace Tool.Classes.Runtime
                     _availableServices.Add(thisType.FullName, new WebServiceAssemblyServiceWrapper(thisType, opts, new Dictionary<string, XmlSchemaElement>()));
                     // Throws KeyNotFoundException if the operation name is not among the client's
                     // methods.
-                    _methodWrapper = _availableServices[_serviceClientName].Methods[_methodName];
+                    _methodWrapper = _availableServices[thisType.FullName].Methods[_methodName];
                     _methodWrapper.DumpMethodParams();
                     _methodWrapper.WebServiceAssembly = _webServiceAssembly;
                 }
@@ -248,15 +248,19 @@ namespace Tool.Classes.Runtime
         }
 
         /// <summary>
-        /// A new instance is always assigned to _tracingBehaviour, even when it was not added;
-        /// after the first call this field holds an instance that is not attached to the endpoint.
+        /// A new instance is assigned to _tracingBehaviour only when it was added; otherwise the
+        /// field keeps the instance already attached to the endpoint.
         /// </summary>
         private void SetWCFTracingBehaviour()
         {
-            _tracingBehaviour = new WCFTraceBehaviour();
-            if (!setCallerBehaviour(_tracingBehaviour))
+            WCFTraceBehaviour tracingBehaviour = new WCFTraceBehaviour();
+            if (!setCallerBehaviour(tracingBehaviour))
             {
                 WebServiceRuntimeTracer.Tracer.InfoTrace("WCF Trace Behaviour not set: Already set");
+            }
+            else
+            {
+                _tracingBehaviour = tracingBehaviour;
             }
         }
 
@@ -351,7 +355,7 @@ namespace Tool.Classes.Runtime
 
         /// <summary>
         /// Call after ConstructCaller: the cookie and tracing behaviours attach to the existing
-        /// caller, which must not be null. Headers are merged into the dictionary built so far,
+        /// caller, which must not be null. Headers are merged into a copy of the constructor headers,
         /// with request-level headers before global ones, and are then stripped from the XML before
         /// it is mapped to arguments.
         /// </summary>
@@ -361,6 +365,7 @@ namespace Tool.Classes.Runtime
             _cookies = cookies;
             _outputXml = string.Empty;
             _errorXml = string.Empty;
+            _customHttpHeaders = new Dictionary<string, string>(_optionHttpHeaders);
             _customHttpHeaders = GetCustomHttpHeaders(xmlCallData);
             _customHttpHeaders = GetGlobalCustomHttpHeaders(xmlCallData);
 
@@ -569,8 +574,8 @@ namespace Tool.Classes.Runtime
         }
         /// <summary>
         /// Adds to the shared dictionary and returns that same instance, so the assignments in
-        /// LoadCallData keep one dictionary that grows across calls. Existing keys are never
-        /// overwritten, which means headers from an earlier call win over new values.
+        /// LoadCallData keep one dictionary, reset to the constructor headers on each call. Existing
+        /// keys are never overwritten, which means constructor headers win over call data values.
         /// </summary>
         private Dictionary<string, string> GetCustomHttpHeaders(string xmlCallData)
         {
@@ -772,9 +777,9 @@ namespace Tool.Classes.Runtime
         {
             XmlDocument xmlCall = new XmlDocument();
             xmlCall.LoadXml(xml);
-            // FirstChild is used as the root, so an XML declaration or leading comment would be
-            // taken instead of the element.
-            XmlNode baseNode = xmlCall.FirstChild;
+            // DocumentElement is used as the root, so an XML declaration or leading comment is
+            // skipped.
+            XmlNode baseNode = xmlCall.DocumentElement;
             if (baseNode != null)
             {
                 return _methodWrapper.BuildObjectForMethodCall(baseNode);

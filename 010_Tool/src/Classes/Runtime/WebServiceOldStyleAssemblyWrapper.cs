@@ -42,6 +42,7 @@ namespace Tool.Classes.Runtime
         private Dictionary<string, WebServiceAssemblyPropertyInfoWrapper> _outputSoapHeaderPropertyWrappers = null;
         private string _cookies;
         private Dictionary<string, string> _customHttpHeaders = new Dictionary<string, string>();
+        private Dictionary<string, string> _optionHttpHeaders;
         private IWebServiceNamespaceResolver _namespaceResolver = null;
         private X509Certificate2 _certificate;
         private string _oauth2Header;
@@ -97,6 +98,7 @@ namespace Tool.Classes.Runtime
             // so a header set at both levels keeps its input value.
             SetCustomHttpHeaders(opts.InputHttpHeaders);
             SetCustomHttpHeaders(opts.GlobalInputHttpHeaders);
+            _optionHttpHeaders = new Dictionary<string, string>(_customHttpHeaders);
             foreach (Type definedType in _webServiceAssembly.GetExportedTypes())
             {
                 if (definedType.Name == serviceClientName)
@@ -130,12 +132,11 @@ namespace Tool.Classes.Runtime
                             }
                         }
                     }
-                    // The services dictionary is keyed by FullName, but the next line looks it up
-                    // by serviceClientName, so the lookup only succeeds when the type's full name
-                    // is the same as its simple name.
+                    // The services dictionary is keyed by FullName, and the next line looks it up
+                    // by that same name.
                     _availableServices.Add(definedType.FullName, new WebServiceAssemblyServiceWrapper(definedType, opts, _outputSoapHeaderPropertySchemas));
                     // Throws if the service wrapper has no method called _methodName.
-                    _methodWrapper = _availableServices[_serviceClientName].Methods[_methodName];
+                    _methodWrapper = _availableServices[definedType.FullName].Methods[_methodName];
                     _methodWrapper.WebServiceAssembly = _webServiceAssembly;
                     _methodWrapper.OutputXmlSchemaSet = _outputSchemaSet;
                     _methodWrapper.DumpMethodParams();
@@ -229,7 +230,7 @@ namespace Tool.Classes.Runtime
         {
             if (!string.IsNullOrEmpty(_cookies))
             {
-                // No whitespace is trimmed, so "a=1; b=2" gives the name " b".
+                // Names are trimmed, so "a=1; b=2" gives the name "b".
                 string[] cookieComponents = _cookies.Split(';');
                 string hostnameOfService = new Uri(((WebClientProtocol)_caller).Url).Host;
                 CookieContainer container = new CookieContainer();
@@ -238,7 +239,7 @@ namespace Tool.Classes.Runtime
                     string[] parts = thisCookieNameValuePair.Split('=');
                     if (parts.Length == 2)
                     {
-                        container.Add(new System.Net.Cookie(parts[0], parts[1], "/", hostnameOfService));
+                        container.Add(new System.Net.Cookie(parts[0].Trim(), parts[1], "/", hostnameOfService));
                     }
                 }
                 if (container.Count > 0)
@@ -327,10 +328,11 @@ namespace Tool.Classes.Runtime
             _errorXml = string.Empty;
             _cookies = cookies;
 
-            // Both helpers add straight into _customHttpHeaders and return that same dictionary,
-            // so the merge loops below find every key already present and add nothing.
+            // Both helpers return the headers found in this call's XML. They are merged into a
+            // copy of the constructor headers, so values from earlier calls are not kept.
             Dictionary<string, string> headers = GetCustomHttpHeaders(xmlCallData);
             var configHeaders = GetGlobalCustomHttpHeaders(xmlCallData);
+            _customHttpHeaders = new Dictionary<string, string>(_optionHttpHeaders);
             // The header nodes have to be removed before argument building so they are not treated
             // as method parameters.
             xmlCallData = RemoveCustomHttpHeadersNode(xmlCallData);
@@ -702,15 +704,15 @@ namespace Tool.Classes.Runtime
         }
 
         /// <summary>
-        /// Uses the document's first child as the parameters root, so an XML declaration or a
-        /// leading comment would be taken as that root.
+        /// Uses the document element as the parameters root, so an XML declaration or a leading
+        /// comment is skipped.
         /// </summary>
         private object[] BuildArgsForMethodCall(string xml)
         {
             object[] result;
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
-            XmlNode docNode = doc.FirstChild;
+            XmlNode docNode = doc.DocumentElement;
 
             if (docNode != null)
             {
@@ -733,7 +735,7 @@ namespace Tool.Classes.Runtime
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
-            XmlNode docNode = doc.FirstChild;
+            XmlNode docNode = doc.DocumentElement;
             if (docNode != null)
             {
                 Type callerType = _caller.GetType();
@@ -790,14 +792,14 @@ namespace Tool.Classes.Runtime
                 {
                     foreach (XmlNode thisHttpHeader in thisChild.ChildNodes)
                     {
-                        if (!_customHttpHeaders.ContainsKey(thisHttpHeader.Name))
+                        if (!headers.ContainsKey(thisHttpHeader.Name))
                         {
-                            _customHttpHeaders.Add(thisHttpHeader.Name, thisHttpHeader.InnerText);
+                            headers.Add(thisHttpHeader.Name, thisHttpHeader.InnerText);
                         }
                     }
                 }
             }
-            return _customHttpHeaders;
+            return headers;
         }
 
         private Dictionary<string, string> GetGlobalCustomHttpHeaders(string xmlCallData)
@@ -813,14 +815,14 @@ namespace Tool.Classes.Runtime
                 {
                     foreach (XmlNode thisHttpHeader in thisChild.ChildNodes)
                     {
-                        if (!_customHttpHeaders.ContainsKey(thisHttpHeader.LocalName))
+                        if (!headers.ContainsKey(thisHttpHeader.LocalName))
                         {
-                            _customHttpHeaders.Add(thisHttpHeader.LocalName, thisHttpHeader.InnerText);
+                            headers.Add(thisHttpHeader.LocalName, thisHttpHeader.InnerText);
                         }
                     }
                 }
             }
-            return _customHttpHeaders;
+            return headers;
         }
 
         /// <summary>

@@ -635,7 +635,7 @@ namespace Tool.Classes.Runtime
                 importer.AddServiceDescription(description, null, null);
                 // Only the first service of each description is read, and a later description with
                 // a service name overrides an earlier one.
-                if (description.Services[0].Name != null && description.Services[0].Name != string.Empty)
+                if (description.Services.Count > 0 && description.Services[0].Name != null && description.Services[0].Name != string.Empty)
                 {
                     this._serviceClientName = description.Services[0].Name;
                 }

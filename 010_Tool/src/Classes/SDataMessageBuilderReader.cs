@@ -65,6 +65,7 @@ namespace Tool.Classes
             Extension.Namespaces = x;
             Extension.Uri = GetNamepsaceUri(inputXml);
             Extension.XmlOutput = inputXml;
+            Extension.IfMatchValue = null;
             // Only DELETE carries the If-Match value; the header name is matched
             // case-insensitively and, if absent, FirstOrDefault yields a default pair, so
             // IfMatchValue becomes null.
@@ -265,8 +266,9 @@ namespace Tool.Classes
         }
 
         /// <summary>
-        /// Builds an absolute path from element names, e.g. root "order" with child "line" gives
-        /// "/order/line"; the loop stops at the document node, which has no parent.
+        /// Builds an absolute path from element local names and namespace URIs, e.g. root "order"
+        /// with child "line" gives "/*[local-name()='order' and namespace-uri()='']/*[...]"; the
+        /// loop stops at the document node, which has no parent.
         /// </summary>
         private string CreateXPathForElement(XmlNode xmlNode)
         {
@@ -275,7 +277,7 @@ namespace Tool.Classes
             var nodeList = new List<string>();
             while (xmlNode.ParentNode != null)
             {
-                nodeList.Add(xmlNode.Name);
+                nodeList.Add("*[local-name()='" + xmlNode.LocalName + "' and namespace-uri()='" + xmlNode.NamespaceURI + "']");
                 xmlNode = xmlNode.ParentNode;
             } 
             nodeList.Reverse();

@@ -73,7 +73,7 @@ namespace Tool.ConversionHelpers
 						// type.
 						return Type.GetType("System.Byte[]");
 					case "QName":
-						return Type.GetType("System.Xml.XmlQualifiedName");
+						return typeof(XmlQualifiedName);
 					default:
 						return Type.GetType("System.String");
 				}

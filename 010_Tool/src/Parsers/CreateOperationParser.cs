@@ -18,10 +18,10 @@ namespace Tool.Parsers
         {
             SchemaBuilder schemaBuilder = new SchemaBuilder();
             HttpOperation retVal = _lanrinex.CreateHttpOperation(_webService, _webService.GUID);
-            // UnhandledAttributes is null when the element has no extra attributes, and then this
-            // throws.
-            XmlAttribute pluralNameAttribute = resourceKindElement.UnhandledAttributes.FirstOrDefault(a1 => a1.LocalName == PLURAL_NAME_ATTR);
-            XmlAttribute pathAttribute = resourceKindElement.UnhandledAttributes.FirstOrDefault(a1 => a1.LocalName == PATH_ATTR);
+            // UnhandledAttributes is null when the element has no extra attributes, and then it is
+            // treated as empty.
+            XmlAttribute pluralNameAttribute = (resourceKindElement.UnhandledAttributes ?? new XmlAttribute[0]).FirstOrDefault(a1 => a1.LocalName == PLURAL_NAME_ATTR);
+            XmlAttribute pathAttribute = (resourceKindElement.UnhandledAttributes ?? new XmlAttribute[0]).FirstOrDefault(a1 => a1.LocalName == PATH_ATTR);
 
             retVal.Name = string.Format("Create{0}", resourceKindElement.Name);
             retVal.Request.UseWebServiceUrl = true;

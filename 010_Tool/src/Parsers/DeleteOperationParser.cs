@@ -16,8 +16,8 @@ namespace Tool.Parsers
         public override HttpOperation Parse(XmlSchemaElement resourceKindElement, XmlSchemaSet schemaSet)
         {
             HttpOperation retVal = _lanrinex.CreateHttpOperation(_webService, _webService.GUID);
-            XmlAttribute pluralNameAttribute = resourceKindElement.UnhandledAttributes.FirstOrDefault(a1 => a1.LocalName == PLURAL_NAME_ATTR);
-            XmlAttribute pathAttribute = resourceKindElement.UnhandledAttributes.FirstOrDefault(a1 => a1.LocalName == PATH_ATTR);
+            XmlAttribute pluralNameAttribute = (resourceKindElement.UnhandledAttributes ?? new XmlAttribute[0]).FirstOrDefault(a1 => a1.LocalName == PLURAL_NAME_ATTR);
+            XmlAttribute pathAttribute = (resourceKindElement.UnhandledAttributes ?? new XmlAttribute[0]).FirstOrDefault(a1 => a1.LocalName == PATH_ATTR);
 
             string pluralName = string.Empty;
             string path = string.Empty;

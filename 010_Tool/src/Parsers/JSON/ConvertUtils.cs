@@ -125,6 +125,9 @@ namespace Tool.Parsers.JSON
                     return int.Parse(value);
 
                 case XmlTypeCode.Byte:
+                    // The XML byte type is signed, -128 to 127.
+                    return sbyte.Parse(value);
+
                 case XmlTypeCode.UnsignedByte:
                     // byte.Parse accepts only 0 to 255.
                     return byte.Parse(value);

@@ -117,7 +117,7 @@ namespace Tool.Parsers
 		{
 			var sb = new StringBuilder();
 			sb.Append("[");
-			var mainNode = doc.FirstChild;
+			var mainNode = doc.DocumentElement;
 			var jsSerializer = new JsonSerializer();
 
 			foreach (XmlNode child in mainNode.ChildNodes)

@@ -31,9 +31,10 @@ namespace Tool.Parsers.ODATA
             httpOperation.Request.Type = HttpOperation.HttpOperationType.PUT;
 
             httpOperation.Request.UseWebServiceUrl = true;
-            // The key placeholder is not quoted by type, unlike the unlink path, so string keys
-            // arrive unquoted, e.g. "/Orders({OrderID})".
-            httpOperation.Request.ResourcePath = String.Format("/{0}({1})", entitySetName, "{" + paramEntityKey + "}");
+            // The key placeholder is quoted by type, like the unlink path, so string keys
+            // arrive quoted, e.g. "/Orders('{OrderID}')".
+            string keyQuote = XmlHelper.GetKeyPropertyType(entity, keyProperty) == "Edm.String" ? "'" : string.Empty;
+            httpOperation.Request.ResourcePath = String.Format("/{0}({1})", entitySetName, keyQuote + "{" + paramEntityKey + "}" + keyQuote);
 
             httpOperation.Request.InputSchema = XmlHelper.BuildSchemaForEntity(entity, xmlDocument);
 

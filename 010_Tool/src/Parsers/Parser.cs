@@ -134,7 +134,7 @@ namespace Tool.Parsers
 					var wsdlParser = (WSDLParser)this;
 					var originalUrl = new Uri(wsdlParser.WSDLUrl);
 					var builder = new UriBuilder(wsdlParser.WSDLUrl);
-					var completedUri = originalUrl.AbsoluteUri.Remove(originalUrl.AbsoluteUri.Length - originalUrl.Segments.Last().Length) + url;
+					var completedUri = originalUrl.GetLeftPart(UriPartial.Path).Remove(originalUrl.GetLeftPart(UriPartial.Path).Length - originalUrl.Segments.Last().Length) + url;
 
 					// We will try this with the same request but with the new url.
 					request = (HttpWebRequest)WebRequest.Create(completedUri);

@@ -104,7 +104,7 @@ namespace Tool.Parsers
             {
                 // A remote URL lacking the "$schema" suffix gets it appended, case-insensitively
                 // checked, so both forms fetch the schema document.
-                if (!_servicePath.ToLower().EndsWith(SDATA_POSTFIX))
+                if (!_servicePath.ToLower().TrimEnd('/').EndsWith(SDATA_POSTFIX))
                 {
                     schema = GetSchemaFromUrl(_servicePath + SDATA_POSTFIX);
                 }
@@ -304,7 +304,7 @@ namespace Tool.Parsers
                 XmlSchemaElement element = item.Value as XmlSchemaElement;
                 if (element != null)
                 {
-                    XmlAttribute roleAttribute = element.UnhandledAttributes.FirstOrDefault(a => a.LocalName == ROLE_ATTR);
+                    XmlAttribute roleAttribute = element.UnhandledAttributes == null ? null : element.UnhandledAttributes.FirstOrDefault(a => a.LocalName == ROLE_ATTR);
                     if (roleAttribute != null && roleAttribute.Value == role)
                     {
                         result.Add(element);

@@ -264,9 +264,9 @@ namespace Tool.Parsers
                     IsNillable = currentElement.IsNillable
                 };
 
-                // Anonymous complex types all share an empty SchemaTypeName, so the second nested
-                // anonymous complex element on one path is also treated as circular.
-                if (parsedTypes.Contains(currentElement.SchemaTypeName))
+                // Anonymous complex types all share an empty SchemaTypeName, so they are never
+                // treated as circular.
+                if (!currentElement.SchemaTypeName.IsEmpty && parsedTypes.Contains(currentElement.SchemaTypeName))
                 {
                     // This cast assumes the parent is a group, which is the case for any element
                     // below the root, because the root arrives with an XmlSchemaElement parent.
@@ -386,9 +386,12 @@ namespace Tool.Parsers
                                 {
                                     XmlSchemaComplexType elementComplexType = new XmlSchemaComplexType();
 
-                                    // The built complex type is never attached to ParentElement,
-                                    // so this branch adds nothing to the output.
+                                    // The built complex type is attached to ParentElement through
+                                    // builtElement.
+                                    parsedTypes.Add(currentElement.SchemaTypeName);
                                     TraverseParticle((referredElementType as XmlSchemaComplexType).Particle, elementComplexType, parsedTypes, addAttrbiutes, currentLevel++);
+                                    builtElement.SchemaType = elementComplexType;
+                                    (ParentElement as XmlSchemaGroupBase).Items.Add(builtElement);
                                 }
                                 else if (referredElementType is XmlSchemaSimpleType)
                                 {
@@ -404,24 +407,41 @@ namespace Tool.Parsers
                 }
                 else
                 {
-                    // The reference is looked up among global types even though RefName names an
-                    // element, so a plain element reference usually finds nothing and is dropped.
-                    XmlSchemaType referredElementType = _schemaSet.GlobalTypes[currentElement.RefName] as XmlSchemaType;
+                    // The reference is resolved through the global element that RefName names.
+                    XmlSchemaElement referredElement = _schemaSet.GlobalElements[currentElement.RefName] as XmlSchemaElement;
+                    XmlSchemaType referredElementType = referredElement == null ? null : referredElement.ElementSchemaType;
+                    builtElement.Name = currentElement.RefName.Name;
                     if (referredElementType != null)
                     {
                         if (referredElementType is XmlSchemaComplexType)
                         {
-                            XmlSchemaComplexType elementComplexType = new XmlSchemaComplexType();
-                            // As above, the built type is discarded, so referenced complex
-                            // elements produce no output.
-                            TraverseParticle((referredElementType as XmlSchemaComplexType).Particle, elementComplexType, parsedTypes, addAttrbiutes, currentLevel ++);
+                            if (parsedTypes.Contains(currentElement.RefName))
+                            {
+                                HandleCircularReference(builtElement);
+                            }
+                            else
+                            {
+                                parsedTypes.Add(currentElement.RefName);
+                                XmlSchemaComplexType elementComplexType = new XmlSchemaComplexType();
+                                // As above, the built type is attached to ParentElement through
+                                // builtElement.
+                                TraverseParticle((referredElementType as XmlSchemaComplexType).Particle, elementComplexType, parsedTypes, addAttrbiutes, currentLevel ++);
+                                builtElement.SchemaType = elementComplexType;
+                            }
+                            (ParentElement as XmlSchemaGroupBase).Items.Add(builtElement);
                         }
                         else if (referredElementType is XmlSchemaSimpleType)
                         {
-                            XmlSchemaSimpleType builtSimpleElement = new XmlSchemaSimpleType();
-                            builtSimpleElement.Name = referredElementType.Name;
-                            builtSimpleElement.Content = (referredElementType as XmlSchemaSimpleType).Content;
-                            builtElement.SchemaType = builtSimpleElement;
+                            if (referredElementType.QualifiedName.Namespace == DEFAULT_NAMESPACE)
+                            {
+                                builtElement.SchemaTypeName = referredElementType.QualifiedName;
+                            }
+                            else
+                            {
+                                XmlSchemaSimpleType builtSimpleElement = new XmlSchemaSimpleType();
+                                builtSimpleElement.Content = (referredElementType as XmlSchemaSimpleType).Content;
+                                builtElement.SchemaType = builtSimpleElement;
+                            }
                             (ParentElement as XmlSchemaGroupBase).Items.Add(builtElement);
                         }
                     }

@@ -88,7 +88,7 @@ namespace Tool.Parsers
                     {
                         xmlSchemas.Add(XmlSchema.Read(new StringReader(data), null));
 
-                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, path, local, alreadyImportedSchemaLocations);
+                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, ResolveLocation(importedwsdlpath, path), local, alreadyImportedSchemaLocations);
 
                         if (importedSchemas.Count > 0)
                         {
@@ -121,7 +121,7 @@ namespace Tool.Parsers
                         schemas.Add(schema);
                         xmlSchemas.Add(schema);
 
-                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, path, local, alreadyImportedSchemaLocations);
+                        List<XmlSchema> importedSchemas = GetImportedSchemas(data, ResolveLocation(importedwsdlpath, path), local, alreadyImportedSchemaLocations);
 
                         if (importedSchemas.Count > 0)
                         {
@@ -364,7 +364,7 @@ namespace Tool.Parsers
             catch (UriFormatException)
             {
                 uri = new Uri(urimainwsdl);                
-                request = WebRequest.Create(uri.AbsoluteUri.Remove(uri.AbsoluteUri.Length - uri.Segments.Last().Length) + path) as HttpWebRequest;                
+                request = WebRequest.Create(new Uri(uri, path)) as HttpWebRequest;                
             }
 
             if (request != null)
@@ -403,6 +403,15 @@ namespace Tool.Parsers
         private string ToFullPath(string location, string path)
         {
             return Path.Combine(Path.GetDirectoryName(path), location);
+        }
+
+        private string ResolveLocation(string location, string path)
+        {
+            if (IsUri(location))
+                return location;
+            if (IsUri(path))
+                return new Uri(new Uri(path), location).AbsoluteUri;
+            return ToFullPath(location, path);
         }
 
         private bool IsLocal(string location)
@@ -490,7 +499,7 @@ namespace Tool.Parsers
                             var xmlSchema = XmlSchema.Read(new StringReader(data), null);
                             xmlSchemas.Add(xmlSchema);
                             alreadyVisitedLocations.Add(location);
-                            xmlSchemas.AddRange(GetIncludesFromSchema(xmlSchema, path, alreadyVisitedLocations));
+                            xmlSchemas.AddRange(GetIncludesFromSchema(xmlSchema, ResolveLocation(location, path), alreadyVisitedLocations));
                         }
                     }
                 }

@@ -21,8 +21,8 @@ namespace dratedor6
             using (var buffer = oldMessage.CreateBufferedCopy(Int32.MaxValue))
             using (var source = buffer.CreateMessage())
             using (var sourceReader = source.GetReaderAtBodyContents())
-            using (var bodyStream = new MemoryStream())
             {
+                var bodyStream = new MemoryStream();
                 // The writer must be disposed before rewinding, or its buffered output may not yet
                 // be in the stream.
                 using (var targetWriter = XmlWriter.Create(bodyStream))
@@ -61,6 +61,8 @@ namespace dratedor6
                     subtreeDoc.FirstChild.WriteTo(targetWriter);
 
                 //move to the next element
+                subTreeReader.Close();
+                sourceReader.Read();
                 while (sourceReader.NodeType != XmlNodeType.Element && sourceReader.Read()) ;
             }
 

@@ -254,6 +254,7 @@ namespace Tool.Classes.Runtime
             {
                 _thisWsHttpBinding.MaxReceivedMessageSize = currentMaxMessageSize;
                 _thisWsHttpBinding.MaxBufferPoolSize = currentMaxMessageSize;
+                _thisWsHttpBinding.ReaderQuotas.MaxArrayLength = currentMaxMessageSize;
                 _thisWsHttpBinding.ReaderQuotas.MaxBytesPerRead = currentMaxMessageSize;
                 _thisWsHttpBinding.ReaderQuotas.MaxDepth = currentMaxMessageSize;
                 _thisWsHttpBinding.ReaderQuotas.MaxNameTableCharCount = currentMaxMessageSize;
@@ -283,6 +284,12 @@ namespace Tool.Classes.Runtime
                     {
                         flag = true;
                         (element as MtomMessageEncodingBindingElement).MaxBufferSize = currentMaxMessageSize;
+                        var mtomObj = (element as MtomMessageEncodingBindingElement);
+                        mtomObj.ReaderQuotas.MaxArrayLength = currentMaxMessageSize;
+                        mtomObj.ReaderQuotas.MaxBytesPerRead = currentMaxMessageSize;
+                        mtomObj.ReaderQuotas.MaxDepth = currentMaxMessageSize;
+                        mtomObj.ReaderQuotas.MaxNameTableCharCount = currentMaxMessageSize;
+                        mtomObj.ReaderQuotas.MaxStringContentLength = currentMaxMessageSize;
                     }
                     else if (element is TextMessageEncodingBindingElement)
                     {
@@ -333,7 +340,7 @@ namespace Tool.Classes.Runtime
                         element3 = new HttpTransportBindingElement();
                     }
                     element3.MaxReceivedMessageSize = currentMaxMessageSize;
-                    element3.MaxReceivedMessageSize = currentMaxMessageSize;
+                    element3.MaxBufferSize = currentMaxMessageSize;
                     element3.MaxBufferPoolSize = currentMaxMessageSize;
                     _thisCustomBinding.Elements.Add(element3);
                 }

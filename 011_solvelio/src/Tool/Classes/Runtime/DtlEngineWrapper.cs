@@ -33,6 +33,7 @@ namespace Tool.Classes.Runtime
         /// the wrapper that most recently produced TransformedXml, not necessarily this one.
         /// </summary>
         private static DtlEngineWrapper _currentTransformationWrapper;
+        private static readonly object _transformationLock = new object();
 
         public void SetConnectionsManager(IDatabaseConnectionsManager connectionsManager)
         {
@@ -123,9 +124,9 @@ namespace Tool.Classes.Runtime
         {
             get
             {
-                // Locking on the engine serialises output, and it also sets the static wrapper
+                // Locking on a shared lock serialises output across all wrappers, and it also sets the static wrapper
                 // used by property callbacks during serialisation.
-                lock (_dtlEngine)
+                lock (_transformationLock)
                 {
                     _currentTransformationWrapper = this;
                     var sb = new System.Text.StringBuilder();

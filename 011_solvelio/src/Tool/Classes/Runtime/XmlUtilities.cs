@@ -89,7 +89,7 @@ namespace Tool.Classes.Runtime
 							XmlSchemaElement schemaItemElement = item as XmlSchemaElement;
 							if (schemaItemElement.Name == node.FirstChild.LocalName)
 							{
-								if (schemaItemElement.SchemaType.Annotation != null)
+								if (schemaItemElement.SchemaType != null && schemaItemElement.SchemaType.Annotation != null)
 								{
 									XmlSchemaAnnotation schemaTypeAnnotations = schemaItemElement.SchemaType.Annotation;
 									if (schemaTypeAnnotations != null && schemaTypeAnnotations.Items.Count > 0)

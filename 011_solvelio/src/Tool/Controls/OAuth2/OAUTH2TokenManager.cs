@@ -105,8 +105,8 @@ namespace Tool.Controls.OAuth2
                      + "}");
             
             // resource exists, but is empty
-            string currentToken = GetVariableValues(o)[1];
-            // Keeps the existing flag (second part) and replaces only the token part.
+            string currentToken = GetGlobalValue(accessTokenVariable);
+            // Records the current global token as the flag (second part) and replaces the token part.
             SetValue(o, string.Concat(accessToken,
                 _variableSeparator, currentToken));
 
@@ -116,7 +116,7 @@ namespace Tool.Controls.OAuth2
                       + "}");
 
             // resource exists, but is empty
-            currentToken = GetVariableValues(o)[1];
+            currentToken = GetGlobalValue(refreshTokenVariable);
             // A blank refresh token leaves the run variable as it was, since a refresh response
             // may omit it.
             if (!string.IsNullOrWhiteSpace(refreshToken))

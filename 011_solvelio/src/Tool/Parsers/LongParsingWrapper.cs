@@ -351,10 +351,11 @@ namespace Tool.Parsers
 
 			    // The dialog starts with the latest status set before it was created.
 			    _processingForm.InitialStatus = _lastStatus;
-                while (_suspended)
-                {
-                    Thread.Sleep(200);
-                }
+            }
+
+            while (_suspended && !_closed)
+            {
+                Thread.Sleep(200);
             }
 
             // ShowDialog returns when the form is hidden by suspend, and the loop shows it again

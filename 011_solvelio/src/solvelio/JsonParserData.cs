@@ -11,12 +11,12 @@ namespace solvelio
         public XmlSchemaSet XmlSchemaSet 
         { 
             get { return _schemaSet; } 
-            // Assigning null makes RemoveDefaultNamespace return null, so Compile then throws. Any
+            // Assigning null clears the stored set. Any
             // other set is copied into a new set and compiled.
             set 
             { 
                 var resultSet = RemoveDefaultNamespace(value);
-                resultSet.Compile();
+                resultSet?.Compile();
                 _schemaSet = resultSet; 
             } 
         }

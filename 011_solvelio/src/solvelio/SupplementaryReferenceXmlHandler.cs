@@ -64,9 +64,9 @@ namespace solvelio
 
         private XElement GetSupplementaryReferenceElement()
         {
-            // Parses _xml on every call and matches the element by local name only, so a
-            // SupplementaryReference in any namespace is found.
-            return XDocument.Parse(_xml).Descendants()
+            // Parses _xml, or the outer xml of the node, on every call and matches the element by
+            // local name only, so a SupplementaryReference in any namespace is found.
+            return XDocument.Parse(_xml ?? _xmlNode?.OuterXml).Descendants()
                       .Where(d => d.Name.LocalName == SupplementaryRef).FirstOrDefault();
         }
 

@@ -96,7 +96,7 @@ namespace Lanrinex {
     }
     
     protected virtual void OnTextSax(XmlReader reader) {
-      reader.Read();
+      // Text content is ignored by default; the reading loop moves past it.
     }
     
     protected virtual bool OnEndElementSax(string name, XmlReader reader) {
@@ -239,7 +239,7 @@ namespace Lanrinex {
         // then reads itself from the stream in place of being replaced.
         MethodInfo setter =  p.GetGetMethod();
         if (setter == null){
-          setter =  p.DeclaringType.GetMethod("set_" + p.Name, BindingFlags.Instance|BindingFlags.Public|BindingFlags.Static|BindingFlags.NonPublic);
+          setter =  p.DeclaringType.GetMethod("get_" + p.Name, BindingFlags.Instance|BindingFlags.Public|BindingFlags.Static|BindingFlags.NonPublic);
         }
         if (setter == null) {
           throw new ApplicationException(String.Format("Cannot get setter for '{0}'", p.Name));

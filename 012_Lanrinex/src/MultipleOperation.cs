@@ -82,6 +82,7 @@ namespace Lanrinex {
     }
   }
   private Type _selfType = MethodBase.GetCurrentMethod().DeclaringType;
+  private MultipleOperation _copyTarget;
   
     internal MultipleOperation(){
     }
@@ -141,6 +142,7 @@ namespace Lanrinex {
       copiedOperation.Available = Available;
       copiedOperation.BatchUrl = BatchUrl;
       copiedOperation.Description = Description;
+      _copyTarget = copiedOperation;
       copiedOperation.DesignRoot.Sequence.AddRange(CopyDesignRootSequence());
       copiedOperation.ErrorData.DataStructureXML = ErrorData.DataStructureXML;
       copiedOperation.ErrorData.IsStandardErrorDataOutputOverriden = ErrorData.IsStandardErrorDataOutputOverriden;
@@ -193,7 +195,7 @@ namespace Lanrinex {
     /// </summary>
     private Collection<LanrinexObject> CopyDesignRootSequence() {
       Collection<LanrinexObject> lanrinexObjectCollection = null;
-      Project.CreateCollection(out lanrinexObjectCollection, new Type[] { typeof(BatchDesign), typeof(ChangeSetDesign), typeof(OperationDesign)}, this.GUID );
+      Project.CreateCollection(out lanrinexObjectCollection, new Type[] { typeof(BatchDesign), typeof(ChangeSetDesign), typeof(OperationDesign)}, _copyTarget.GUID );
       if( lanrinexObjectCollection != null ) {
         // there can only be batch, change set and operation design of any length and in any order.
         foreach(LanrinexObject o in this.DesignRoot.Sequence) {
@@ -206,7 +208,7 @@ namespace Lanrinex {
               OperationDesign operationDesign2 = oChildren as OperationDesign;
               if( changeSetDesign != null ) {
                 // Batch and change-set copies are parented to the new collection's GUID, but
-                // copied operation designs take this operation's GUID.
+                // copied operation designs take the copied operation's GUID.
                 ChangeSetDesign copiedChangeSetDesign = Project.CreateChangeSetDesign( lanrinexObjectCollection.GUID );
                 foreach(LanrinexObject oChildOperation in changeSetDesign.Sequence) {
                   OperationDesign operationDesign3 = oChildOperation as OperationDesign;
@@ -233,7 +235,7 @@ namespace Lanrinex {
     
     // Copy the operation design.
     private OperationDesign CopyOperationDesign(OperationDesign changeSetOperationDesign) {
-        OperationDesign copiedOperationDesign = Project.CreateOperationDesign(this.GUID);
+        OperationDesign copiedOperationDesign = Project.CreateOperationDesign(_copyTarget.GUID);
         copiedOperationDesign.AlternativeOutputSchemaRootNodeName = changeSetOperationDesign.AlternativeOutputSchemaRootNodeName;
         copiedOperationDesign.DocumentSource = changeSetOperationDesign.DocumentSource;
         copiedOperationDesign.DocumentSourceMode = changeSetOperationDesign.DocumentSourceMode;

@@ -163,8 +163,8 @@ namespace Lanrinex
             {
                 // Each query parameter is rebuilt field by field through the project factory, so
                 // the copy never holds the source's parameter objects. The new parameter is
-                // created with this operation's GUID, not the copy's.
-                SimpleParameter newHttpQueryParam = Project.CreateSimpleParameter(this.GUID);
+                // created with the GUID of the copy's request settings.
+                SimpleParameter newHttpQueryParam = Project.CreateSimpleParameter(newOp.Request.GUID);
                 newHttpQueryParam.Name = httpQueryParam.Name;
                 newHttpQueryParam.Value = httpQueryParam.Value;
                 newHttpQueryParam.FriendlyNameParameter = httpQueryParam.FriendlyNameParameter;
@@ -175,8 +175,8 @@ namespace Lanrinex
             foreach (var inputHttpHeader in this.Request.InputHttpHeaders)
             {
                 // Input headers are rebuilt the same way as query parameters, copying Name, Value
-                // and AllowMapping, with this operation's GUID passed to the factory.
-                Header newInputHttpHeader = Project.CreateHeader(this.GUID);
+                // and AllowMapping, with the copy's request settings GUID passed to the factory.
+                Header newInputHttpHeader = Project.CreateHeader(newOp.Request.GUID);
                 newInputHttpHeader.Name = inputHttpHeader.Name;
                 newInputHttpHeader.Value = inputHttpHeader.Value;
                 newInputHttpHeader.AllowMapping = inputHttpHeader.AllowMapping;
@@ -186,7 +186,7 @@ namespace Lanrinex
             {
                 // Input parameters are rebuilt with Name, Value, FriendlyNameParameter,
                 // Description and Optional. No other Parameter fields are carried over.
-                Parameter newInputParam = Project.CreateParameter(this.GUID);
+                Parameter newInputParam = Project.CreateParameter(newOp.Request.GUID);
                 newInputParam.Name = inputParam.Name;
                 newInputParam.Value = inputParam.Value;
                 newInputParam.FriendlyNameParameter = inputParam.FriendlyNameParameter;
@@ -942,14 +942,18 @@ namespace Lanrinex
                     {
                         string objectRef = value;
                         // An empty reference clears the document source. Any other value must
-                        // parse as a GUID and is resolved at once, not deferred.
+                        // parse as a GUID and is resolved deferred, like the operation reference.
                         if (String.IsNullOrEmpty(objectRef))
                         {
                             DocumentSource = null;
                         }
                         else
                         {
-                            DocumentSource = Project.GetRefObject(new Guid(objectRef));
+                            Project.AddDeferrableTask(delegate()
+                            {
+                                DocumentSource = Project.GetRefObject(new Guid(objectRef));
+                                return DocumentSource;
+                            });
                         }
                         break;
                     }

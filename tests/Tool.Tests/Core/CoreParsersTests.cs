@@ -162,6 +162,18 @@ namespace Tool.Tests.Core
         }
 
         [Fact]
+        public void OData_key_paths_quote_a_string_key_only()
+        {
+            HttpWebService webService;
+            Dictionary<string, HttpOperation> operations = ParseOData(out webService);
+
+            Assert.Equal("/Orders('{OrderCode}')", operations["UpdateOrder"].Request.ResourcePath);
+            Assert.Equal("/Orders('{OrderCode}')", operations["GetOrderByCode"].Request.ResourcePath);
+            Assert.Equal("/Orders('{OrderCode}')", operations["DeleteOrder"].Request.ResourcePath);
+            Assert.Equal("/Customers({CustomerCustomerID})", operations["UpdateCustomer"].Request.ResourcePath);
+        }
+
+        [Fact]
         public void SData_schema_is_parsed_into_its_operations()
         {
             Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();

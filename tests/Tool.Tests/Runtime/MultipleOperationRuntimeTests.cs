@@ -91,6 +91,33 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        [Fact]
+        public void ODataBatchThatGetsNoReplyGivesItsChangesetACommunicationError()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                HttpWebService service;
+                global::Lanrinex.Lanrinex project = Shop(store, WebServiceType.ODATA, out service);
+                MultipleOperation multiple = project.CreateMultipleOperation(project.GUID);
+                multiple.Name = "CreateCustomers";
+                BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
+                ChangeSetDesign changeset = project.CreateChangeSetDesign(batch.GUID);
+                changeset.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateCustomer")));
+                batch.Sequence.Add(changeset);
+                multiple.DesignRoot.Sequence.Add(batch);
+                string record = "<InputData><InputSchema><Customer><Properties><Name>Ann</Name><City>Oslo</City></Properties></Customer></InputSchema></InputData>";
+                AddStep(store, project, multiple, RuntimeTestStore.SchemaOf(record));
+                store.Services.Stop();
+
+                string printed;
+                int exitCode = store.Run("multi", store.Input("one", "<Customers>" + record + "</Customers>"), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(printed.Contains("FailCount: 1"), printed);
+                Assert.Contains("<ErrorInformation><HTTPCode>CommunicationError</HTTPCode>", printed.Substring(printed.IndexOf("ErrorXML:")));
+            }
+        }
+
         /// <summary>A configuration of the local OData or SData service, read from its metadata or schema as the wizard does.</summary>
         private static global::Lanrinex.Lanrinex Shop(RuntimeTestStore store, WebServiceType type, out HttpWebService service)
         {

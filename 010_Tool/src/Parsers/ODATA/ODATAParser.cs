@@ -68,8 +68,8 @@ namespace Tool.Parsers.ODATA
                 }
                 catch (XmlException)
                 {
-                    // On malformed XML the document is set to null and the exception is swallowed,
-                    // so later XPath calls in Parse run against a null document.
+                    // On malformed XML the document is set to null and the exception is swallowed;
+                    // Parse then stops with no operations.
                     _xml = null;
                 }
             }
@@ -92,6 +92,10 @@ namespace Tool.Parsers.ODATA
             catch (ArgumentNullException)
             {
                 // Missing metadata is not an error to callers: Operations simply stays empty.
+                return;
+            }
+            if (_xml == null)
+            {
                 return;
             }
 

@@ -232,12 +232,13 @@ namespace Tool.Classes.Runtime.Extensions
         {
             XPathNavigator navigator = source.CreateNavigator();
 
-            // The result of the private Load is ignored, so this overload always returns true.
-            this.Load(navigator);
+            // The Loaded event fires and true is returned only when the source was an entry.
+            bool loaded = this.Load(navigator);
 
-            this.OnExtensionLoaded(new SyndicationExtensionLoadedEventArgs(source, this));
+            if (loaded)
+                this.OnExtensionLoaded(new SyndicationExtensionLoadedEventArgs(source, this));
 
-            return true;
+            return loaded;
         }
 
         /// <summary>
@@ -272,9 +273,9 @@ namespace Tool.Classes.Runtime.Extensions
             document.LoadXml(navigator.OuterXml);
 
             // Repeats the check made in ODataPayload.Load, so a non-entry element skips creation
-            // of the namespace manager and the payload.
+            // of the namespace manager and the payload, and reports that nothing was loaded.
             if (document.DocumentElement.LocalName.ToLower() != "entry")
-                return true;
+                return false;
 
             var rowData = new ODataPayload();
             rowData.Load(navigator, this.CreateNamespaceManager(navigator));

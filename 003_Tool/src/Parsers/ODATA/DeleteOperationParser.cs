@@ -24,9 +24,9 @@ namespace Tool.Parsers.ODATA
             httpOperation.Name = String.Format("Delete{0}", entityName);
             httpOperation.Request.Type = HttpOperation.HttpOperationType.DELETE;
             httpOperation.Request.UseWebServiceUrl = true;
-            // The key goes in unquoted, which fits numeric keys. LinkOperationParser quotes
-            // non-integer keys.
-            httpOperation.Request.ResourcePath = "/" + entitySet + "({" + inputParameterName + "})";
+            // A string key is quoted, as in the update path.
+            string keyQuote = XmlHelper.GetKeyPropertyType(entity, keyProperty) == "Edm.String" ? "'" : string.Empty;
+            httpOperation.Request.ResourcePath = "/" + entitySet + "(" + keyQuote + "{" + inputParameterName + "}" + keyQuote + ")";
             httpOperation.AddInputParameter(inputParameterName, String.Empty);
             return httpOperation;
         }

@@ -26,7 +26,9 @@ namespace Tool.Parsers.ODATA
                 httpOperation.Name = String.Format("Get{0}By{1}", entityName, keyProperty);
                 httpOperation.Request.Type = HttpOperation.HttpOperationType.GET;
                 httpOperation.Request.UseWebServiceUrl = true;
-                httpOperation.Request.ResourcePath = "/" + entitySet + "({" + inputParameterName + "})";
+                // A string key is quoted, e.g. "/Orders('{OrderOrderID}')".
+                string keyQuote = XmlHelper.GetKeyPropertyType(entity, keyProperty) == "Edm.String" ? "'" : string.Empty;
+                httpOperation.Request.ResourcePath = "/" + entitySet + "(" + keyQuote + "{" + inputParameterName + "}" + keyQuote + ")";
                 httpOperation.Response.OutputSchema = XmlHelper.BuildSchemaForEntity(entity, xmlDocument);
                 httpOperation.Response.IsDataExposed = true;
                 httpOperation.AddInputParameter(inputParameterName, String.Empty);

@@ -102,6 +102,29 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>A step behind basic authentication signs in with a password that holds a brace.</summary>
+        [Fact]
+        public void StepSignsInWithAPasswordHoldingABrace()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError).ParentWebService;
+                store.Services.Auth.Password = "pass{word";
+                service.OverrideWebServiceUrl = true;
+                service.OverriddenWebServiceUrl.Value = store.Services.BaseUrl + "secure/soap/customers";
+                service.AuthMode = WsdlWebService.WsdlAuthModeEnum.BasicDigest;
+                service.BasicDigestAuthMode = BasicDigestAuthenticationMode.Basic;
+                service.Authentication.Username.Value = store.Services.Auth.UserName;
+                service.Authentication.Password.Value = store.Services.Auth.Password;
+                store.Save(service.Project);
+                string printed;
+                int exitCode = store.Run("add", store.Input("one", Customers("Ann")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Equal("Ann", store.Services.Store.Customers().Single().Name);
+            }
+        }
+
         /// <summary>A step on the second port of a WSDL with two ports calls that port's address.</summary>
         [Fact]
         public void StepOnTheSecondEndpointCallsIt()

@@ -44,5 +44,15 @@ namespace Tool.Tests.Solvelio
             Assert.Null(core.CreateJSONParser());
             Assert.Equal(2, core.GetRequiredDtlEngineVersion());
         }
+
+        /// <summary>A call result of several top-level nodes goes into the output document whole.</summary>
+        [Fact]
+        public void OutputDocumentKeepsEveryNodeOfAnAppendedResult()
+        {
+            string folder = Path.GetDirectoryName(new Uri(typeof(VersionedCore).Assembly.CodeBase).LocalPath);
+            var output = new VersionedCore(folder, "110").CreateWebServiceOutputXmlDocument("WebService");
+            output.Append("<!-- first call --><Result>1</Result><Result>2</Result>");
+            Assert.Contains("2</Result>", output.XmlString);
+        }
     }
 }

@@ -190,5 +190,36 @@ namespace Tool.Tests.StepEditor
             Assert.True(complete.IsValid);
             Assert.False(complete.IsWarning);
         }
+
+        /// <summary>Saved, then saved again on another operation, the step keeps that operation's error schema.</summary>
+        [Fact]
+        public void SavingOnAnotherOperationSavesItsErrorSchema()
+        {
+            HttpOperation listInvoices = _project.CreateHttpOperation(_listOrders.ParentWebService, _listOrders.ParentWebService.GUID);
+            listInvoices.Name = "ListInvoices";
+            listInvoices.Request.Type = HttpOperation.HttpOperationType.GET;
+            _listOrders.ParentWebService.Operations.Add(listInvoices);
+            Assert.True(ConfigurationCollection.SaveLanrinexToStoreOrErrorMessage(_project));
+            var state = new StepConfigurationData();
+            state.DtlConfiguration = new Dtl.Config.Ui.Controls.DtlControl();
+            var lang = new LanguageProvider();
+            var controller = new Classes.Controller(state, lang, null);
+            controller.Load(new StepConfiguration(_step, lang), LoadGlobal(), new Mappables(_customers));
+            controller.Name = "Orders per customer";
+            controller.ConfigurationName = "Shop";
+            controller.SetOperationID(_listOrders.GUID, true);
+            controller.SetInputData(_customers, true);
+            controller.Save();
+
+            controller.SetOperationID(listInvoices.GUID, true);
+            controller.Save();
+
+            var schema = new System.Text.StringBuilder();
+            foreach (System.Xml.Schema.XmlSchema saved in new StepConfiguration(_step, lang).ErrorSchemaSet.Schemas())
+            {
+                saved.Write(new System.IO.StringWriter(schema));
+            }
+            Assert.Contains("\"ListInvoices\"", schema.ToString());
+        }
     }
 }

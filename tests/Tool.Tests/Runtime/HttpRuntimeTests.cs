@@ -90,6 +90,75 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>A header Connection: close set on the operation goes with the call, which gets its answer.</summary>
+        [Fact]
+        public void ConnectionCloseHeaderIsSentWithTheCall()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                string input = Calls("GetCustomers", "");
+                HttpWebService service = store.AddHttpConfiguration("Rest", new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json",
+                    OutputSample = "{\"Customers\":[{\"Id\":1,\"Name\":\"Ann\",\"City\":\"Oslo\"}]}"
+                });
+                var operation = (HttpOperation)service.Operations.Single();
+                Header connection = service.Project.CreateHeader(operation.Request.GUID);
+                connection.Name = "Connection";
+                connection.Value = "close";
+                operation.Request.InputHttpHeaders.Add(connection);
+                store.Save(service.Project);
+                store.AddStep("step", "Rest", operation, "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+                var sent = new System.Collections.Generic.List<string>();
+                store.Services.Served += call => sent.Add(call.Header("Connection"));
+
+                string printed;
+                int exitCode = store.Run("step", store.Input("calls", input), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+                Assert.Equal("close", sent.Single(), true);
+                Assert.Contains("<Name>Ann</Name>", printed);
+            }
+        }
+
+        /// <summary>An OAuth 1.0 call signed with PLAINTEXT (two-legged, no token) is accepted and gets its answer.</summary>
+        [Fact]
+        public void OAuth1PlaintextSignedCallIsAccepted()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                store.Services.Store.AddCustomer("Ann", "Oslo");
+                string input = Calls("GetCustomers", "");
+                HttpWebService service = store.AddHttpConfiguration("Rest", new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "GetCustomers",
+                    Method = HttpOperation.HttpOperationType.GET,
+                    ResourcePath = "customers.json",
+                    OutputSample = "{\"Customers\":[{\"Id\":1,\"Name\":\"Ann\",\"City\":\"Oslo\"}]}"
+                });
+                service.Url.Value = store.Services.BaseUrl + "oauth1/signed/rest/";
+                service.AuthMode = HttpWebService.HttpAuthModeEnum.OpenAuth;
+                service.Authentication.ConsumerKey.Value = store.Services.Auth.ConsumerKey;
+                service.Authentication.SharedSecret.Value = store.Services.Auth.ConsumerSecret;
+                service.Authentication.SignatureMethod.Value = "PLAINTEXT";
+                store.Save(service.Project);
+                store.AddStep("step", "Rest", service.Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
+                    StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+
+                string printed;
+                int exitCode = store.Run("step", store.Input("calls", input), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+                Assert.Contains("<Name>Ann</Name>", printed);
+            }
+        }
+
         /// <summary>An OAuth 2.0 call answered 401 whose token refresh is refused gives the record's error output.</summary>
         [Fact]
         public void RefusedOAuth2RefreshGivesTheRecordsErrorOutput()

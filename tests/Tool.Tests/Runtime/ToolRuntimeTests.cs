@@ -149,6 +149,33 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>
+        /// With the URL overridden, a stored WSDL with two bindings and no service element gets one port per
+        /// binding at that URL, and the step on the first port calls it.
+        /// </summary>
+        [Fact]
+        public void OverriddenUrlServesAStoredWsdlWithTwoBindingsAndNoService()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                WsdlWebService service = SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError).ParentWebService;
+                string soap = service.EmbeddedWsdls[0];
+                int start = soap.IndexOf("<wsdl:binding"), end = soap.IndexOf("</wsdl:binding>") + "</wsdl:binding>".Length;
+                string second = soap.Substring(start, end - start).Replace("name=\"CustomersSoap\" type", "name=\"CustomersSoapB\" type");
+                service.EmbeddedWsdls[0] = Regex.Replace(soap.Insert(end, second), "<wsdl:service .*</wsdl:service>", "", RegexOptions.Singleline);
+                service.SelectedEndPoint = "CustomersSoapService";
+                service.OverrideWebServiceUrl = true;
+                service.OverriddenWebServiceUrl.Value = store.Services.Soap.Url;
+                store.Save(service.Project);
+                string printed;
+                int exitCode = store.Run("add", store.Input("one", Customers("Ann")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.Contains("SuccessCount: 1", printed);
+                Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+            }
+        }
+
         /// <summary>A custom SOAP header of the configuration goes into the request of each record.</summary>
         [Fact]
         public void CustomSoapHeaderIsSentWithEachCall()

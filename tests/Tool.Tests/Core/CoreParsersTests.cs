@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using System.Xml.Schema;
 using Lanrinex;
 using Newtonsoft.Json.Linq;
 using solvelio;
@@ -85,6 +86,24 @@ namespace Tool.Tests.Core
             {
                 Assert.Equal(CodeConstants.NSORBISWSTCFG, LoadSchema(schema).DocumentElement.GetAttribute("targetNamespace"));
             }
+        }
+
+        [Fact]
+        public void Wsdl_fault_detail_is_typed_in_the_operation_error_schema()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            IWSDLReader reader = Core().CreateWSDLReader(DataPath("orders.wsdl"), true, false, null);
+            IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
+            WsdlOperation placeOrder = parser.GetData().Operations.Values.Where(list => list != null).SelectMany(list => list).Single(o => o.Name == "PlaceOrder");
+            XmlSchemaSet input = new XmlSchemaSet();
+            input.Add(XmlSchema.Read(new StringReader(placeOrder.InputMessageSchema.Value), null));
+
+            XmlSchemaSet errors = new Tool.Classes.OperationDetails(new Tool.LanrinexCache.OpeartionHeaderCache(placeOrder)).GetErrorSchemaSet(input);
+
+            StringWriter writer = new StringWriter();
+            errors.Schemas().Cast<XmlSchema>().Single().Write(writer);
+            // The fault's content is the Detail element's type.
+            Assert.Contains("Reason", SchemaLeaves(writer.ToString(), "WebService").SkipWhile(n => n != "Detail").ToArray());
         }
 
         [Fact]
@@ -190,6 +209,39 @@ namespace Tool.Tests.Core
             Assert.Equal("accounts", operations["Readaccounts"].Request.ResourcePath);
             Assert.Equal(HttpOperation.HttpOperationType.POST, operations["computePrice"].Request.Type);
             Assert.Equal("$service/computePrice", operations["computePrice"].Request.ResourcePath);
+        }
+
+        [Fact]
+        public void SData_element_references_are_kept_in_the_read_schema()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sdata-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string file = Path.Combine(folder, "$schema");
+                File.WriteAllText(file,
+                    "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' xmlns:sme='http://schemas.sage.com/sdata/sme/2007'" +
+                    " xmlns='urn:crm' targetNamespace='urn:crm' elementFormDefault='qualified'>" +
+                    "<xs:element name='contact' type='contact--type' sme:role='resourceKind' sme:pluralName='contacts'/>" +
+                    "<xs:complexType name='contact--type'><xs:sequence><xs:element name='name' type='xs:string'/>" +
+                    "<xs:element ref='address'/><xs:element ref='code'/></xs:sequence></xs:complexType>" +
+                    "<xs:element name='address'><xs:complexType><xs:sequence><xs:element name='city' type='xs:string'/></xs:sequence></xs:complexType></xs:element>" +
+                    "<xs:element name='code' type='codeType'/>" +
+                    "<xs:simpleType name='codeType'><xs:restriction base='xs:string'><xs:maxLength value='5'/></xs:restriction></xs:simpleType>" +
+                    "</xs:schema>");
+                Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+                ISDATAParser parser = Core().CreateSDATAParser(file, true, project.CreateHttpWebService(project.GUID));
+
+                parser.Parse();
+
+                HttpOperation read = parser.Operations.Single(o => o.Name == "Readcontacts");
+                // A referenced element keeps its place and its content.
+                Assert.Equal(new[] { "contact", "name", "address", "city", "code" }, SchemaLeaves(read.Response.OutputSchema, "Contacts"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]

@@ -107,6 +107,22 @@ namespace Tool.Tests.Core
         }
 
         [Fact]
+        public void Wsdl_schema_imports_are_read_relative_to_the_schema_that_imports_them()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            // stock.wsdl imports xsd/stock.xsd, which imports common.xsd from its own folder.
+            IWSDLReader reader = Core().CreateWSDLReader(DataPath("stock.wsdl"), true, false, null);
+            IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
+
+            Assert.Null(parser.LastException);
+            WsdlOperation getStock = parser.GetData().Operations.Values
+                .Where(list => list != null).SelectMany(list => list).Single();
+            Assert.Equal(new[] { "Item" }, SchemaLeaves(getStock.InputMessageSchema.Value, "GetStock"));
+            // Item's type comes from common.xsd.
+            Assert.Contains("name=\"Code\"", getStock.InputMessageSchema.Value);
+        }
+
+        [Fact]
         public void OData_metadata_is_parsed_into_the_entity_set_operations()
         {
             HttpWebService webService;

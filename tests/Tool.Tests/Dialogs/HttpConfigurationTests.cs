@@ -184,6 +184,20 @@ namespace Tool.Tests.Dialogs
         }
 
         /// <summary>
+        /// Interrogation's processing window, suspended for a question before it shows, is stopped
+        /// without a Resume: Stop returns.
+        /// </summary>
+        [Fact]
+        public void ProcessingWindowSuspendedForAQuestionStops()
+        {
+            Tool.Parsers.LongParsingWrapper.Run();
+            Tool.Parsers.LongParsingWrapper.Suspend();
+            var stop = new System.Threading.Thread(Tool.Parsers.LongParsingWrapper.Stop) { IsBackground = true };
+            stop.Start();
+            Assert.True(stop.Join(10000), "Stop did not return");
+        }
+
+        /// <summary>
         /// A root under secure/: interrogation is refused without credentials, so the credentials form
         /// asks (the user chosen with the picker), and with them the OData operations come back.
         /// </summary>

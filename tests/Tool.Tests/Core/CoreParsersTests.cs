@@ -261,6 +261,22 @@ namespace Tool.Tests.Core
         }
 
         [Fact]
+        public void SData_schema_with_a_plain_global_element_is_parsed()
+        {
+            // A global element with no sme attributes beside the resource kinds.
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, File.ReadAllText(DataPath(Path.Combine("sdata", "$schema")))
+                .Replace("</xs:schema>", "<xs:element name=\"note\" type=\"xs:string\"/></xs:schema>"));
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            ISDATAParser parser = Core().CreateSDATAParser(path, true, project.CreateHttpWebService(project.GUID));
+
+            parser.Parse();
+
+            File.Delete(path);
+            Assert.Equal(6, parser.Operations.Count);
+        }
+
+        [Fact]
         public void Json_is_turned_into_xml_and_back()
         {
             IJsonParser parser = Core().CreateJSONParser();

@@ -176,6 +176,34 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>
+        /// A step on a WSDL split in two files, the service in one and the port types and bindings in the one it
+        /// imports, run with the old-style wrappers.
+        /// </summary>
+        [Fact]
+        public void OldStyleStepOnAWsdlThatImportsItsBindingsCallsTheService()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                string soap = store.Services.Soap.Wsdl();
+                int start = soap.IndexOf("<wsdl:service"), end = soap.IndexOf("</wsdl:service>") + "</wsdl:service>".Length;
+                System.IO.File.WriteAllText(System.IO.Path.Combine(store.Folder, "bindings.wsdl"), soap.Remove(start, end - start));
+                string wsdl = System.IO.Path.Combine(store.Folder, "service.wsdl");
+                System.IO.File.WriteAllText(wsdl, soap.Substring(0, soap.IndexOf("<wsdl:types>"))
+                    + "<wsdl:import namespace=\"" + WebServices.SoapService.Namespace + "\" location=\"bindings.wsdl\"/>"
+                    + soap.Substring(start, end - start) + "</wsdl:definitions>");
+                WsdlWebService service = SoapStep(store, StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError, wsdl).ParentWebService;
+                service.UseOldStyleWrappers = true;
+                store.Save(service.Project);
+                string printed;
+                int exitCode = store.Run("add", store.Input("two", Customers("Ann", "Bob")), out printed);
+
+                Assert.True(exitCode == 0, printed);
+                Assert.True(printed.Contains("SuccessCount: 2"), printed);
+                Assert.Equal(new[] { "Ann", "Bob" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());
+            }
+        }
+
         /// <summary>A custom SOAP header of the configuration goes into the request of each record.</summary>
         [Fact]
         public void CustomSoapHeaderIsSentWithEachCall()

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.Schema;
 using talridor;
 using talridor.DataStructure;
+using Tool.Tests.Dialogs;
 using Xunit;
 using Node = talridor.DataStructure.Node;
 
@@ -128,6 +129,22 @@ namespace Tool.Tests.Talridor
                 DataStructure view = shown.Control;
                 Assert.Equal(new[] { "Card", "Cash", "currency" },
                     view.schemaTreeView.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            }
+        }
+
+        [Fact]
+        public void StoredSchemaThatMakesNoTreeOpensAndIsKept()
+        {
+            // Element names longer than 100 characters are valid XML but not valid tree names.
+            string custom = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"Order\"><xs:complexType><xs:sequence>" +
+                "<xs:element name=\"" + new string('N', 101) + "\" type=\"xs:string\"/></xs:sequence></xs:complexType></xs:element></xs:schema>";
+            // The script keeps an exception thrown while the editor loads.
+            using (var script = new UserScript())
+            using (var shown = new ShownControl<DataStructure>(new DataStructure { XmlSchema = custom }))
+            using (new MessageBoxes())
+            {
+                Assert.Null(script.Failure);
+                Assert.Equal(custom, shown.Control.XmlSchema);
             }
         }
     }

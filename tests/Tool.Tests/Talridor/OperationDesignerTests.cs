@@ -128,6 +128,40 @@ namespace Tool.Tests.Talridor
             }
         }
 
+        /// <summary>Presses the left button on the surface, moves and lets go, as the user draws or resizes a frame.</summary>
+        private static void Drag(OperationDesigner designer, Point from, Point to)
+        {
+            designer.Controller.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+            designer.Controller.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+            designer.Controller.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+        }
+
+        [Fact]
+        public void ChangeSetResizedInItsBatchIsSaved()
+        {
+            Project project = BuildProject(WebServiceType.ODATA);
+            using (var shown = new ShownControl<OperationDesigner>(new OperationDesigner { LANRINEX = project }))
+            using (new MessageBoxes(DialogResult.Yes))
+            {
+                OperationDesigner designer = shown.Control;
+                AddFromTree(designer, "ListCustomers");
+                AddFromTree(designer, "AddOrder");
+                List<DesignerOperation> steps = Steps(designer);
+                Rectangle around = Rectangle.Union(steps[0].Rectangle, steps[1].Rectangle);
+
+                // A batch around both operations, a change set inside it around them, then the change set's right
+                // edge dragged a little further out, still inside the batch.
+                Drag(designer, new Point(around.Left - 30, around.Top - 20), new Point(around.Right + 30, around.Bottom + 30));
+                Drag(designer, new Point(around.Left - 15, around.Top - 8), new Point(around.Right + 15, around.Bottom + 15));
+                int middle = around.Top + around.Height / 2;
+                Drag(designer, new Point(around.Right + 13, middle), new Point(around.Right + 18, middle));
+
+                BatchDesign batch = designer.MultipleOperationDesignRoot.Sequence.Cast<BatchDesign>().Single();
+                ChangeSetDesign changeSet = Assert.IsType<ChangeSetDesign>(batch.Sequence.Cast<LanrinexObject>().Single());
+                Assert.Equal(new[] { "AddOrder", "ListCustomers" }, changeSet.Sequence.Cast<OperationDesign>().Select(d => d.Operation.Name));
+            }
+        }
+
         /// <summary>Double-clicks the item on the surface, as the user opens its dialog.</summary>
         private static void DoubleClick(OperationDesigner designer, DesignerOperation operation)
         {

@@ -2666,11 +2666,11 @@ namespace Tool.Parsers
         private void RepairSchema(XmlSchema s)
         {
             List<XmlSchemaObject> elementsToRemove = new List<XmlSchemaObject>();
-            foreach (DictionaryEntry entry in s.Elements)
+            foreach (XmlSchemaObject entry in s.Items)
             {
                 elementsToRemove = new List<XmlSchemaObject>();
                 List<XmlSchemaComplexType> visitedElements = new List<XmlSchemaComplexType>();
-                CheckAndRepair(entry.Value as XmlSchemaObject, elementsToRemove, visitedElements);
+                CheckAndRepair(entry, elementsToRemove, visitedElements);
             }
             // Only an exact, quoted mention of the encoding namespace counts, such as
             // namespace="...encoding/".
@@ -3118,7 +3118,7 @@ namespace Tool.Parsers
             foreach (XmlSchemaObject originalItem in originalType.Attributes)
             {
                 XmlSchemaObject createdItem = RecreateAttribute(originalItem, context);
-                if (createdItem != null) collection.Add(createdItem);
+                AddAttributes(collection, createdItem);
             }
             if (originalType.ContentModel != null)
             {
@@ -3131,7 +3131,7 @@ namespace Tool.Parsers
                     foreach (XmlSchemaObject originalItem in attributes)
                     {
                         XmlSchemaObject createdItem = RecreateAttribute(originalItem, context);
-                        if (createdItem != null) collection.Add(createdItem);
+                        AddAttributes(collection, createdItem);
                     }
             }
             return collection;
@@ -3162,8 +3162,8 @@ namespace Tool.Parsers
 
                 XmlSchemaType schemaType = originalAttribute.SchemaType;
                 if (schemaType == null) schemaType = originalAttribute.AttributeSchemaType;
-                // Only reached when both the inline and compiled types are null; the non-xs branch
-                // then calls QualifiedName on null and throws.
+                // Only reached when both the inline and compiled types are null; a non-xs type is
+                // then rebuilt from the attribute's type name.
                 if (schemaType == null)
                 {
                     if (originalAttribute.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
@@ -3173,7 +3173,7 @@ namespace Tool.Parsers
                     else
                     {
                         attribute.SchemaType =
-                            CreateType<XmlSchemaSimpleType>(schemaType, schemaType.QualifiedName, null, null, false, false, context) as XmlSchemaSimpleType;
+                            CreateType<XmlSchemaSimpleType>(schemaType, originalAttribute.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
                         attribute.SchemaType.Name = null;
                     }
 
@@ -3190,8 +3190,7 @@ namespace Tool.Parsers
                 group.Name = originalGroup.Name;
                 foreach (XmlSchemaObject item in originalGroup.Attributes)
                 {
-                    XmlSchemaAttribute nextItem = (XmlSchemaAttribute)item;
-                    group.Attributes.Add(RecreateAttribute(nextItem, context));
+                    AddAttributes(group.Attributes, RecreateAttribute(item, context));
                 }
             }
             else if (originalGroupRef != null)
@@ -3208,7 +3207,28 @@ namespace Tool.Parsers
             XmlSchemaAttributeGroup returnGroup = _schemaSet.GlobalAttributes[qualifiedName] as XmlSchemaAttributeGroup;
             if (returnGroup == null) returnGroup = _schemaSet.GlobalTypes[qualifiedName] as XmlSchemaAttributeGroup;
             if (returnGroup == null) returnGroup = _schemaSet.GlobalElements[qualifiedName] as XmlSchemaAttributeGroup;
+            // Attribute groups are held only in the attribute group table of their schema.
+            if (returnGroup == null)
+                foreach (XmlSchema schema in _schemaSet.Schemas())
+                {
+                    returnGroup = schema.AttributeGroups[qualifiedName] as XmlSchemaAttributeGroup;
+                    if (returnGroup != null) break;
+                }
             return returnGroup;
+        }
+
+        /// <summary>
+        /// Adds a recreated attribute, or each attribute of a recreated group, since a group copy
+        /// cannot stand among attributes. Null is skipped.
+        /// </summary>
+        private void AddAttributes(XmlSchemaObjectCollection collection, XmlSchemaObject createdItem)
+        {
+            if (createdItem is XmlSchemaAttributeGroup)
+            {
+                foreach (XmlSchemaObject item in (createdItem as XmlSchemaAttributeGroup).Attributes)
+                    collection.Add(item);
+            }
+            else if (createdItem != null) collection.Add(createdItem);
         }
 
         /// <summary>

@@ -123,6 +123,22 @@ namespace Tool.Tests.Core
         }
 
         [Fact]
+        public void Wsdl_attribute_groups_are_kept_in_the_operation_schema()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            // Note's type takes its attributes from the group Audit, which nests the group Stamp.
+            IWSDLReader reader = Core().CreateWSDLReader(DataPath("audit.wsdl"), true, false, null);
+            IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
+
+            Assert.Null(parser.LastException);
+            string input = parser.GetData().Operations.Values.Where(list => list != null).SelectMany(list => list).Single().InputMessageSchema.Value;
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(new NameTable());
+            nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+            Assert.Equal(new[] { "By", "At" }, LoadSchema(input).SelectNodes("//xs:element[@name='Note']//xs:attribute/@name", nsmgr)
+                .Cast<XmlNode>().Select(n => n.Value).ToArray());
+        }
+
+        [Fact]
         public void OData_metadata_is_parsed_into_the_entity_set_operations()
         {
             HttpWebService webService;

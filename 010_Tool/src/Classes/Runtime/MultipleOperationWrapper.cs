@@ -187,7 +187,7 @@ namespace Tool.Classes.Runtime
 
 					try
 					{
-						mappedInput = PerformMapping(_combinedReceivedData.XmlString, mappingData); //ISSUE7634 catch mapping exceptions properly		
+						mappedInput = PerformMapping(_combinedReceivedData.XmlString, mappingData); // catch mapping exceptions properly		
 					}
 					catch (Exception e)
 					{
@@ -219,7 +219,7 @@ namespace Tool.Classes.Runtime
 					foreach (XmlNode node in inputDocNodeList)
 					{
                         string oldSupplementXml = null;
-						// Need to set the current call number here because thisroot node is essentially this call - Bug Fix for ISSUE7677
+						// Need to set the current call number here because thisroot node is essentially this call
 						callNumber++;
 
 						// Per-call progress is reported only when the mapping produced several

@@ -528,8 +528,8 @@ namespace Tool.Classes.Runtime
                 wrapper.WebServiceAssembly = _webServiceAssembly;
                 // This is the reverse of the mapping used in the constructor: the element "Foo" is
                 // read back from the property "FooValue".
-                string zoinkyAndSquirmy = AlternativePropertyNameForHeaderPropertyGet(thisOutputSoapHeaderPropertySchema.Key);
-                object soapHeaderObject = _caller.GetType().InvokeMember(zoinkyAndSquirmy,
+                string headerPropertyName = AlternativePropertyNameForHeaderPropertyGet(thisOutputSoapHeaderPropertySchema.Key);
+                object soapHeaderObject = _caller.GetType().InvokeMember(headerPropertyName,
                                                                          BindingFlags.GetProperty, null, _caller, new object[] { });
                 if (soapHeaderObject != null)
                 {

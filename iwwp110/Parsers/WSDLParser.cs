@@ -689,26 +689,24 @@ namespace Tool.Parsers
         /// </summary>
         private bool IsUsedOnlyInNonSoapBinding(PortType portType, WSDLService service)
         {
-            bool isNotUsed = true;
+            bool usedOnlyInNonSoapBinding = true;
             if (service.ServiceDescription.Bindings.Count > 0)
             {
                 foreach (Binding binding in service.ServiceDescription.Bindings)
                 {
-                    // Despite the name, this stays true only while the binding has no SOAP
-                    // extension.
-                    bool isAnySoapBinding = true;
+                    bool hasNoSoapExtension = true;
                     foreach (var obj in binding.Extensions)
                     {
                         if (obj is SoapBinding || obj is Soap12Binding)
                         {
-                            isAnySoapBinding = false;
+                            hasNoSoapExtension = false;
                         }
                     }
 
                     // Matches by local name only; namespaces are not compared.
-                    if (!isAnySoapBinding && binding.Type.Name == portType.Name)
+                    if (!hasNoSoapExtension && binding.Type.Name == portType.Name)
                     {
-                        isNotUsed = false; //If this Porttype is used in any soapbinding it should be addedk
+                        usedOnlyInNonSoapBinding = false; //If this Porttype is used in any soapbinding it should be addedk
                         break;
                     }
                 }
@@ -716,10 +714,10 @@ namespace Tool.Parsers
             }
             else
             {
-                isNotUsed = false;
+                usedOnlyInNonSoapBinding = false;
             }
 
-            return isNotUsed;
+            return usedOnlyInNonSoapBinding;
         }
 
         /// <summary>
@@ -735,16 +733,16 @@ namespace Tool.Parsers
                 {
                     foreach (Binding binding in service.ServiceDescription.Bindings)
                     {
-                        bool isAnyHttpBinding = true;
+                        bool hasNoHttpBinding = true;
                         foreach (var obj in binding.Extensions)
                         {
                             if (obj is HttpBinding)
                             {
-                                isAnyHttpBinding = false;
+                                hasNoHttpBinding = false;
                             }
                         }
 
-                        if (isAnyHttpBinding)
+                        if (hasNoHttpBinding)
                         {
                             var name = GetPortNameForBinding(binding);
                             if (string.Empty != name)

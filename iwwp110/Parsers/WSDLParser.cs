@@ -1910,12 +1910,12 @@ namespace Tool.Parsers
 
             // These serializations are never read; each one only forces a full write of the
             // schema.
-            foreach (XmlSchema itemm in schemaSetToProcess.Schemas())
+            foreach (XmlSchema setSchema in schemaSetToProcess.Schemas())
             {
                 StringBuilder builder = new StringBuilder();
                 using (System.IO.StringWriter writer = new System.IO.StringWriter(builder))
                 {
-                    itemm.Write(writer);
+                    setSchema.Write(writer);
                 }
                 string st = builder.ToString();
             }
@@ -1949,12 +1949,12 @@ namespace Tool.Parsers
                 exceptionThrown = !trySchemaCompile(schemaSetToProcess, schema, false);
 
 
-                foreach (XmlSchema itemm in schemaSetToProcess.Schemas())
+                foreach (XmlSchema setSchema in schemaSetToProcess.Schemas())
                 {
                     StringBuilder builder = new StringBuilder();
                     using (System.IO.StringWriter writer = new System.IO.StringWriter(builder))
                     {
-                        itemm.Write(writer);
+                        setSchema.Write(writer);
                     }
                     string st = builder.ToString();
                 }
@@ -1977,12 +1977,12 @@ namespace Tool.Parsers
                 exceptionThrown = !trySchemaCompile(schemaSetToProcess, schema, false);
 
 
-                foreach (XmlSchema itemm in schemaSetToProcess.Schemas())
+                foreach (XmlSchema setSchema in schemaSetToProcess.Schemas())
                 {
                     StringBuilder builder = new StringBuilder();
                     using (System.IO.StringWriter writer = new System.IO.StringWriter(builder))
                     {
-                        itemm.Write(writer);
+                        setSchema.Write(writer);
                     }
                     string st = builder.ToString();
                 }
@@ -1999,12 +1999,12 @@ namespace Tool.Parsers
                             AddIfNotPresent(derivedSchemaType, schema);
                     }
 
-                    foreach (XmlSchema itemm in schemaSetToProcess.Schemas())
+                    foreach (XmlSchema setSchema in schemaSetToProcess.Schemas())
                     {
                         StringBuilder builder = new StringBuilder();
                         using (System.IO.StringWriter writer = new System.IO.StringWriter(builder))
                         {
-                            itemm.Write(writer);
+                            setSchema.Write(writer);
                         }
                         string st = builder.ToString();
                     }
@@ -2130,19 +2130,19 @@ namespace Tool.Parsers
         {
             XmlSchemaComplexType complexCreatedType = createdType as XmlSchemaComplexType;
             XmlSchemaElement originalElementToChange = GetOriginalElementToChange(xmlSchemaType);
-            var creatRetGroup = complexCreatedType.Particle as XmlSchemaGroupBase ?? complexCreatedType.ContentTypeParticle as XmlSchemaGroupBase;
-            if (creatRetGroup != null)
-                if (creatRetGroup.Items.Count == 1)
+            var createdTypeGroup = complexCreatedType.Particle as XmlSchemaGroupBase ?? complexCreatedType.ContentTypeParticle as XmlSchemaGroupBase;
+            if (createdTypeGroup != null)
+                if (createdTypeGroup.Items.Count == 1)
                 {
-                    XmlSchemaElement elementToCheck = creatRetGroup.Items[0] as XmlSchemaElement;
+                    XmlSchemaElement elementToCheck = createdTypeGroup.Items[0] as XmlSchemaElement;
                     if (elementToCheck != null && elementToCheck.MaxOccursString == "unbounded")
                     {
-                        var ret_1 = elementToCheck.SchemaType as XmlSchemaComplexType;
-                        if (ret_1 != null && ((ret_1.Particle as XmlSchemaGroupBase).Items.Count == 1))
+                        var itemComplexType = elementToCheck.SchemaType as XmlSchemaComplexType;
+                        if (itemComplexType != null && ((itemComplexType.Particle as XmlSchemaGroupBase).Items.Count == 1))
                         {
-                            XmlSchemaElement ret = ((ret_1.Particle as XmlSchemaGroupBase).Items[0] as XmlSchemaElement);
-                            if (ret != null)
-                                elementToCheck = ret;
+                            XmlSchemaElement innerElement = ((itemComplexType.Particle as XmlSchemaGroupBase).Items[0] as XmlSchemaElement);
+                            if (innerElement != null)
+                                elementToCheck = innerElement;
                         }
                         if (elementToCheck != null && originalElementToChange != null)
                         {

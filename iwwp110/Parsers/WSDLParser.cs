@@ -1374,8 +1374,7 @@ namespace Tool.Parsers
         {
             if (typeName.Namespace.EndsWith("/"))
             {
-                XmlQualifiedName valid2TypeName = new XmlQualifiedName(typeName.Name, typeName.Namespace.Remove(typeName.Namespace.Length - 1));
-                return valid2TypeName;
+                return new XmlQualifiedName(typeName.Name, typeName.Namespace.Remove(typeName.Namespace.Length - 1));
             }
             return typeName;
         }
@@ -2790,8 +2789,7 @@ namespace Tool.Parsers
 
         private XmlSchemaElement CreateInlineSchemaElement()
         {
-            XmlSchemaElement typeElement = new XmlSchemaElement { Name = "inline_schema", SchemaTypeName = new XmlQualifiedName("string", DEFAULT_SCHEMA_NS) };
-            return typeElement;
+            return new XmlSchemaElement { Name = "inline_schema", SchemaTypeName = new XmlQualifiedName("string", DEFAULT_SCHEMA_NS) };
         }
 
         /// <summary>

@@ -291,7 +291,7 @@ namespace Tool.Parsers
         {
             //fixes typechange where namespace is already defined (e.g. addToCartAndCheckout)
             int startIndex = 0;
-            bool allswap = true;
+            bool stillReplacing = true;
             while (startIndex != -1)
             {
                 startIndex = wsdl.IndexOf(ENCODING_NAMESPACE, startIndex);
@@ -305,13 +305,13 @@ namespace Tool.Parsers
                     {
                         if (wsdl[i] != ' ')
                         {
-                            if (wsdl[i] == '/' && wsdl[i + 1] == '>' && allswap)
+                            if (wsdl[i] == '/' && wsdl[i + 1] == '>' && stillReplacing)
                             {
                                 wsdl = ReplaceToValidNamespace(startIndex - ENCODING_NAMESPACE.Length, wsdl);
                                 break;
                             }
 
-                            allswap = false;
+                            stillReplacing = false;
                             break;
                         }
                     }

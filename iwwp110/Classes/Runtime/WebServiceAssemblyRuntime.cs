@@ -243,14 +243,14 @@ namespace Tool.Classes.Runtime
                 return false;
             }
             //the remaining part of the property name
-            string rema = propertyName.Substring(matchLength);
+            string remainder = propertyName.Substring(matchLength);
             //If no remainder, its the unindexed one, zero
-            if (String.IsNullOrEmpty(rema))
+            if (String.IsNullOrEmpty(remainder))
             {
                 return true;
             }
             //if still there is some left (has an index #), try to get it.
-            if (Int32.TryParse(rema, out itemNumberReturn))
+            if (Int32.TryParse(remainder, out itemNumberReturn))
             {
                 return true;
             }

@@ -382,9 +382,7 @@ namespace Tool.Classes.Runtime
                     wrapper.InputSchemaElement = schemaElement;
                     wrapper.WebServiceAssembly = _thisWebServiceAssembly;
 
-                    object choiceItem = wrapper.CreateObjectOfType(targetNode);
-
-                    return choiceItem;
+                    return wrapper.CreateObjectOfType(targetNode);
                 }
                 else //IT happens alot and we don't care, ??
                 {

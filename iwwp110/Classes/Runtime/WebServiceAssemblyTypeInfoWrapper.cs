@@ -638,15 +638,15 @@ namespace Tool.Classes.Runtime
                 XmlSchemaType st = GetElementSchemaType(thisSchemaElement);
                 if (st is XmlSchemaComplexType)
                 {
-                    XmlSchemaComplexType ssst = (XmlSchemaComplexType)st;
+                    XmlSchemaComplexType complexType = (XmlSchemaComplexType)st;
                     XmlSchemaSequence seq = null;
-                    if (ssst.Particle is XmlSchemaSequence)
+                    if (complexType.Particle is XmlSchemaSequence)
                     {
-                        seq = ssst.Particle as XmlSchemaSequence;
+                        seq = complexType.Particle as XmlSchemaSequence;
                     }
-                    else if (ssst.ContentTypeParticle is XmlSchemaSequence)
+                    else if (complexType.ContentTypeParticle is XmlSchemaSequence)
                     {
-                        seq = ssst.ContentTypeParticle as XmlSchemaSequence;
+                        seq = complexType.ContentTypeParticle as XmlSchemaSequence;
                     }
                     if (seq != null)
                     {
@@ -662,8 +662,8 @@ namespace Tool.Classes.Runtime
                             }
                             if (et is XmlSchemaComplexType)
                             {
-                                XmlSchemaComplexType octtt = (XmlSchemaComplexType)et;
-                                if (octtt.Particle is XmlSchemaChoice)
+                                XmlSchemaComplexType elementComplexType = (XmlSchemaComplexType)et;
+                                if (elementComplexType.Particle is XmlSchemaChoice)
                                 {
                                     return true;
                                 }
@@ -745,11 +745,11 @@ namespace Tool.Classes.Runtime
                             }
                             else if (obj is XmlSchemaChoice)
                             {
-                                foreach (var ocso in ((XmlSchemaChoice)obj).Items)
+                                foreach (var choiceItem in ((XmlSchemaChoice)obj).Items)
                                 {
-                                    if (ocso is XmlSchemaElement)
+                                    if (choiceItem is XmlSchemaElement)
                                     {
-                                        XmlSchemaElement e = (XmlSchemaElement)ocso;
+                                        XmlSchemaElement e = (XmlSchemaElement)choiceItem;
                                         ret.Add(e.Name, e);
                                     }
                                 }
@@ -1012,11 +1012,11 @@ namespace Tool.Classes.Runtime
                 }
 
                 // Null entries are skipped and produce no element.
-                foreach (object oo in (Array)o)
+                foreach (object arrayItem in (Array)o)
                 {
-                    if (oo != null)
+                    if (arrayItem != null)
                     {
-                        Type t = oo.GetType();
+                        Type t = arrayItem.GetType();
                         XmlDocumentFragment docfrag = ret.CreateDocumentFragment();
                         WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
                         repropertyinfo.OutputSchemaSet = this.OutputSchemaSet;
@@ -1024,7 +1024,7 @@ namespace Tool.Classes.Runtime
                         // Derived entries look for their own schema among the siblings.
                         if (_dereferencedType.GetElementType() == t && itemSchemaElement != null)
                         {
-                            docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, itemSchemaElement);
+                            docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, itemSchemaElement);
                         }
                         else
                         {
@@ -1035,14 +1035,14 @@ namespace Tool.Classes.Runtime
 
                                 if(useThisSchema != null)
                                 {
-                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, useThisSchema);
+                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, useThisSchema);
                                 }
                                 else
                                 {
                                     foreach (var property in itemSchemas)
                                     {
                                         XmlSchemaElement schemaElementTmp = GetArraySchema(property.Value);
-                                        string schemaType = oo.GetType().Name;
+                                        string schemaType = arrayItem.GetType().Name;
                                         // The match is on the schema type name of the item found
                                         // under each candidate element. The object is wrapped in
                                         // the candidate's element.
@@ -1050,9 +1050,9 @@ namespace Tool.Classes.Runtime
                                         {
                                             XmlNode schemaNode = ret.CreateNode(XmlNodeType.Element, property.Value.Name, "");
                                             XmlDocumentFragment docFragTmp = ret.CreateDocumentFragment();
-                                            WebServiceAssemblyTypeInfoWrapper repropertyinfoTmp = new WebServiceAssemblyTypeInfoWrapper(oo.GetType());
+                                            WebServiceAssemblyTypeInfoWrapper repropertyinfoTmp = new WebServiceAssemblyTypeInfoWrapper(arrayItem.GetType());
                                             repropertyinfoTmp.OutputSchemaSet = this.OutputSchemaSet;
-                                            docFragTmp.InnerXml = repropertyinfoTmp.CreateXmlFromObject(oo, schemaElementTmp);
+                                            docFragTmp.InnerXml = repropertyinfoTmp.CreateXmlFromObject(arrayItem, schemaElementTmp);
 
                                             schemaNode.AppendChild(docFragTmp.FirstChild);
                                             docfrag.AppendChild(schemaNode);
@@ -1063,12 +1063,12 @@ namespace Tool.Classes.Runtime
                                     // If nothing matched, the entry is written under its CLR type
                                     // name.
                                     if(docfrag.InnerXml == string.Empty)
-                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                                 }
                             }
                             else
                             {
-                                docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                                docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                             }
                         }
 
@@ -1092,8 +1092,8 @@ namespace Tool.Classes.Runtime
                 for (int i = 0; i < k; i++)
                 {
                     XmlDocumentFragment docfrag = doc.CreateDocumentFragment();
-                    object oo = _dereferencedType.InvokeMember("Item", BindingFlags.GetProperty, null, o, new object[] { i });
-                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, itemSchemaElement);
+                    object listItem = _dereferencedType.InvokeMember("Item", BindingFlags.GetProperty, null, o, new object[] { i });
+                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(listItem, itemSchemaElement);
                     retParent.AppendChild(docfrag.FirstChild);
                 }
 
@@ -1117,16 +1117,16 @@ namespace Tool.Classes.Runtime
                     {
                         if (propInfoMember.Name.StartsWith("Item") && !propInfoMember.Name.EndsWith("s"))
                         {
-                            char cha = propInfoMember.Name[propInfoMember.Name.Length - 1];
-                            char cho = schemaElement.Name[schemaElement.Name.Length - 1];
+                            char propertyLastChar = propInfoMember.Name[propInfoMember.Name.Length - 1];
+                            char elementLastChar = schemaElement.Name[schemaElement.Name.Length - 1];
 
                             // An "ItemN" property is used only when its last character matches the
                             // last character of the schema element name. For example, Item2 is
                             // used for ChoiceItems2. Properties without a digit are used for
                             // elements without a digit, and every Item property is used when a
                             // single choice node is requested.
-                            if (char.IsNumber(cha) && cha == cho ||
-                                (!char.IsNumber(cha) && !char.IsNumber(cho) || isSingleChoiceNode))
+                            if (char.IsNumber(propertyLastChar) && propertyLastChar == elementLastChar ||
+                                (!char.IsNumber(propertyLastChar) && !char.IsNumber(elementLastChar) || isSingleChoiceNode))
                             {
                                 object oChild = null;
                                 try
@@ -1230,9 +1230,9 @@ namespace Tool.Classes.Runtime
                         // Each value in Items is written in order. Its element name comes from
                         // ItemsElementName at the same index, when that array exists and is not
                         // null at that index.
-                        foreach (object oo in itemsValueArray)
+                        foreach (object arrayItem in itemsValueArray)
                         {
-                            Type t = oo.GetType();
+                            Type t = arrayItem.GetType();
                             XmlDocumentFragment docfrag = xdoc.CreateDocumentFragment();
                             WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
                             repropertyinfo.OutputSchemaSet = this.OutputSchemaSet;
@@ -1259,9 +1259,9 @@ namespace Tool.Classes.Runtime
                                 if (subItemSchemas.Count == 1)
                                 {
                                     KeyValuePair<string, XmlSchemaElement> thisSubItem = subItemSchemas.First();
-                                    if (thisSubItem.Key == oo.GetType().Name)
+                                    if (thisSubItem.Key == arrayItem.GetType().Name)
                                     {
-                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSubItem.Value);
+                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSubItem.Value);
                                     }
                                 }
 
@@ -1270,12 +1270,12 @@ namespace Tool.Classes.Runtime
                                 // schema.
                                 if (docfrag.InnerXml == "")
                                 {
-                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSchemaElement);
+                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSchemaElement);
                                 }
                             }
                             else
                             {
-                                docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                                docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                             }
 
                             chooseParent.AppendChild(docfrag.FirstChild);
@@ -1341,10 +1341,10 @@ namespace Tool.Classes.Runtime
                             // ItemsElementName could not be read, every item falls back to its CLR
                             // type name.
                             int nCurrentIndex = 0;
-                            foreach (object oo in itemsValueArray)
+                            foreach (object arrayItem in itemsValueArray)
                             {
                                 XmlNode item = null;
-                                Type t = oo.GetType();
+                                Type t = arrayItem.GetType();
                                 XmlDocumentFragment docfrag = xdoc.CreateDocumentFragment();
                                 WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
                                 repropertyinfo.OutputSchemaSet = this.OutputSchemaSet;
@@ -1371,20 +1371,20 @@ namespace Tool.Classes.Runtime
                                     if (subItemSchemas.Count == 1)
                                     {
                                         KeyValuePair<string, XmlSchemaElement> thisSubItem = subItemSchemas.First();
-                                        if (thisSubItem.Key == oo.GetType().Name)
+                                        if (thisSubItem.Key == arrayItem.GetType().Name)
                                         {
-                                            docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSubItem.Value);
+                                            docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSubItem.Value);
                                         }
                                     }
 
                                     if (docfrag.InnerXml == "")
                                     {
-                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSchemaElement);
+                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSchemaElement);
                                     }
                                 }
                                 else
                                 {
-                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                                 }
 
                                 if (item != null)
@@ -1496,10 +1496,10 @@ namespace Tool.Classes.Runtime
                                         // with its entry in ItemsElementName. Both arrays are read
                                         // at the same position.
                                         int nCurrentIndex = 0;
-                                        foreach (object oo in itemsValueArray)
+                                        foreach (object arrayItem in itemsValueArray)
                                         {
                                             XmlNode item = null;
-                                            Type t = oo.GetType();
+                                            Type t = arrayItem.GetType();
                                             XmlDocumentFragment docfrag = xdoc.CreateDocumentFragment();
                                             WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
                                             repropertyinfo.OutputSchemaSet = this.OutputSchemaSet;
@@ -1526,15 +1526,15 @@ namespace Tool.Classes.Runtime
                                                 if (subItemSchemas.Count == 1)
                                                 {
                                                     KeyValuePair<string, XmlSchemaElement> thisSubItem = subItemSchemas.First();
-                                                    if (thisSubItem.Key == oo.GetType().Name)
+                                                    if (thisSubItem.Key == arrayItem.GetType().Name)
                                                     {
-                                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSubItem.Value);
+                                                        docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSubItem.Value);
                                                     }
                                                 }
 
                                                 if (docfrag.InnerXml == "")
                                                 {
-                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, thisSchemaElement);
+                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, thisSchemaElement);
                                                 }
                                             }
                                             else
@@ -1570,11 +1570,11 @@ namespace Tool.Classes.Runtime
 
                                                 if (justHereToFindSchemaElement != null)
                                                 {
-                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, justHereToFindSchemaElement);
+                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, justHereToFindSchemaElement);
                                                 }
                                                 else
                                                 {
-                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                                                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                                                 }
                                             }
 
@@ -1849,15 +1849,15 @@ namespace Tool.Classes.Runtime
                 XmlDocument ret = new XmlDocument();
                 XmlNode retParent = ret.CreateNode(XmlNodeType.Element, objectName, "");
                 ret.AppendChild(retParent);
-                foreach (object oo in (Array)o)
+                foreach (object arrayItem in (Array)o)
                 {
                     // Null entries are skipped and produce no element.
-                    if (oo == null) continue;
-                    Type t = oo.GetType();
+                    if (arrayItem == null) continue;
+                    Type t = arrayItem.GetType();
                     XmlDocumentFragment docfrag = ret.CreateDocumentFragment();
                     WebServiceAssemblyTypeInfoWrapper repropertyinfo = new WebServiceAssemblyTypeInfoWrapper(t);
                     repropertyinfo.OutputSchemaSet = this.OutputSchemaSet;
-                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, t.Name);
+                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(arrayItem, t.Name);
                     retParent.AppendChild(docfrag.FirstChild);
                 }
                 return retParent.OuterXml;
@@ -1875,8 +1875,8 @@ namespace Tool.Classes.Runtime
                 for (int i = 0; i < k; i++)
                 {
                     XmlDocumentFragment docfrag = ret.CreateDocumentFragment();
-                    object oo = _dereferencedType.InvokeMember("Item", BindingFlags.GetProperty, null, o, new object[] { i });
-                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(oo, objectName);
+                    object listItem = _dereferencedType.InvokeMember("Item", BindingFlags.GetProperty, null, o, new object[] { i });
+                    docfrag.InnerXml = repropertyinfo.CreateXmlFromObject(listItem, objectName);
                     retParent.AppendChild(docfrag.FirstChild);
                 }
                 return retParent.OuterXml;
@@ -2180,11 +2180,11 @@ namespace Tool.Classes.Runtime
                             {
                                 inputSchema = (XmlSchemaElement)mapping.Particle;
 
-                                foreach (XmlNode xxsn in itemnode.ChildNodes)
+                                foreach (XmlNode childNode in itemnode.ChildNodes)
                                 {
-                                    if (xxsn.LocalName == inputSchema.Name)
+                                    if (childNode.LocalName == inputSchema.Name)
                                     {
-                                        actualnode = xxsn;
+                                        actualnode = childNode;
                                         break;
                                     }
                                 }
@@ -2203,9 +2203,9 @@ namespace Tool.Classes.Runtime
                                     XmlNode thisChildNode = itemnode.FirstChild;
                                     if (thisChildNode != null)
                                     {
-                                        foreach (XmlSchemaObject ticso in schemaChoice.Items)
+                                        foreach (XmlSchemaObject choiceItem in schemaChoice.Items)
                                         {
-                                            XmlSchemaElement xsechoiceEl = ticso as XmlSchemaElement;
+                                            XmlSchemaElement xsechoiceEl = choiceItem as XmlSchemaElement;
                                             if ((xsechoiceEl != null) && (xsechoiceEl.Name == thisChildNode.LocalName))
                                             {
                                                 inputSchema = xsechoiceEl;

@@ -2642,7 +2642,7 @@ namespace Tool.Classes.Runtime
                 XmlSchemaGroupBase children = (xstype as XmlSchemaComplexType).Particle as XmlSchemaGroupBase;
                 if (children != null)
                 {
-                    foreach (var obj in ((XmlSchemaGroupBase)children).Items)
+                    foreach (var obj in children.Items)
                     {
                         if (obj is XmlSchemaElement && (obj as XmlSchemaElement).Name == xmlNode.LocalName)
                         {

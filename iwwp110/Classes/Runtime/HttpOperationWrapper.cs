@@ -401,7 +401,7 @@ namespace Tool.Classes.Runtime
 		private string AddTargetNamespace(string xml, string targetNamespace)
 		{
 			XmlDocument _document = new XmlDocument();
-			XmlDocument on_return = new XmlDocument();
+			XmlDocument reloaded = new XmlDocument();
 			_document.LoadXml(xml);
 
 			// The target namespace is applied only when the root element has no namespace of its
@@ -413,9 +413,9 @@ namespace Tool.Classes.Runtime
 
 			// it seems like saving these in XmlDocument objects is the 
 			// only way to force the changes to be saved
-			on_return.LoadXml(_document.OuterXml);
+			reloaded.LoadXml(_document.OuterXml);
 
-			return on_return.OuterXml;
+			return reloaded.OuterXml;
 		}
 
 		private bool TargetNamespaceExists(XmlSchemaSet set)
@@ -432,7 +432,7 @@ namespace Tool.Classes.Runtime
 
 		private XmlSchemaSet CreateSchemaObjectFromString(string schema)
 		{
-			var on_return = new XmlSchemaSet();
+			var result = new XmlSchemaSet();
 			try
 			{
 				using (var stringReader = new StringReader(schema))
@@ -440,9 +440,9 @@ namespace Tool.Classes.Runtime
 					// Any schema that fails to read makes the whole set null, not a partial set.
 					// Callers must handle null.
 					var soapSchema = XmlSchema.Read(stringReader, null);
-					on_return.Add(soapSchema);
+					result.Add(soapSchema);
 				}
-				return on_return;
+				return result;
 			}
 			catch
 			{
@@ -452,7 +452,7 @@ namespace Tool.Classes.Runtime
 
 		private XmlSchemaSet CreateSchemaObjectFromString(Collection<string> schemas)
 		{
-			var on_return = new XmlSchemaSet();
+			var result = new XmlSchemaSet();
 			try
 			{
 				foreach (string schema in schemas)
@@ -460,10 +460,10 @@ namespace Tool.Classes.Runtime
 					using (var stringReader = new StringReader(schema))
 					{
 						var xmlSchema = XmlSchema.Read(stringReader, null);
-						on_return.Add(xmlSchema);
+						result.Add(xmlSchema);
 					}
 				}
-				return on_return;
+				return result;
 			}
 			catch
 			{

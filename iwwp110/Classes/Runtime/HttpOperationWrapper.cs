@@ -1416,8 +1416,7 @@ namespace Tool.Classes.Runtime
 			try
 			{
 				this._webServiceNamespaceResolver.SetCustomMarkerResolver(this._webServiceNamespaceResolver.ThisOperation.Parameters);
-				string _theMessage = this._webServiceNamespaceResolver.ExpandText(this._thisOperation.Request.Body);
-				this._webServiceNamespaceResolver.ThisOperation.MessageBody = _theMessage;
+				this._webServiceNamespaceResolver.ThisOperation.MessageBody = this._webServiceNamespaceResolver.ExpandText(this._thisOperation.Request.Body);
 			}
 			catch (System.Runtime.InteropServices.COMException ex)
 			{
@@ -1475,8 +1474,7 @@ namespace Tool.Classes.Runtime
 							if (TargetNamespaceExists(resolvedOperationSchemaSet))
 							{
 								// Needs to be treated as XML with explicit namespace
-								var _xmlWithNamespace = AddTargetNamespace(this._webServiceNamespaceResolver.ThisOperation.XML, GetTargetNamespace(resolvedOperationSchemaSet));
-								this._webServiceNamespaceResolver.ThisOperation.MessageBody = _xmlWithNamespace;
+								this._webServiceNamespaceResolver.ThisOperation.MessageBody = AddTargetNamespace(this._webServiceNamespaceResolver.ThisOperation.XML, GetTargetNamespace(resolvedOperationSchemaSet));
 							}
 							else if (_thisOperation.Request.OperationSchemaInfo.IsJson)
 							{

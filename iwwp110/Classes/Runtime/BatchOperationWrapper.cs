@@ -465,10 +465,7 @@ namespace Tool.Classes.Runtime
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(callXml);
 
-            XmlNode node = xmlDocument.DocumentElement;
-            XmlNodeList nodes = node.ChildNodes;
-
-            return nodes;
+            return xmlDocument.DocumentElement.ChildNodes;
         }
 
         /// <summary>

@@ -724,8 +724,7 @@ namespace Tool.Classes.Runtime
 				// Perform DTL mapping if a transform has been set
 				_dtlEngineWrapper.TransformData = dtlMappingData;
 				_dtlEngineWrapper.InputXml = inputXml;
-                var dtlout = _dtlEngineWrapper.TransformedXml;
-				return dtlout;
+				return _dtlEngineWrapper.TransformedXml;
 			}
 			return String.Empty;
 		}

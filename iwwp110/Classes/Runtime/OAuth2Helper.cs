@@ -7,9 +7,7 @@ namespace Tool.Classes.Runtime
         /// </summary>
         public static string CreateAuthorizationHeader(AuthorizationData data)
         {
-            string value = "Bearer " + data.Token;
-
-            return value;
+            return "Bearer " + data.Token;
         }
 
     }

@@ -730,7 +730,7 @@ namespace Tool.Classes.Runtime
         private Dictionary<string, string> GetQueryParameters(string query)
         {
             // HACK: Check for Uri.DataString issue regarding double escaping (as noted in work item #5670)
-            var isIssueCheckedOK = ((new Uri("http://localhost/?path=%2F")).ToString() == "http://localhost/?path=%2F");
+            var uriKeepsEscapedSlash = ((new Uri("http://localhost/?path=%2F")).ToString() == "http://localhost/?path=%2F");
 
             var headers = new Dictionary<string, string>();
             foreach (var parameter in query.Split(new Char[] { '&' }))
@@ -741,7 +741,7 @@ namespace Tool.Classes.Runtime
                 // value; for "a=1&a=2&b" only a=1 is returned.
                 if (name_value.Length == 2 && !headers.ContainsKey(name_value[0]))
                 {
-                    if (isIssueCheckedOK == true)
+                    if (uriKeepsEscapedSlash == true)
                     {
                         // Apply correct encoding (no unwanted double encoding) - see work item #5670 for details
                         name_value[0] = Uri.EscapeDataString(name_value[0]);

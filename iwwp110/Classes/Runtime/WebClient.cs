@@ -729,7 +729,7 @@ namespace Tool.Classes.Runtime
         /// <returns>Headers</returns>
         private Dictionary<string, string> GetQueryParameters(string query)
         {
-            // HACK: Check for Uri.DataString issue regarding double escaping (as noted in work item #5670)
+            // HACK: Check whether Uri.ToString() keeps an escaped "%2F" as it is (no double escaping)
             var uriKeepsEscapedSlash = ((new Uri("http://localhost/?path=%2F")).ToString() == "http://localhost/?path=%2F");
 
             var headers = new Dictionary<string, string>();
@@ -743,7 +743,7 @@ namespace Tool.Classes.Runtime
                 {
                     if (uriKeepsEscapedSlash == true)
                     {
-                        // Apply correct encoding (no unwanted double encoding) - see work item #5670 for details
+                        // Apply correct encoding (no unwanted double encoding)
                         name_value[0] = Uri.EscapeDataString(name_value[0]);
                         name_value[1] = Uri.EscapeDataString(name_value[1]);
                     }

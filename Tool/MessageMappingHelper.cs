@@ -146,35 +146,35 @@ namespace Tool
                 // Only operations before the current one are returned. Reaching the current one
                 // inside a batch or change set ends the whole walk, so later top-level items are
                 // not examined.
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
+                        Operation op = (item as OperationDesign).Operation;
                         if (op == currentOperation) break;
                         // Only HTTP operations whose response is exposed as a document count. WSDL
                         // operations never do.
                         if (OutputsDocument(op))
                             operations.Add(op.Name);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
+                                Operation op2 = (batchItem as OperationDesign).Operation;
                                 if (op2 == currentOperation) return operations;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
                                         if (op3 == currentOperation) return operations;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
@@ -194,31 +194,31 @@ namespace Tool
             public override List<string> GetOperationsWithDocumentOutput (MultipleOperationDesignRoot designRoot)
             {
                 List<string> operations = new List<string> ();
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
+                        Operation op = (item as OperationDesign).Operation;
                         if (OutputsDocument(op))
                         operations.Add(op.Name);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
+                                Operation op2 = (batchItem as OperationDesign).Operation;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
                                     }
@@ -240,40 +240,40 @@ namespace Tool
                     return preceedingOperations;
                 }
 
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
+                        Operation op = (item as OperationDesign).Operation;
                         // Designs are compared by reference. A design that is equal but a
                         // different object does not stop the walk.
-                        if (to == currenOperationDesign)
+                        if (item == currenOperationDesign)
                             break;
-                        preceedingOperations.Add(to as OperationDesign);
+                        preceedingOperations.Add(item as OperationDesign);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
+                                Operation op2 = (batchItem as OperationDesign).Operation;
                                 // Reaching the current design here ends the whole walk. Later
                                 // top-level items are not visited.
-                                if (to2 == currenOperationDesign)
+                                if (batchItem == currenOperationDesign)
                                     return preceedingOperations;
-                                preceedingOperations.Add(to2 as OperationDesign);
+                                preceedingOperations.Add(batchItem as OperationDesign);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
-                                        if (to3 == currenOperationDesign)
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
+                                        if (changeSetItem == currenOperationDesign)
                                             return preceedingOperations;
-                                        preceedingOperations.Add(to3 as OperationDesign);
+                                        preceedingOperations.Add(changeSetItem as OperationDesign);
                                     }
                                 }
                             }
@@ -517,11 +517,11 @@ namespace Tool
                 // The walk covers every operation in the design, not only those preceding the
                 // current one. Each operation gets its own element with an error particle under
                 // the root sequence.
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    OperationDesign operationDesign = to as OperationDesign;
-                    ChangeSetDesign changeSetDesign = to as ChangeSetDesign;
-                    BatchDesign batchDesign = to as BatchDesign;
+                    OperationDesign operationDesign = item as OperationDesign;
+                    ChangeSetDesign changeSetDesign = item as ChangeSetDesign;
+                    BatchDesign batchDesign = item as BatchDesign;
                     if (operationDesign != null)
                     {
                         addOperationParticle(previousOperation, operationDesign, mainSeq, schema);
@@ -530,26 +530,26 @@ namespace Tool
                     {
                         // A change set directly under the root is expected to hold only operation
                         // designs. Any other item type fails the implicit cast in the foreach.
-                        foreach (OperationDesign to3 in changeSetDesign.Sequence)
+                        foreach (OperationDesign changeSetItem in changeSetDesign.Sequence)
                         {
-                            addOperationParticle(previousOperation, to3, mainSeq, schema);
+                            addOperationParticle(previousOperation, changeSetItem, mainSeq, schema);
                         }
                     }
                     else if (batchDesign != null)
                     {
-                        foreach (LanrinexObject to2 in batchDesign.Sequence)
+                        foreach (LanrinexObject batchItem in batchDesign.Sequence)
                         {
-                            OperationDesign batchOperationDesign = to2 as OperationDesign;
-                            ChangeSetDesign batchChangeSetDesign = to2 as ChangeSetDesign;
+                            OperationDesign batchOperationDesign = batchItem as OperationDesign;
+                            ChangeSetDesign batchChangeSetDesign = batchItem as ChangeSetDesign;
                             if (batchOperationDesign != null)
                             {
                                 addOperationParticle(previousOperation, batchOperationDesign, mainSeq, schema);
                             }
                             else if (batchChangeSetDesign != null)
                             {
-                                foreach (OperationDesign to3 in batchChangeSetDesign.Sequence)
+                                foreach (OperationDesign changeSetItem in batchChangeSetDesign.Sequence)
                                 {
-                                    addOperationParticle(previousOperation, to3, mainSeq, schema);
+                                    addOperationParticle(previousOperation, changeSetItem, mainSeq, schema);
                                 }
                             }
                         }
@@ -2054,33 +2054,33 @@ namespace Tool
             public override List<string> GetOperationsWithDocumentOutput (MultipleOperationDesignRoot designRoot, Operation currentOperation)
             {
                 List<string> operations = new List<string>();
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
+                        Operation op = (item as OperationDesign).Operation;
                         if (op == currentOperation) break;
                         if (OutputsDocument(op))
                             operations.Add(op.Name);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
+                                Operation op2 = (batchItem as OperationDesign).Operation;
                                 if (op2 == currentOperation) return operations;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
                                         if (op3 == currentOperation) return operations;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
@@ -2096,31 +2096,31 @@ namespace Tool
             public override List<string> GetOperationsWithDocumentOutput (MultipleOperationDesignRoot designRoot)
             {
                 List<string> operations = new List<string> ();
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
+                        Operation op = (item as OperationDesign).Operation;
                         if (OutputsDocument(op))
                         operations.Add(op.Name);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
+                                Operation op2 = (batchItem as OperationDesign).Operation;
                                 if (OutputsDocument(op2))
                                     operations.Add(op2.Name);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
                                         if (OutputsDocument(op3))
                                             operations.Add(op3.Name);
                                     }
@@ -2140,36 +2140,36 @@ namespace Tool
                     return preceedingOperations;
                 }
 
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    if (to is OperationDesign)
+                    if (item is OperationDesign)
                     {
-                        Operation op = (to as OperationDesign).Operation;
-                        if (to == currenOperationDesign)
+                        Operation op = (item as OperationDesign).Operation;
+                        if (item == currenOperationDesign)
                             break;
-                        preceedingOperations.Add(to as OperationDesign);
+                        preceedingOperations.Add(item as OperationDesign);
                     }
-                    else if (to is BatchDesign)
+                    else if (item is BatchDesign)
                     {
-                        foreach (LanrinexObject to2 in (to as BatchDesign).Sequence)
+                        foreach (LanrinexObject batchItem in (item as BatchDesign).Sequence)
                         {
-                            if (to2 is OperationDesign)
+                            if (batchItem is OperationDesign)
                             {
-                                Operation op2 = (to2 as OperationDesign).Operation;
-                                if (to2 == currenOperationDesign)
+                                Operation op2 = (batchItem as OperationDesign).Operation;
+                                if (batchItem == currenOperationDesign)
                                     return preceedingOperations;
-                                preceedingOperations.Add(to2 as OperationDesign);
+                                preceedingOperations.Add(batchItem as OperationDesign);
                             }
-                            else if (to2 is ChangeSetDesign)
+                            else if (batchItem is ChangeSetDesign)
                             {
-                                foreach (LanrinexObject to3 in (to2 as ChangeSetDesign).Sequence)
+                                foreach (LanrinexObject changeSetItem in (batchItem as ChangeSetDesign).Sequence)
                                 {
-                                    if (to3 is OperationDesign)
+                                    if (changeSetItem is OperationDesign)
                                     {
-                                        Operation op3 = (to3 as OperationDesign).Operation;
-                                        if (to3 == currenOperationDesign)
+                                        Operation op3 = (changeSetItem as OperationDesign).Operation;
+                                        if (changeSetItem == currenOperationDesign)
                                             return preceedingOperations;
-                                        preceedingOperations.Add(to3 as OperationDesign);
+                                        preceedingOperations.Add(changeSetItem as OperationDesign);
                                     }
                                 }
                             }
@@ -2372,37 +2372,37 @@ namespace Tool
                 docRoot.Items.Add(mainElement as XmlSchemaObject);
                 schema.Add(docRoot);
 
-                foreach (LanrinexObject to in designRoot.Sequence)
+                foreach (LanrinexObject item in designRoot.Sequence)
                 {
-                    OperationDesign operationDesign = to as OperationDesign;
-                    ChangeSetDesign changeSetDesign = to as ChangeSetDesign;
-                    BatchDesign batchDesign = to as BatchDesign;
+                    OperationDesign operationDesign = item as OperationDesign;
+                    ChangeSetDesign changeSetDesign = item as ChangeSetDesign;
+                    BatchDesign batchDesign = item as BatchDesign;
                     if (operationDesign != null)
                     {
                         addOperationParticle(previousOperation, operationDesign, mainSeq, schema);
                     }
                     else if (changeSetDesign != null)
                     {
-                        foreach (OperationDesign to3 in changeSetDesign.Sequence)
+                        foreach (OperationDesign changeSetItem in changeSetDesign.Sequence)
                         {
-                            addOperationParticle(previousOperation, to3, mainSeq, schema);
+                            addOperationParticle(previousOperation, changeSetItem, mainSeq, schema);
                         }
                     }
                     else if (batchDesign != null)
                     {
-                        foreach (LanrinexObject to2 in batchDesign.Sequence)
+                        foreach (LanrinexObject batchItem in batchDesign.Sequence)
                         {
-                            OperationDesign batchOperationDesign = to2 as OperationDesign;
-                            ChangeSetDesign batchChangeSetDesign = to2 as ChangeSetDesign;
+                            OperationDesign batchOperationDesign = batchItem as OperationDesign;
+                            ChangeSetDesign batchChangeSetDesign = batchItem as ChangeSetDesign;
                             if (batchOperationDesign != null)
                             {
                                 addOperationParticle(previousOperation, batchOperationDesign, mainSeq, schema);
                             }
                             else if (batchChangeSetDesign != null)
                             {
-                                foreach (OperationDesign to3 in batchChangeSetDesign.Sequence)
+                                foreach (OperationDesign changeSetItem in batchChangeSetDesign.Sequence)
                                 {
-                                    addOperationParticle(previousOperation, to3, mainSeq, schema);
+                                    addOperationParticle(previousOperation, changeSetItem, mainSeq, schema);
                                 }
                             }
                         }

@@ -241,19 +241,19 @@ namespace Tool.Helpers
         {
             var testController = new TestAuthenticationController(new TestAuthenticationBindingObject(webService.Project));
 
-            bool remove = false;
+            bool detachWebService = false;
 
             // Testing reads from the project's service list, so a service that is not yet attached
             // is added for the test and removed afterwards.
             if (webService.Project.WebServices.Contains(webService) == false)
             {
                 webService.Project.WebServices.Add(webService);
-                remove = true;
+                detachWebService = true;
             }
 
             var result = testController.Process();
 
-            if (remove)
+            if (detachWebService)
             {
                 webService.Project.WebServices.Remove(webService);
             }
@@ -264,18 +264,18 @@ namespace Tool.Helpers
             var testBindingObject = new TestWebServiceConfigurationBindingObject(webService.Project) { DefaultOperation = opearation };
             var testController = new TestWebServiceConfigurationController(testBindingObject);
 
-            bool remove = false;
+            bool detachWebService = false;
 
             if (webService.Project.WebServices.Contains(webService) == false)
             {
                 webService.Project.WebServices.Add(webService);
-                remove = true;
+                detachWebService = true;
             }
 
 
             var result = testController.Process();
 
-            if (remove)
+            if (detachWebService)
             {
                 webService.Project.WebServices.Remove(webService);
             }
@@ -289,30 +289,30 @@ namespace Tool.Helpers
             var testBindingObject = new TestWebServiceConfigurationBindingObject(webService.Project) { DefaultOperation = opearation };
             var testController = new TestWebServiceConfigurationController(testBindingObject);
 
-            bool remove = false;
+            bool detachOperation = false;
             HttpWebService httpWebService = webService as HttpWebService;
             // An operation not yet saved is attached for the duration of the raw test.
             if (httpWebService != null && httpWebService.Operations.Contains((HttpOperation)opearation) == false)
             {
                 httpWebService.Operations.Add((HttpOperation)opearation);
-                remove = true;
+                detachOperation = true;
             }
-            bool remove2 = false;
+            bool detachWebService = false;
             if (webService.Project.WebServices.Contains(webService) == false)
             {
                 webService.Project.WebServices.Add(webService);
-                remove2 = true;
+                detachWebService = true;
             }
 
             var result = testController.ProcessRaw();
 
             // Detached in reverse order of attachment.
-            if (remove2)
+            if (detachWebService)
             {
                 webService.Project.WebServices.Remove(webService);
             }
 
-            if (remove)
+            if (detachOperation)
             {
                 httpWebService.Operations.Remove((HttpOperation)opearation);
             }

@@ -450,14 +450,14 @@ namespace Tool.Controls
 						WsdlOperation wo = wsdlWs.Operations[index];
 						if ( SinglePreAvailableChange != null )
 						{
-							bool requestedValue2 = ( bool )e.FormattedValue;
+							bool requestedValue = ( bool )e.FormattedValue;
 							PreAvailableChangeEventArgs args =
 								new PreAvailableChangeEventArgs( wo.GUID, ( bool )e.FormattedValue );
 							SinglePreAvailableChange( sender, args );
 							if ( args.CancelStateChange )
 							{
 								e.Cancel = true;
-								singleOperations.CurrentCell.Value = !requestedValue2;
+								singleOperations.CurrentCell.Value = !requestedValue;
 								return;
 							}
 						}

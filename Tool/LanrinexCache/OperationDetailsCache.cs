@@ -622,7 +622,7 @@ namespace Tool.LanrinexCache
 				}
 				foreach (Lanrinex.SimpleParameter param in httpOp.Request.InputHttpHeaders)
 				{
-					if (((Lanrinex.Header)(object)param).AllowMapping)
+					if (((Lanrinex.Header)param).AllowMapping)
 					{
 						ret.Add(new ParameterDetailsCache(param, "HTTPHeader"));
 					}
@@ -657,7 +657,7 @@ namespace Tool.LanrinexCache
 			{
 				foreach (Lanrinex.SimpleParameter item in (operation as HttpOperation).ParentWebService.GlobalHttpHeaders)
 				{
-					if (((Lanrinex.Header)(object)item).AllowMapping)
+					if (((Lanrinex.Header)item).AllowMapping)
 					{
 						ret.Add(new ParameterDetailsCache(item, "GlobalHTTPHeader"));
 					}

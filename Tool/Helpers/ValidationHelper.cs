@@ -45,9 +45,7 @@ namespace Tool.Helpers
 
         public static bool ContainsMarker(string marker)
         {
-            Regex regEx = new Regex(MARKER_REGEXP_PATTERN);
-            Match matchResult = regEx.Match(marker);          
-            return matchResult.Success;
+            return new Regex(MARKER_REGEXP_PATTERN).Match(marker).Success;
         }
 
         public static ValidationResult ValidateOperationOrParameterName(string name, string errorMessage)

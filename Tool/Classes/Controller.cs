@@ -17,6 +17,7 @@ using Tool.Helpers;
 using Tool.Interfaces;
 using Dtl.Config.Interfaces;
 using System.Windows.Forms;
+using solvelio;
 
 
 namespace Tool.Classes
@@ -1593,7 +1594,7 @@ namespace Tool.Classes
             catch (System.Exception e)
             {
                 return ValidationResult.Fail(
-                    String.Format(_lang.GetStringDefault(40, 46,
+                    String.Format(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_DTL_InValidErrorSchema,
                             "<The operation called: {0} has an invalid Error Schema {1} Problem description: {2}>"),
                             Operation.Name, System.Environment.NewLine, e.Message));
             }
@@ -1610,7 +1611,7 @@ namespace Tool.Classes
             catch (System.Exception e)
             {
                 return ValidationResult.Fail(
-                    String.Format(_lang.GetStringDefault(40, 47,
+                    String.Format(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_DTL_InValidOutputSchema,
                             "<The operation called: {0} has an invalid Output Schema {1} Problem description: {2}>"),
                             Operation.Name, System.Environment.NewLine, e.Message));
             }
@@ -1622,17 +1623,17 @@ namespace Tool.Classes
         {
             if (!Validations.IsNameValid(_state.Name))
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 0, "<Invalid step name>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVSTEPANME, "<Invalid step name>"));
             }
 
             if (!IsConfigurationValid)
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 1, "<Invalid configuration>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVCONFIG, "<Invalid configuration>"));
             }
 
             if (!IsOperationValid)
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 2, "<Invalid operation>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVOPER, "<Invalid operation>"));
             }
 
             // The document source is checked only when the operation accepts document input.
@@ -1644,7 +1645,7 @@ namespace Tool.Classes
                         {
                             if (_state.InputData == null)
                             {
-                                return ValidationResult.Fail(_lang.GetStringDefault(40, 5, "<Missing another step document source>"));
+                                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_NODOCSRC, "<Missing another step document source>"));
                             }
 
                             break;
@@ -1654,14 +1655,14 @@ namespace Tool.Classes
                         {
                             if (!Validations.IsFilePathValid(_state.FileDocumentPath))
                             {
-                                return ValidationResult.Fail(_lang.GetStringDefault(40, 4, "<Invalid file path>"));
+                                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVFILEPATH, "<Invalid file path>"));
                             }
 
                             // Message 3 is used both for a missing content type and for an unknown
                             // source type.
                             if (FileDocumentContentType == null || FileDocumentContentType.Length == 0)
                             {
-                                return ValidationResult.Fail(_lang.GetStringDefault(40, 3, "<Missing document source>"));
+                                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVDOCSRC, "<Missing document source>"));
                             }
 
                             break;
@@ -1669,7 +1670,7 @@ namespace Tool.Classes
 
                     default:
                         {
-                            return ValidationResult.Fail(_lang.GetStringDefault(40, 3, "<Missing document source>"));
+                            return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVDOCSRC, "<Missing document source>"));
                         }
                 }
             }
@@ -1682,22 +1683,22 @@ namespace Tool.Classes
             {
                 // The warning is returned before the fail-option and schema checks. Those checks
                 // run only once all required nodes are mapped or the DTL configuration is invalid.
-                return ValidationResult.Warn(_lang.GetStringDefault(40, 38, "<Not all required nodes are mapped. Proceed?>"));
+                return ValidationResult.Warn(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_NOTALLNODESMAPPED, "<Not all required nodes are mapped. Proceed?>"));
             }
 
             if (_state.DtlConfiguration != null && !valid)
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 6, "<Invalid DTL configuration>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVDTLCONF, "<Invalid DTL configuration>"));
             }
 
             if (!Validations.IsStepFailOptionValid(_state.StepFailOption))
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 7, "<Invalid step fail option>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVSTEPFAIL, "<Invalid step fail option>"));
             }
 
             if (!Validations.IsTaskFailOptionValid(_state.TaskFailOption))
             {
-                return ValidationResult.Fail(_lang.GetStringDefault(40, 8, "<Invalid task fail option>"));
+                return ValidationResult.Fail(_lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_INVTASKFAIL, "<Invalid task fail option>"));
             }
 
             ValidationResult result = this.IsValidErrorSchema();
@@ -1915,7 +1916,7 @@ namespace Tool.Classes
             }
             catch (System.Exception e)
             {
-                MessageBox.Show(e.ToString(), _lang.GetStringDefault(40, 32, "Step configuration>"),
+                MessageBox.Show(e.ToString(), _lang.GetStringDefault(CodeConstants.WSSCFG_COMPONENT, CodeConstants.WSSCFG_STEPCFG, "Step configuration>"),
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 

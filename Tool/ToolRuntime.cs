@@ -81,7 +81,7 @@ namespace Tool
 			} catch (Exception) {
 			}
 			
-			string initialising = _lang.GetStringDefault(40, 500, "<Initialising>");
+			string initialising = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_INITIALISING, "<Initialising>");
 			_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_INPROGRESS, initialising);
 			
 			this._stepFailOptions =  (StepFailOptions)_stepData.GetField("StepFailOption");
@@ -104,10 +104,10 @@ namespace Tool
 			}
 			catch (Exception exception) {
 				WebServiceRuntimeTracer.Tracer.TraceException("Initialise Transformer Caller Failed", exception);
-				initialising = _lang.GetStringDefault(40, 511, "<an exception was raised while initialising the operation: {0}>");
+				initialising = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_EXCEPTIONRAISEDMSG_TRANSCFAILED, "<an exception was raised while initialising the operation: {0}>");
 				string exMessage = String.Format(initialising, exception.Message);
 				this._logger.LogEvent(LogEventType.LT_ERROR, exMessage, -1);
-				initialising = _lang.GetStringDefault(40, 510, "<Initialisation Failed>");
+				initialising = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_INITIALISATIONFAILED, "<Initialisation Failed>");
 				_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_ERROR, initialising);
 				return;
 			}
@@ -124,7 +124,7 @@ namespace Tool
 					"an exception was raised while creating constants data: {0}", 
 					exception.Message);
 				this._logger.LogEvent(LogEventType.LT_ERROR, exMessage, -1);
-				initialising = _lang.GetStringDefault(40, 510, "<Initialisation failed>");
+				initialising = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_INITIALISATIONFAILED, "<Initialisation failed>");
 				_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_ERROR, initialising);
 			}		
 		}
@@ -138,7 +138,7 @@ namespace Tool
 			}
 			this._taskNamespaceResolver = namespaceResolver;
 			_transformerCaller.NamespaceResolver = namespaceResolver;
-			string initialised = _lang.GetStringDefault(40, 501, "<Step Initialised>");
+			string initialised = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_INITIALISED, "<Step Initialised>");
 			_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_INPROGRESS, initialised);
 			Controls.OAuth2.OAUTH2TokenManager.InitResolver(namespaceResolver);
 		}
@@ -155,15 +155,15 @@ namespace Tool
 			// keeps a new pass from appending to the previous run's output.
 			this._stepHasBeenTriggered = false;
 			_transformerCaller.ClearOutputAndErrorXml();
-			String stepStarted = _lang.GetStringDefault(40, 512, "<Step Started.>");
+			String stepStarted = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_STEPSTART, "<Step Started.>");
 			_logger.LogEvent(LogEventType.LT_INFORMATION, stepStarted, 0);
-			string status = _lang.GetStringDefault(40, 502, "<Checking input data...>");
+			string status = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_CHECKINGINPUTDATA, "<Checking input data...>");
 			_statusUpdater.UpdateStepProgress(status);
 			
 			// Input types other than Document show this message, because their data comes in
 			// through InputData before a pass can start.
 			if ((InputSourceType)_stepData.GetField("InputType") != InputSourceType.Document){
-				status = _lang.GetStringDefault(40, 503, "<Waiting to be called...>");
+				status = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_WAITINGTOBECALLED, "<Waiting to be called...>");
 				_statusUpdater.UpdateStepProgress(status);
 			}
 			
@@ -173,7 +173,7 @@ namespace Tool
 				RunDriven();
 			}
 			
-			string stepCompleted = _lang.GetStringDefault(40, 513, "<Step Completed.>");
+			string stepCompleted = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_COMPLETED, "<Step Completed.>");
 			_logger.LogEvent(LogEventType.LT_INFORMATION, stepCompleted, 0);
 		}
 		
@@ -241,10 +241,10 @@ namespace Tool
 				}
 				catch (Exception exception){
 					WebServiceRuntimeTracer.Tracer.TraceException("RunDriven Call failed while reading OutputXML Property", exception);
-					string runtimeError = _lang.GetStringDefault(40, 508, "<an exception was raised while generating the XML Ouput data: {0}>");
+					string runtimeError = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_EXCEPTIONRAISEDMSG_OUTPUTXML, "<an exception was raised while generating the XML Ouput data: {0}>");
 					string exMessage = String.Format(runtimeError, exception.Message);
 					_logger.LogEvent(LogEventType.LT_ERROR, exMessage, -1);
-					runtimeError = _lang.GetStringDefault(40, 509, "<An error occured during processing>");
+					runtimeError = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_ANERROROCCURED, "<An error occured during processing>");
 					_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_ERROR, runtimeError);
 					if (_taskFailOptions == TaskFailOptions.FailTask)
 					{
@@ -337,7 +337,7 @@ namespace Tool
 				return;
 			}
 			this._stepHasBeenTriggered = true;
-			String readingInputs = _lang.GetStringDefault(40, 504, "<Triggered, reading inputs...>");
+			String readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_TRIGGEREDREADINGINPUTS, "<Triggered, reading inputs...>");
 			_statusUpdater.UpdateStepProgress(readingInputs);
 			
 			try {
@@ -360,7 +360,7 @@ namespace Tool
 			}
 			
 			if (continueCalling) {	
-				readingInputs = _lang.GetStringDefault(40, 505, "<Transforming input data...>");
+				readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_TRANSFORMINGINPUTDATA, "<Transforming input data...>");
 				_statusUpdater.UpdateStepProgress(readingInputs);
 				try {
 					_transformerCaller.Transform();
@@ -371,7 +371,7 @@ namespace Tool
 					// original exception is kept as the inner exception of the new one.
 					if (e.InnerException is System.InvalidOperationException)
 					{
-						string InvalidMappingMessage = _lang.GetStringDefault(40, 514, "<Transforming the input data failed. Check the mapping for this step.>");
+						string InvalidMappingMessage = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_TRANSFORMINGINPUTDATAFAILED, "<Transforming the input data failed. Check the mapping for this step.>");
 						_logger.LogEvent(LogEventType.LT_ERROR, InvalidMappingMessage, -1);
 						callException = new solvelio.Exceptions.WebServiceTransformDataFailedException(InvalidMappingMessage, e);
 					}
@@ -401,7 +401,7 @@ namespace Tool
 			// the first call failure under StopTaskIfFailed.
 			while (continueCalling) {
 
-				readingInputs = _lang.GetStringDefault(40, 506, "<Sending web service call {0} of {1}>");
+				readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_SENDINGCALLNOFN, "<Sending web service call {0} of {1}>");
 				_statusUpdater.UpdateStepProgress(
 					String.Format(readingInputs, callCount+1, _transformerCaller.TotalCallCount));
 					
@@ -465,7 +465,7 @@ namespace Tool
 				_statusUpdater.UpdateStepStatus(StepStatus.SS_ERROR);
 				
 				if (this._taskFailOptions == TaskFailOptions.FailTask) {
-					readingInputs = _lang.GetStringDefault(40, 516, "<Step failed, {0} calls complete {1} calls failed>");
+					readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_STEPFAIL_NOFNWEBSVCCALLSCOMPLETE, "<Step failed, {0} calls complete {1} calls failed>");
 					_logger.LogEvent(LogEventType.LT_ERROR, 
 						String.Format(readingInputs, callCount, _failCallCount - failCountAtStart), 0);
 					if (callException != null) {
@@ -482,14 +482,14 @@ namespace Tool
 				// When the step is not set to stop, failures still end in SS_COMPLETE, and a
 				// warning is logged with the counts.
 				if (_failCallCount > failCountAtStart) {
-					readingInputs = _lang.GetStringDefault(40, 515, "<{0} of {1} web service call(s) complete, {2} call(s) failed>");
+					readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_NOFNWEBSVCCALLSCOMPLETEWITHFAILED, "<{0} of {1} web service call(s) complete, {2} call(s) failed>");
 					string completeMessage = String.Format(readingInputs, 
 						callCount, this._transformerCaller.TotalCallCount, this._failCallCount - failCountAtStart);
 					_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_COMPLETE, completeMessage);
 					_logger.LogEvent(LogEventType.LT_WARNING, 
 						completeMessage, 0);
 				} else {
-					readingInputs = _lang.GetStringDefault(40, 507, "<{0} of {1} web service calls complete>");
+					readingInputs = _lang.GetStringDefault(solvelio.CodeConstants.WSSRUNTIME_COMPONENT, solvelio.CodeConstants.WSSRUNTIME_NOFNWEBSVCCALLSCOMPLETE, "<{0} of {1} web service calls complete>");
 					string completeMessage = String.Format(readingInputs, 
 						callCount, this._transformerCaller.TotalCallCount);
 					_statusUpdater.UpdateStepStatusProgress(StepStatus.SS_COMPLETE, completeMessage);

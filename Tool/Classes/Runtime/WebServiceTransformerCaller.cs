@@ -152,7 +152,7 @@ namespace Tool.Classes.Runtime
 			{
                 double nMajorMinorCoreVersion = 0;
                 String localizedErrorMessage = "";
-                String UntranslatedCoreVersionMessage = new Allador.Utils.LanguageProvider(CodeConstants.LOCATION, "iwwct").GetStringDefault(40, 518, "<This web service configuration was created with the newer Web Service Tool version({0}) and can't be run using existing one>");
+                String UntranslatedCoreVersionMessage = new Allador.Utils.LanguageProvider(CodeConstants.LOCATION, "iwwct").GetStringDefault(CodeConstants.WSSRUNTIME_COMPONENT, CodeConstants.WSSRUNTIME_WRONGVERSION, "<This web service configuration was created with the newer Web Service Tool version({0}) and can't be run using existing one>");
 
 
                 // A numeric core version is shown divided by 100, so "250" appears as 2.5.

@@ -13,7 +13,7 @@ namespace Tool.Classes
         public static bool IsNameValid(string name)
         {
             // Names from 1 to 250 characters pass; null and empty fail.
-            return !String.IsNullOrEmpty(name) && !(name.Length > 250);
+            return !String.IsNullOrEmpty(name) && !(name.Length > solvelio.CodeConstants.MAXNAME);
         }
 
         public static bool IsConfigurationValid(IConfigurationDetails configuration)

@@ -45,9 +45,9 @@ namespace talridor.DataStructure
             SplitContainer split = new SplitContainer();
             SuspendLayout();
 
-            addNodeButton.Text = ControllerBase.LanguageProvider.GetStringDefault(38, LanguageConstants.IDS_WSCT_DS_TREE_ADDNODE, "<Add Node>");
-            addElementButton.Text = ControllerBase.LanguageProvider.GetStringDefault(38, LanguageConstants.IDS_WSCT_DS_TREE_ADDELEMENT, "<Add Element>");
-            removeButton.Text = ControllerBase.LanguageProvider.GetStringDefault(38, LanguageConstants.IDS_WSCT_DS_TREE_REMOVE, "<Remove>");
+            addNodeButton.Text = ControllerBase.LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_TREE_ADDNODE, "<Add Node>");
+            addElementButton.Text = ControllerBase.LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_TREE_ADDELEMENT, "<Add Element>");
+            removeButton.Text = ControllerBase.LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_TREE_REMOVE, "<Remove>");
             toolStrip.Items.AddRange(new ToolStripItem[] { addNodeButton, addElementButton, removeButton });
             toolStrip.GripStyle = ToolStripGripStyle.Hidden;
             addNodeButton.Click += addNodeButton_Click;

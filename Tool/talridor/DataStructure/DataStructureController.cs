@@ -42,7 +42,7 @@ namespace talridor.DataStructure
     internal void OnClearClicked()
     {
       Control.structureDesc.Text = LanguageProvider.GetStringDefault(
-        38,
+        LanguageConstants.IDS_WSCT,
         111,
         "<Structure:>");
       // Clearing leaves custom schema mode so the next GetSchema builds from the tree again.
@@ -155,7 +155,7 @@ namespace talridor.DataStructure
             if (string.IsNullOrEmpty(_customSchema))
             {
               Control.structureDesc.Text = LanguageProvider.GetStringDefault(
-                38,
+                LanguageConstants.IDS_WSCT,
                 111,
                 "<Structure:>");
               Control.schemaTreeView.CustomSchemaView = false;
@@ -163,7 +163,7 @@ namespace talridor.DataStructure
             else
             {
               string message = LanguageProvider.GetStringDefault(
-                38,
+                LanguageConstants.IDS_WSCT,
                 113,
                 "<Custom XML schema imported>");
               Control.structureDesc.Text = message;
@@ -173,7 +173,7 @@ namespace talridor.DataStructure
           catch (ExampleXMLCreationException e)
           {
             string message = LanguageProvider.GetStringDefault(
-              38,
+              LanguageConstants.IDS_WSCT,
               114,
               "<Custom XML Schema import failed>");
             MessageBox.Show(e.Message, message);
@@ -243,7 +243,7 @@ namespace talridor.DataStructure
     {
       MessageBox.Show(
         LanguageProvider.GetStringDefault(
-          38, resourceId,
+          LanguageConstants.IDS_WSCT, resourceId,
           defaultMessage),
         Control.Parent.Text,
         MessageBoxButtons.OK,
@@ -260,7 +260,7 @@ namespace talridor.DataStructure
         {
 
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(38, 81, "<Node name cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 81, "<Node name cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -287,7 +287,7 @@ namespace talridor.DataStructure
             {
 
               MessageBox.Show(
-                LanguageProvider.GetStringDefault(38, 77, "<The name of this item must be unique>"),
+                LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 77, "<The name of this item must be unique>"),
                 Control.Parent.Text,
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Asterisk);
@@ -303,7 +303,7 @@ namespace talridor.DataStructure
         {
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
-              38,
+              LanguageConstants.IDS_WSCT,
               82,
               "<Node name must follow XML naming rules>"),
            Control.Parent.Text,
@@ -326,7 +326,7 @@ namespace talridor.DataStructure
         if (!suppressMessage)
         {
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(38, 76,"<Element name cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 76,"<Element name cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -352,7 +352,7 @@ namespace talridor.DataStructure
 
               MessageBox.Show(
                 LanguageProvider.GetStringDefault(
-                  38, 77,
+                  LanguageConstants.IDS_WSCT, 77,
                   "<The name of this item must be unique>"),
                 Control.Parent.Text,
                 MessageBoxButtons.OK,
@@ -369,7 +369,7 @@ namespace talridor.DataStructure
         {
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
-              38,
+              LanguageConstants.IDS_WSCT,
               78,
               "<Element name doesn't follow XML naming rules>"),
             Control.Parent.Text,
@@ -400,7 +400,7 @@ namespace talridor.DataStructure
         if (!suppressMessage)
         {
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(38, 48, "<The Format property cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 48, "<The Format property cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -425,7 +425,7 @@ namespace talridor.DataStructure
 
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
-              38,
+              LanguageConstants.IDS_WSCT,
               80,
               "<The Length property must be greater than zero>"),
             Control.Parent.Text,
@@ -467,17 +467,17 @@ namespace talridor.DataStructure
     private void UpdateUserInterfaceTexts()
     {
       _nodeLabel = LanguageProvider.GetStringDefault(
-        38,
+        LanguageConstants.IDS_WSCT,
         75,
         "<Node Properties:>");
 
       _elementLabel = LanguageProvider.GetStringDefault(
-        38,
+        LanguageConstants.IDS_WSCT,
         74,
         "<Element Properties:>");
 
       Control.structureDesc.Text = LanguageProvider.GetStringDefault(
-          38,
+          LanguageConstants.IDS_WSCT,
           111,
           "<Structure:>");
 
@@ -904,7 +904,7 @@ namespace talridor.DataStructure
     {
       string result = "<xs:pattern value=\"{0}\"/>";
       string unformatted = LanguageProvider.GetStringDefault(
-        38,
+        LanguageConstants.IDS_WSCT,
         57,
         "<Unformatted>");
 

@@ -30,7 +30,7 @@ namespace talridor.UserPicker
             browseButton = new Button();
             browseButton.Dock = DockStyle.Right;
             browseButton.Width = 30;
-            browseButton.Text = ControllerBase.LanguageProvider.GetStringDefault(38, LanguageConstants.IDS_WSCT_UP_BROWSE_DOTS, "...");
+            browseButton.Text = ControllerBase.LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_UP_BROWSE_DOTS, "...");
             browseButton.Click += browseButton_Click;
             userText.Dock = DockStyle.Fill;
             Controls.Add(userText);

@@ -43,7 +43,7 @@ namespace talridor.DataStructure
     {
       Control.structureDesc.Text = LanguageProvider.GetStringDefault(
         LanguageConstants.IDS_WSCT,
-        111,
+        LanguageConstants.IDS_WSCT_DS_STRUCTURE,
         "<Structure:>");
       // Clearing leaves custom schema mode so the next GetSchema builds from the tree again.
       Control.schemaTreeView.CustomSchemaView = false;
@@ -156,7 +156,7 @@ namespace talridor.DataStructure
             {
               Control.structureDesc.Text = LanguageProvider.GetStringDefault(
                 LanguageConstants.IDS_WSCT,
-                111,
+                LanguageConstants.IDS_WSCT_DS_STRUCTURE,
                 "<Structure:>");
               Control.schemaTreeView.CustomSchemaView = false;
             }
@@ -164,7 +164,7 @@ namespace talridor.DataStructure
             {
               string message = LanguageProvider.GetStringDefault(
                 LanguageConstants.IDS_WSCT,
-                113,
+                LanguageConstants.IDS_WSCT_DS_CUSTOM_SCHEMA_IMPORTED,
                 "<Custom XML schema imported>");
               Control.structureDesc.Text = message;
               Control.schemaTreeView.CustomSchemaView = true;
@@ -174,7 +174,7 @@ namespace talridor.DataStructure
           {
             string message = LanguageProvider.GetStringDefault(
               LanguageConstants.IDS_WSCT,
-              114,
+              LanguageConstants.IDS_WSCT_DS_CUSTOM_SCHEMA_IMPORT_FAILED,
               "<Custom XML Schema import failed>");
             MessageBox.Show(e.Message, message);
 
@@ -260,7 +260,7 @@ namespace talridor.DataStructure
         {
 
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 81, "<Node name cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_MSGEMPTYNODENAME, "<Node name cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -287,7 +287,7 @@ namespace talridor.DataStructure
             {
 
               MessageBox.Show(
-                LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 77, "<The name of this item must be unique>"),
+                LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_MSGREPEATEDNODENAME, "<The name of this item must be unique>"),
                 Control.Parent.Text,
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Asterisk);
@@ -304,7 +304,7 @@ namespace talridor.DataStructure
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
               LanguageConstants.IDS_WSCT,
-              82,
+              LanguageConstants.IDS_WSCT_DS_MSGINVALIDNODENAME,
               "<Node name must follow XML naming rules>"),
            Control.Parent.Text,
            MessageBoxButtons.OK,
@@ -326,7 +326,7 @@ namespace talridor.DataStructure
         if (!suppressMessage)
         {
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 76,"<Element name cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_MSGEMPTYELEMENT,"<Element name cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -352,7 +352,7 @@ namespace talridor.DataStructure
 
               MessageBox.Show(
                 LanguageProvider.GetStringDefault(
-                  LanguageConstants.IDS_WSCT, 77,
+                  LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_MSGREPEATEDNODENAME,
                   "<The name of this item must be unique>"),
                 Control.Parent.Text,
                 MessageBoxButtons.OK,
@@ -370,7 +370,7 @@ namespace talridor.DataStructure
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
               LanguageConstants.IDS_WSCT,
-              78,
+              LanguageConstants.IDS_WSCT_DS_MSGINVALIDELEMENTNAME,
               "<Element name doesn't follow XML naming rules>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
@@ -400,7 +400,7 @@ namespace talridor.DataStructure
         if (!suppressMessage)
         {
           MessageBox.Show(
-            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 48, "<The Format property cannot be empty>"),
+            LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_MSGEMPTYFORMAT, "<The Format property cannot be empty>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
             MessageBoxIcon.Asterisk);
@@ -426,7 +426,7 @@ namespace talridor.DataStructure
           MessageBox.Show(
             LanguageProvider.GetStringDefault(
               LanguageConstants.IDS_WSCT,
-              80,
+              LanguageConstants.IDS_WSCT_DS_MSGINVALIDLENGTH,
               "<The Length property must be greater than zero>"),
             Control.Parent.Text,
             MessageBoxButtons.OK,
@@ -468,17 +468,17 @@ namespace talridor.DataStructure
     {
       _nodeLabel = LanguageProvider.GetStringDefault(
         LanguageConstants.IDS_WSCT,
-        75,
+        LanguageConstants.IDS_WSCT_DS_ELEMENTS_LABELNODE,
         "<Node Properties:>");
 
       _elementLabel = LanguageProvider.GetStringDefault(
         LanguageConstants.IDS_WSCT,
-        74,
+        LanguageConstants.IDS_WSCT_DS_ELEMENTS_LABELELEMENT,
         "<Element Properties:>");
 
       Control.structureDesc.Text = LanguageProvider.GetStringDefault(
           LanguageConstants.IDS_WSCT,
-          111,
+          LanguageConstants.IDS_WSCT_DS_STRUCTURE,
           "<Structure:>");
 
     }
@@ -905,7 +905,7 @@ namespace talridor.DataStructure
       string result = "<xs:pattern value=\"{0}\"/>";
       string unformatted = LanguageProvider.GetStringDefault(
         LanguageConstants.IDS_WSCT,
-        57,
+        LanguageConstants.IDS_WSCT_DS_FORMAT_UNFORMATTED,
         "<Unformatted>");
 
       // A format that contains the localized "Unformatted" text, in any letter case, gets no

@@ -136,7 +136,7 @@ namespace talridor.DataStructure
         {
             return new List<string>
             {
-                lang.GetStringDefault(LanguageConstants.IDS_WSCT, 57, defaultUnformatted),
+                lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_FORMAT_UNFORMATTED, defaultUnformatted),
                 NewExpressionString(58, "<Email Address>", expMail),
                 NewExpressionString(59, "<Url>", expUrl),
                 NewExpressionString(60, "<Phone Number>", expPhone),
@@ -173,8 +173,8 @@ namespace talridor.DataStructure
             catch (Exception)
             {
                 // An invalid pattern is reported to the user and gives null. It does not throw.
-                string message = lang.GetStringDefault(LanguageConstants.IDS_WSCT, 64, "<The regular expression for the Format property is not valid>");
-                string caption = lang.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+                string message = lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_ERROR_WRONGREGEX, "<The regular expression for the Format property is not valid>");
+                string caption = lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return null;
             }
@@ -199,12 +199,12 @@ namespace talridor.DataStructure
 
         public static bool IsUnformattedValue(string format)
         {
-            return format == defaultUnformatted || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 57, defaultUnformatted);
+            return format == defaultUnformatted || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_FORMAT_UNFORMATTED, defaultUnformatted);
         }
 
         public static string UnformattedValue()
         {
-            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, 57, defaultUnformatted);
+            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_FORMAT_UNFORMATTED, defaultUnformatted);
         }
 
         /// <summary>
@@ -224,12 +224,12 @@ namespace talridor.DataStructure
         {
             List<string> result = new List<string>
             {
-                lang.GetStringDefault(LanguageConstants.IDS_WSCT, 71, defaultPleaseSelect),
+                lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_PLEASESELECT, defaultPleaseSelect),
             };
             result.AddRange(dateOptions);
-            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, 65, defaultSerialDate));
-            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, 66, defaultJulianDate));
-            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, 72, defaultCustom));
+            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_SERIAL, defaultSerialDate));
+            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate));
+            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_CUSTOM, defaultCustom));
             return result;
         }
 
@@ -237,10 +237,10 @@ namespace talridor.DataStructure
         {
             List<string> result = new List<string>
             {
-                lang.GetStringDefault(LanguageConstants.IDS_WSCT, 71, defaultPleaseSelect),
+                lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_PLEASESELECT, defaultPleaseSelect),
             };
             result.AddRange(dateTimeOptions);
-            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, 72, defaultCustom));
+            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_CUSTOM, defaultCustom));
             return result;
         }
 
@@ -248,10 +248,10 @@ namespace talridor.DataStructure
         {
             List<string> result = new List<string>
             {
-                lang.GetStringDefault(LanguageConstants.IDS_WSCT, 71, defaultPleaseSelect),
+                lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_PLEASESELECT, defaultPleaseSelect),
             };
             result.AddRange(timeOptions);
-            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, 72, defaultCustom));
+            result.Add(lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_CUSTOM, defaultCustom));
             return result;
         }
 
@@ -262,32 +262,32 @@ namespace talridor.DataStructure
 
         public static string PleaseSelectValue()
         {
-            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, 71, defaultPleaseSelect);
+            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_PLEASESELECT, defaultPleaseSelect);
         }
 
         public static string CustomValue()
         {
-            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, 72, defaultCustom);
+            return lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_CUSTOM, defaultCustom);
         }
 
         public static bool IsCustomValue(string format)
         {
-            return format == defaultCustom || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 72, defaultCustom);
+            return format == defaultCustom || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_CUSTOM, defaultCustom);
         }
 
         public static bool IsPleaseSelectValue(string format)
         {
-            return format == defaultPleaseSelect || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 71, defaultPleaseSelect);
+            return format == defaultPleaseSelect || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_PLEASESELECT, defaultPleaseSelect);
         }
 
         public static bool IsSerialValue(string format)
         {
-            return format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 65, defaultSerialDate);
+            return format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_SERIAL, defaultSerialDate);
         }
 
         public static bool IsJulianValue(string format)
         {
-            return format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 66, defaultJulianDate);
+            return format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate);
         }
 
         public static bool IsTimeType(XmlDataType _type)
@@ -377,7 +377,7 @@ namespace talridor.DataStructure
         {
             // A serial day number counts as valid only if FromOADate accepts it. Out-of-range
             // values throw, which is caught here.
-            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 65, defaultSerialDate))
+            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_SERIAL, defaultSerialDate))
             {
                 double serialDateValue;
                 if (Double.TryParse(valueInFile, out serialDateValue))
@@ -396,7 +396,7 @@ namespace talridor.DataStructure
             }
 
             // Any number passes here. The range is only checked later, in ConvertJulianToDateTime.
-            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 66, defaultJulianDate))
+            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate))
             {
                 double julianDateValue;
                 if (Double.TryParse(valueInFile, out julianDateValue))
@@ -548,7 +548,7 @@ namespace talridor.DataStructure
 
         static bool ConvertDateValue(string format, ref string valueInFile)
         {
-            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 65, defaultSerialDate))
+            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_SERIAL, defaultSerialDate))
             {
                 double serialDateValue;
                 if (Double.TryParse(valueInFile, out serialDateValue))
@@ -561,7 +561,7 @@ namespace talridor.DataStructure
                 return false;
             }
 
-            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 66, defaultJulianDate))
+            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate))
             {
                 double julianDateValue;
                 if (Double.TryParse(valueInFile, out julianDateValue))
@@ -594,12 +594,12 @@ namespace talridor.DataStructure
         /// </summary>
         static DateTime ConvertToDateRecordsetValue(string format, string valueInFile)
         {
-            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 65, defaultSerialDate))
+            if (format == defaultSerialDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_SERIAL, defaultSerialDate))
             {
                 return DateTime.FromOADate(Double.Parse(valueInFile));
             }
 
-            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, 66, defaultJulianDate))
+            if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate))
             {
                 return ConvertJulianToDateTime(Double.Parse(valueInFile));
             }
@@ -662,8 +662,8 @@ namespace talridor.DataStructure
             {
                 // A result outside 1–9999 makes the DateTime constructor throw. The user is told,
                 // and default(DateTime) is returned.
-                string message = lang.GetStringDefault(LanguageConstants.IDS_WSCT, 67, "<Julian date could not be converted: Year, Month, and Day parameters describe an un-representable Date.>");
-                string caption = lang.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+                string message = lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIANERROR, "<Julian date could not be converted: Year, Month, and Day parameters describe an un-representable Date.>");
+                string caption = lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return new DateTime();
             }
@@ -696,7 +696,7 @@ namespace talridor.DataStructure
         internal static string GetFormattedRegex(string regularExpression)
         {
             Dictionary<string, string> expMap = new Dictionary<string, string>();
-            expMap.Add(string.Empty, lang.GetStringDefault(LanguageConstants.IDS_WSCT, 57, defaultUnformatted));
+            expMap.Add(string.Empty, lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_FORMAT_UNFORMATTED, defaultUnformatted));
             expMap.Add(expMail, NewExpressionString(58, "<Email Address>", expMail));
             expMap.Add(expUrl, NewExpressionString(59, "<Url>", expUrl));
             expMap.Add(expPhone, NewExpressionString(60, "<Phone Number>", expPhone));

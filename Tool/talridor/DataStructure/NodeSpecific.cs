@@ -41,8 +41,8 @@ namespace talridor.DataStructure
         {
             return new Dictionary<string, int>
             {
-                {lang.GetStringDefault(LanguageConstants.IDS_WSCT,68, "<Yes>"), 68},
-                {lang.GetStringDefault(LanguageConstants.IDS_WSCT,69, "<No>"), 69}
+                {lang.GetStringDefault(LanguageConstants.IDS_WSCT,LanguageConstants.IDS_WSCT_YES, "<Yes>"), 68},
+                {lang.GetStringDefault(LanguageConstants.IDS_WSCT,LanguageConstants.IDS_WSCT_NO, "<No>"), 69}
             };
         }
 
@@ -50,8 +50,8 @@ namespace talridor.DataStructure
         {
             return new Dictionary<bool, string>
             {
-                {true, lang.GetStringDefault(LanguageConstants.IDS_WSCT,68, "<Yes>")},
-                {false, lang.GetStringDefault(LanguageConstants.IDS_WSCT,69, "<No>")}
+                {true, lang.GetStringDefault(LanguageConstants.IDS_WSCT,LanguageConstants.IDS_WSCT_YES, "<Yes>")},
+                {false, lang.GetStringDefault(LanguageConstants.IDS_WSCT,LanguageConstants.IDS_WSCT_NO, "<No>")}
             };
         }
     }
@@ -242,7 +242,7 @@ namespace talridor.DataStructure
                     if (value.Length > MAX_NAME_LENGTH)
                     {
                         throw new ArgumentException(string.Format(
-                            _lang.GetStringDefault(LanguageConstants.IDS_WSCT, 51, "<Maximum allowed length is {0} characters>"),
+                            _lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_LENGTHEXCEEDED, "<Maximum allowed length is {0} characters>"),
                             MAX_NAME_LENGTH
                             ));
                     }

@@ -384,9 +384,9 @@ namespace talridor.OperationDesigner
             this.OperationDesigner = operationDesigner;
             _currentDesignPanelWidth = OperationDesigner.Width;
 
-            _translatedBatchName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 94, "<Batch>");
-            _translatedChangeSetName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 95, "<ChangeSet>");
-            _translatedContainerName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 96, "<Container>");
+            _translatedBatchName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_BATCH, "<Batch>");
+            _translatedChangeSetName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_CHANGESET, "<ChangeSet>");
+            _translatedContainerName = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_CONTAINER, "<Container>");
         }
 
         public void InitializeOperationsTree()
@@ -1680,8 +1680,8 @@ namespace talridor.OperationDesigner
                     {
                         if (draggedOperation.WebServiceType == WebServiceTypeEnum.WSDL || draggedOperation.WebServiceType == WebServiceTypeEnum.GDATA)
                         {
-                            string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 22, "<This operation cannot be added to this container>");
-                            string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 93, "<Operation Designer>");
+                            string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_CANNOT_ADD_TO_CONTAINER, "<This operation cannot be added to this container>");
+                            string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_OPERATION_DESIGNER, "<Operation Designer>");
                             MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             // On rejection, the moved operation is queued so that EnsureState puts
                             // the original back where it was.
@@ -1724,8 +1724,8 @@ namespace talridor.OperationDesigner
                         }
                         else
                         {
-                            string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 22, "<This operation cannot be added to this container>");
-                            string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 93, "<Operation Designer>");
+                            string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_CANNOT_ADD_TO_CONTAINER, "<This operation cannot be added to this container>");
+                            string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_OPERATION_DESIGNER, "<Operation Designer>");
                             MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             _movedOperations.Add(EditingObject);
 
@@ -1771,8 +1771,8 @@ namespace talridor.OperationDesigner
 
                 if (mappingsMustBeDeleted)
                 {
-                    string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 107, "<You are about to change mapping schemas. Would you like to clear configured mappings as well?>");
-                    string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 93, "<Operation Designer>");
+                    string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_MAPPING_REFRESH, "<You are about to change mapping schemas. Would you like to clear configured mappings as well?>");
+                    string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_OPERATION_DESIGNER, "<Operation Designer>");
 
                     // If nothing follows, mappings are cleared without asking the user.
                     clearMappings = followingOperations.Count > 0 ? MessageBox.Show(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes : true;
@@ -2021,22 +2021,22 @@ namespace talridor.OperationDesigner
             {
                 if (!(surfaceObject is DrawableDataPart))
                 {
-                    _tip = new Tip( LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 97, "<Double click to define the message mapping>"), _currentMousePosition);
+                    _tip = new Tip( LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_OPERATION_TIP, "<Double click to define the message mapping>"), _currentMousePosition);
                 }
                 else if (surfaceObject is DrawableDataPart)
                 {
                     switch ((surfaceObject as DrawableDataPart).InternalName)
                     {
                         case INPUT_DATA:
-                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 98, "<Double click to define the Input data>"), _currentMousePosition);
+                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_INPUT_DATA_TIP, "<Double click to define the Input data>"), _currentMousePosition);
                             break;
 
                         case OUTPUT_DATA:
-                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 99, "<Double click to define the message mapping and output data structure>"), _currentMousePosition);
+                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_OUTPUT_DATA_TIP, "<Double click to define the message mapping and output data structure>"), _currentMousePosition);
                             break;
 
                         case ERROR_DATA:
-                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 100, "<Double click to define the message mapping and error data structure>"), _currentMousePosition);
+                            _tip = new Tip(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_ERROR_DATA_TIP, "<Double click to define the message mapping and error data structure>"), _currentMousePosition);
                             break;
                     }
                 }
@@ -2984,7 +2984,7 @@ namespace talridor.OperationDesigner
                         // batch of its own.
                         if (_selectedOperation.WebServiceType == WebServiceTypeEnum.GDATA || _selectedOperation.WebServiceType == WebServiceTypeEnum.ODATA)
                         {
-                            Batch batch = new Batch(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 94, "<Batch>"));
+                            Batch batch = new Batch(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_BATCH, "<Batch>"));
                             batch.BatchURL = _selectedOperation.BatchUrl;
                             batch.WebServiceType = _selectedOperation.WebServiceType;
 
@@ -3019,7 +3019,7 @@ namespace talridor.OperationDesigner
                                         return;
                                     }
 
-                                    ChangeSet changeSet = new ChangeSet(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 95, "<ChangeSet>"));
+                                    ChangeSet changeSet = new ChangeSet(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_CHANGESET, "<ChangeSet>"));
                                     changeSet.Operations.Add(_selectedOperation);
 
                                     changeSet.Parent = batch;
@@ -3230,12 +3230,12 @@ namespace talridor.OperationDesigner
         #endregion
         internal void UpdateCaptions()
         {
-            this.OperationDesigner.designerPaneInfo.Pane.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 102, "<Multiple Message Operations:>");
-            this.OperationDesigner.designerPaneInfo.Splitter.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 104, "<Multiple Message Operations>");
-            this.OperationDesigner.operationsTreePaneInfo.Pane.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 103, "<Single Message Operations:>");
+            this.OperationDesigner.designerPaneInfo.Pane.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_MO_TITLE, "<Multiple Message Operations:>");
+            this.OperationDesigner.designerPaneInfo.Splitter.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_MO_SPLITTER_TITLE, "<Multiple Message Operations>");
+            this.OperationDesigner.operationsTreePaneInfo.Pane.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_SO_TITLE, "<Single Message Operations:>");
             this.OperationDesigner.operationsTreePaneInfo.Splitter.Title = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 103, "<Single Message Operations>");
-            this.OperationDesigner.Tip = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 101, "<Build a multi-message operation by dragging the single message operations into the space between input and output data.  The order that they are processed is top to bottom, change the order by dragging them>");
-            this.OperationDesigner.TipsText = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 106, "<Tips>");
+            this.OperationDesigner.Tip = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_TIP, "<Build a multi-message operation by dragging the single message operations into the space between input and output data.  The order that they are processed is top to bottom, change the order by dragging them>");
+            this.OperationDesigner.TipsText = _languageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_OD_TIP_TEXT, "<Tips>");
         }
 
         private enum DesignerResizeType

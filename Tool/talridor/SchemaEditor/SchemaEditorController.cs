@@ -150,7 +150,7 @@ namespace talridor.SchemaEditor
 				// If there are additional schemas we should confirm that they want to lose them.
 				if (AdditionalSchemas.Count > 0)
 				{
-					DialogResult result = MessageBox.Show(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 12, "<Performing this operation will clear any additional schemas that have been incorporated. Are you sure?>"),
+					DialogResult result = MessageBox.Show(LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_CLEAR_SCHEMAS_WARN, "<Performing this operation will clear any additional schemas that have been incorporated. Are you sure?>"),
 						"Question", 
 						MessageBoxButtons.OKCancel, 
 						MessageBoxIcon.Question);
@@ -190,8 +190,8 @@ namespace talridor.SchemaEditor
 					}
 					catch (Exception)
 					{
-						string formatString = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 13, "<The file {0} cannot be opened>");
-						string captionString = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+						string formatString = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_CANNOT_OPEN_FILE, "<The file {0} cannot be opened>");
+						string captionString = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
 
 						MessageBox.Show(
 							string.Format(formatString, browseDialog.FileName),
@@ -249,8 +249,8 @@ namespace talridor.SchemaEditor
 			// just check for the zero count condition, since the next step will reset the schema set
 			if (AdditionalSchemas.Count > 0)
 			{
-				string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 12, "<Performing this operation will clear any additional schemas that have been incorporated. Are you sure?>");
-				string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 23, "<Question>");
+				string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_CLEAR_SCHEMAS_WARN, "<Performing this operation will clear any additional schemas that have been incorporated. Are you sure?>");
+				string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_QUESTION, "<Question>");
 				DialogResult result = MessageBox.Show(message, caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
 
 				// Cancelling swallows the key press, so the text and the incorporated schemas
@@ -298,16 +298,16 @@ namespace talridor.SchemaEditor
 					{
 						_isSchemaValid = false;
 						// message givinig the User a general list of things that might have gone wrong.
-						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 14, "<Provided schema is not valid>");
-						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_SCHEMA_NOT_VALID, "<Provided schema is not valid>");
+						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
 						MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 					break;
 				case SchemaVlidationResult.Valid:
 					{
 						// message that schema is valid
-						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 15, "<Schema is valid>");
-						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 25, "<Information>");
+						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_SCHEMA_VALID, "<Schema is valid>");
+						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_INFORMATION, "<Information>");
 
 						if (!quiet)
 						{
@@ -317,8 +317,8 @@ namespace talridor.SchemaEditor
 					break;
 				case SchemaVlidationResult.Unknown:
 					{
-						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 125, "<The schema makes references to other schemas which have not been validated. This may or may not cause problems with the data XML.>");
-						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+						string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_SCHEMA_REFERENCE_DETECTED, "<The schema makes references to other schemas which have not been validated. This may or may not cause problems with the data XML.>");
+						string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
 
 						if (!quiet)
 						{
@@ -372,8 +372,8 @@ namespace talridor.SchemaEditor
 				catch (Exception)
 				{
 					// message giving the User a general list of things that might have gone wrong.
-					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 14, "<Provided schema is not valid>");
-					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 25, "<Information>");
+					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_SCHEMA_NOT_VALID, "<Provided schema is not valid>");
+					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_INFORMATION, "<Information>");
 					MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
@@ -413,8 +413,8 @@ namespace talridor.SchemaEditor
 				xmlContent = TryCreateXmlFromJson(xmlContent, out xmlCreatedString);
 				if (!xmlCreatedString)
 				{
-					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 16, "<Schema cannot be inferred from this XML/JSON.  Please either provide a file that can be used to infer a schema or provide a valid schema file.>");
-					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_CANNOT_INFER_SCHEMA, "<Schema cannot be inferred from this XML/JSON.  Please either provide a file that can be used to infer a schema or provide a valid schema file.>");
+					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
 
 					MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
@@ -446,8 +446,8 @@ namespace talridor.SchemaEditor
 				{
 					SchemaEditor.schemaEditorTab.SelectedIndex = SCHEMA_INDEX;
 					// infomrational message to the user, to tell them to first validate the schema.
-					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 17, "<Please validate schema first>");
-					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 25, "<Information>");
+					string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_VALIDATE_SCHEMA_FIRST, "<Please validate schema first>");
+					string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_INFORMATION, "<Information>");
 					MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					return;
 				}
@@ -738,8 +738,8 @@ namespace talridor.SchemaEditor
 
 		private static void ShowInferringError(string error)
 		{
-			string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 16, "<Schema cannot be inferred from this XML/JSON.  Please either provide a file that can be used to infer a schema or provide a valid schema file.>");
-			string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 24, "<Error>");
+			string message = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_CANNOT_INFER_SCHEMA, "<Schema cannot be inferred from this XML/JSON.  Please either provide a file that can be used to infer a schema or provide a valid schema file.>");
+			string caption = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_ERROR, "<Error>");
 
 			if (string.IsNullOrEmpty(error))
 			{
@@ -905,7 +905,7 @@ namespace talridor.SchemaEditor
 		{
 			try
 			{
-				SchemaEditor.openFileDialog.Filter = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 27, "XML files (*.xml, *.xsd) |*.xml;*.xsd");
+				SchemaEditor.openFileDialog.Filter = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_XML_XSD_FILTER, "XML files (*.xml, *.xsd) |*.xml;*.xsd");
 			}
 			catch (ArgumentException)
 			{
@@ -919,29 +919,29 @@ namespace talridor.SchemaEditor
 
 		private void UpdateCaptions()
 		{
-			SchemaEditor.browseFile.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 7, "<Browse to XSD, XML or JSON file>");
-			SchemaEditor.sendTestMessage.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 6, "<Send test message>");
-			SchemaEditor.inferSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 4, "<Infer schema from XML or JSON>");
-			SchemaEditor.incorporateSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 5, "<Incorporate another schema>");
-			SchemaEditor.validateSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 8, "<Validate Schema>");
+			SchemaEditor.browseFile.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_BROWSE_BTN, "<Browse to XSD, XML or JSON file>");
+			SchemaEditor.sendTestMessage.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_SEND_TEST_BTN, "<Send test message>");
+			SchemaEditor.inferSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_INFERENCE_BTN, "<Infer schema from XML or JSON>");
+			SchemaEditor.incorporateSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_INCORPORATE_BTN, "<Incorporate another schema>");
+			SchemaEditor.validateSchema.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_VALIDATE_BTN, "<Validate Schema>");
 
 			// A caller-provided tip text overrides the default localized tip.
 			if (string.IsNullOrEmpty(SchemaEditor.TipText))
 			{
-				SchemaEditor.mainTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 1, "<To make the retrieved XML or JSON data available to subsequent steps the schema needs to be known. This schema can be imported by browsing to an XSD file. Alternatively, an XML or JSON response may be imported by sending a test message to the server, browsing to an XML or JSON file, or by pasting into the box below. An XSD schema can then be inferred.>");
+				SchemaEditor.mainTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_MAIN_TIP, "<To make the retrieved XML or JSON data available to subsequent steps the schema needs to be known. This schema can be imported by browsing to an XSD file. Alternatively, an XML or JSON response may be imported by sending a test message to the server, browsing to an XML or JSON file, or by pasting into the box below. An XSD schema can then be inferred.>");
 			}
 			else
 			{
 				SchemaEditor.mainTip.TipText = SchemaEditor.TipText;
 			}
 
-			SchemaEditor.inferTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 2, "<The schema can be inferred from XML or JSON and can be manually edited.>");
-			SchemaEditor.incorporateTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 3, "<If the schema above references schemas in diffrent xsd files they can be incorporated.>");
-			SchemaEditor.outputXmlDescription.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 11, "<Based on the schema defined the following XML structure will be output from a step using this operation>");
-			SchemaEditor.schemaTab.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT,120, "<Schema>");
-			SchemaEditor.outputxmlTab.Text= LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, 121, "<XML Preview>");
+			SchemaEditor.inferTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_INFERENCE_TIP, "<The schema can be inferred from XML or JSON and can be manually edited.>");
+			SchemaEditor.incorporateTip.TipText = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_INCORPORATE_TIP, "<If the schema above references schemas in diffrent xsd files they can be incorporated.>");
+			SchemaEditor.outputXmlDescription.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_SE_OUTPUT_XML_DESCR, "<Based on the schema defined the following XML structure will be output from a step using this operation>");
+			SchemaEditor.schemaTab.Text = LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT,LanguageConstants.IDS_WCST_SE_SCHEMA_TAB, "<Schema>");
+			SchemaEditor.outputxmlTab.Text= LanguageProvider.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WCST_SE_OUTPUTXML_TAB, "<XML Preview>");
 
-			SchemaEditor.contentTypeGroupBox.Text = LanguageProvider.GetStringDefault(40, 19, "<Content Type:>");
+			SchemaEditor.contentTypeGroupBox.Text = LanguageProvider.GetStringDefault(40, LanguageConstants.IDS_CONTENT_TYPE, "<Content Type:>");
 		}
 
 		#endregion

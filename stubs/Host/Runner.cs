@@ -262,7 +262,7 @@ namespace Host
         }
 
         /// <summary>
-        /// What the designer reads when it loads the tool (job 1): category, positions, licence text and key type
+        /// What the designer reads when it loads the tool: category, positions, licence text and key type
         /// code, and the icons at each size (global, category, and the step's when a step editor is loaded). No
         /// licence key is made or handed over. The tool objects get the connections manager here.
         /// </summary>

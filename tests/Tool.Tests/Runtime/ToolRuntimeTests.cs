@@ -223,7 +223,7 @@ namespace Tool.Tests.Runtime
             }
         }
 
-        /// <summary>A task's DynamicURL and dynamic properties, given as "Host.exe run" takes them (jobs 25, 26).</summary>
+        /// <summary>A task's DynamicURL and dynamic properties, given as "Host.exe run" takes them.</summary>
         [Fact]
         public void DynamicUrlIsCalledAndADynamicPropertyIsReadBack()
         {

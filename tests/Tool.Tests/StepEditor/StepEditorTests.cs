@@ -12,7 +12,7 @@ using Project = Lanrinex.Lanrinex;
 namespace Tool.Tests.StepEditor
 {
     /// <summary>
-    /// The step editor (job 21), driven as the designer drives it: ToolConfig.ShowStepEditor, the
+    /// The step editor, driven as the designer drives it: ToolConfig.ShowStepEditor, the
     /// form's controls, OK, then the host saves the entry and calls NotifyEntrySaved.
     /// </summary>
     public class StepEditorTests

@@ -821,15 +821,24 @@ namespace Tool.Helpers
 
         List<XmlSchema> getSchemasWithIncludes()
         {
+            return getSchemasWithIncludes(_set);
+        }
+
+        /// <summary>
+        /// The set's schemas with the schemas they include, each once. The step editor's merger
+        /// (Tool.Classes.Helpers.SchemaMerger) uses it too.
+        /// </summary>
+        internal static List<XmlSchema> getSchemasWithIncludes(XmlSchemaSet set)
+        {
             var schemas = new List<XmlSchema>();
-            foreach (XmlSchema schema in _set.Schemas())
+            foreach (XmlSchema schema in set.Schemas())
             {
                 addWithIncludes(schema, schemas);
             }
             return schemas;
         }
 
-        void addWithIncludes(XmlSchema schema, List<XmlSchema> schemas)
+        static void addWithIncludes(XmlSchema schema, List<XmlSchema> schemas)
         {
             if (schema == null || schemas.Contains(schema))
             {

@@ -828,29 +828,7 @@ namespace Tool.Classes.Helpers
 
         private List<XmlSchema> getSchemasWithIncludes()
         {
-            List<XmlSchema> schemas = new List<XmlSchema>();
-            foreach (XmlSchema schema in _set.Schemas())
-            {
-                addWithIncludes(schema, schemas);
-            }
-            return schemas;
-        }
-
-        private void addWithIncludes(XmlSchema schema, List<XmlSchema> schemas)
-        {
-            if (schema == null || schemas.Contains(schema))
-            {
-                return;
-            }
-            schemas.Add(schema);
-            foreach (XmlSchemaObject external in schema.Includes)
-            {
-                XmlSchemaInclude include = external as XmlSchemaInclude;
-                if (include != null)
-                {
-                    addWithIncludes(include.Schema, schemas);
-                }
-            }
+            return Tool.Helpers.SchemaMerger.getSchemasWithIncludes(_set);
         }
 
         private XmlSchemaAttributeGroup findAttrGroup(XmlQualifiedName groupName)

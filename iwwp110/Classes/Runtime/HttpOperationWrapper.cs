@@ -378,6 +378,8 @@ namespace Tool.Classes.Runtime
 
 			// Clear out the errorXml to make sure an error does not stay after a consequent call.
 			_errorXml = string.Empty;
+			this._documentStream = documentStream;
+			this._documentContentType = documentContentType;
 
 			// Set up the data model.
 			InitialiseDataModel();
@@ -1550,17 +1552,16 @@ namespace Tool.Classes.Runtime
 			if (this._thisOperation.Request.SendDocumentAsMultiPartFormData != "")
 			{
 				StringBuilder _theMessage = new StringBuilder();
-				// A new GUID boundary is used for every message. The boundary is not added to the
-				// Content-Type header.
+				// A new GUID boundary is used for every message, and the Content-Type header names it.
 				var _theBoundaryKey = Guid.NewGuid().ToString();
 
 				_theMessage.AppendFormat("--{0}\n", _theBoundaryKey);
-				_theMessage.AppendFormat("Content-Disposition: {0}; name=\"{1}\"\n\n", this._documentContentType, this._thisOperation.Request.SendDocumentAsMultiPartFormData);
+				_theMessage.AppendFormat("Content-Disposition: form-data; name=\"{1}\"\nContent-Type: {0}\n\n", this._documentContentType, this._thisOperation.Request.SendDocumentAsMultiPartFormData);
 				_theMessage.AppendFormat("{0}", this._webServiceNamespaceResolver.ThisOperation.Document);
-				_theMessage.AppendFormat("--{0}--\n", _theBoundaryKey);
+				_theMessage.AppendFormat("\n--{0}--\n", _theBoundaryKey);
 			
 				this._webServiceNamespaceResolver.ThisOperation.MessageBody = _theMessage.ToString();
-				this._webServiceNamespaceResolver.ThisOperation.Headers["Content-Type"] = "multipart/form-data";
+				this._webServiceNamespaceResolver.ThisOperation.Headers["Content-Type"] = "multipart/form-data; boundary=" + _theBoundaryKey;
 			}
 			else
 			{

@@ -194,6 +194,40 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>
+        /// A document handed to the operation wrapper, posted as multipart form data: one form-data part under the
+        /// configured name, typed as the document, closed by the boundary that the Content-Type header names.
+        /// </summary>
+        [Fact]
+        public void DocumentIsPostedAsAMultipartFormDataPart()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                HttpWebService service = store.AddHttpConfiguration("Rest", new RuntimeTestStore.HttpOperationSettings
+                {
+                    Name = "Upload",
+                    Method = HttpOperation.HttpOperationType.POST,
+                    ResourcePath = "customers",
+                    OutputSample = "<Customer><Id>1</Id></Customer>"
+                });
+                var operation = (HttpOperation)service.Operations.Single();
+                operation.Request.PostingMode = HttpOperation.RequestSettings.PostingModeEnum.PostOutputFromAnotherTask;
+                operation.Request.SendDocumentAsMultiPartFormData = "file";
+                WebServices.Call sent = null;
+                store.Services.Served += call => sent = call;
+                var resolvers = new Tool.Classes.WebServiceNamespaceResolverFactory();
+                var wrapper = new Tool.Classes.Runtime.HttpOperationWrapper(operation, operation.Project, resolvers);
+                wrapper.InitialiseOp(null, null, null, null, null, null, resolvers);
+
+                wrapper.LoadCallData("<Upload/>", new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("Name,City\nAnn,Oslo")), "text/csv", null);
+                try { wrapper.DoCall(); } catch (System.Exception) { }
+
+                Assert.Equal("multipart/form-data", sent.ContentType);
+                string boundary = sent.Header("Content-Type").Split(new[] { "boundary=" }, System.StringSplitOptions.None)[1];
+                Assert.Equal("--" + boundary + "\nContent-Disposition: form-data; name=\"file\"\nContent-Type: text/csv\n\nName,City\nAnn,Oslo\n--" + boundary + "--\n", sent.Body);
+            }
+        }
+
         /// <summary>An operation whose answer is a document: the step exposes it with its content type and format.</summary>
         [Fact]
         public void DocumentOutputShowsItsContentTypeAndFormat()

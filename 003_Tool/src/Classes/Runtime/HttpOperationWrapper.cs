@@ -139,9 +139,17 @@ namespace Tool.Classes.Runtime
         private void GenerateHTTPErrorOutput(string errorData, int statusCode, string description)
         {
             XmlDocument xmlData = new XmlDocument();
-            // LoadXml throws on an empty or non-XML error body. That exception replaces the
-            // original one thrown out of DoCall.
-            xmlData.LoadXml(errorData);
+            try
+            {
+                xmlData.LoadXml(errorData);
+            }
+            catch (XmlException)
+            {
+                // An empty or non-XML error body (an HTML page) is kept as the text of an
+                // ErrorMessage element, so the original error is still reported.
+                xmlData = new XmlDocument();
+                xmlData.AppendChild(xmlData.CreateElement("ErrorMessage")).InnerText = errorData;
+            }
             XmlNode xmlResults = xmlData.DocumentElement;
 
             XmlDocument xmlErrorOutput = new XmlDocument();
@@ -983,15 +991,14 @@ private void GenerateUrl()
                 // inside the document.
                 string boundary = System.Guid.NewGuid().ToString();
                 documentMimeString.AppendFormat("--{0}\n", boundary);
-                // The document content type is written as the disposition value. The configured
-                // form field name follows.
-                documentMimeString.AppendFormat("Content-Disposition: {0}; name=\"{1}\"\n\n", _documentContentType, _thisOperation.Request.SendDocumentAsMultiPartFormData);
+                // The part is form data named by the configured form field, with the document
+                // content type as its own.
+                documentMimeString.AppendFormat("Content-Disposition: form-data; name=\"{1}\"\nContent-Type: {0}\n\n", _documentContentType, _thisOperation.Request.SendDocumentAsMultiPartFormData);
                 documentMimeString.Append(_webServiceNamespaceResolver.ThisOperation.Document);
-                documentMimeString.AppendFormat("--{0}--\n", boundary);
+                documentMimeString.AppendFormat("\n--{0}--\n", boundary);
                 _webServiceNamespaceResolver.ThisOperation.MessageBody = documentMimeString.ToString();
 
-                // The boundary isn't added to this header value.
-                _webServiceNamespaceResolver.ThisOperation.Headers["Content-Type"] = "multipart/form-data";
+                _webServiceNamespaceResolver.ThisOperation.Headers["Content-Type"] = "multipart/form-data; boundary=" + boundary;
             }
             else
             {

@@ -52,11 +52,12 @@ namespace Tool.Parsers
         private List<string> _allWsdls;
         private WSDLReader _wsdlReader;
         /// <summary>
-        /// Combined schema set of all inline and imported schemas. CreateSchemaSet builds it on its
-        /// first call and reuses it afterwards, so every later service description in the same run
-        /// is resolved against the first set.
+        /// Combined schema set of the inline schemas of one service description and the imported
+        /// schemas. CreateSchemaSet builds it on its first call for a description and reuses it
+        /// for further calls for the same description.
         /// </summary>
         private XmlSchemaSet _schemaSet;
+        private ServiceDescription _schemaSetDescription;
         /// <summary>
         /// Null until the XmlSchemas getter first serializes _schemaSet; assigning it freezes the
         /// list.
@@ -609,8 +610,8 @@ namespace Tool.Parsers
                         {
                             string inputMessageName = String.Empty;
                             string outputMessageName = String.Empty;
-                            // Only the first call builds the set; later calls return the cached
-                            // _schemaSet.
+                            // Only the first call for a description builds the set; later calls
+                            // return the cached _schemaSet.
                             CreateSchemaSet(thisWsdl.ServiceDescription);
                             if (thisOperation.Messages.Input != null)
                                 inputMessageName = thisOperation.Messages.Input.Message.Name;
@@ -2593,7 +2594,7 @@ namespace Tool.Parsers
         {
             XmlSchemaSet xmlSchemaSet;
 
-            if (_schemaSet != null)
+            if (_schemaSet != null && _schemaSetDescription == serviceDescription)
             {
                 xmlSchemaSet = _schemaSet;
             }
@@ -2618,6 +2619,7 @@ namespace Tool.Parsers
                 // Cached before compiling, so a failed compile still leaves the set in place for
                 // later calls.
                 _schemaSet = xmlSchemaSet;
+                _schemaSetDescription = serviceDescription;
                 try
                 {
                     xmlSchemaSet.ValidationEventHandler += schemaSet_ValidationEventHandler;
@@ -3158,9 +3160,22 @@ namespace Tool.Parsers
 
                 XmlSchemaType schemaType = originalAttribute.SchemaType;
                 if (schemaType == null) schemaType = originalAttribute.AttributeSchemaType;
-                // Only reached when both the inline and compiled types are null; a non-xs type is
-                // then rebuilt from the attribute's type name.
-                if (schemaType == null)
+                // A known xs type is kept by name, another known type is copied inline. When both
+                // the inline and compiled types are null, a non-xs type is rebuilt from the
+                // attribute's type name. A reference keeps no type of its own.
+                if (schemaType != null && attribute.RefName.IsEmpty)
+                {
+                    if (schemaType.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
+                    {
+                        attribute.SchemaTypeName = schemaType.QualifiedName;
+                    }
+                    else
+                    {
+                        attribute.SchemaType = CreateType<XmlSchemaSimpleType>(schemaType, originalAttribute.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
+                        attribute.SchemaType.Name = null;
+                    }
+                }
+                else if (schemaType == null)
                 {
                     if (originalAttribute.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
                     {

@@ -160,6 +160,7 @@ namespace Tool.Parsers
         private String _wsdl;
         private List<String> _allWsdls;
         private XmlSchemaSet _schemaSet;
+        private ServiceDescription _schemaSetDescription;
         private WSDLReader _wsdlReader;
         private bool _oldStyleWrapper;
         private bool _isOutputProcessing;
@@ -483,9 +484,9 @@ namespace Tool.Parsers
                         {
                             string inputMessageName = String.Empty;
                             string outputMessageName = String.Empty;
-                            // CreateSchemaSet returns the cached set after the first call. Every
-                            // operation, including those in later documents, uses the schema set
-                            // compiled from the first document plus the imports.
+                            // CreateSchemaSet returns the cached set after the first call for a
+                            // document. Every operation uses the schema set compiled from its own
+                            // document plus the imports.
                             CreateSchemaSet(currentWsdlService.ServiceDescription);
                             if (currentOperation.Messages.Input != null)
                                 inputMessageName = currentOperation.Messages.Input.Message.Name;
@@ -2096,14 +2097,14 @@ namespace Tool.Parsers
         }
 
         /// <summary>
-        /// Builds and compiles the schema set once per parser and caches it. Later calls return the
-        /// cached set even when a different description is passed in. Imported schemas whose target
+        /// Builds and compiles the schema set once per description and caches it. Later calls for
+        /// the same description return the cached set. Imported schemas whose target
         /// namespace is already present are skipped.
         /// </summary>
         private XmlSchemaSet CreateSchemaSet(ServiceDescription serviceDescription)
         {
             // Import các schema vào schemaSet
-            if (_schemaSet != null)
+            if (_schemaSet != null && _schemaSetDescription == serviceDescription)
             {
                 return _schemaSet;
             }
@@ -2127,8 +2128,9 @@ namespace Tool.Parsers
             }
 
             // The set is cached before compiling, so even a failed compile is reused by later
-            // calls.
+            // calls for the same description.
             _schemaSet = schemaSet;
+            _schemaSetDescription = serviceDescription;
 
 
             try
@@ -2734,7 +2736,23 @@ namespace Tool.Parsers
                     type = origAttribute.AttributeSchemaType;
                 }
 
-                if (type == null)
+                // A known xs type is kept by name, another known type is copied inline; a
+                // reference keeps no type of its own.
+                if (type != null && newAttribute.RefName.IsEmpty)
+                {
+                    if (type.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
+                    {
+                        newAttribute.SchemaTypeName = type.QualifiedName;
+                    }
+                    else
+                    {
+                        newAttribute.SchemaType =
+                            CreateType<XmlSchemaSimpleType>(type, origAttribute.SchemaTypeName, null, null, false, false) as
+                            XmlSchemaSimpleType;
+                        newAttribute.SchemaType.Name = null;
+                    }
+                }
+                else if (type == null)
                 {
 
                     if (origAttribute.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)

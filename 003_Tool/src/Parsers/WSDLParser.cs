@@ -28,6 +28,7 @@ namespace Tool.Parsers
         private string _wsdl;
         private List<string> _allWsdls;
         private XmlSchemaSet _schemaSet;
+        private ServiceDescription _schemaSetDescription;
         private List<XmlSchema> _importedSchemas = new List<XmlSchema>();
         private List<string> _importedSchemasString = new List<string>();
         private List<string> _xmlSchemas;
@@ -381,8 +382,8 @@ namespace Tool.Parsers
                             string input = string.Empty;
                             string output = string.Empty;
 
-                            // CreateSchemaSet builds _schemaSet only on the first call. Later
-                            // services reuse the set built from the first service description.
+                            // CreateSchemaSet builds _schemaSet on the first call for each service
+                            // description.
                             CreateSchemaSet(tempCurrentService.ServiceDescription);
 
                             if (tempCurrentOperation.Messages.Input != null)
@@ -1799,7 +1800,7 @@ namespace Tool.Parsers
         /// </summary>
         private XmlSchemaSet CreateSchemaSet(ServiceDescription serviceDescription)
         {
-            if (_schemaSet != null) { return _schemaSet; }
+            if (_schemaSet != null && _schemaSetDescription == serviceDescription) { return _schemaSet; }
             XmlSchemaSet schemaSet = new XmlSchemaSet();
             foreach (XmlSchema schema in serviceDescription.Types.Schemas)
             {
@@ -1815,8 +1816,9 @@ namespace Tool.Parsers
                 }
             }
             // Cached before compiling, so even a set that fails to compile is reused on later
-            // calls.
+            // calls for the same description.
             _schemaSet = schemaSet;
+            _schemaSetDescription = serviceDescription;
             try
             {
                 schemaSet.ValidationEventHandler += schemaSet_ValidationEventHandler;
@@ -2370,7 +2372,21 @@ namespace Tool.Parsers
                 {
                     attType = att.AttributeSchemaType;
                 }
-                if (attType == null)
+                // A known xs type is kept by name, another known type is copied inline; a
+                // reference keeps no type of its own.
+                if (attType != null && (attOrGroup as XmlSchemaAttribute).RefName.IsEmpty)
+                {
+                    if (attType.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
+                    {
+                        (attOrGroup as XmlSchemaAttribute).SchemaTypeName = attType.QualifiedName;
+                    }
+                    else
+                    {
+                        (attOrGroup as XmlSchemaAttribute).SchemaType = CreateType<XmlSchemaSimpleType>(attType, att.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
+                        (attOrGroup as XmlSchemaAttribute).SchemaType.Name = null;
+                    }
+                }
+                else if (attType == null)
                 {
                     if (att.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
                     {

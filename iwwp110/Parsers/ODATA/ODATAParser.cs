@@ -155,8 +155,15 @@ namespace Tool.Parsers.ODATA
 
             foreach (XmlNode serviceOperationEntity in serviceOperationEntities)
             {
-                HttpOperation httpOperation = serviceOperationParser.Parse(serviceOperationEntity, _xml);
-                Operations.Add(httpOperation);
+                try
+                {
+                    HttpOperation httpOperation = serviceOperationParser.Parse(serviceOperationEntity, _xml);
+                    Operations.Add(httpOperation);
+                }
+                catch (NotSupportedException)
+                {
+                    // A function with no HTTP method that a call can use is left out.
+                }
             }
         }
 

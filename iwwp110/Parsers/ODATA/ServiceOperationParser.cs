@@ -88,11 +88,11 @@ namespace Tool.Parsers.ODATA
 
         private HttpOperation.HttpOperationType GetRequestType(XmlNode entity)
         {
-            // The method name must match exactly in upper case; anything else, including a missing
-            // attribute, throws NotSupportedException and aborts the whole Parse.
+            // The method name is matched in any case; anything else, including a missing attribute,
+            // throws NotSupportedException, and the parser leaves that function out.
             string httpMethod = XmlHelper.GetAttributeValue(entity, "m:httpmethod");
 
-            switch (httpMethod)
+            switch (httpMethod.ToUpperInvariant())
             {
                 case "POST":
                     return HttpOperation.HttpOperationType.POST;

@@ -153,8 +153,15 @@ namespace Tool.Parsers.ODATA
 
             foreach(XmlNode serviceFunction in serviceFunctions)
             {
-                var operation = serviceParser.Parse(serviceFunction, _xml);
-                Operations.Add(operation);
+                try
+                {
+                    var operation = serviceParser.Parse(serviceFunction, _xml);
+                    Operations.Add(operation);
+                }
+                catch (NotSupportedException)
+                {
+                    // A function with no HTTP method that a call can use is left out.
+                }
             }
         }
 

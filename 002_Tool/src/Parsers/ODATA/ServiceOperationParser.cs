@@ -80,10 +80,10 @@ namespace Tool.Parsers.ODATA
 
         private HttpOperation.HttpOperationType GetRequestType(XmlNode entity)
         {
-            // Any method other than the four listed, including a missing attribute, throws
-            // NotSupportedException and stops the whole parse.
+            // Any method other than the four listed (in any case), including a missing attribute,
+            // throws NotSupportedException, and the parser leaves that function out.
             string type = XmlHelper.GetAttributeValue(entity, "m:httpmethod");
-            switch (type)
+            switch (type.ToUpperInvariant())
             {
                 case "POST":
                     return HttpOperation.HttpOperationType.POST;

@@ -146,8 +146,15 @@ namespace Tool.Parsers.ODATA
 
             foreach (XmlNode functionOperation in functionOperations)
             {
-                var operation = serviceOperationParser.Parse(functionOperation, _xml);
-                Operations.Add(operation);
+                try
+                {
+                    var operation = serviceOperationParser.Parse(functionOperation, _xml);
+                    Operations.Add(operation);
+                }
+                catch (System.NotSupportedException)
+                {
+                    // A function with no HTTP method that a call can use is left out.
+                }
             }
         }
 

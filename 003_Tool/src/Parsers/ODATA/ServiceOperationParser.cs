@@ -88,13 +88,13 @@ namespace Tool.Parsers.ODATA
         }
 
         /// <summary>
-        /// Matching is case-sensitive, so a lowercase "post" or a missing attribute throws
-        /// NotSupportedException and stops the whole parse.
+        /// Matching ignores case; a missing attribute throws NotSupportedException, and the parser
+        /// leaves that function out.
         /// </summary>
         private HttpOperation.HttpOperationType GetRequestType(XmlNode entity)
         {
             var method = XmlHelper.GetAttributeValue(entity, "m:httpmethod");
-            switch (method)
+            switch (method.ToUpperInvariant())
             {
                 case "POST":
                     return HttpOperation.HttpOperationType.POST;

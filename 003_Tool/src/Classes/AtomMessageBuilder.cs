@@ -468,8 +468,8 @@ namespace Tool.Classes
             string temp = sb.ToString();
             sb = new StringBuilder();
             XmlWriter writer = XmlWriter.Create(new StringWriter(sb));
-            // Throws if the title text is not a valid XML name.
-            writer.WriteStartElement(feed.Title.Content);
+            // Characters of the title that no XML name may hold are encoded.
+            writer.WriteStartElement(XmlConvert.EncodeLocalName(feed.Title.Content));
 
             writer.WriteRaw(temp);
             writer.WriteEndElement();

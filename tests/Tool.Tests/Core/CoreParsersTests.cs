@@ -123,10 +123,25 @@ namespace Tool.Tests.Core
         }
 
         [Fact]
+        public void Wsdl_types_of_an_imported_wsdl_and_of_the_wsdl_itself_are_both_found()
+        {
+            Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+            // notes.wsdl holds Add and its types, and imports notes-admin.wsdl, which holds Purge and its own types.
+            IWSDLReader reader = Core().CreateWSDLReader(DataPath("notes.wsdl"), true, false, null);
+            IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
+
+            Assert.Null(parser.LastException);
+            Dictionary<string, List<WsdlOperation>> endpoints = parser.GetData().Operations;
+            Assert.Equal(new[] { "Before" }, SchemaLeaves(endpoints["AdminSoap"].Single().InputMessageSchema.Value, "Purge"));
+            Assert.Equal(new[] { "Text" }, SchemaLeaves(endpoints["NotesSoap"].Single().InputMessageSchema.Value, "Add"));
+        }
+
+        [Fact]
         public void Wsdl_attribute_groups_are_kept_in_the_operation_schema()
         {
             Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
-            // Note's type takes its attributes from the group Audit, which nests the group Stamp.
+            // Note's type takes its attributes from the group Audit, which nests the group Stamp (At, and Kind of a
+            // simple type of the schema).
             IWSDLReader reader = Core().CreateWSDLReader(DataPath("audit.wsdl"), true, false, null);
             IWSDLParser parser = Runtime.RuntimeTestStore.ParseWsdl(reader, project);
 
@@ -134,8 +149,11 @@ namespace Tool.Tests.Core
             string input = parser.GetData().Operations.Values.Where(list => list != null).SelectMany(list => list).Single().InputMessageSchema.Value;
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(new NameTable());
             nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
-            Assert.Equal(new[] { "By", "At" }, LoadSchema(input).SelectNodes("//xs:element[@name='Note']//xs:attribute/@name", nsmgr)
+            Assert.Equal(new[] { "By", "At", "Kind" }, LoadSchema(input).SelectNodes("//xs:element[@name='Note']//xs:attribute/@name", nsmgr)
                 .Cast<XmlNode>().Select(n => n.Value).ToArray());
+            // A built-in type is kept by name, a type of the WSDL's own schema is copied inline.
+            Assert.Equal("xs:dateTime", LoadSchema(input).SelectSingleNode("//xs:attribute[@name='At']/@type", nsmgr).Value);
+            Assert.NotNull(LoadSchema(input).SelectSingleNode("//xs:attribute[@name='Kind']/xs:simpleType/xs:restriction[@base='xs:string']", nsmgr));
         }
 
         [Fact]
@@ -161,6 +179,50 @@ namespace Tool.Tests.Core
             Assert.Equal(HttpOperation.HttpOperationType.PUT, operations["UpdateOrder"].Request.Type);
             Assert.Equal(HttpOperation.HttpOperationType.DELETE, operations["DeleteOrder"].Request.Type);
             Assert.Equal("TopCustomers?count={count}", operations["TopCustomers"].Request.ResourcePath);
+        }
+
+        [Fact]
+        public void OData_function_method_is_read_in_any_case_and_a_function_without_one_is_left_out()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "odata-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "$metadata"), File.ReadAllText(Path.Combine(DataPath("odata"), "$metadata"))
+                    .Replace("m:HttpMethod=\"POST\"/>", "m:HttpMethod=\"post\"/><FunctionImport Name=\"Ping\" ReturnType=\"Edm.String\"/>"));
+                Lanrinex.Lanrinex project = new Lanrinex.Lanrinex();
+                IODATAParser parser = Core().CreateODATAParser(folder + Path.DirectorySeparatorChar, true, project.CreateHttpWebService(project.GUID));
+
+                parser.Parse();
+
+                Dictionary<string, HttpOperation> operations = parser.Operations.ToDictionary(o => o.Name);
+                Assert.Equal(HttpOperation.HttpOperationType.POST, operations["Recalculate"].Request.Type);
+                Assert.Contains("GetCustomers", operations.Keys);
+                Assert.DoesNotContain("Ping", operations.Keys);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void OData_feed_whose_title_is_no_xml_name_is_turned_into_output_xml()
+        {
+            using (var services = WebServices.LocalServices.StartOnFreePort())
+            {
+                services.Store.AddCustomer("Ann", "Oslo");
+                string url = services.BaseUrl + "odata/Customers";
+                string feed = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(url)
+                    .Replace(">Customers</title>", ">Our Customers</title>");
+
+                string output = new Tool.Classes.Runtime.ODataMessageBuilderReader().AtomToOutputXml("GET", feed, new Dictionary<string, string>(), url);
+
+                XmlDocument document = new XmlDocument();
+                document.LoadXml(output);
+                Assert.Equal("Our Customers", XmlConvert.DecodeName(document.DocumentElement.Name));
+                Assert.Contains("Ann", document.DocumentElement.InnerText);
+            }
         }
 
         [Fact]

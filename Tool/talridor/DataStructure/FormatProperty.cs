@@ -35,11 +35,7 @@ namespace talridor.DataStructure
         static Allador.Utils.LanguageProvider lang =
             new Allador.Utils.LanguageProvider(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "iwwct");
 
-        /// <summary>
-        /// This pattern has only uppercase letters in its classes, and GetRegex builds the Regex
-        /// with no options, so lowercase addresses do not match it.
-        /// </summary>
-        static string expMail = "^[A-Z0-9._%-]+@[A-Z0-9.-]+\\.[A-Z]{2,4}\\b$";
+        static string expMail = "^[A-Za-z0-9._%-]+@[A-Za-z0-9.-]+\\.[A-Za-z]{2,4}\\b$";
         static string expUrl = @"^((https?|ftp|gopher|telnet|file|notes|ms-help):((//)|(\\\\))+[\w\d:#@%/;$()~_?\+\-=\\\.&]*)$";
         static string expPhone = "^[0-9]{2,3}-? ?[0-9]{6,7}$";
         static string expYear = @"^(19|20)\d{2}$";
@@ -181,15 +177,14 @@ namespace talridor.DataStructure
         }
 
         /// <summary>
-        /// GetRegex catches its own errors and shows a message box, so this returns true even for
-        /// an invalid pattern, and the box pops up as a side effect.
+        /// GetRegex catches its own errors, shows a message box and gives null, which only
+        /// Unformatted also gives.
         /// </summary>
         public static bool IsValid(string expression)
         {
             try
             {
-                FormatUtils.GetRegex(expression);
-                return true;
+                return FormatUtils.GetRegex(expression) != null || FormatUtils.IsUnformattedValue(expression);
             }
             catch (Exception)
             {

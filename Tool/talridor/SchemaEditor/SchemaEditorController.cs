@@ -503,8 +503,7 @@ namespace talridor.SchemaEditor
 		}
 
 		/// <summary>
-		/// A fresh controller set drops previously written schemas; the editor's own XmlSchemaSet
-		/// is not touched here.
+		/// The controller's own set is renewed; the editor's own XmlSchemaSet is not touched here.
 		/// </summary>
 		private void ResetEditor()
 		{
@@ -650,9 +649,9 @@ namespace talridor.SchemaEditor
 		private void WriteSchemaSet()
 		{
 			StringBuilder encompassingSchema = new StringBuilder();
-			// This walks the controller's own set, not SchemaEditor.XmlSchemaSet, which is the set
-			// the incorporate step compiles.
-			foreach (XmlSchema schema in this._xmlSchemaSet.Schemas())
+			// This walks a copy of SchemaEditor.XmlSchemaSet, the set the incorporate step compiles,
+			// since the editor puts the text it is given back into that set.
+			foreach (XmlSchema schema in SchemaEditor.XmlSchemaSet.Schemas().Cast<XmlSchema>().ToList())
 			{
 				schema.Write(new StringWriter(encompassingSchema));
 				SchemaEditor.XmlSchema = encompassingSchema.ToString();

@@ -63,6 +63,32 @@ namespace Tool.Tests.Talridor
             }
         }
 
+        /// <summary>A field given the e-mail format takes a lower-case address and refuses text that is none.</summary>
+        [Fact]
+        public void EmailFormatOfAFieldTakesALowerCaseAddress()
+        {
+            using (var shown = new ShownControl<DataStructure>(new DataStructure { RootNodeName = "Root" }))
+            using (var boxes = new MessageBoxes())
+            {
+                DataStructure view = shown.Control;
+                BuildCustomer(view);
+                Element name = (Element)view.schemaTreeView.Nodes[0].Nodes[0].Nodes[0];
+                name.Format = FormatUtils.AllOptions()[1];
+
+                var set = new XmlSchemaSet();
+                set.Add(XmlSchema.Read(new StringReader(view.XmlSchema), null));
+                Assert.Empty(boxes.Shown);
+                foreach (string value in new[] { "ann@example.com", "ann" })
+                {
+                    var errors = new System.Collections.Generic.List<string>();
+                    var document = new XmlDocument { Schemas = set };
+                    document.LoadXml("<Root><Customer><Name>" + value + "</Name></Customer></Root>");
+                    document.Validate((sender, e) => errors.Add(e.Message));
+                    Assert.True((value == "ann") == (errors.Count > 0), value + ": " + string.Join(" ", errors));
+                }
+            }
+        }
+
         [Fact]
         public void SchemaReadsBackIntoTheSameTree()
         {

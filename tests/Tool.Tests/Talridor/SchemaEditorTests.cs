@@ -47,6 +47,36 @@ namespace Tool.Tests.Talridor
             }
         }
 
+        /// <summary>A schema file incorporated through the file dialog joins the editor's schemas and is shown.</summary>
+        [Fact]
+        public void IncorporatedSchemaJoinsTheSchemasAndIsShown()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".xsd");
+            System.IO.File.WriteAllText(file, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:extra\">"
+                + "<xs:element name=\"Extra\" type=\"xs:string\"/></xs:schema>");
+            using (var shown = ShowEditor(SchemaEditor.SchemaType.Output))
+            using (var boxes = new MessageBoxes())
+            using (var script = new Dialogs.UserScript().On<Form>(f =>
+            {
+                // Mono's file dialog: the file name box is the combo box that starts empty.
+                f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = file;
+                f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            }, f => f.GetType().Name == "DialogForm"))
+            {
+                SchemaEditor editor = shown.Control;
+                editor.XmlSchema = Sample;
+                editor.inferSchema.PerformClick();
+
+                editor.incorporateSchema.PerformClick();
+
+                Assert.Null(script.Failure);
+                Assert.Empty(boxes.Shown);
+                Assert.Equal(2, editor.XmlSchemaSet.Count);
+                Assert.Contains("urn:extra", editor.XmlSchema);
+            }
+            System.IO.File.Delete(file);
+        }
+
         /// <summary>
         /// The sample inferred last decides whether the operation's document is JSON: the output editor
         /// offers no choice of its own.

@@ -146,6 +146,9 @@ namespace Tool.TestWebServiceConfiguration
 			MultipleOperation multipleOperation = operation as MultipleOperation;
 
 			var parameters = new List<TestParameter>();
+			// The schema values of the operation selected before are not sent with this one.
+			_httpInputSchemaParameters.Clear();
+			_httpInputSchemaElementInfo = null;
 			if (httpOperation != null)
 			{
 				// The header lists are cleared and refilled on every selection so the invoker only
@@ -248,8 +251,7 @@ namespace Tool.TestWebServiceConfiguration
 		}
 		
 		/// <summary>
-		/// Unparsable, invalid or empty schema input silently yields no schema rows, and the
-		/// previous schema parameters are kept.
+		/// Unparsable, invalid or empty schema input silently yields no schema rows.
 		/// </summary>
 		private void prepareHttpInputParameters(Lanrinex.Operation httpOperation, string schemaData, List<TestParameter> parameters) 
 		{
@@ -273,8 +275,7 @@ namespace Tool.TestWebServiceConfiguration
 			var elementInfo = elementInfoSchemaHelper.ProcessSchemaSet(inputSchemaSet);
 			var newParameters = elementInfoToSimpleParameters(httpOperation.Project, elementInfo, "");
 
-			// Schema parameters are replaced only when a schema is processed, so the invoker
-			// receives the same objects shown in the grid.
+			// The invoker receives the same objects shown in the grid.
 			_httpInputSchemaParameters.Clear();
 			foreach (var anInputParameter in newParameters)
 			{

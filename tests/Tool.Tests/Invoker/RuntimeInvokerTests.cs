@@ -302,6 +302,53 @@ namespace Tool.Tests.Invoker
         }
 
         /// <summary>
+        /// An operation chosen after one with an input document sends none of the document's values: the second
+        /// operation has no input schema, and the service gets no customer to create.
+        /// </summary>
+        [Fact]
+        public void OperationChosenAfterOneWithAnInputDocumentSendsNoneOfItsValues()
+        {
+            using (var store = new RuntimeTestStore())
+            {
+                HttpWebService service = store.AddHttpConfiguration("Rest",
+                    new RuntimeTestStore.HttpOperationSettings
+                    {
+                        Name = "AddCustomer",
+                        Method = HttpOperation.HttpOperationType.POST,
+                        ResourcePath = "customers",
+                        InputSample = "<Customer><Name>Ann</Name><City>Oslo</City></Customer>",
+                        OutputSample = CustomerSample
+                    },
+                    new RuntimeTestStore.HttpOperationSettings
+                    {
+                        Name = "PostNothing",
+                        Method = HttpOperation.HttpOperationType.POST,
+                        ResourcePath = "customers",
+                        OutputSample = CustomerSample
+                    });
+                var bodies = new List<string>();
+                store.Services.Served += call => bodies.Add(call.Body);
+                using (var script = new UserScript().On<TestWebServiceConfigurationForm>(f =>
+                {
+                    var rows = (List<TestParameter>)f.parameterBindingSource.DataSource;
+                    rows.Single(r => r.Name == "Customer/Name").Value = "Dan";
+                    rows.Single(r => r.Name == "Customer/City").Value = "Bergen";
+                    FormDriver.Find<ComboBox>(f, "operationList").SelectedItem = "PostNothing";
+                    FormDriver.Click(f, "test");
+                    f.Close();
+                }))
+                {
+                    DialogSequences.OnTest(service, service.Operations.Single(o => o.Name == "AddCustomer"));
+                    Assert.Null(script.Failure);
+                }
+
+                Assert.Single(bodies);
+                Assert.DoesNotContain("Dan", bodies[0]);
+                Assert.Empty(store.Services.Store.Customers());
+            }
+        }
+
+        /// <summary>
         /// SOAP operations tested one after the other: AddCustomer with two values gives the id the service
         /// made, and GetCustomer with that id gives back the customer.
         /// </summary>

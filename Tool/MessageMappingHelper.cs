@@ -943,12 +943,10 @@ namespace Tool
                 //Add the Parameters namespace to the ParametersAndHeadersType
                 if (inputParamsSequence.Items.Count > 0)
                 {
-                    // The Parameters element references QueryParametersType, while the collected
-                    // input and query elements were added to InputParametersType's sequence.
                     parametersAndHeadersSequence.Items.Add(inputParamsXmlSchemaElement);
                 }
                 inputParamsXmlSchemaElement.Name = "Parameters";
-                inputParamsXmlSchemaElement.SchemaTypeName = new XmlQualifiedName("QueryParametersType", NSORBISWSTCFG);
+                inputParamsXmlSchemaElement.SchemaTypeName = new XmlQualifiedName("InputParametersType", NSORBISWSTCFG);
 
                 // This element is built but never added to the schema.
                 XmlSchemaElement inputParametersSchemaElement = new XmlSchemaElement();
@@ -2719,7 +2717,7 @@ namespace Tool
                     parametersAndHeadersSequence.Items.Add(inputParamsXmlSchemaElement);
                 }
                 inputParamsXmlSchemaElement.Name = "Parameters";
-                inputParamsXmlSchemaElement.SchemaTypeName = new XmlQualifiedName("QueryParametersType", NSORBISWSTCFG);
+                inputParamsXmlSchemaElement.SchemaTypeName = new XmlQualifiedName("InputParametersType", NSORBISWSTCFG);
 
                 XmlSchemaElement inputParametersSchemaElement = new XmlSchemaElement();
                 inputParametersSchemaElement.Name = inputParamSchemaName;

@@ -42,6 +42,14 @@ namespace Tool.Tests.Runtime
             }
         }
 
+        /// <summary>The element and every element below it, as the mapping dialog shows them.</summary>
+        private static IEnumerable<System.Xml.Schema.XmlSchemaElement> Elements(System.Xml.Schema.XmlSchemaElement element)
+        {
+            var group = (element.ElementSchemaType as System.Xml.Schema.XmlSchemaComplexType)?.ContentTypeParticle as System.Xml.Schema.XmlSchemaGroupBase;
+            return new[] { element }.Concat(group == null ? Enumerable.Empty<System.Xml.Schema.XmlSchemaElement>()
+                : group.Items.OfType<System.Xml.Schema.XmlSchemaElement>().SelectMany(Elements));
+        }
+
         /// <summary>The mapping of one message as the mapping dialog saves it: the message's input schema as destination.</summary>
         private static OperationDesign Message(global::Lanrinex.Lanrinex project, HttpOperation operation)
         {
@@ -223,6 +231,11 @@ namespace Tool.Tests.Runtime
                 multiple.DesignRoot.Sequence.Add(batch);
                 string record = "<InputData><Parameters><CustomerId>{0}</CustomerId></Parameters></InputData>";
                 AddStep(store, project, multiple, RuntimeTestStore.SchemaOf(string.Format(record, 1)));
+                // The message's mapping offers the key parameter under Parameters.
+                System.Xml.Schema.XmlSchemaSet message = MessageMappingHelper.BuildMessageInput(service.Operations.Single(o => o.Name == "DeleteCustomer"));
+                message.Compile();
+                var parameters = message.GlobalElements.Values.Cast<System.Xml.Schema.XmlSchemaElement>().SelectMany(Elements).Single(e => e.Name == "Parameters");
+                Assert.Equal(new[] { "CustomerId" }, Elements(parameters).Skip(1).Select(e => e.Name));
 
                 string printed;
                 int exitCode = store.Run("multi", store.Input("two", "<Customers>" + string.Format(record, 1) + string.Format(record, 9) + "</Customers>"), out printed);

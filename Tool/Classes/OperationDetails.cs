@@ -364,8 +364,7 @@ namespace Tool.Classes
 		}
 
 		/// <summary>
-		/// Only the three tags written for operation-level HTTP parameters are mapped.
-		/// "HttpHeader", "GlobalHTTPHeader" and "GlobalHttpHeader" fall through to the exception.
+		/// Every header tag (HTTP or WSDL, operation or global) is an HTTP header.
 		/// </summary>
 		public Tool.Enums.ParameterType Type
 		{
@@ -376,6 +375,9 @@ namespace Tool.Classes
 					case "HTTPQuery":
 						return Tool.Enums.ParameterType.HTTPQuery;
 					case "HTTPHeader":
+					case "HttpHeader":
+					case "GlobalHTTPHeader":
+					case "GlobalHttpHeader":
 						return Tool.Enums.ParameterType.HTTPHeader;
 					case "Input":
 						return Tool.Enums.ParameterType.Input;

@@ -106,7 +106,7 @@ namespace Lanrinex {
     }
 
     public override string GetOutputContentType () {
-      return OutputData.DocumentSource.GetOutputContentType();
+      return OutputData.DocumentSource?.GetOutputContentType();
     }
 
     internal override IEnumerable<LanrinexObjectProperty> WriteXmlElementSax() {

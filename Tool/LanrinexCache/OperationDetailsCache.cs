@@ -605,7 +605,7 @@ namespace Tool.LanrinexCache
 		/// <summary>
 		/// Query parameters are included only when the posting mode is QueryString, and headers
 		/// only when AllowMapping is set. HTTP headers are tagged "HTTPHeader" and WSDL headers
-		/// "HttpHeader". ParameterDetails.Type matches the case exactly and throws on "HttpHeader".
+		/// "HttpHeader"; ParameterDetails.Type reads both as a header.
 		/// </summary>
 		public List<ParameterDetailsCache> GetParametersHeaders(Lanrinex.Operation operation)
 		{
@@ -648,7 +648,7 @@ namespace Tool.LanrinexCache
 
 		/// <summary>
 		/// Tagged "GlobalHTTPHeader" or "GlobalHttpHeader" depending on the operation type.
-		/// ParameterDetails.Type maps neither tag and throws for both.
+		/// ParameterDetails.Type reads both as a header.
 		/// </summary>
 		public List<ParameterDetailsCache> GetGlobalParametersHeaders(Lanrinex.Operation operation)
 		{

@@ -58,9 +58,9 @@ namespace Tool.MultipleMessageErrorData {
                     _form.dtlControl1.SourceSchemaSet = newSourceSchemaSet;
                 }
             }
-            // Both panes are set only when the source schema exists and the error schema is
-            // non-empty; otherwise the designer's empty schema sets stay in place.
-            if (BindingObject.InputDataAndErrorMessageOutputs != null && BindingObject.ErrorSchema.Empty == false) {
+            // Otherwise both panes are set only when the source schema exists and the error schema
+            // is non-empty; else the designer's empty schema sets stay in place.
+            else if (BindingObject.InputDataAndErrorMessageOutputs != null && BindingObject.ErrorSchema.Empty == false) {
                 _form.dtlControl1.SourceSchemaSet = MessageMappingHelper.CreateSchemaSet(BindingObject.InputDataAndErrorMessageOutputs,
                     null,
                     BindingObject.DesignRoot);

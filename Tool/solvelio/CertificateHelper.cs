@@ -68,7 +68,7 @@ namespace solvelio
 				if (ex.Message.Contains("Cannot find the requested object"))
 					return false;
 			}
-			return true;
+			return false;
 		}
 
 		public static bool IsPasswordValid(string password, string certPath)

@@ -279,7 +279,7 @@ namespace Tool.Classes.Runtime
             this.Clear();
         }
 
-        public WebServiceOutputXmlDocument(string rootNodeName, string callNodeName) : base(rootNodeName) 
+        public WebServiceOutputXmlDocument(string rootNodeName, string callNodeName) : base(rootNodeName, callNodeName) 
         {
             this.Clear();
         }

@@ -293,9 +293,9 @@ namespace Tool.Classes
             using (XmlWriter xmlWriter = XmlWriter.Create(new StringWriter(receivedOutput)))
             {
                 // The feed title becomes the root element name, with characters that no XML name
-                // may hold encoded (a space as _x0020_). The joined entry outputs are written raw inside it: a title "accounts" with two
-                // entries gives <accounts>…</accounts>. Because the target is a StringWriter, the
-                // declaration names utf-16.
+                // may hold encoded (a space as _x0020_). The joined entry outputs are written raw
+                // inside it: a title "accounts" with two entries gives <accounts>…</accounts>.
+                // Because the target is a StringWriter, the declaration names utf-16.
                 xmlWriter.WriteStartElement(XmlConvert.EncodeLocalName(feed.Title.Content));
                 xmlWriter.WriteRaw(xmlOutputAsString);
                 xmlWriter.WriteEndElement();

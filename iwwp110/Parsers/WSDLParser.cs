@@ -3160,26 +3160,15 @@ namespace Tool.Parsers
 
                 XmlSchemaType schemaType = originalAttribute.SchemaType;
                 if (schemaType == null) schemaType = originalAttribute.AttributeSchemaType;
-                // A known xs type is kept by name, another known type is copied inline. When both
-                // the inline and compiled types are null, a non-xs type is rebuilt from the
-                // attribute's type name. A reference keeps no type of its own.
-                if (schemaType != null && attribute.RefName.IsEmpty)
+                // The known type, else the attribute's type name, decides: an xs type is kept by
+                // name, another is copied inline (rebuilt from the type name when unknown). A
+                // reference keeps no known type of its own.
+                XmlQualifiedName typeName = schemaType == null ? originalAttribute.SchemaTypeName : schemaType.QualifiedName;
+                if (schemaType == null || attribute.RefName.IsEmpty)
                 {
-                    if (schemaType.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
+                    if (typeName.Namespace == DEFAULT_SCHEMA_NS)
                     {
-                        attribute.SchemaTypeName = schemaType.QualifiedName;
-                    }
-                    else
-                    {
-                        attribute.SchemaType = CreateType<XmlSchemaSimpleType>(schemaType, originalAttribute.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
-                        attribute.SchemaType.Name = null;
-                    }
-                }
-                else if (schemaType == null)
-                {
-                    if (originalAttribute.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
-                    {
-                        attribute.SchemaTypeName = originalAttribute.SchemaTypeName;
+                        attribute.SchemaTypeName = typeName;
                     }
                     else
                     {

@@ -2736,32 +2736,19 @@ namespace Tool.Parsers
                     type = origAttribute.AttributeSchemaType;
                 }
 
-                // A known xs type is kept by name, another known type is copied inline; a
-                // reference keeps no type of its own.
-                if (type != null && newAttribute.RefName.IsEmpty)
-                {
-                    if (type.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
-                    {
-                        newAttribute.SchemaTypeName = type.QualifiedName;
-                    }
-                    else
-                    {
-                        newAttribute.SchemaType =
-                            CreateType<XmlSchemaSimpleType>(type, origAttribute.SchemaTypeName, null, null, false, false) as
-                            XmlSchemaSimpleType;
-                        newAttribute.SchemaType.Name = null;
-                    }
-                }
-                else if (type == null)
+                // The known type, else the attribute's type name, decides: an xs type is kept by
+                // name, another is copied inline. A reference keeps no known type of its own.
+                XmlQualifiedName typeName = type == null ? origAttribute.SchemaTypeName : type.QualifiedName;
+                if (type == null || newAttribute.RefName.IsEmpty)
                 {
 
-                    if (origAttribute.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
+                    if (typeName.Namespace == DEFAULT_SCHEMA_NS)
                     {
-                        newAttribute.SchemaTypeName = origAttribute.SchemaTypeName;
+                        newAttribute.SchemaTypeName = typeName;
                     }
                     else
                     {
-                        // type is null here, so the copy is made from the attribute's type name.
+                        // With type null, the copy is made from the attribute's type name.
                         newAttribute.SchemaType =
                             CreateType<XmlSchemaSimpleType>(type, origAttribute.SchemaTypeName, null, null, false, false) as
                             XmlSchemaSimpleType;

@@ -2372,25 +2372,14 @@ namespace Tool.Parsers
                 {
                     attType = att.AttributeSchemaType;
                 }
-                // A known xs type is kept by name, another known type is copied inline; a
-                // reference keeps no type of its own.
-                if (attType != null && (attOrGroup as XmlSchemaAttribute).RefName.IsEmpty)
+                // The known type, else the attribute's type name, decides: an xs type is kept by
+                // name, another is copied inline. A reference keeps no known type of its own.
+                XmlQualifiedName attTypeName = attType == null ? att.SchemaTypeName : attType.QualifiedName;
+                if (attType == null || (attOrGroup as XmlSchemaAttribute).RefName.IsEmpty)
                 {
-                    if (attType.QualifiedName.Namespace == DEFAULT_SCHEMA_NS)
+                    if (attTypeName.Namespace == DEFAULT_SCHEMA_NS)
                     {
-                        (attOrGroup as XmlSchemaAttribute).SchemaTypeName = attType.QualifiedName;
-                    }
-                    else
-                    {
-                        (attOrGroup as XmlSchemaAttribute).SchemaType = CreateType<XmlSchemaSimpleType>(attType, att.SchemaTypeName, null, null, false, false, context) as XmlSchemaSimpleType;
-                        (attOrGroup as XmlSchemaAttribute).SchemaType.Name = null;
-                    }
-                }
-                else if (attType == null)
-                {
-                    if (att.SchemaTypeName.Namespace == DEFAULT_SCHEMA_NS)
-                    {
-                        (attOrGroup as XmlSchemaAttribute).SchemaTypeName = att.SchemaTypeName;
+                        (attOrGroup as XmlSchemaAttribute).SchemaTypeName = attTypeName;
                     }
                     else
                     {

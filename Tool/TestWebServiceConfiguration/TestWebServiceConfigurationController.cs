@@ -275,8 +275,8 @@ namespace Tool.TestWebServiceConfiguration
 			var elementInfo = elementInfoSchemaHelper.ProcessSchemaSet(inputSchemaSet);
 			var newParameters = elementInfoToSimpleParameters(httpOperation.Project, elementInfo, "");
 
-			// The invoker receives the same objects shown in the grid.
-			_httpInputSchemaParameters.Clear();
+			// The invoker receives the same objects shown in the grid; OnSelectOperation has
+			// emptied the list.
 			foreach (var anInputParameter in newParameters)
 			{
 				_httpInputSchemaParameters.Add(anInputParameter.Parameter);

@@ -63,10 +63,8 @@ namespace solvelio
 				collection.Import(path);
 				return collection.Count > 0;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				if (ex.Message.Contains("Cannot find the requested object"))
-					return false;
 			}
 			return false;
 		}

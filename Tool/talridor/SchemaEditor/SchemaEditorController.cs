@@ -47,8 +47,6 @@ namespace talridor.SchemaEditor
 
 		ImageList _exampleXmlImages;
 
-		XmlSchemaSet _xmlSchemaSet = new XmlSchemaSet();
-
 		#endregion
 
 		#region Class Properties
@@ -503,13 +501,12 @@ namespace talridor.SchemaEditor
 		}
 
 		/// <summary>
-		/// The controller's own set is renewed; the editor's own XmlSchemaSet is not touched here.
+		/// The editor's XmlSchemaSet is not touched here.
 		/// </summary>
 		private void ResetEditor()
 		{
 			_isSchemaValidated = false;
 			AdditionalSchemas.Clear();
-			_xmlSchemaSet = new XmlSchemaSet();
 		}
 
 		private bool ValidateXml(string xml)

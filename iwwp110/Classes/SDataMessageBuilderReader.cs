@@ -106,24 +106,25 @@ namespace Tool.Classes
                 return returnValue;
             }
 
-            XmlSchema schema = null;
+            XmlElement root = null;
 
             try
             {
-                // The payload is read as if it were a schema document; ordinary resource XML
-                // usually fails, and then no qualified names are returned.
-                schema = XmlSchema.Read(new StringReader(xml), null);
+                // The namespaces are those declared on the payload's root element.
+                var document = new XmlDocument();
+                document.LoadXml(xml);
+                root = document.DocumentElement;
             }
             catch
             {
                 //If errors accouring, then just return no particular namespace required.
             }
 
-            if (schema != null)
+            if (root != null)
             {
-                foreach (var item in schema.Namespaces.ToArray())
+                foreach (var item in root.CreateNavigator().GetNamespacesInScope(XmlNamespaceScope.Local))
                 {
-                    returnValue.Add(new QualifiedName(item.Name, item.Namespace));
+                    returnValue.Add(new QualifiedName(item.Key, item.Value));
                 }
             }
 

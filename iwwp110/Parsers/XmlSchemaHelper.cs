@@ -85,8 +85,10 @@ namespace Tool.Parsers
                 else if (complexType != null)
                 {
                     // Guards against recursive content models: a complex type is descended into at
-                    // most once per shared parsedTypes list.
-                    if (parsedTypes.Contains(complexType.QualifiedName))
+                    // most once per shared parsedTypes list. An anonymous type has no name of its
+                    // own, so it goes by its element's.
+                    XmlQualifiedName parsedName = complexType.QualifiedName.IsEmpty ? element.QualifiedName : complexType.QualifiedName;
+                    if (parsedTypes.Contains(parsedName))
                     {
                         return count;
                     }
@@ -109,7 +111,7 @@ namespace Tool.Parsers
                     {
                         // The type is recorded before recursing, so a self-referencing child stops
                         // at the check above.
-                        parsedTypes.Add(complexType.QualifiedName);
+                        parsedTypes.Add(parsedName);
                         foreach (XmlSchemaObject item in g.Items)
                         {
                             // Always true here, because only elements reach this branch.

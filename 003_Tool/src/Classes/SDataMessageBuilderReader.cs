@@ -120,25 +120,27 @@ namespace Tool.Classes
                 return ret;
             }
 
-            XmlSchema schema = null;
+            XmlElement root = null;
 
             // Only worry about namespaces when we can read the xml; otherwise don't bother parsing
             try
             {
-                // The instance XML is read as if it were a schema only to collect its namespace
-                // declarations; any failure leaves the list empty.
-                schema = XmlSchema.Read(XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }), null);
+                // The instance XML's root element holds the namespace declarations collected here;
+                // any failure leaves the list empty.
+                XmlDocument doc = new XmlDocument();
+                doc.Load(XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+                root = doc.DocumentElement;
             }
             catch
             {
                 // Don't do anything with the exception, It will be deal with downstream
             }
 
-            if (schema != null)
+            if (root != null)
             {
-                foreach (XmlQualifiedName qName in schema.Namespaces.ToArray())
+                foreach (KeyValuePair<string, string> ns in root.CreateNavigator().GetNamespacesInScope(XmlNamespaceScope.Local))
                 {
-                    ret.Add(new QualifiedName(qName.Name, qName.Namespace));
+                    ret.Add(new QualifiedName(ns.Key, ns.Value));
                 }
             }
             return ret;

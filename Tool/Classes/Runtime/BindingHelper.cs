@@ -232,9 +232,10 @@ namespace Tool.Classes.Runtime
         /// <summary>
         /// Every size limit and reader quota is given the same value, including MaxDepth.
         /// BasicHttpBinding also needs MaxBufferSize to match MaxReceivedMessageSize when buffered
-        /// transfer is used.
+        /// transfer is used. A custom binding without a transport gets one for the endpoint's
+        /// scheme.
         /// </summary>
-        public void SetMaxMessageSize()
+        public void SetMaxMessageSize(EndpointAddress endpointAddress)
         {
             // This is read once so the registry is queried a single time per call.
             int currentMaxMessageSize = MaxMessageSize;
@@ -329,9 +330,9 @@ namespace Tool.Classes.Runtime
                 if (!flag)
                 {
                     HttpTransportBindingElement element3 = null;
-                    // The new transport follows the binding's current scheme. It goes last in the
-                    // element list, where WCF expects the transport to be.
-                    if (_thisCustomBinding.Scheme == "https")
+                    // The new transport follows the endpoint's scheme, as the binding has none. It
+                    // goes last in the element list, where WCF expects the transport to be.
+                    if (endpointAddress.Uri.Scheme == UriScheme.HTTPS)
                     {
                         element3 = new HttpsTransportBindingElement();
                     }

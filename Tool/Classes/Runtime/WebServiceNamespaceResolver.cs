@@ -327,8 +327,9 @@ namespace Tool.Classes.Runtime
             //return the expression
             if (vResult != null)
             {
-                // Only Int16, Int32, Boolean, String and the two name-value pair types are turned
-                // into text; any other result type falls through to an empty string.
+                // Only Int16, Int32, Boolean, the fractional, currency and date types, String and
+                // the two name-value pair types are turned into text; any other result type falls
+                // through to an empty string.
                 Type resultType = vResult.GetType();
 
                 if (resultType == typeof(Int16))
@@ -343,6 +344,10 @@ namespace Tool.Classes.Runtime
                 {
                     // Boolean formats as "True" or "False".
                     return String.Format("{0}", (Boolean)vResult);
+                }
+                if (resultType == typeof(Single) || resultType == typeof(Double) || resultType == typeof(Decimal) || resultType == typeof(DateTime))
+                {
+                    return String.Format("{0}", vResult);
                 }
                 if (resultType == typeof(String))
                 {

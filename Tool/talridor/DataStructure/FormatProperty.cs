@@ -390,13 +390,15 @@ namespace talridor.DataStructure
                 return false;
             }
 
-            // Any number passes here. The range is only checked later, in ConvertJulianToDateTime.
+            // Only the day numbers of 0001-01-01 (1721426) to 9999-12-31 (5373484) pass: the dates
+            // that ConvertJulianToDateTime can give.
             if (format == defaultJulianDate || format == lang.GetStringDefault(LanguageConstants.IDS_WSCT, LanguageConstants.IDS_WSCT_DS_DATEFORMAT_JULIAN, defaultJulianDate))
             {
                 double julianDateValue;
                 if (Double.TryParse(valueInFile, out julianDateValue))
                 {
-                    return true;
+                    double julianDay = Math.Floor(julianDateValue + 0.5);
+                    return julianDay >= 1721426 && julianDay <= 5373484;
                 }
                 return false;
             }

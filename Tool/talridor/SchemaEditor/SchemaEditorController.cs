@@ -343,15 +343,15 @@ namespace talridor.SchemaEditor
 			if (DialogResult.OK == browseDialog.ShowDialog())
 			{
 				_isSchemaValidated = false;
-				// Import as string, as this will be imported into the editor control and also isused for infering when necessary.
-				string fileContent = File.ReadAllText(browseDialog.FileName);
-
-				// The text is recorded as an additional schema before parsing, so it stays in the
-				// list even if reading or compiling fails.
-				AdditionalSchemas.Add(fileContent);
-
 				try
 				{
+					// Import as string, as this will be imported into the editor control and also isused for infering when necessary.
+					string fileContent = File.ReadAllText(browseDialog.FileName);
+
+					// The text is recorded as an additional schema before parsing, so it stays in the
+					// list even if parsing or compiling fails.
+					AdditionalSchemas.Add(fileContent);
+
 					using (StringReader r = new StringReader(fileContent))
 					{
 						// XmlSchema is the contents of the import file.
@@ -661,10 +661,9 @@ namespace talridor.SchemaEditor
 			XmlSchemaInference schemaInference = new XmlSchemaInference();
 			XmlSchema schema = null;
 
-			// The XML text is encoded as ASCII, so any non-ASCII character reaches the inference
-			// step as '?'. XmlResolver is null so no external DTD or entity is fetched while
-			// reading.
-			XmlTextReader xmlTextReader = new XmlTextReader(new MemoryStream(Encoding.ASCII.GetBytes(xml)));
+			// The XML text is read as it stands. XmlResolver is null so no external DTD or entity
+			// is fetched while reading.
+			XmlTextReader xmlTextReader = new XmlTextReader(new StringReader(xml));
 			xmlTextReader.XmlResolver = null;
 			XmlSchemaSet schemaSet = null;
 			try
@@ -800,9 +799,9 @@ namespace talridor.SchemaEditor
 
 			var xmlContent = string.Empty;
 
-			// JSON is encoded as ASCII, so non-ASCII characters become '?'. Maximum quotas lift
-			// the reader's size and depth limits for large replies.
-			XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.ASCII.GetBytes(json), XmlDictionaryReaderQuotas.Max);
+			// JSON is encoded as UTF-8, which the reader takes. Maximum quotas lift the reader's
+			// size and depth limits for large replies.
+			XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max);
 
 			try
 			{

@@ -635,10 +635,10 @@ namespace Tool.Classes.Runtime
 
 			foreach (var headerRaw in headerSplitListSingleRow)
 			{
-				// Lines that split into more or fewer than two pieces on ':' are dropped. This
-				// drops the status line and any header whose value holds a colon. Only the first
-				// occurrence of a header name is kept.
-				var headerSingleRowSplittedOut = headerRaw.Split(new[] { ':' });
+				// Each line is split at its first ':', so a value may hold colons; lines without
+				// one, such as the status line, are dropped. Only the first occurrence of a header
+				// name is kept.
+				var headerSingleRowSplittedOut = headerRaw.Split(new[] { ':' }, 2);
 				if (headerSingleRowSplittedOut.Length == 2 && !headerValueRemovedRawHeaders.ContainsKey(headerSingleRowSplittedOut[0].Trim()))
 				{
 					headerValueRemovedRawHeaders.Add(headerSingleRowSplittedOut[0].Trim(), headerSingleRowSplittedOut[1].Trim());
@@ -926,12 +926,11 @@ namespace Tool.Classes.Runtime
 				else
 				{
 					XmlElement _responseBase64Node = _tmpXmlDoc.CreateElement("ResponseBase64");
-					using (var responseReader = new StreamReader(_webClient.ResponseBinaryStream))
+					using (var responseBytes = new MemoryStream())
 					{
-						// The body is decoded to text and then re-encoded as ASCII before Base64,
-						// so any non-ASCII byte is replaced and the original bytes are not
-						// preserved.
-						_responseBase64Node.InnerText = Convert.ToBase64String(Encoding.ASCII.GetBytes(responseReader.ReadToEnd()));
+						// The body's bytes are encoded as they came.
+						_webClient.ResponseBinaryStream.CopyTo(responseBytes);
+						_responseBase64Node.InnerText = Convert.ToBase64String(responseBytes.ToArray());
 					}
 
 					WebServiceRuntimeTracer.Tracer.SaveTraceData($"Base64-encoded response: {_responseBase64Node.InnerText}");
@@ -1202,9 +1201,8 @@ namespace Tool.Classes.Runtime
 
 			callXmlDoc.LoadXml(this._xmlCallData);
 
-			// FirstChild is used as the root, so call XML that starts with a declaration or
-			// comment makes the lookups below run against that node and find nothing.
-			XmlNode callXmlRoot = callXmlDoc.FirstChild;
+			// The root element, so a declaration or comment before it is passed over.
+			XmlNode callXmlRoot = callXmlDoc.DocumentElement;
 			if(callXmlRoot != null) {
 				XmlNode paramsNode = callXmlRoot.SelectSingleNode("orbWSC:Parameters", nsmgr);
 
@@ -1597,7 +1595,7 @@ namespace Tool.Classes.Runtime
 			nsmgr.AddNamespace("orbWSC", "http://www.allador-software.com/WebSvcCon");
 
 			callXml.LoadXml(this._xmlCallData);
-			var callXmlRoot = callXml.FirstChild;
+			var callXmlRoot = callXml.DocumentElement;
 			if (callXmlRoot != null)
 			{
 
@@ -1653,7 +1651,7 @@ namespace Tool.Classes.Runtime
 			nsmgr.AddNamespace("orbWSC", "http://www.allador-software.com/WebSvcCon");
 
 			callXml.LoadXml(this._xmlCallData);
-			var callXmlRoot = callXml.FirstChild;
+			var callXmlRoot = callXml.DocumentElement;
 			if (callXmlRoot != null)
 			{
 

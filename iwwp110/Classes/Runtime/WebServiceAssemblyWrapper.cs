@@ -114,7 +114,7 @@ namespace Tool.Classes.Runtime
                 binding.SendTimeout = TimeSpan.FromSeconds(GlobalSettings.Instance.ConnectionTimeout);
 
                 BindingHelper bindingHelper = new BindingHelper(binding);
-                bindingHelper.SetMaxMessageSize();
+                bindingHelper.SetMaxMessageSize(endpointAddress);
                 bindingHelper.MatchSecurityModeForEndpointAddress(endpointAddress);
 
                 // Default cookie handling is switched off so the CookieBehavior added in

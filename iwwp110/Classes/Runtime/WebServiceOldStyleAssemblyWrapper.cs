@@ -291,8 +291,8 @@ namespace Tool.Classes.Runtime
         }
 
         /// <summary>
-        /// The header is signed against _lastServiceUri, so it only uses the real URL when
-        /// ConstructCaller has already run; before that the URL is empty.
+        /// The header is signed against the constructed caller's URL, the overriding one or else
+        /// the proxy's own, so it follows ConstructCaller; before that the URL is empty.
         /// </summary>
         public void SetOAUTH2Authorisation(string accessTokenVariable, string consumerSecret, string consumerKey, string refreshTokenVariable, string signatureMethod)
         {
@@ -308,7 +308,7 @@ namespace Tool.Classes.Runtime
                 Key = consumerKey,
                 Token = accessToken,
                 TokenSecret = null,
-                Url = _lastServiceUri,
+                Url = _caller != null ? ((WebClientProtocol)_caller).Url : _lastServiceUri,
                 HttpMethod = "POST",
                 SignatureMethod = signatureMethod,
                 QueryParameters = new Dictionary<string, string>()

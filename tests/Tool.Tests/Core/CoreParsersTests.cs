@@ -154,6 +154,8 @@ namespace Tool.Tests.Core
             // A built-in type is kept by name, a type of the WSDL's own schema is copied inline.
             Assert.Equal("xs:dateTime", LoadSchema(input).SelectSingleNode("//xs:attribute[@name='At']/@type", nsmgr).Value);
             Assert.NotNull(LoadSchema(input).SelectSingleNode("//xs:attribute[@name='Kind']/xs:simpleType/xs:restriction[@base='xs:string']", nsmgr));
+            // Note's Where, of a type that Room extends, sits in a second anonymous type: Room is offered as well.
+            Assert.NotNull(LoadSchema(input).SelectSingleNode("//xs:complexType[@name='Room']//xs:extension[@base='orbWSC:Area']", nsmgr));
         }
 
         [Fact]

@@ -19,11 +19,12 @@ namespace Tool.Tests.Runtime
             return "<Calls xmlns=\"" + Ns + "\"><" + operation + ">" + content + "</" + operation + "></Calls>";
         }
 
-        private static void Step(RuntimeTestStore store, RuntimeTestStore.HttpOperationSettings settings, string input)
+        private static HttpWebService Step(RuntimeTestStore store, RuntimeTestStore.HttpOperationSettings settings, string input)
         {
             HttpWebService service = store.AddHttpConfiguration("Rest", settings);
             store.AddStep("step", "Rest", service.Operations.Single(), "calls", RuntimeTestStore.SchemaOf(input),
                 StepFailOptions.StepContinueOnError, TaskFailOptions.TaskContinueOnError);
+            return service;
         }
 
         /// <summary>The OutputXML printed, checked against the schemas the step exposes for it.</summary>
@@ -44,7 +45,7 @@ namespace Tool.Tests.Runtime
                 store.Services.Store.AddCustomer("Bob", "Bergen");
                 store.Services.Store.AddCustomer("Cy", "Oslo");
                 string input = Calls("GetCustomers", "<Parameters><city>Oslo</city></Parameters>");
-                Step(store, new RuntimeTestStore.HttpOperationSettings
+                HttpWebService service = Step(store, new RuntimeTestStore.HttpOperationSettings
                 {
                     Name = "GetCustomers",
                     Method = HttpOperation.HttpOperationType.GET,
@@ -62,6 +63,16 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("<Name>Ann</Name>", output);
                 Assert.Contains("<Name>Cy</Name>", output);
                 Assert.DoesNotContain("Bob", output);
+
+                // A call that begins with an XML declaration is read from its root element all the same.
+                var operation = (HttpOperation)service.Operations.Single();
+                var resolvers = new Tool.Classes.WebServiceNamespaceResolverFactory();
+                var wrapper = new Tool.Classes.Runtime.HttpOperationWrapper(operation, operation.Project, resolvers);
+                wrapper.InitialiseOp(null, null, null, null, null, null, resolvers);
+                wrapper.LoadCallData("<?xml version=\"1.0\"?><GetCustomers xmlns=\"" + Ns + "\"><Parameters><city>Bergen</city></Parameters></GetCustomers>", null, null, null);
+                wrapper.DoCall();
+                Assert.Contains("<Name>Bob</Name>", wrapper.OutputXml);
+                Assert.DoesNotContain("Ann", wrapper.OutputXml);
             }
         }
 
@@ -228,7 +239,10 @@ namespace Tool.Tests.Runtime
             }
         }
 
-        /// <summary>An operation whose answer is a document: the step exposes it with its content type and format.</summary>
+        /// <summary>
+        /// An operation whose answer is a document: the step exposes it with its content type and format, and a run
+        /// gives its bytes in base64.
+        /// </summary>
         [Fact]
         public void DocumentOutputShowsItsContentTypeAndFormat()
         {
@@ -253,6 +267,14 @@ namespace Tool.Tests.Runtime
                 Host.Runner.ListOutputs(store.Folder, "step", printed);
 
                 Assert.Contains("DocumentOutput: content type application/json, format json", printed.ToString());
+
+                // The answer's bytes come out as they were sent, non-ASCII ones too.
+                store.Services.Store.AddCustomer("Zoë", "Tromsø");
+                string ran;
+                Assert.True(store.Run("step", store.Input("calls", input), out ran) == 0, ran);
+                int start = ran.IndexOf("<ResponseBase64>") + "<ResponseBase64>".Length;
+                string base64 = ran.Substring(start, ran.IndexOf("</ResponseBase64>") - start);
+                Assert.Contains("\"Name\":\"Zoë\",\"City\":\"Tromsø\"", System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(base64)));
             }
         }
     }

@@ -74,7 +74,11 @@ namespace Tool.Tests.Runtime
                 multiple.Name = "CustomerAndOrder";
                 BatchDesign batch = project.CreateBatchDesign(multiple.DesignRoot.GUID);
                 ChangeSetDesign changeset = project.CreateChangeSetDesign(batch.GUID);
-                changeset.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateCustomer")));
+                // The created customer's Location header, a URL, is asked for in the output.
+                HttpOperation createCustomer = service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateCustomer");
+                createCustomer.Response.AreResponseHttpHeadersAvailable = true;
+                createCustomer.Response.OutputHttpHeaders.Add("Location");
+                changeset.Sequence.Add(Message(project, createCustomer));
                 changeset.Sequence.Add(Message(project, service.Operations.Cast<HttpOperation>().Single(o => o.Name == "CreateOrder")));
                 batch.Sequence.Add(changeset);
                 multiple.DesignRoot.Sequence.Add(batch);
@@ -92,6 +96,7 @@ namespace Tool.Tests.Runtime
                 Assert.Contains("FailCount: 1", printed);
                 string outputXml = printed.Substring(printed.IndexOf("OutputXML:"), printed.IndexOf("ErrorXML:") - printed.IndexOf("OutputXML:"));
                 Assert.Contains("<Properties><Id>1</Id><Name>Ann</Name><City>Oslo</City></Properties>", outputXml);
+                Assert.Contains("<Headers><Location>" + store.Services.BaseUrl + "odata/Customers(1)</Location></Headers>", outputXml);
                 Assert.Contains("<Properties><Id>1</Id><Product>Pen</Product><Quantity>2</Quantity>", outputXml);
                 Assert.Contains("An order needs a product.", printed.Substring(printed.IndexOf("ErrorXML:")));
                 Assert.Equal(new[] { "Ann" }, store.Services.Store.Customers().Select(c => c.Name).ToArray());

@@ -44,6 +44,12 @@ namespace Tool.Tests.Talridor
                 Assert.Equal(new[] { "Id", "Item" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text).Take(2));
                 TreeNode item = root.Nodes.Cast<TreeNode>().First(n => n.Text == "Item");
                 Assert.Contains(item.Nodes.Cast<TreeNode>(), n => n.Text == "sku");
+
+                // A sample's non-ASCII names are kept.
+                editor.schemaEditorTab.SelectedIndex = SchemaEditorController.SCHEMA_INDEX;
+                editor.XmlSchema = "<Kunde><Straße>Hauptstraße</Straße></Kunde>";
+                editor.inferSchema.PerformClick();
+                Assert.Contains("name=\"Straße\"", editor.XmlSchema);
             }
         }
 
@@ -54,14 +60,22 @@ namespace Tool.Tests.Talridor
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".xsd");
             System.IO.File.WriteAllText(file, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:extra\">"
                 + "<xs:element name=\"Extra\" type=\"xs:string\"/></xs:schema>");
+            System.IO.FileStream locked = null;
+            bool again = false;
+            // Mono's file dialog: the file name box is the combo box that can be typed in.
+            System.Action<Form> open = f =>
+            {
+                f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            };
             using (var shown = ShowEditor(SchemaEditor.SchemaType.Output))
             using (var boxes = new MessageBoxes())
-            using (var script = new Dialogs.UserScript().On<Form>(f =>
+            using (var script = new Dialogs.UserScript().On(open, f => f.GetType().Name == "DialogForm").On<Form>(f =>
             {
-                // Mono's file dialog: the file name box is the combo box that starts empty.
-                f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = file;
-                f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-            }, f => f.GetType().Name == "DialogForm"))
+                // Taken once the dialog has the file, so that reading it fails.
+                open(f);
+                locked = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
+            }, f => again && f.GetType().Name == "DialogForm"))
             {
                 SchemaEditor editor = shown.Control;
                 editor.XmlSchema = Sample;
@@ -73,6 +87,14 @@ namespace Tool.Tests.Talridor
                 Assert.Empty(boxes.Shown);
                 Assert.Equal(2, editor.XmlSchemaSet.Count);
                 Assert.Contains("urn:extra", editor.XmlSchema);
+
+                // A file that cannot be read is refused with a message, and the editor goes on.
+                again = true;
+                editor.incorporateSchema.PerformClick();
+                locked.Dispose();
+                Assert.Null(script.Failure);
+                Assert.Contains(boxes.Shown, text => text.Contains("<Provided schema is not valid>"));
+                Assert.Equal(2, editor.XmlSchemaSet.Count);
             }
             System.IO.File.Delete(file);
         }

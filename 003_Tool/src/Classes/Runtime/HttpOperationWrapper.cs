@@ -343,15 +343,15 @@ namespace Tool.Classes.Runtime
                 _errorXml = string.Empty;
                 _batchResponse = value;
                 // The headers, body and status line all come from the same raw part, and the body
-                // is taken from the first "<?xml". A part with no XML declaration makes IndexOf
-                // return -1, and Substring then throws.
+                // is taken from the first "<?xml". A part with no XML declaration (a 204) has an
+                // empty body.
                 string xmlResponse = GetDataFromBatchResponse(_batchResponse);
                 Dictionary<string, string> headers = GetHeadersFromBatchResponse(_batchResponse);
                 string httpDescription = string.Empty;
                 int httpcode = GetHttpCodeFromBatchResponse(_batchResponse, out httpDescription);
-                // This range has the same lower and upper bound, so only 200 counts as success.
-                // Any other code, including 201 or 204, goes to error output.
-                if (httpcode >= (int)System.Net.HttpStatusCode.OK && httpcode <= (int)System.Net.HttpStatusCode.OK)
+                // Any 2xx code, such as 201 for a create or 204 for an update, counts as success.
+                // Any other code goes to error output.
+                if (httpcode >= (int)System.Net.HttpStatusCode.OK && httpcode <= 299)
                 {
                     GenerateBatchOutput(xmlResponse, headers);
                 }
@@ -384,15 +384,15 @@ namespace Tool.Classes.Runtime
         {
             Dictionary<string, string> returnValue = new Dictionary<string, string>();
             int start = _batchResponse.IndexOf("<?xml");
-            // Only the text before the XML declaration is treated as headers. This takes in the
-            // boundary and status lines too, but those are dropped unless they split into exactly
-            // two parts on ':'.
-            string[] headers = _batchResponse.Substring(0, start).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            // Only the text before the XML declaration, or the whole part when it has none, is
+            // treated as headers. This takes in the boundary and status lines too, but those are
+            // dropped unless they split into exactly two parts on ':'.
+            string[] headers = (start < 0 ? _batchResponse : _batchResponse.Substring(0, start)).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string header in headers)
             {
-                // A value that holds a colon, such as a URL or a time, splits into more than two
-                // parts and is skipped. When a name repeats, the first occurrence wins.
-                string[] kvp = header.Split(':');
+                // Each line is split at its first ':', so a value such as a URL or a time is kept
+                // whole. When a name repeats, the first occurrence wins.
+                string[] kvp = header.Split(new char[] { ':' }, 2);
                 if (kvp.Length == 2 && !returnValue.ContainsKey(kvp[0].Trim()))
                 {
                     returnValue.Add(kvp[0].Trim(), kvp[1].Trim());
@@ -404,7 +404,7 @@ namespace Tool.Classes.Runtime
         private string GetDataFromBatchResponse(string _batchResponse)
         {
             int xmlStart = _batchResponse.IndexOf("<?xml");
-            return _batchResponse.Substring(xmlStart);
+            return xmlStart < 0 ? string.Empty : _batchResponse.Substring(xmlStart);
         }
 
         /// <summary>
@@ -638,11 +638,11 @@ namespace Tool.Classes.Runtime
                 else
                 {
                     XmlElement base64Node = resultDocument.CreateElement("ResponseBase64");
-                    using (StreamReader outReader = new StreamReader(_webClient.ResponseStream))
+                    using (MemoryStream outBytes = new MemoryStream())
                     {
-                        // The body is read as text and then encoded as ASCII, so any non-ASCII
-                        // character becomes '?' before base64 encoding.
-                        base64Node.InnerText = Convert.ToBase64String(Encoding.ASCII.GetBytes(outReader.ReadToEnd()));
+                        // The body's bytes are encoded as they came.
+                        _webClient.ResponseBinaryStream.CopyTo(outBytes);
+                        base64Node.InnerText = Convert.ToBase64String(outBytes.ToArray());
                     }
 
                     responseNode.AppendChild(base64Node);
@@ -782,9 +782,8 @@ namespace Tool.Classes.Runtime
         {
             XmlDocument xmlData = new XmlDocument();
             xmlData.LoadXml(_xmlCallData);
-            // FirstChild is an XML declaration if the call data has one. In that case the relative
-            // lookups below find nothing, apart from the "../Parameters" fallback.
-            XmlNode xmlResults = xmlData.FirstChild;
+            // The root element, so a declaration before it is passed over.
+            XmlNode xmlResults = xmlData.DocumentElement;
 
             if (xmlResults != null)
             {
@@ -1030,7 +1029,7 @@ private void GenerateUrl()
         {
             XmlDocument xmlData = new XmlDocument();
             xmlData.LoadXml(_xmlCallData);
-            XmlNode xmlResults = xmlData.FirstChild;
+            XmlNode xmlResults = xmlData.DocumentElement;
 
             if (xmlResults != null)
             {

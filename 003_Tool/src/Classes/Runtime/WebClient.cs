@@ -201,6 +201,11 @@ namespace Tool.Classes.Runtime
             get { return _responseStream.GetResponseStream(); }
         }
 
+        public Stream ResponseBinaryStream
+        {
+            get { return _responseStream.GetResponseBinaryStream(); }
+        }
+
         /// <summary>
         /// Order matters: the request must exist before settings apply, and OAuth signs the method
         /// set earlier. Headers and auth must be set before the body stream is opened, because

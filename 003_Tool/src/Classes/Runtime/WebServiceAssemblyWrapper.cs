@@ -110,7 +110,7 @@ namespace Tool.Classes.Runtime
                 BindingHelper helper = new BindingHelper(binding);
                 // Binding adjustments must happen before the client is instantiated, because the
                 // client takes the binding in its constructor.
-                helper.SetMaxMessageSize();
+                helper.SetMaxMessageSize(endpointAddress);
 
                 helper.MatchSecurityModeForEndpointAddress(endpointAddress);
                 if (AllowCookiesMapping)

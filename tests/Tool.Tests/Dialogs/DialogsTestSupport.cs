@@ -105,6 +105,8 @@ namespace Tool.Tests.Dialogs
         private DateTime _lastAction = DateTime.Now;
         internal readonly List<string> Seen = new List<string>();
         internal Exception Failure;
+        // Windows whose action is still running, as one waits in a dialog it opened.
+        private readonly List<Form> _acting = new List<Form>();
 
         private class Step
         {
@@ -180,8 +182,9 @@ namespace Tool.Tests.Dialogs
                 return;
             }
             // A window is acted on once per step; the same window may come again for a later step
-            // only after something else was on top, or after it stayed open.
-            if (top == null || !_steps.Peek().Matches(top))
+            // only after something else was on top, or after it stayed open, and not before its
+            // last action has ended.
+            if (top == null || _acting.Contains(top) || !_steps.Peek().Matches(top))
             {
                 return;
             }
@@ -190,6 +193,7 @@ namespace Tool.Tests.Dialogs
             _lastAction = DateTime.Now;
             // The action runs after the tick, from the window's message queue: an action that
             // opens a dialog then leaves the timer free to play the user on that dialog too.
+            _acting.Add(top);
             top.BeginInvoke((MethodInvoker)delegate
             {
                 try
@@ -200,6 +204,10 @@ namespace Tool.Tests.Dialogs
                 {
                     Failure = x;
                     top.Close();
+                }
+                finally
+                {
+                    _acting.Remove(top);
                 }
             });
         }

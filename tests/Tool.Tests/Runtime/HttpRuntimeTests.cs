@@ -27,6 +27,15 @@ namespace Tool.Tests.Runtime
             return service;
         }
 
+        /// <summary>The operation's runtime wrapper, initialised with a namespace resolver factory of its own.</summary>
+        private static Tool.Classes.Runtime.HttpOperationWrapper Wrapper(HttpOperation operation)
+        {
+            var resolvers = new Tool.Classes.WebServiceNamespaceResolverFactory();
+            var wrapper = new Tool.Classes.Runtime.HttpOperationWrapper(operation, operation.Project, resolvers);
+            wrapper.InitialiseOp(null, null, null, null, null, null, resolvers);
+            return wrapper;
+        }
+
         /// <summary>The OutputXML printed, checked against the schemas the step exposes for it.</summary>
         private static string ValidOutput(RuntimeTestStore store, string printed)
         {
@@ -66,9 +75,7 @@ namespace Tool.Tests.Runtime
 
                 // A call that begins with an XML declaration is read from its root element all the same.
                 var operation = (HttpOperation)service.Operations.Single();
-                var resolvers = new Tool.Classes.WebServiceNamespaceResolverFactory();
-                var wrapper = new Tool.Classes.Runtime.HttpOperationWrapper(operation, operation.Project, resolvers);
-                wrapper.InitialiseOp(null, null, null, null, null, null, resolvers);
+                var wrapper = Wrapper(operation);
                 wrapper.LoadCallData("<?xml version=\"1.0\"?><GetCustomers xmlns=\"" + Ns + "\"><Parameters><city>Bergen</city></Parameters></GetCustomers>", null, null, null);
                 wrapper.DoCall();
                 Assert.Contains("<Name>Bob</Name>", wrapper.OutputXml);
@@ -226,9 +233,7 @@ namespace Tool.Tests.Runtime
                 operation.Request.SendDocumentAsMultiPartFormData = "file";
                 WebServices.Call sent = null;
                 store.Services.Served += call => sent = call;
-                var resolvers = new Tool.Classes.WebServiceNamespaceResolverFactory();
-                var wrapper = new Tool.Classes.Runtime.HttpOperationWrapper(operation, operation.Project, resolvers);
-                wrapper.InitialiseOp(null, null, null, null, null, null, resolvers);
+                var wrapper = Wrapper(operation);
 
                 wrapper.LoadCallData("<Upload/>", new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("Name,City\nAnn,Oslo")), "text/csv", null);
                 try { wrapper.DoCall(); } catch (System.Exception) { }
